@@ -1,0 +1,14 @@
+using System.Reflection;
+
+namespace Field.Service {
+    /// <summary>
+    /// Renaming is excluded so serialized names match the server's fields.
+    /// </summary>
+    [Obfuscation(Feature = "renaming", Exclude = true, ApplyToMembers = true)]
+    public class KVPairStringString {
+
+        public string Key { get; set; }
+
+        public string Value { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+using Field.Resx;
+using Field.Themes;
+using Field.Views.Pages;
+using Xamarin.Forms;
+
+namespace Field.Views
+{
+    /// <summary>
+    /// Default is the implicit zero value, so unset fields present as Default.
+    /// </summary>
+    public enum PresentationStyle
+    {
+        Default,
+        Modal,
+        Popup
+    }
+
+}
