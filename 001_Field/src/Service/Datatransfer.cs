@@ -1,6 +1,3 @@
-using Field.Classes;
-using Field.ControlPlans;
-using Realms;
 using System;
 using System.Collections.Generic;
 using System.Linq;

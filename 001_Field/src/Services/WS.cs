@@ -219,7 +219,10 @@ namespace Field.Services
                     case "mdtdev":
                     case "mfjdev":
                         return "http://id-dev.buildserver.example/id/service.aspx";
-                    
+
+                    case "local":
+                        return "http://localhost:54799/id/service.aspx";
+
                     default:
                         return "https://id.app.example/service.aspx";
                 }
@@ -313,6 +316,9 @@ namespace Field.Services
                     case "jrldev":
                     case TrunkDevEndPoint:
                         return $"http://dev.buildserver.example/bimserver/service/binaryupload.aspx";
+
+                    case "local":
+                        return "http://localhost:54799/binaryupload.aspx";
 
                     default:
                         return $"https://bim.app.example/servicebuild/binaryupload.aspx";

@@ -1,0 +1,7 @@
+namespace Field.Service
+{
+	[System.Reflection.Obfuscation(Feature = "renaming", Exclude = true, ApplyToMembers = true)]
+	public class TaskNotificationTemplatePDF
+	{
+	}
+}

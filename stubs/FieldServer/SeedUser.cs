@@ -1,0 +1,21 @@
+// Stand-in server: a user of the seed, with the password the ID part checks and the projects the
+// user belongs to.
+using System.Collections.Generic;
+
+namespace FieldServer
+{
+	public class SeedUser
+	{
+		public int UserID { get; set; }
+		public string Guid { get; set; }
+		public string Email { get; set; }
+		public string Password { get; set; }
+		public string FirstName { get; set; }
+		public string LastName { get; set; }
+		public string Company { get; set; }
+		public string Phone { get; set; }
+		public string Language { get; set; }
+		public bool LanguagePerProject { get; set; }
+		public List<int> Projects { get; set; } = new List<int>();
+	}
+}

@@ -1,0 +1,74 @@
+// Stand-in for the project server, the ID server, the BIM proxy and the binary upload, on one
+// address: each entry point reads an XML command in the app's RPC codec and answers it from the
+// store (the seed and everything posted since).
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using System.Xml.Linq;
+using CalbedexShared.RPC;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
+
+namespace FieldServer
+{
+	public sealed class Server : IDisposable
+	{
+		public const string DefaultUrl = "http://localhost:54799";
+
+		public Store Store { get; }
+		readonly WebApplication _app;
+
+		Server(WebApplication app, Store store)
+		{
+			_app = app;
+			Store = store;
+		}
+
+		public static Server Start(string url, string seedPath)
+		{
+			var store = Store.Load(seedPath);
+			var builder = WebApplication.CreateBuilder();
+			builder.Logging.ClearProviders();
+			builder.WebHost.UseUrls(url);
+			var app = builder.Build();
+			var field = new FieldService(store);
+			var id = new IdService(store);
+			app.MapPost("/EntryPoints/Mobile/FieldServiceMobile.aspx", context => Answer(context, field.Handle));
+			app.MapPost("/id/service.aspx", context => Answer(context, id.Handle));
+			app.Start();
+			return new Server(app, store);
+		}
+
+		public void WaitForShutdown() => _app.WaitForShutdown();
+
+		public void Dispose()
+		{
+			_app.StopAsync().Wait();
+			((IDisposable)_app).Dispose();
+		}
+
+		static async Task Answer(HttpContext context, Func<Command, object> handle)
+		{
+			XElement answer;
+			try
+			{
+				var command = new Command(XElement.Parse(await new StreamReader(context.Request.Body).ReadToEndAsync()));
+				var value = handle(command);
+				answer = RpcSerializer.Serialize("Response", value?.GetType() ?? typeof(object), value);
+			}
+			catch (CommandException e)
+			{
+				answer = new XElement("Error", new XAttribute("Result", e.Result), new XAttribute("Message", e.Message));
+			}
+			catch (Exception e)
+			{
+				answer = new XElement("Error", new XAttribute("Result", "ServerError"), new XAttribute("Message", e.Message));
+			}
+			context.Response.ContentType = "text/xml";
+			await context.Response.WriteAsync(answer.ToString(SaveOptions.DisableFormatting));
+		}
+	}
+}
