@@ -1,6 +1,6 @@
 using Common.Caching;
 using Common.DependencyServices;
-using Field.Services.WS;
+using static Field.Services.WS;
 using System.Threading.Tasks;
 
 namespace Field.Caching

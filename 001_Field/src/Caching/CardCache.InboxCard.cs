@@ -1,6 +1,6 @@
 using Common.DependencyServices;
 using Common.Utilities;
-using Field.Services.WS;
+using static Field.Services.WS;
 using System.Threading.Tasks;
 
 namespace Field.Caching

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Common.Caching;
 using Field.Service;
-using Field.Services.WS;
+using static Field.Services.WS;
 using Field.Utilities;
 using Xamarin.Forms;
 

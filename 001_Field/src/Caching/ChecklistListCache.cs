@@ -3,7 +3,7 @@ using Common.Caching.Synchronization;
 using Field.Caching.Synchronization;
 using Field.Models;
 using Field.Service;
-using Field.Services.WS;
+using static Field.Services.WS;
 using Field.Utilities;
 using Newtonsoft.Json;
 using System;

@@ -1,6 +1,6 @@
 using Common.Utilities;
 using Field.Service;
-using Field.Services.WS;
+using static Field.Services.WS;
 using Rg.Plugins.Popup.Extensions;
 using SQLite;
 using System;

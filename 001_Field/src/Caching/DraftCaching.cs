@@ -1,7 +1,7 @@
 using Common.Caching;
 using Common.DependencyServices;
 using Common.Utilities;
-using Field.Services.WS;
+using static Field.Services.WS;
 using SQLite;
 using System.Collections.Generic;
 using System.Data;

@@ -1,6 +1,6 @@
 using Common.Caching;
 using Common.DependencyServices;
-using Field.Services.WS;
+using static Field.Services.WS;
 using Field.Utilities;
 using SQLite;
 using System.Collections.Generic;

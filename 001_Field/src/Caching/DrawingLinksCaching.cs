@@ -4,7 +4,7 @@ using Common.Utilities;
 using Calbedex.Shared;
 using Field.Models;
 using Field.Service;
-using Field.Services.WS;
+using static Field.Services.WS;
 using Field.Utilities;
 using SQLite;
 using System.Collections.Generic;

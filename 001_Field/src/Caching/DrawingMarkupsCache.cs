@@ -1,7 +1,7 @@
 using Common.Caching;
 using Field.Models;
 using Field.Service;
-using Field.Services.WS;
+using static Field.Services.WS;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 

@@ -3,7 +3,7 @@ using Common.DependencyServices;
 using Common.Utilities;
 using Field.Data.Realm;
 using Field.Service;
-using Field.Services.WS;
+using static Field.Services.WS;
 using Field.Utilities;
 using Realms;
 using System;

@@ -7,7 +7,7 @@ using Common.Presenter;
 using Common.Services.WS;
 using Common.Utilities;
 using Field.Service;
-using Field.Services.WS;
+using static Field.Services.WS;
 using SQLite;
 using Xamarin.Forms;
 

@@ -1,5 +1,5 @@
 using Common.Caching;
-using Field.Services.WS;
+using static Field.Services.WS;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using Field.Service;

@@ -11,7 +11,7 @@ using Field.Caching;
 using Field.Controls.Cells;
 using Field.Services;
 using Field.Utilities;
-using Field.Services.WS;
+using static Field.Services.WS;
 using CarouselView.FormsPlugin.Abstractions;
 using Field.Service;
 

@@ -16,7 +16,7 @@ using Field.Caching;
 using Field.Loader;
 using Field.Models;
 using Field.Service;
-using Field.Services.WS;
+using static Field.Services.WS;
 using Xamarin.Forms;
 
 namespace Field.ViewModels

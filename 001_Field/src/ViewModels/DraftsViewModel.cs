@@ -6,7 +6,7 @@ using Common.ViewModels;
 using Field.ViewModels.Popups;
 using Field.Caching.Synchronization;
 using Field.Service;
-using Field.Services.WS;
+using static Field.Services.WS;
 using Xamarin.Forms;
 using System;
 using System.Collections.Generic;

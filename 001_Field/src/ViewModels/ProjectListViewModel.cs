@@ -2,7 +2,7 @@ using Field.Service;
 using System;
 using System.Linq;
 using Xamarin.Forms;
-using Field.Services.WS;
+using static Field.Services.WS;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using Common.Utilities;

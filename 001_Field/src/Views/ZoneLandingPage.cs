@@ -6,7 +6,7 @@ using System;
 using Common.Utilities;
 using Xamarin.Forms;
 
-using Field.Services.WS;
+using static Field.Services.WS;
 using Common.DependencyServices;
 using Field.Service;
 

@@ -5,7 +5,7 @@ using Common.Utilities;
 using Field.Caching;
 using Field.Models;
 using Field.ModuleFileStore.Utilities;
-using Field.Services.WS;
+using static Field.Services.WS;
 using Field.Utilities;
 using Realms;
 using System;

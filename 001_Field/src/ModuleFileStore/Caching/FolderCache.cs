@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Common.Caching;
 using Field.Service;
-using Field.Services.WS;
+using static Field.Services.WS;
 using SQLite;
 
 namespace Field.ModuleFileStore.Caching

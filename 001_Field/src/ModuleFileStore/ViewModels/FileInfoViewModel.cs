@@ -11,7 +11,7 @@ using Field.Caching;
 using Field.ModuleFileStore.Caching;
 using Field.ModuleFileStore.Utilities;
 using Field.Service;
-using Field.Services.WS;
+using static Field.Services.WS;
 using Field.Utilities;
 using Xamarin.Forms;
 

@@ -8,7 +8,7 @@ using Field.Caching;
 using Field.ModuleFileStore.Caching;
 using Field.ModuleFileStore.Utilities;
 using Field.Service;
-using Field.Services.WS;
+using static Field.Services.WS;
 
 namespace Field.ModuleFileStore.ViewModels
 {

@@ -5,7 +5,7 @@ using Field.Caching;
 using Field.ModuleFileStore.Caching;
 using Field.ModuleFileStore.Utilities;
 using Field.Service;
-using Field.Services.WS;
+using static Field.Services.WS;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;

@@ -4,7 +4,7 @@ using Common.ViewModels;
 using Field.Caching;
 using Field.Models;
 using Field.Service;
-using Field.Services.WS;
+using static Field.Services.WS;
 using System;
 using System.Collections.Generic;
 using System.IO;

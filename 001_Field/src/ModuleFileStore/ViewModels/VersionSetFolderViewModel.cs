@@ -3,7 +3,7 @@ using Common.Utilities;
 using Common.ViewModels;
 using Field.Models;
 using Field.Service;
-using Field.Services.WS;
+using static Field.Services.WS;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Collections.Generic;

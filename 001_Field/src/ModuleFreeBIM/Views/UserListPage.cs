@@ -13,7 +13,7 @@ using Common.Views;
 using Common.Views.Popups;
 using Field.ModuleFreeBIM.Views.Popups;
 using Field.Service;
-using Field.Services.WS;
+using static Field.Services.WS;
 using Field.Utilities;
 using Field.Views;
 using Field.Views.Popups;

@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using Common.DependencyServices;
 using Common.Utilities;
 using Common.ViewModels;
-using Field.Services.WS;
+using static Field.Services.WS;
 
 namespace Field.ViewModels.Popups
 {

@@ -10,7 +10,7 @@ using Common.Utilities;
 using Field.Caching;
 using Field.Models;
 using Field.Service;
-using Field.Services.WS;
+using static Field.Services.WS;
 using Field.Utilities;
 using Field.ViewModels.Popups;
 using Rg.Plugins.Popup.Extensions;

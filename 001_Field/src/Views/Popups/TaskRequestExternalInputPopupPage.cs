@@ -7,7 +7,7 @@ using Common.Extensions;
 using Common.Utilities;
 using Common.Views;
 using Common.Views.Popups;
-using Field.Services.WS;
+using static Field.Services.WS;
 using Field.Utilities;
 using Field.ViewModels.Popups;
 using Xamarin.Forms;

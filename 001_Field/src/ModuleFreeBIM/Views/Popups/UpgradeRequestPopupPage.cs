@@ -10,7 +10,7 @@ using Common.Models;
 using Common.Utilities;
 using Common.Views;
 using Field.Service;
-using Field.Services.WS;
+using static Field.Services.WS;
 using Xamarin.Forms;
 
 namespace Field.ModuleFreeBIM.Views.Popups
