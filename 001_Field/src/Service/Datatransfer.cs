@@ -1,3 +1,4 @@
+using Realms;
 using System;
 using System.Collections.Generic;
 using System.Linq;
