@@ -1,13 +1,11 @@
 using Common;
 using Common.Controls;
 using Common.Extensions;
-using Common.Services;
 using Common.Utilities;
 using Common.Views;
 using Field.ModuleFileStore.Caching;
 using Field.Utilities;
 using Field.ViewModels;
-using Field.Views.PopUps;
 using MR.Gestures;
 using Rg.Plugins.Popup.Pages;
 using Syncfusion.Licensing;
@@ -251,9 +249,9 @@ namespace Field
 
         private void ShowModulesTabbedPage(ProjectItem project, bool runOnMainThread = true)
         {
-            // Asset links open the Bim tab; any other link or none opens Tasks.
+            // Asset links open the Locations (drawing) tab; any other link or none opens Tasks.
             ModulesTabbedPage.FieldTab tab = HasPendingAppLink && CurrentAppLink.Type == AppLinkTypeEnum.OpenAsset
-                ? ModulesTabbedPage.FieldTab.Bim
+                ? ModulesTabbedPage.FieldTab.Locations
                 : ModulesTabbedPage.FieldTab.Tasks;
 
             var modulesTabPage = new ModulesTabbedPage(tab, project, CurrentAppLink);

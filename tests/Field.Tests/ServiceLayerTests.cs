@@ -31,11 +31,11 @@ namespace Field.Tests
 		[Fact]
 		public async Task WrongPasswordAndUnknownAuthAreRefused()
 		{
-			var refused = await Assert.ThrowsAsync<RpcServerException>(() => new IDClient(IDEndpoint).LoginAsync("anna@example.com", "bo-pass"));
-			Assert.Equal("InvalidInput", refused.Result);
+			var refused = await Assert.ThrowsAsync<BaseClient.ServerException>(() => new IDClient(IDEndpoint).LoginAsync("anna@example.com", "bo-pass"));
+			Assert.Equal("InvalidInput", refused.ResultCode);
 
-			var unknown = Assert.Throws<RpcServerException>(() => Field("not-an-auth").GetProjectCompactItems3());
-			Assert.Equal("UnknownAuthentication", unknown.Result);
+			var unknown = Assert.Throws<BaseClient.ServerException>(() => Field("not-an-auth").GetProjectCompactItems3());
+			Assert.Equal("UnknownAuthentication", unknown.ResultCode);
 		}
 
 		[Fact]

@@ -186,7 +186,7 @@ namespace Field.Caching
                         updatedBuildings = new List<BuildingData>();
                         try {
                             updatedSite = service.SiteGet(siteRight.SiteID);
-                            updatedFileDrawingMapping = WS.Field.FileStoreGetDrawingFileMappingsAsync().Result.Value;
+                            updatedFileDrawingMapping = WS.Field.FileStoreGetDrawingFileMappingsAsync(null).Result.Value;
                             var _buildings = service.BuildingGetForSite(updatedSite.ID, true);
                             var _transforms = service.BuildingTransformGetForSite(updatedSite.ID);
                             foreach (var building in _buildings) {

@@ -37,7 +37,7 @@ namespace Field.Caching
 			{
 				// A change in the number of folders makes the configuration cache refresh from the
 				// server without showing it, since its templates may depend on the folders.
-				ProjectCache.Instance.ChecklistConfiguration.Update(forceReset: false, updateRemote: true, updateRemoteSilent: true);
+				ProjectCache.Instance.ChecklistConfiguration.Update(loadFromCache: false, force: true, triggerUpdate: true);
 			}
 		}
 

@@ -72,7 +72,7 @@ namespace Field.Caching
         /// </summary>
         /// <param name="checklistTypeID">The ID of the checklist type to retrieve control plan information for.</param>
         /// <returns>The control plan information matching the checklist type, with the control items that are linked to the checklist type.</returns>
-        public (APP_ControlPlan, APP_ControlPlanType, APP_ControlPlanGroup, APP_ControlPlanItem) GetControlPlanInformationFromChecklist(int checklistTypeID)
+        public (APP_ControlPlan plan, APP_ControlPlanType type, APP_ControlPlanGroup group, APP_ControlPlanItem item) GetControlPlanInformationFromChecklist(int checklistTypeID)
         {
             return GetControlPlanInformation(item => item.AttachedChecklistTypeID == checklistTypeID);
         }
@@ -114,7 +114,7 @@ namespace Field.Caching
         /// </summary>
         /// <param name="controlPlanItemID">The ID of the control plan item to retrieve information from.</param>
         /// <returns>The parent control plan, type and group, and the configured item.</returns>
-        public (APP_ControlPlan, APP_ControlPlanType, APP_ControlPlanGroup, APP_ControlPlanItem) GetControlPlanInformationFromItem(int controlPlanItemID)
+        public (APP_ControlPlan plan, APP_ControlPlanType type, APP_ControlPlanGroup group, APP_ControlPlanItem item) GetControlPlanInformationFromItem(int controlPlanItemID)
         {
             return GetControlPlanInformation(item => item.ID == controlPlanItemID);
         }
@@ -123,7 +123,7 @@ namespace Field.Caching
         /// Returns the plan and type of the first item whose ID is in the list. Other IDs in the
         /// list are not checked, so they may belong to a different plan.
         /// </summary>
-        public (APP_ControlPlan, APP_ControlPlanType) GetControlPlanInformationFromItemIDs(List<int> controlPlanItemIDs)
+        public (APP_ControlPlan plan, APP_ControlPlanType type) GetControlPlanInformationFromItemIDs(List<int> controlPlanItemIDs)
         {
             var (plan, type, _, _) = GetControlPlanInformation(item => controlPlanItemIDs.Contains(item.ID));
             return (plan, type);

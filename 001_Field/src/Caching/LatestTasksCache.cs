@@ -1,7 +1,6 @@
 using Common.Caching;
 using Common.DependencyServices;
 using Common.Utilities;
-using Field.Data.Realm;
 using Field.Service;
 using static Field.Services.WS;
 using Field.Utilities;

@@ -12,7 +12,6 @@ using Common.Models;
 using Field.Models;
 using Field.Utilities;
 
-using Calbedex.Shared.Extensions;
 
 using SQLite;
 

@@ -11,7 +11,6 @@ using Common.Utilities;
 
 using SQLite;
 
-using Calbedex.Shared.Extensions;
 
 namespace Field.Caching
 {

@@ -1,4 +1,5 @@
 using Common.Caching;
+using Field.Services;
 using static Field.Services.WS;
 using System.Threading.Tasks;
 using System.Collections.Generic;

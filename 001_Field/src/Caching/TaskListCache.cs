@@ -1,6 +1,7 @@
 using Common.Caching;
 using Common.Caching.Synchronization;
 using Common.Utilities;
+using Field.Services;
 using static Field.Services.WS;
 using System.Collections.Generic;
 using System.Linq;

@@ -15,7 +15,7 @@ using Xamarin.Forms.Xaml;
 namespace Field.Controls
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class ActivityAttachmentView : ContentView
+    public partial class ActivityAttachmentView : Xamarin.Forms.ContentView
     {
         #region Properties
 

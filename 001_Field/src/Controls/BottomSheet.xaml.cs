@@ -81,7 +81,7 @@ namespace Field.Controls
 
         public virtual uint ClosingAnimationDuration => 250;
 
-        private static double TopInset => DependencyServices.DependencyServiceFactory.AppUtils.GetSafeAreaInset(false).Top;
+        private static double TopInset => Common.DependencyServices.DependencyServiceFactory.AppUtils.GetSafeAreaInset(false).Top;
 
         /// <summary>
         /// Keeps a 20-unit gap below the top safe-area inset when the sheet is fully open.

@@ -156,7 +156,7 @@ namespace Field.Controls
             // A shortcut exists when there are planned items or a default new registration type.
             // In that case the primary button becomes "Create" and a separate plus button keeps
             // the option to pick another type.
-            if (Mode == Mode.Edit)
+            if (Mode == Mode.ViewRegistrations)
             {
                 bool hasShortcutItems = false;
                 if (configuration.PlannedItems.Any())

@@ -10,7 +10,7 @@ using Color = Xamarin.Forms.Color;
 namespace Field.Controls
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class DashboardTaskEntryView : ContentView
+    public partial class DashboardTaskEntryView : Xamarin.Forms.ContentView
     {
         public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(DashboardEntryView), null, BindingMode.OneWay);
         public static readonly BindableProperty DetailProperty = BindableProperty.Create(nameof(Detail), typeof(string), typeof(DashboardEntryView), null, BindingMode.OneWay);

@@ -14,17 +14,13 @@ using TileEngine.TileProvider;
 using Xamarin.Forms;
 using Common.DependencyServices;
 using static Field.Service.APP_DrawingLink;
-using Common.Popup;
 using Field.Caching;
 using Field.Models;
-using Field.Pages;
 using Field.Service;
 using Field.Utilities;
-using Field.Databaseless;
 using BIMProxy;
 using static Field.Controls.DrawingTileMapView;
 using static Common.Controls.TileMapView;
-using BimServer.Client.Utils;
 using static Field.Models.BIMExtensions;
 
 namespace Field.Controls

@@ -13,7 +13,6 @@ using Field.Utilities;
 using Xamarin.Forms;
 using BimServer.Rendering;
 using BimServer.Shared;
-using BimServer.Utilities;
 using Common.Utilities.Snapping;
 
 namespace Field.Models
@@ -240,7 +239,7 @@ namespace Field.Models
 
             // A drawing may have no level. Make sure that we have a level so that we can show other bim layers in 2D
             if (this.Level == null &&
-                this.Building is { ConstructionType: BuildingConstructionTypeEnum.Infrastructure } &&
+                this.Building is { ConstructionType: BIMProxy.BuildingConstructionTypeEnum.Infrastructure } &&
                 this.Drawing?.Geometry?.Drawing2Site != null)
             {
                 // This only applies to infrastructure buildings whose drawing has a site

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using BIMProxy;
-using DotSpatial.Projections;
 using Calbedex.Shared.Geometry3D;
 using Calbedex.Shared.Util;
 using Field.Caching;

@@ -373,7 +373,7 @@ namespace Field.Models
         public void UpdateChecklistRegistrationSettings(int typeID, ControlPlanTypeEnum? planType = null)
         {
            // A null plan type, or one that maps to no mode, falls back to plain form registration.
-           var mode = planType.ControlPlanTypeToRegistrationMode() ?? RegistrationMode.Form;
+           var mode = ControlPlanUtilities.ControlPlanTypeToRegistrationMode(planType) ?? RegistrationMode.Form;
             switch (mode)
             {
                 case RegistrationMode.TestPlan:
@@ -495,7 +495,7 @@ namespace Field.Models
             // and saved. The mode is converted back to a plan type with .Value, so this is only
             // for the inspection and test plan modes.
             if (!hasTypeFilter || !hasItemFilter)
-                UpdateControlPlanRegistrationSettings(null, ((RegistrationMode?)mode).ControlPlanTypeToRegistrationMode().Value);
+                UpdateControlPlanRegistrationSettings(null, ControlPlanUtilities.ControlPlanTypeToRegistrationMode((RegistrationMode?)mode).Value);
         }
     }
 }

@@ -1,6 +1,5 @@
 using System.Linq;
 using BIMProxy;
-using Field.Abstractions;
 using Field.Service;
 using Common.Models;
 using Common.Utilities;

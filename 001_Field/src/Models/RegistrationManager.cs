@@ -10,7 +10,6 @@ using Field.Controls;
 using Field.Service;
 using Field.Utilities;
 using Field.ViewModels;
-using Glasvegas.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;

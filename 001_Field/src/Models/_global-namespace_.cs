@@ -34,6 +34,7 @@ namespace Field.Models
 	{
 		Field = 0,
 		FreeBim = 1,
+		QI = 2,
 	}
 
 	public enum ProjectConstructionType
@@ -79,6 +80,7 @@ namespace Field.Models
 	{
 		SortByLastChange = 0,
 		SortByDeadline = 1,
+		SortByNumber = 2,
 	}
 }
 
@@ -113,7 +115,7 @@ namespace Field.Service
 	[System.Reflection.Obfuscation (Feature = "renaming", Exclude = true, ApplyToMembers = true)]
 	public enum APP_ActivityCommentTypeEnum
 	{
-		Change = 0,
+		StatusChange = 0,
 		Comment = 1,
 		Roadblock = 2,
 	}
@@ -172,6 +174,8 @@ namespace Field.Service
 		DistributionList = 3,
 		VersionSet = 4,
 		SharedFiles = 5,
+		Drawings = 6,
+		DependentFile = 7,
 	}
 
 	[System.Reflection.Obfuscation (Feature = "renaming", Exclude = true, ApplyToMembers = true)]
@@ -200,6 +204,7 @@ namespace Field.Service
 		AwaitingApproval = 3,
 		ApprovedFollowup = 4,
 		All = 5,
+		Undefined = -1,
 	}
 
 	[System.Reflection.Obfuscation (Feature = "renaming", Exclude = true, ApplyToMembers = true)]
@@ -278,6 +283,7 @@ namespace Field.Service
 	[System.Reflection.Obfuscation (Feature = "renaming", Exclude = true, ApplyToMembers = true)]
 	public enum CaptureTypeEnum
 	{
+		Unknown = 0,
 		Photo = 1,
 		Image360 = 2,
 	}
@@ -717,6 +723,7 @@ namespace Field.Service
 	public enum TaskActionEnum
 	{
 		New = 0,
+		Create = New,
 		Update = 1,
 		Assign = 2,
 		ApproveClose = 3,

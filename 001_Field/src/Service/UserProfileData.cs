@@ -19,5 +19,7 @@ namespace Field.Service
 		public bool NewTaskEmail { get; set; }
 		public bool DailyTaskSummaryEmail { get; set; }
 		public AutoMailMaximumTimeSpanEnum BoxFileChangesSummaryEmail { get; set; }
+		public bool PhoneRequired { get; set; }
+		public List<CalbedexFieldModuleEnum> AvailableModules { get; set; }
 	}
 }

@@ -4,7 +4,6 @@ using Common.Models;
 using Common.Utilities;
 using Field.Service;
 using Field.Caching;
-using SMath.Drawing;
 using Xamarin.Forms;
 using Common.DependencyServices;
 using System.Threading.Tasks;
@@ -344,7 +343,7 @@ namespace Field.Services
         /// <summary>
         /// ServiceBaseUrl may be null or blank; FieldEndpoint then uses the endpoint's default URL.
         /// </summary>
-        public static void SetProject(int projectID, int siteRightsID, string serviceBaseUrl)
+        public static void SetProject(int projectID, int siteRightsID, string serviceBaseUrl = null)
         {
             ProjectID = projectID;
             SiteRightsID = siteRightsID;
@@ -444,13 +443,13 @@ namespace Field.Services
 
         public static BinaryUploadClient BinaryUpload => new BinaryUploadClient(BinaryStoreEndpoint);
 
-        public static Field.Service.FieldServiceMobileClient GetFieldService(string auth, int projectID, int? timeOutSeconds = null)
+        public static Field.Service.FieldServiceMobileClient GetFieldService(string auth, int projectID, int? timeout = null)
         {
             // RequestInfo returns a new instance each time, so overriding Auth here does not touch
             // UserData.Auth.
             var requestInfo = RequestInfo;
             requestInfo.Session.Auth = auth;
-            return new FieldServiceTimeOut(requestInfo, projectID, FieldEndpoint, timeOutSeconds);
+            return new FieldServiceTimeOut(requestInfo, projectID, FieldEndpoint, timeout);
         }
         public static Field.Service.FieldServiceMobileClient GetFieldService(int timeOutSeconds) => new FieldServiceTimeOut(RequestInfo, ProjectID, FieldEndpoint, timeOutSeconds);
 

@@ -120,7 +120,7 @@ namespace Field.Utilities
             };
         }
 
-        public static CapturePhotoFile ToCapturePhotoFile(ActionBinaryItem<APP_PostCaptureItem> actionBinaryItem)
+        public static CapturePhotoFile ToCapturePhotoFile(this ActionBinaryItem<APP_PostCaptureItem> actionBinaryItem)
         {
             var item = actionBinaryItem.PostObject;
 

@@ -401,5 +401,12 @@ namespace Field.Utilities
         /// Hold point checklists stay writable even without general write access.
         /// </summary>
         public static bool HasWriteAccessToExistingChecklists(this APP_ChecklistTemplate template) => template?.HasWriteChecklistAccess == true || template?.IsHoldPointsChecklist == true;
+    
+
+        /// <summary>
+        /// A debug build's server runs on the developer's machine: "localhost" in its links is
+        /// written as the loopback address, which the device resolves to that machine here.
+        /// </summary>
+        public static string ReplaceLocalhostInUrlWithIP(string url) => url?.Replace("://localhost", "://127.0.0.1");
     }
 }

@@ -22,7 +22,7 @@ using Xamarin.Forms;
 
 namespace Field.Utilities
 {
-    public class ChecklistUtilities
+    public static class ChecklistUtilities
     {
         public static string GetListValue(APP_ChecklistTemplateItem item, string value) => item.ListItems.FirstOrDefault(x => x.Key == value)?.Value;
 
@@ -234,7 +234,7 @@ namespace Field.Utilities
             return value;
         }
 
-        public static string GetChecklistDetail(PostChecklist checklist, int typeID, string currentHoldPointName = null, string workPackageName = null)
+        public static string GetChecklistDetail(this PostChecklist checklist, int typeID, string currentHoldPointName = null, string workPackageName = null)
         {
             var template = ProjectCache.Instance.ChecklistConfiguration.GetTemplate(typeID);
             if (template == null) return "";
@@ -353,7 +353,7 @@ namespace Field.Utilities
         /// Accepts only the enum names produced by ToString() in the options above, because the
         /// option IDs are built from those names. Any other string throws.
         /// </summary>
-        public static ChecklistStatusEnum ToChecklistStatus(string type)
+        public static ChecklistStatusEnum ToChecklistStatus(this string type)
         {
             if (type == ChecklistStatusEnum.Completed.ToString()) return ChecklistStatusEnum.Completed;
             if (type == ChecklistStatusEnum.Started.ToString()) return ChecklistStatusEnum.Started;
@@ -420,7 +420,7 @@ namespace Field.Utilities
         /// Checklists that are not cached at all are reported here, because missing entries are
         /// passed as outdated. A null input gives an empty list.
         /// </summary>
-        public static List<int> GetOutdatedOrIncomplete(IEnumerable<ChecklistCompactItem> checklists) =>
+        public static List<int> GetOutdatedOrIncomplete(this IEnumerable<ChecklistCompactItem> checklists) =>
             checklists?.Where(c => IsOutdated(c.ID, true) || IsIncomplete(c.ID)).Select(c => c.ID).ToList() ?? new List<int>();
 
         public static (APP_ChecklistTemplate template, bool result, string error1, string error2) IsChecklistTemplateAvailable(int typeID)
@@ -500,7 +500,7 @@ namespace Field.Utilities
             return helpLinkList;
         }
 
-        public static FormattedString GetItemHeader(List<ChecklistDisplayItem> items, ChecklistDisplayItem item, APP_ChecklistTemplate template)
+        public static FormattedString GetItemHeader(this List<ChecklistDisplayItem> items, ChecklistDisplayItem item, APP_ChecklistTemplate template)
         {
             string sectionHeading = null;
             string instanceName = null;
@@ -571,7 +571,7 @@ namespace Field.Utilities
             return res;
         }
 
-        public static PostChecklistItem ToPost(ViewChecklistItem item)
+        public static PostChecklistItem ToPost(this ViewChecklistItem item)
         {
             var result = new PostChecklistItem
             {
@@ -618,7 +618,7 @@ namespace Field.Utilities
             return result;
         }
 
-        public static PostChecklistItem ToPost(ChecklistPhoto photo)
+        public static PostChecklistItem ToPost(this ChecklistPhoto photo)
         {
             return ToPost(photo.DocumentFile, photo.Key, photo.DynamicInstanceID);
         }
@@ -734,7 +734,7 @@ namespace Field.Utilities
         /// Null and empty IDs count as the same, so items outside any dynamic group match one
         /// another.
         /// </summary>
-        public static bool IsSameDynamicInstance(string dynamicInstanceID1, string dynamicInstanceID2) =>
+        public static bool IsSameDynamicInstance(this string dynamicInstanceID1, string dynamicInstanceID2) =>
             string.Equals(dynamicInstanceID1 ?? string.Empty, dynamicInstanceID2 ?? string.Empty);
 
         public static bool AllowDynamicItemAttachments => ProjectCache.Instance.ProjectConfiguration.Project?.EnableRepetitionFieldAttachmentPhotoAndDocument ?? false;
@@ -759,12 +759,12 @@ namespace Field.Utilities
             return str;
         }
 
-        public static string GetChecklistItemUniqueID(APP_ChecklistTemplateItem templateItem, string dynamicInstanceID)
+        public static string GetChecklistItemUniqueID(this APP_ChecklistTemplateItem templateItem, string dynamicInstanceID)
         {
             return GetChecklistItemUniqueID(ToDataType(templateItem.Type, templateItem.ValueType), templateItem.Key, dynamicInstanceID);
         }
 
-        public static string GetChecklistItemUniqueID(PostChecklistItem post)
+        public static string GetChecklistItemUniqueID(this PostChecklistItem post)
         {
             return GetChecklistItemUniqueID(post.DataTypeEnum, post.Key, post.DynamicInstanceID);
         }
@@ -781,7 +781,7 @@ namespace Field.Utilities
         /// A pending outbox action with data takes priority, so unsent local edits open in the
         /// compose page instead of the server copy.
         /// </summary>
-        public static Page GetChecklistPageWithOutboxCheck(int checklistTypeID, int checklistID, string title)
+        public static Page GetChecklistPageWithOutboxCheck(int checklistTypeID, int checklistID, string title = null)
         {
             var outbox = Outbox<ChecklistAction>.Instance.GetAction(checklistID);
             if (outbox?.Data != null)
@@ -860,7 +860,7 @@ namespace Field.Utilities
                     case LocationLinkTypeEnum.ZoneLayer:
                         if (selection?.Zones != null)
                         {
-                            var zone = selection.Zones.GetZone(zoneLayer);
+                            var zone = ZoneUtilities.GetZone(selection.Zones, zoneLayer);
                             if (zone != null)
                             {
                                 var clist = GetChecklistsInZone(checklists, zone.Name);

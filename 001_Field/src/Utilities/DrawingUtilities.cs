@@ -5,7 +5,6 @@ using Field.Caching;
 using Field.Controls;
 using Field.Models;
 using Field.Service;
-using Field.Service.GenericProxies;
 using Field.ViewModels;
 using Field.Views;
 using Field.Views.Popups;
@@ -26,14 +25,11 @@ using Common.Controls;
 using Common.Models;
 using System.Threading.Tasks;
 using Field.Caching.Synchronization;
-using Common.Constants;
 using BimServer.Shared;
-using Field.Models.ControlPlan;
 using Common.Utilities;
 using System.Xml.Linq;
 using System.IO.Compression;
 using CalbedexID.ClientLib;
-using Field.Models.HeightMap;
 using System.Windows.Input;
 
 namespace Field.Utilities
@@ -198,7 +194,7 @@ public class DrawingUtilities
 
 			// Buildings with an undefined construction type show every registration on any placed
 			// level, skipping the drawing and level matching below.
-			if (selection?.Building?.ConstructionType == BuildingConstructionTypeEnum.NotDefined && selection?.Level?.IsPlaced() == true)
+			if (selection?.Building?.ConstructionType == BIMProxy.BuildingConstructionTypeEnum.NotDefined && selection?.Level?.IsPlaced() == true)
 			{
 				return true;
 			}
@@ -744,7 +740,7 @@ public class DrawingUtilities
 			else if (tileMapView.signs?.DrawingMode == TextDrawingMode.Arrow)
 			{
 				//vector from apex to tail of arrow. distance to tip is then the length of the text.
-				BitmapFont.Int2 textSize = tileMapView.signs.GetSignTextSize(signText);
+				BimServer.Rendering.BitmapFont.Int2 textSize = tileMapView.signs.GetSignTextSize(signText);
 				// Worked example: text 100 wide and 20 high gives lineLength 50, w 6.5 and h
 				// 21.75, so the hit segment runs 21.75 points either side of the marker.
 				float lineLength = textSize.X * 0.5f;
@@ -771,7 +767,7 @@ public class DrawingUtilities
 			}
 
 			string levelName = selection.Level?.Name;
-			if (selection.Building?.ConstructionType == BuildingConstructionTypeEnum.NotDefined)
+			if (selection.Building?.ConstructionType == BIMProxy.BuildingConstructionTypeEnum.NotDefined)
 			{
 				if (selection.BimDrawing?.IsDrawing == true)
 				{
@@ -1049,7 +1045,7 @@ public class DrawingUtilities
 				var action = Outbox<TaskAction>.Instance.GetAction(taskOutboxItem.Guid);
 				if (action != null)
 				{
-					page = new ComposeTaskPage(action.Data, outboxTask: action, isEditMode: false);
+					page = new ComposeTaskPage(action.Data, associatedAction: action, recovered: false);
 				}
 			}
 			else if (draftItem != null)
@@ -1080,7 +1076,7 @@ public class DrawingUtilities
 					var action = Outbox<ChecklistAction>.Instance.GetAction(checklistItem.Guid);
 					if (action != null)
 					{
-						page = ChecklistUtilities.GetComposeChecklistPage(action.Data, action.TypeID, null, readonlyTemplate: false, plannedChecklistID: action.PlannedID);
+						page = ChecklistUtilities.GetComposeChecklistPage(action.Data, action.TypeID, null, recovered: false, plannedID: action.PlannedID);
 					}
 				}
 				else if (checklistItem.IsPlanned)
@@ -1093,7 +1089,7 @@ public class DrawingUtilities
 						return flag;
 					}
 
-					page = ChecklistUtilities.GetComposeChecklistPage(checklist, item.TypeID, firstInvalidPoint, readonlyTemplate: false, plannedChecklistID: checklistItem.ID);
+					page = ChecklistUtilities.GetComposeChecklistPage(checklist, item.TypeID, firstInvalidPoint, recovered: false, plannedID: checklistItem.ID);
 				}
 				else
 				{
@@ -1114,7 +1110,7 @@ public class DrawingUtilities
 					var action = Outbox<ControlPlanRegistrationAction>.Instance.GetAction(item.Guid);
 					if (action != null)
 					{
-						page = new ComposeControlPlanRegistrationPage(action.Data, plannedRegistrationID: action.PlannedID);
+						page = new ComposeControlPlanRegistrationPage(action.Data, plannedID: action.PlannedID);
 					}
 				}
 				else if (controlPlanItem.IsPlanned)
@@ -1125,7 +1121,7 @@ public class DrawingUtilities
 						return flag;
 					}
 
-					page = new ComposeControlPlanRegistrationPage(checklist, plannedRegistrationID: controlPlanItem.ID, currentSelection: firstInvalidPoint)
+					page = new ComposeControlPlanRegistrationPage(checklist, plannedID: controlPlanItem.ID, selection: firstInvalidPoint)
 					{
 						ReadOnlyLocation = true
 					};

@@ -10,7 +10,7 @@ using Common.Extensions;
 using Common.Views;
 using Field.Models;
 using Field.Views.Popups;
-using CalbedexShared.RPC.BaseClient;
+using static CalbedexShared.RPC.BaseClient;
 using Field.Caching;
 using Microsoft.AppCenter.Crashes;
 using Common.Converters;
@@ -83,7 +83,7 @@ namespace Field.Utilities
         public static Thickness SegmentedControlHeaderPadding =>
             new Thickness(0, 0, 0, SegmentedControlHeaderSidePadding / 2);
 
-        public static string GetListLabel<T>(List<T> list, Func<T, string> label, bool? all = null)
+        public static string GetListLabel<T>(this List<T> list, Func<T, string> label, bool? all = null)
         {
             if (all == null)
             {
@@ -210,7 +210,7 @@ namespace Field.Utilities
             return new DataTemplate(() => titleContainer);
         }
 
-        public static bool CanShowSegmentedControl(List<SegmentedControlOption> options)
+        public static bool CanShowSegmentedControl(this List<SegmentedControlOption> options)
         {
             var fontSize = Device.GetNamedSize(CalbedexUtil.OnPlatform(NamedSize.Micro, NamedSize.Small, NamedSize.Default), typeof(Label));
             var textArray = options.Select(x => string.IsNullOrEmpty(x.Icon) ? x.Text : "").ToArray();

@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using Field.Services;
 using System;
 using Field.Models;
-using Field.Enums;
 using Common.DependencyServices;
 using Common.Extensions;
 using Common.Utilities;
@@ -13,7 +12,6 @@ using Field.ViewModels.Popups;
 using WS = Field.Services.WS;
 using Common.Models;
 using Common.BimEngine;
-using Field.BimEngine;
 
 namespace Field.Utilities
 {

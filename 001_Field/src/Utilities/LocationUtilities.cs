@@ -24,7 +24,7 @@ namespace Field.Utilities
         /// Target and latitude/longitude stay null instead, so an explicit zero there is still
         /// sent.
         /// </summary>
-        public static PostLocation ToPostLocation(BimSelection selection)
+        public static PostLocation ToPostLocation(this BimSelection selection)
         {
             var postLocation = new PostLocation
             {
@@ -80,7 +80,7 @@ namespace Field.Utilities
             return postLocation;
         }
 
-        public static PostLocation ToPostLocation(ViewLocation location)
+        public static PostLocation ToPostLocation(this ViewLocation location)
         {
             // A null input gives a null result rather than an empty record.
             if (location == null) return null;
@@ -127,7 +127,7 @@ namespace Field.Utilities
         /// Fields with no counterpart on the compact item, such as camera, click, zoom and building
         /// IDs, are left at their defaults.
         /// </summary>
-        public static PostLocation ToPostLocation(LocationCompactItem location)
+        public static PostLocation ToPostLocation(this LocationCompactItem location)
         {
             if (location == null) return null;
 
@@ -390,7 +390,7 @@ namespace Field.Utilities
         /// <summary>
         /// This is true for a 2D3D location with no images, or with a first image that has no data.
         /// </summary>
-        public static bool IsMissing3DLocationImage(PostLocation location)
+        public static bool IsMissing3DLocationImage(this PostLocation location)
         {
             return location?.GetLocationType() == LocationType.Location2D3D && location.Images?.FirstOrDefault()?.Data == null;
         }

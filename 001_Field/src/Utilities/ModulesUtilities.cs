@@ -5,7 +5,6 @@ using Field.Views;
 using Xamarin.Forms;
 using Common.Utilities;
 using Common.Caching.Synchronization;
-using CalbedexSharedNetStandard.Util;
 using Field.Service;
 
 namespace Field.Utilities
@@ -20,7 +19,7 @@ namespace Field.Utilities
         /// </summary>
         /// <param name="page"></param>
         /// <returns></returns>
-        public static DrawingPage FindDrawingPage(Page page)
+        public static DrawingPage FindDrawingPage(this Page page)
         {
             // A page that is itself a DrawingPage is returned as is; nothing else is searched.
             DrawingPage dP = page as DrawingPage;

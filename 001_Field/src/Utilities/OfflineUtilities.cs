@@ -10,7 +10,6 @@ using Common.Utilities;
 using Calbedex.Shared.Util;
 using System.IO.Compression;
 using System.IO;
-using CalbedexSharedNetStandard.Util;
 using Field.Views;
 using Field.Models;
 using Xamarin.Forms;

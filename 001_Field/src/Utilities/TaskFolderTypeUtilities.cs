@@ -86,7 +86,7 @@ namespace Field.Utilities
 		/// A folder is fat when it holds more tasks than the offline download limit; Undefined
 		/// folders are never fat.
 		/// </summary>
-		public static bool IsFatFolder(APP_TaskFolderTypeEnum folder, int taskCount)
+		public static bool IsFatFolder(this APP_TaskFolderTypeEnum folder, int taskCount)
 		{
 			// The limit comes from a translation key; if it does not parse as an integer there is
 			// no limit, so no folder counts as fat.

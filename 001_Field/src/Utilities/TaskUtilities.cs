@@ -103,7 +103,7 @@ namespace Field.Utilities
 		/// passed in. Duplicates in the input do not produce duplicate entries, and actions with no
 		/// label are dropped.
 		/// </summary>
-		public static List<ValueTuple<TaskActionEnum, string>> GetTaskActionLabelsForActions(List<TaskActionEnum> actions)
+		public static List<(TaskActionEnum Action, string Label)> GetTaskActionLabelsForActions(List<TaskActionEnum> actions)
 		{
 			return GetTaskActionsAndLabels()
 				.Where(
@@ -455,13 +455,13 @@ namespace Field.Utilities
 						// Give compose task page safety issue data
 						page = new ComposeTaskPage(
 							task: postTask,
-							bimSelection: bimSelection,
-							closePreviousTask: false,
-							taskAction: null, // not an task in the outbox
-							newItemForOutbox: false, // no new action nescessery
-							files: new ObservableCollection<DocumentFile>(selectedFiles),
-							cpItem: null,
-							actionTaskID: actionTaskID
+							selection: bimSelection,
+							usePreviouslySelectedType: false,
+							associatedAction: null, // not an task in the outbox
+							recovered: false, // not restored from recovery data
+							existingPhotos: new ObservableCollection<DocumentFile>(selectedFiles),
+							inspectionPoint: null,
+							predefinedSafetyCategoryID: actionTaskID
 						);
 						
 						Device.BeginInvokeOnMainThread(() => opener.Navigation.PopPopupAsyncFixed(true));
@@ -489,7 +489,7 @@ namespace Field.Utilities
 						// The chosen action is copied onto the task so the compose page submits
 						// that action.
 						result.Task.Action = result.Action;
-						page = new ComposeTaskPage(result.Task, closePreviousTask: true);
+						page = new ComposeTaskPage(result.Task, usePreviouslySelectedType: true);
 					}
 					else if (result.Item != null)
 					{
@@ -526,7 +526,7 @@ namespace Field.Utilities
 				// the server copy.
 				var page = action != null
 					? new ComposeChecklistPage(action.Data, action.TypeID, null, false, action.PlannedID)
-					: new ComposeChecklistPage(managedChecklistID, title: null, fetchAsync: true);
+					: new ComposeChecklistPage(managedChecklistID, title: null, getFromCache: true);
 
 				// Open page
 				await sender.Navigation.PushModalAsyncFixed(new ExtendedNavigationPage(page));

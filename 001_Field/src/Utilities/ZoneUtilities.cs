@@ -110,7 +110,7 @@ namespace Field.Utilities
                 // The zone is on the same level
                 return true;
             }
-            else if (selection.Level?.IsPlaced() == true && selection.Building?.ConstructionType == BuildingConstructionTypeEnum.DrawingOnly && zoneArea.WorldCoordinates?.Any() == true)
+            else if (selection.Level?.IsPlaced() == true && selection.Building?.ConstructionType == BIMProxy.BuildingConstructionTypeEnum.DrawingOnly && zoneArea.WorldCoordinates?.Any() == true)
             {
                 // It's a placed level and a drawing only model.
                 // For placed levels the zone's drawing created an extra "pseudo level" at that elevation.

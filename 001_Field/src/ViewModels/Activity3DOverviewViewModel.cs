@@ -4,16 +4,13 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Common.BimEngine;
-using Common.BimEngine.Loader;
+using static Common.BimEngine.Loader;
 using Common.Caching;
-using Common.Configuration;
-using Common.Configuration.SettingKeys;
 using Common.Extensions;
 using Common.Utilities;
 using Common.ViewModels;
 using Calbedex.Shared.Geometry2D;
 using Field.Caching;
-using Field.Loader;
 using Field.Models;
 using Field.Service;
 using static Field.Services.WS;
@@ -98,7 +95,7 @@ namespace Field.ViewModels
                 // The building ID is recorded before the asynchronous load, so repeat calls for
                 // the same building do not start a second load while the first is running.
                 Loaded3DBuilding = Selection.Building.ID;
-                ModelLoader.Load(Selection.BuildingBaseID, delegate (LoadedModelData lmd)
+                Common.BimEngine.Loader.Load(Selection.BuildingBaseID, delegate (LoadedModelData lmd)
                 {
                     FreeModelData = lmd;
 

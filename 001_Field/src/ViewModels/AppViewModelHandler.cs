@@ -10,25 +10,12 @@ using Common;
 using Field.Caching;
 using Field.Models;
 using Field.ViewModels;
-using Field.ViewModels.Attachments;
-using Field.ViewModels.Logbook;
-using Field.ViewModels.Task;
-using Field.Views.Attachments;
-using Field.Views.Dashboard;
-using Field.Views.New;
-using Field.Views.PageElements;
-using Field.Views.Popup;
-using Field.Views.Task;
 using Xamarin.Forms;
 using Expression = System.Linq.Expressions.Expression;
 using Field.Caching.Synchronization;
-using Field.ViewModels.New;
-using Common.CachingModels;
 using BIMProxy;
 using Common.ViewModels;
-using Common.Views.Popup;
 using Field.ViewModels.Popups;
-using Common.Attachments;
 using Common.DependencyServices;
 
 namespace Field.ViewModels
@@ -68,7 +55,7 @@ namespace Field.ViewModels
 		{
 			// Search matches on name, detail line and work package name, so typing a work package
 			// finds all its members.
-			return DaluxUtil.ContainsWords(searchString, item.Name, item.VerticalDetail, (item as ResponsibleItem)?.Subordinate?.Role?.WorkPackageName);
+			return CalbedexUtil.ContainsWords(searchString, item.Name, item.VerticalDetail, (item as ResponsibleItem)?.Subordinate?.Role?.WorkPackageName);
 		}
 
 		protected override string GetOrderByString(ListItem item)

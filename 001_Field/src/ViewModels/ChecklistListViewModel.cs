@@ -11,7 +11,6 @@ using Common.ViewModels;
 using Field.Caching;
 using Field.Caching.Synchronization;
 using Field.Models;
-using Field.Models.Filters;
 using Field.Service;
 using Field.Services;
 using Field.Utilities;
@@ -81,7 +80,7 @@ namespace Field.ViewModels
         public ChecklistFilter ChecklistFilter => Filter as ChecklistFilter;
 
         public int GetCount(ChecklistStatusEnum status) {
-            var filter = ChecklistFilter.Clone();
+            var filter = (ChecklistFilter)ChecklistFilter.Clone();
             filter.SetStatus(status);
             return Cache.GetCount(filter).GetValueOrDefault();
         }

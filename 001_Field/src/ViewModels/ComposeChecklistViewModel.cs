@@ -383,7 +383,7 @@ namespace Field.ViewModels
             this.SaveRecoveryData();
         }
 
-        public PostChecklistItem GetValueItem(APP_ChecklistTemplateItem templateItem, string dynamicInstanceID)
+        public PostChecklistItem GetValueItem(APP_ChecklistTemplateItem templateItem, string dynamicInstanceID = null)
         {
             // Locks on the checklist object, so it serializes only with other code that locks the
             // same instance.
@@ -532,7 +532,7 @@ namespace Field.ViewModels
                 Template.TypeID,
                 PlannedID,
                 ProjectCache.Instance.ProjectID,
-                forHoldPoint: IsHoldPointsChecklist)
+                isHoldPointsChecklist: IsHoldPointsChecklist)
             {
                 Detail = Checklist.GetChecklistDetail(Template.TypeID, CurrentHoldPoint?.Name, HoldPointsWorkPackageName),
                 IdentificationField = IdentificationField ?? Template.Prefix
@@ -999,7 +999,7 @@ namespace Field.ViewModels
                 : holdPoint;
 
             // The last role in the chain approves; every other role sends an update.
-            this.HoldPointAction = (this.CurrentHoldPointRole?.IsLastHoldPointRole == true) ? HoldPointActionEnum.Approve : HoldPointActionEnum.Update;
+            this.HoldPointAction = (this.CurrentHoldPointRole?.IsLastHoldPointRole == true) ? HoldPointActionEnum.Complete : HoldPointActionEnum.Update;
             this.IsLocationReadOnly = !this.CanEditHoldPoint(holdPoint.ID);
 
             // For a new checklist, a supervisor role is picked automatically only when exactly one

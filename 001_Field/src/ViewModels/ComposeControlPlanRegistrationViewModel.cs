@@ -391,7 +391,7 @@ namespace Field.ViewModels
 				// keep their stored action.
 				if (IsNew)
 				{
-					Registration.LocationAction = registration.Location == null ? PostActionEnum.Delete : PostActionEnum.Create;
+					Registration.LocationAction = registration.Location == null ? PostActionEnum.Delete : PostActionEnum.Save;
 				}
 				else // Updating
 				{

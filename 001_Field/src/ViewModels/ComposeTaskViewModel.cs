@@ -1090,7 +1090,7 @@ namespace Field.ViewModels
                     missingFields.Add(L.T("Subject"));
                 }
 
-                var locationSet = NewTask.Locations?.Count > 0 && NewTask.Locations[0].LocationType != LocationType.None;
+                var locationSet = NewTask.Locations?.Count > 0 && NewTask.Locations[0].GetLocationType() != LocationType.None;
                 if (ShowLocation && Template.IsLocationRequired && !locationSet)
                 {
                     missingFields.Add(L.T("Location"));
@@ -1707,7 +1707,7 @@ namespace Field.ViewModels
             var taskCache = ProjectCache.Instance.GetTaskCache();
             try
             {
-                var (revision, task) = await taskCache.LoadReportAsync(NewTask.TaskID, true);
+                var (revision, task, _) = await taskCache.LoadReportAsync(NewTask.TaskID, true);
                 HasSufficientTaskData = true;
                 // The loaded report replaces NewTask, but the action chosen by the user is kept
                 // and new guids are assigned before Init runs again.

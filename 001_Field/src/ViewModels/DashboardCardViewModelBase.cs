@@ -20,6 +20,8 @@ namespace Field.ViewModels
 
         #endregion private fields
 
+        public event EventHandler IsBusyChanged;
+
         #region abstract properties
 
         public abstract DateTime? LastUpdated { get; }
@@ -104,6 +106,7 @@ namespace Field.ViewModels
             OnPropertyChanged(nameof(Loading));
             OnPropertyChanged(nameof(NoData));
             base.OnIsBusyChanged();
+            IsBusyChanged?.Invoke(this, EventArgs.Empty);
         }
 
         public string GetNoDataText(bool failed, string defaultNoData)

@@ -50,7 +50,7 @@ namespace Field.ViewModels
         {
             // Read once per cache change, so items are recoloured on the next cache change rather
             // than when the outbox alters.
-            var outboxTaskIDs = TaskOutbox.Instance.GetAllActionIDs();
+            var outboxTaskIDs = Outbox<TaskAction>.Instance.GetAllActionIDs();
             Items = Cache.CardData?.Tasks.Select(task => new DashboardTaskItem
             {
                 Title = task.IdentificationField,

@@ -60,7 +60,7 @@ namespace Field.ViewModels
             PageTitle = ModulesUtilities.TabName(FieldTab.Dashboard, true);
             PullToRefreshCommand = new ClickCommand(ExecutePullToRefresh);
             RefreshCommand = new ClickCommand(() => Update());
-            TaskOutbox.Instance.Changed += TaskOutbox_Changed;
+            Outbox<TaskAction>.Instance.Changed += TaskOutbox_Changed;
             ProjectCache.Instance.TaskConfiguration.CacheChanged += TaskConfigurationOnCacheChanged;
             // A connectivity change forces a network update rather than a cache load.
             Connectivity.ConnectivityChanged += ConnectivityOnConnectivityChanged;
@@ -142,7 +142,7 @@ namespace Field.ViewModels
         public override void DisposeViewModel()
         {
             Connectivity.ConnectivityChanged -= ConnectivityOnConnectivityChanged;
-            TaskOutbox.Instance.Changed -= TaskOutbox_Changed;
+            Outbox<TaskAction>.Instance.Changed -= TaskOutbox_Changed;
             ProjectCache.Instance.TaskConfiguration.CacheChanged -= TaskConfigurationOnCacheChanged;
             // Each card is unhooked before it is disposed so a late busy event cannot reach a
             // dashboard that is being torn down.

@@ -299,7 +299,7 @@ namespace Field.ViewModels
 		public bool IsMeasuring3D => Showing3D && IsMeasuring;
 		public bool ShowRemoveMeasure3DButton => Showing3D && IsMeasuring;
 		public bool ShowRemoveMeasure2DButton => !Showing3D && IsMeasuring;
-		public bool ShowFilterButton => TileIsReady && !Showing3D && Mode == ViewModels.Mode.Default && !IsMeasuring && Selection?.IsSeparate != true;
+		public bool ShowFilterButton => TileIsReady && !Showing3D && Mode == ViewModels.Mode.ViewRegistrations && !IsMeasuring && Selection?.IsSeparate != true;
 		public bool ShowLocationButton => TileIsReady && DrawingHasGPS && Selection?.IsSeparate != true && Mode != ViewModels.Mode.ScreenCapture && !Showing3D;
 		public bool EnableLocationButton => HasRequestedPermission;
 		public bool ShowFullScreenButton => Showing3D && (FreeModeSupported ?? true);
@@ -433,7 +433,7 @@ namespace Field.ViewModels
 		{
 			get
 			{
-				return Mode == Mode.Default && RegistrationUtilities.CanCreateRegistrations && Selection?.IsSeparate == false && Selection?.FileStoreFile?.FolderType != APP_FileStoreFolderTypeEnum.VersionSet;
+				return Mode == Mode.ViewRegistrations && RegistrationUtilities.CanCreateRegistrations && Selection?.IsSeparate == false && Selection?.FileStoreFile?.FolderType != APP_FileStoreFolderTypeEnum.VersionSet;
 			}
 		}
 
@@ -1725,6 +1725,18 @@ namespace Field.ViewModels
 		{
 			Selection.TargetPosition = clickPosition;
 			Selection.LatitudeLongitude = DrawingHasGPS ? Selection.GisTransform?.WorldToLatLong(clickPosition) : null;
+		}
+
+		/// <summary>
+		/// Shows the newer version of the drawing when the server has one.
+		/// </summary>
+		public async void TryLoadLatestDrawing(bool checkTimeSinceLastAttempt = false)
+		{
+			var drawing = await CheckForLatestViewDrawing(checkTimeSinceLastAttempt);
+			if (drawing != null)
+			{
+				Selection = BimSelection.From(drawing);
+			}
 		}
 
 		public async Task<BIMProxy.ViewDrawing> CheckForLatestViewDrawing(bool checkTimeSinceLastAttempt = false)

@@ -198,10 +198,10 @@ namespace Field.ViewModels
 			{
 				var options = new List<ListItem>
 				{
-					new ListItem() { ID = (int)AutoMailMaximumTimeSpanEnum.Never, Name = "Never".T() },
-					new ListItem() { ID = (int)AutoMailMaximumTimeSpanEnum.Hourly, Name = "Every 3 hours".T() },
-					new ListItem() { ID = (int)AutoMailMaximumTimeSpanEnum.Daily, Name = "Daily".T() },
-					new ListItem() { ID = (int)AutoMailMaximumTimeSpanEnum.Weekly, Name = "Weekly".T() }
+					new ListItem() { ID = (int)AutoMailMaximumTimeSpanEnum.NoEmail, Name = "Never".T() },
+					new ListItem() { ID = (int)AutoMailMaximumTimeSpanEnum.Maximum3Hours, Name = "Every 3 hours".T() },
+					new ListItem() { ID = (int)AutoMailMaximumTimeSpanEnum.Maximum24Hours, Name = "Daily".T() },
+					new ListItem() { ID = (int)AutoMailMaximumTimeSpanEnum.Maximum168Hours, Name = "Weekly".T() }
 				};
 				// Options are rebuilt on every read, so the checked mark always follows the
 				// current value.

@@ -9,7 +9,6 @@ using Field.Views;
 using Field.Services;
 using Field.Models;
 using Field.Utilities;
-using Calbedex.Shared.Http;
 using Field.Service;
 using Field.Caching;
 using Field.Caching.Synchronization;

@@ -1,9 +1,5 @@
 using Field.Views;
-using CalbedexFM.CalbedexBIM;
-using Field.Objects;
 using Field.Services;
-using Field.Services.Events;
-using Field.Services.Repositories;
 
 namespace Field.ViewModels
 {

@@ -8,7 +8,6 @@ using Field.Service;
 using Field.Caching;
 using Field.Views;
 using Field.Utilities;
-using Field.Enums;
 using Field.Caching.Synchronization;
 
 namespace Field.ViewModels

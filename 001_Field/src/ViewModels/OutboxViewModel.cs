@@ -6,7 +6,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Field.Caching;
 using Field.Caching.Synchronization;
-using Field.Extensions;
 using Field.Service;
 using Field.Utilities;
 using Field.Views;

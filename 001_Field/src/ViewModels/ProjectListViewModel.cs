@@ -2,14 +2,13 @@ using Field.Service;
 using System;
 using System.Linq;
 using Xamarin.Forms;
+using Field.Services;
 using static Field.Services.WS;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using Common.Utilities;
 using Field.Models;
-using Field.Services.Offline;
 using Field.Caching;
-using Field.Installation.Models;
 using Common.ViewModels;
 
 namespace Field.ViewModels

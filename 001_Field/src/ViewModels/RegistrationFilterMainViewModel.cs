@@ -11,7 +11,7 @@ using Field.Utilities;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
-namespace Field.ViewModels
+namespace Field.ViewModels.Popups
 {
 	class RegistrationFilterMainViewModel : ViewModelBase
 	{

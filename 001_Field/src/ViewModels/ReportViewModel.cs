@@ -1,4 +1,5 @@
 using Field.Caching;
+using Common.Caching.Synchronization;
 using Field.Caching.Synchronization;
 using Field.Models;
 using Field.Service;
@@ -59,9 +60,9 @@ namespace Field.ViewModels
             Cache.CacheChanged += Cache_CacheChanged;
             Cache.Failed += Cache_Failed;
 
-            Field.Caching.Synchronization.TaskOutbox.Instance.Changed += TaskOutbox_Changed;
-            Field.Caching.Synchronization.ChecklistOutbox.Instance.Changed += ChecklistOutbox_Changed;
-            Field.Caching.Synchronization.ChecklistOutbox.Instance.Sent += ChecklistOutbox_Sent;
+            Outbox<TaskAction>.Instance.Changed += TaskOutbox_Changed;
+            Outbox<ChecklistAction>.Instance.Changed += ChecklistOutbox_Changed;
+            Outbox<ChecklistAction>.Instance.Sent += ChecklistOutbox_Sent;
 
             UpdateMessage();
         }
@@ -204,7 +205,7 @@ namespace Field.ViewModels
             Cache.Update(loadFromCache);
             // This nudges the task outbox to try sending queued updates whenever the report is
             // reloaded.
-            TaskOutbox.Instance.Fire();
+            Outbox<TaskAction>.Instance.Fire();
         }
 
         protected void UpdateBusy()
@@ -459,7 +460,7 @@ namespace Field.ViewModels
 
                 // Pending outbox data takes precedence over the saved checklist, so the user
                 // continues editing the unsent version.
-                var outbox = ChecklistOutbox.Instance.GetAction(checklistID);
+                var outbox = Outbox<ChecklistAction>.Instance.GetAction(checklistID);
                 if (outbox != null)
                 {
                     if (!isPdfType)
@@ -469,13 +470,13 @@ namespace Field.ViewModels
 
                 if (!isPdfType)
                     return new ComposeChecklistPage(checklistID);
-                return new ComposeChecklistPDFPage(checklistID, item.IdentificationNumber);
+                return new ComposeChecklistPDFPage(checklistID, item.IdentificationNumber, false);
             }
             else if (item.TypeID.HasValue)
             {
                 // With no server ID, the item's instance GUID is assumed to be set; it is the only
                 // key for the outbox lookup and the new checklist.
-                var outbox = ChecklistOutbox.Instance.GetAction(item.InstanceGuid!);
+                var outbox = Outbox<ChecklistAction>.Instance.GetAction(item.InstanceGuid!);
                 if (outbox != null)
                 {
                     if (!isPdfType)
@@ -538,10 +539,10 @@ namespace Field.ViewModels
             var checklistGuid = Cache?.SendChecklist?.Checklists?.Select(c => c.Outline?.InstanceGuid).FirstOrDefault(g => !string.IsNullOrWhiteSpace(g));
 
             bool showMessage = Cache?.Report != null;
-            bool containsTaskAction = TaskOutbox.Instance.ContainsAction(Cache.TaskID);
-            bool containsChecklistAction = (checklistID.HasValue && ChecklistOutbox.Instance.ContainsAction(checklistID.Value)) || (!string.IsNullOrEmpty(checklistGuid) && ChecklistOutbox.Instance.ContainsAction(checklistGuid!));
-            bool isTaskProcessing = TaskOutbox.Instance.IsProcessing(Cache.TaskID);
-            bool isChecklistProcessing = (checklistID.HasValue && ChecklistOutbox.Instance.IsProcessing(checklistID.Value)) || (!string.IsNullOrEmpty(checklistGuid) && ChecklistOutbox.Instance.IsProcessing(checklistGuid!));
+            bool containsTaskAction = Outbox<TaskAction>.Instance.ContainsAction(Cache.TaskID);
+            bool containsChecklistAction = (checklistID.HasValue && Outbox<ChecklistAction>.Instance.ContainsAction(checklistID.Value)) || (!string.IsNullOrEmpty(checklistGuid) && Outbox<ChecklistAction>.Instance.ContainsAction(checklistGuid!));
+            bool isTaskProcessing = Outbox<TaskAction>.Instance.IsProcessing(Cache.TaskID);
+            bool isChecklistProcessing = (checklistID.HasValue && Outbox<ChecklistAction>.Instance.IsProcessing(checklistID.Value)) || (!string.IsNullOrEmpty(checklistGuid) && Outbox<ChecklistAction>.Instance.IsProcessing(checklistGuid!));
             bool isOffline = !DependencyServiceFactory.AppUtils.IsInternetAvailable();
             var latestRevisionID = Task?.LatestRevisionID;
             var reportLastRevisionID = ReportLastRevisionID;
@@ -571,7 +572,7 @@ namespace Field.ViewModels
             }
             else if (containsTaskAction)
             {
-                if (TaskOutbox.Instance.IsRejected(Cache.TaskID))
+                if (Outbox<TaskAction>.Instance.IsRejected(Cache.TaskID))
                 {
                     ShowWarningMessage(L.T("Your update could not be sent."));
                 }
@@ -630,9 +631,9 @@ namespace Field.ViewModels
             Cache.CacheChanged -= Cache_CacheChanged;
             Cache.Failed -= Cache_Failed;
 
-            Field.Caching.Synchronization.TaskOutbox.Instance.Changed -= TaskOutbox_Changed;
-            Field.Caching.Synchronization.ChecklistOutbox.Instance.Changed -= ChecklistOutbox_Changed;
-            Field.Caching.Synchronization.ChecklistOutbox.Instance.Sent -= ChecklistOutbox_Sent;
+            Outbox<TaskAction>.Instance.Changed -= TaskOutbox_Changed;
+            Outbox<ChecklistAction>.Instance.Changed -= ChecklistOutbox_Changed;
+            Outbox<ChecklistAction>.Instance.Sent -= ChecklistOutbox_Sent;
         }
 
         public override string ToString()

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Common.Caching;
 using Common.Controls;
-using Common.Enums.API;
 using Common.Utilities;
 using Common.ViewModels;
 using Field.Caching;

@@ -7,15 +7,10 @@ using Field.Utilities;
 using Field.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Common.Fragments;
 using Common.Utilities;
-using CalbedexIFC;
-using Field.Injection;
 using Common.Controls;
 using Field.ViewModels;
-using Common.Enums.API;
 using Field.Caching;
-using Field.Models.Differ;
 
 namespace Field.ViewModels
 {

@@ -1,12 +1,10 @@
 using System;
 using Common.Caching.Synchronization;
 using Common.Controls;
-using Common.Enums.API;
 using Common.Models;
 using Common.Utilities;
 using Common.ViewModels;
 using Common.Views;
-using Field.Resources;
 using Field.Service;
 using Field.Utilities.ExtensionMethods;
 using Field.ViewModels;

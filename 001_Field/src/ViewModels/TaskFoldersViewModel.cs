@@ -14,7 +14,6 @@ using Field.Models;
 using Field.Service;
 using Field.Utilities;
 using Field.Views;
-using Field.Views.Dashboard.Elements3DViews;
 using Xamarin.Forms;
 
 namespace Field.ViewModels
@@ -153,7 +152,7 @@ namespace Field.ViewModels
 
             UpdateNoData(Cache, false, L.T("No folders"));
 
-            FooterChanged?.Invoke(this, DaluxUtil.GetUpdatedText(Cache.Updating, Cache.LastUpdated));
+            FooterChanged?.Invoke(this, CalbedexUtil.GetUpdatedText(Cache.Updating, Cache.LastUpdated));
         }
 
         private void TaskOutbox_Changed(object sender, TaskAction e)

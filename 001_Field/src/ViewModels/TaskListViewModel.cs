@@ -10,10 +10,8 @@ using Field.Caching.Synchronization;
 using Field.Models;
 using Field.Service;
 using Field.Views;
-using Field.Views.Dashboard.Elements3DViews;
 using Xamarin.Forms;
 using System.Linq.Expressions;
-using Field.Views.New;
 using Common.Models;
 using BIMProxy;
 using Field.Utilities;
@@ -21,8 +19,6 @@ using System.ComponentModel;
 using System.Threading.Tasks;
 using Common.ViewModels;
 using Field.ViewModels.Popups;
-using Common.Views.Popup;
-using Field.ViewModels.Attachments;
 using System.Collections.ObjectModel;
 
 namespace Field.ViewModels
@@ -219,7 +215,7 @@ namespace Field.ViewModels
 			Task.Run(() =>
 			{
 				UpdateListData();
-			}).ContinueWith(DaluxUtil.ReportError, TaskContinuationOptions.OnlyOnFaulted);
+			}).ContinueWith(CalbedexUtil.ReportError, TaskContinuationOptions.OnlyOnFaulted);
 		}
 
 		// Update the status when the searched items change
@@ -304,7 +300,7 @@ namespace Field.ViewModels
 		}
 
 		protected override bool IncludeItem(string searchString, TaskCompactItem item)
-			=> DaluxUtil.ContainsWords(searchString, item.TaskTitle, item.IdentificationField);
+			=> CalbedexUtil.ContainsWords(searchString, item.TaskTitle, item.IdentificationField);
 		
 		protected override DateTime? GetOrderByDate(TaskCompactItem item) => item.ModifiedDate;
 		
@@ -334,7 +330,7 @@ namespace Field.ViewModels
 
 				if (Cache != null)
 				{
-					FooterDetailText = DaluxUtil.GetUpdatedText(Cache.LastUpdated);
+					FooterDetailText = CalbedexUtil.GetUpdatedText(Cache.LastUpdated);
 				}
 			}
 

@@ -19,7 +19,7 @@ using Common.Utilities;
 using Common.ViewModels;
 using Common.Models;
 using Common.Views;
-using Common.BimEngine.Loader;
+using static Common.BimEngine.Loader;
 using Common.DependencyServices;
 using Common.Ar.Model;
 using Calbedex.Shared.Geometry3D;

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Dalux.Shared.Geometry2D;
-using Dalux.Shared.Geometry3D;
+using Calbedex.Shared.Geometry2D;
+using Calbedex.Shared.Geometry3D;
 using BIMProxy;
 using Field.Caching;
 using Field.Controls.Cells;
@@ -15,7 +15,6 @@ using Common.BimEngine;
 using Common.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Activity = Field.Models.Activity;
 using Device = Xamarin.Forms.Device;
 
 namespace Field.Views

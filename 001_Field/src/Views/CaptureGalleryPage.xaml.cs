@@ -1,5 +1,4 @@
 using Common;
-using Common.Caching.ColorCache;
 using Common.Controls;
 using Common.DependencyServices;
 using Common.Extensions;
@@ -101,7 +100,7 @@ namespace Field.Views
 			ViewModel = viewModel;
 			BindingContext = viewModel;
 			InitializeComponent();
-			this.On<iOS>().SetUseSafeArea(true);
+			this.On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUseSafeArea(true);
 
 			ViewModel.PhotoAlbumChanged += ViewModel_PhotoAlbumChanged;
 			ViewModel.Item360Changed += ViewModel_Item360Changed;
@@ -116,7 +115,7 @@ namespace Field.Views
 		#endregion
 
 		#region Event handlers
-		private void ToolbarTitleClicked(VisualElement sender)
+		private void ToolbarTitleClicked(Xamarin.Forms.VisualElement sender)
 		{
 			var page = new SelectRegistrationTypePage(0, ViewModel.CaptureType.ToRegistrationType(), ViewModel.Location, RegistrationSentCallback, false)
 			{
@@ -161,7 +160,7 @@ namespace Field.Views
 
 			var result = new RegistrationSentResult
 			{
-				Mode = ViewModel.CaptureType == CaptureTypeEnum.Photo ? RegistrationMode.Capture : RegistrationMode.Capture360,
+				Mode = ViewModel.CaptureType == CaptureTypeEnum.Photo ? RegistrationMode.CapturePhotoAlbum : RegistrationMode.Capture360,
 				Selection = ViewModel.Location,
 				Type = ViewModel.CaptureType.ToRegistrationType()
 			};
@@ -299,7 +298,7 @@ namespace Field.Views
 
         private async void ShowLocationPage()
         {
-            var mode = ViewModel.HasWriteAccess ? Mode.EditCaptureLocation : Mode.ViewCaptureLocation;
+            var mode = ViewModel.HasWriteAccess ? Mode.SelectLocation : Mode.ViewLocation;
             Analytics.TrackEvent("Capture", System.Enum.GetName(typeof(Mode), mode), ViewModel.CaptureType.ToAnalyticLabel());
 
             // Opens the drawing at the current location when there is one, otherwise at the

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Field.Caching;
 using Field.Service;
 using Xamarin.Forms;
+using Common.Extensions;
 using Field.Controls.Form;
 
 namespace Field.Views
@@ -26,7 +27,7 @@ namespace Field.Views
 
       // The first full load runs here, which is why OnAppearing skips its refresh on the first
       // appearance.
-      ViewModel.Update(deep: true);
+      ViewModel.Update(loadFromCache: true);
       // Unsubscribed in DisposePage; otherwise the project cache keeps this page alive and keeps
       // rebuilding its toolbar.
       ProjectCache.Instance.ChecklistConfiguration.StatusChanged += ChecklistConfiguration_StatusChanged;

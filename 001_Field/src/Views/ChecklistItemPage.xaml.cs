@@ -395,7 +395,7 @@ namespace Field.Views
     private void AdditionalChoiceClicked(PhotoFormEntry photoFormEntry, ActionSheetItem s, Action<List<DocumentFile>> edit, Action<List<DocumentFile>> finish)
     {
       FieldUtilities.PhotoFormActionType data = (FieldUtilities.PhotoFormActionType)s.Data;
-      if (data == FieldUtilities.PhotoFormActionType.CreateFromDrawing)
+      if (data == FieldUtilities.PhotoFormActionType.AnnotateDrawing)
       {
         RegistrationUtilities.TakeDrawingScreenshot(this, ViewModel.ScreenCaptureLocation, (List<DocumentFile> documentFiles, BimSelection location) =>
         {

@@ -2,7 +2,6 @@ using Common.Caching.Synchronization;
 using Common.Controls;
 using Common.Extensions;
 using Common.Models;
-using Common.Services;
 using Common.Utilities;
 using Common.ViewModels;
 using Common.Views;
@@ -184,7 +183,7 @@ namespace Field.Views
             // Both checks always run so their messages are ready; the later assignments decide
             // which message wins. A failed create check overrides the linked-type message.
             var (typeWithFilters, templateIsAvailable, unavailableMessage, unavailableDetails) = ChecklistUtilities.IsChecklistTemplateAvailable(ViewModel.TypeID);
-            var (composeChecklist, userCanCreateChecklist, messageToUser, fixSuggestion) = ChecklistUtilities.CanCreateChecklist(ViewModel.TypeID, addLocations: false);
+            var (composeChecklist, userCanCreateChecklist, messageToUser, fixSuggestion) = ChecklistUtilities.CanCreateChecklist(ViewModel.TypeID, checkIsLocationActive: false);
 
             // Linked types cannot be created from the list; new checklists of these types start
             // from a zone or room on a drawing.
@@ -344,7 +343,7 @@ namespace Field.Views
                 Page page;
 
                 // A planned checklist has no content yet, so it opens as a new compose form linked
-                // by serverChecklistID to the planned one, placed at its first location.
+                // by plannedID to the planned one, placed at its first location.
                 if (item.Status == ChecklistStatusEnum.Planned)
                 {
                     // With no locations, firstSymbol is null and CanCreateNewPlannedChecklist
@@ -358,7 +357,7 @@ namespace Field.Views
                         return;
                     }
 
-                    page = ChecklistUtilities.GetComposeChecklistPage(composeChecklist, item.TypeID, selection, serverChecklistID: item.ID);
+                    page = ChecklistUtilities.GetComposeChecklistPage(composeChecklist, item.TypeID, selection, plannedID: item.ID);
                 }
                 else
                 {

@@ -296,7 +296,7 @@ namespace Field.Views
             // When no location exists yet, the picker starts from the project settings. A clone is
             // passed so edits made in the picker do not touch the current location until one is
             // selected.
-            var page = new DrawingPage(ViewModel.Location?.Clone() ?? BimSelection.From(ProjectCache.Instance.Settings), ViewModel.IsReadOnly ? Mode.View : Mode.Select, !ViewModel.IsReadOnly, true);
+            var page = new DrawingPage(ViewModel.Location?.Clone() ?? BimSelection.From(ProjectCache.Instance.Settings), ViewModel.IsReadOnly ? Mode.ViewLocation : Mode.SelectLocation, !ViewModel.IsReadOnly, true);
             page.LocationSelected += DrawingPage_OnLocationSelected;
             page.Popped += DrawingPage_OnPopped;
             await Navigation.PushAsyncFixed(page);

@@ -171,7 +171,7 @@ namespace Field.Views
 						{
 							Text = L.T("Return"),
 							Order = ToolbarItemOrder.Primary,
-							Priority = DaluxUtil.OnPlatform(1, 0),
+							Priority = CalbedexUtil.OnPlatform(1, 0),
 							IconImageSource = "ReturnArrow.png",
 							Command = new ClickCommand(ReturnHoldPointButton_Clicked),
 						};
@@ -398,7 +398,7 @@ namespace Field.Views
 				DynamicTemplateItemKey = templateItem.Key,
 				Value = string.Format(L.T("Add '{0}'"), templateItem.Name),
 				Clicked = () => AddNewDynamicInstanceEntries(templateItem),
-				TextColor = DaluxUtil.DaluxGreenColor
+				TextColor = CalbedexUtil.CalbedexGreenColor
 			};
 		}
 		DynamicEntry GetDynamicMainEntry(APP_ChecklistTemplateItem templateItem)
@@ -651,7 +651,7 @@ namespace Field.Views
 				return;
 			}
 
-			var mode = ViewModel.IsLocationReadOnly ? Mode.Review : Mode.View;
+			var mode = ViewModel.IsLocationReadOnly ? Mode.ViewLocation : Mode.SelectLocation;
 
 			var page = new DrawingPage(ViewModel.GetSelectLocation(), mode, !ViewModel.IsLocationReadOnly, true);
 			page.LocationSelected += DrawingPage_OnLocationSelected;
@@ -1485,7 +1485,7 @@ namespace Field.Views
 			// without a location rather than with a view it cannot show.
 			var location = ViewModel.Location?.LocationType == LocationType.View && ViewModel.Location?.CubeViewScreenshotBytes == null ? null : ViewModel.Location;
 
-			var page = new ComposeTaskPage(task, location, allowChangeRegistrationType, typeID: safetyCategory);
+			var page = new ComposeTaskPage(task, location, allowChangeRegistrationType, predefinedSafetyCategoryID: safetyCategory);
 
 			page.RegistrationSentCallback = registrationSentResult =>
 			{

@@ -305,7 +305,7 @@ namespace Field.Views
             {
                 // A clone is handed to the drawing page so edits there do not touch the view
                 // model's location until one is confirmed.
-                DrawingPage drawingPage = new DrawingPage(ViewModel.LocationClone, ReadOnlyLocation ? Mode.View : Mode.Edit, !ReadOnlyLocation, true);
+                DrawingPage drawingPage = new DrawingPage(ViewModel.LocationClone, ReadOnlyLocation ? Mode.ViewLocation : Mode.SelectLocation, !ReadOnlyLocation, true);
                 drawingPage.LocationSelected += DrawingPage_OnLocationSelected;
                 drawingPage.Popped += DrawingPage_OnPopped;
                 await Navigation.PushAsyncFixed(drawingPage);

@@ -5,7 +5,6 @@ using System.Linq;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using BimServer.Shared.Models.xBim3D;
 using Field.Controls.Form;
 using Field.Caching;
 using Field.Caching.Synchronization;
@@ -15,7 +14,6 @@ using Field.Models;
 using Field.Service;
 using Field.ViewModels;
 using Common.Controls;
-using Common.Controls.ActionButton;
 using Common.Controls.Form;
 using Common.Controls.Form.Entries;
 using Common.DependencyServices;
@@ -24,7 +22,6 @@ using Common.Utilities;
 using Common.ViewModels;
 using Common.Views.Popups;
 using Common.Models;
-using Common.Utilities.OfflineFeatures;
 using Field.Utilities;
 
 namespace Field.Views
@@ -432,7 +429,7 @@ namespace Field.Views
 
             formSections.Add(new FormSection
             {
-                Children = GetAdditionalFieldsFormEntries()
+                Children = GetPropertyDefinitionFormEntries()
             });
 
             formSections.Add(new FormSection
@@ -489,7 +486,7 @@ namespace Field.Views
             var additionalChoice = (FieldUtilities.PhotoFormActionType)item.Data;
             switch (additionalChoice)
             {
-                case FieldUtilities.PhotoFormActionType.TakeDrawingScreenshot:
+                case FieldUtilities.PhotoFormActionType.AnnotateDrawing:
                     RegistrationUtilities.TakeDrawingScreenshot(this, ViewModel.ScreenCaptureLocation, (List<DocumentFile> documentFiles, BimSelection location) =>
                     {
                         edit(documentFiles);

@@ -1,5 +1,6 @@
 using System;
 using Common.Controls;
+using Common.Views;
 using Common.Extensions;
 using Common.Utilities;
 using Common.ViewModels;
@@ -108,7 +109,7 @@ namespace Field.Views
             // show up.
             if (!justCreated)
             {
-                ViewModel?.Update(refreshUI: true);
+                ViewModel?.Update(loadFromCache: true);
             }
 
             justCreated = false;

@@ -23,7 +23,6 @@ using Common;
 
 namespace Field.Views
 {
-	[XamlFilePath( "Views/ControlPlanRegistrationListPage.xaml" )]
 	public partial class ControlPlanRegistrationListPage : ExtendedContentPage
 	{
 		/// <summary>

@@ -8,7 +8,6 @@ using Common.Models;
 using Common.Utilities;
 using Field.Caching;
 using Field.Controls;
-using Field.Controls.Popups;
 using Field.DependencyServices;
 using Field.Models;
 using Field.Service;

@@ -2,7 +2,6 @@ using Common.Caching.Synchronization;
 using Common.Controls;
 using Common.Extensions;
 using Common.Models;
-using Common.Service;
 using Common.Utilities;
 using Common.ViewModels;
 using Common.Views;
@@ -22,7 +21,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Field.Views
 {
-    [XamlFilePath("Views/DraftsPage.xaml")]
     public partial class DraftsPage : ExtendedContentPage
     {
         public DraftsViewModel ViewModel;

@@ -11,27 +11,20 @@ using Field.ViewModels;
 using TileEngine.TileDecoding.Coordinates;
 using Calbedex.Shared.Geometry2D;
 using BIMProxy;
-using Forms = Xamarin.Forms.Forms;
 using Common.Extensions;
 using Field.Models;
 using Field.Caching;
 using Field.Controls;
-using Field.Caching.Data;
 using Common.BimEngine;
 using Field.Service;
-using Field.Service.Client;
-using Common.Features;
 using Common.Caching;
 using Xamarin.Essentials;
 using Field.Utilities;
 using System.Runtime.CompilerServices;
 using Common;
 using Common.ViewModels;
-using Common.Exceptions;
-using Common.Layout;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Common.Utilities;
-using Field.Resources;
 
 namespace Field.Views
 {
@@ -98,7 +91,7 @@ namespace Field.Views
 			MainGrid.SizeChanged += MainGrid_SizeChanged;
             Expand3DButton.SetPadding(0);
 			SetupFreeViewerHandler();
-            NavigationPage.SetHasNavigationBar(this, false);
+            Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
 
             // Visibility is recomputed about 100 ms after construction, on a thread-pool
             // continuation rather than the main thread, so it runs after the constructor chain has
@@ -227,8 +220,8 @@ namespace Field.Views
 				case RegistrationMode.Form:
 					ProjectCache.Instance.Settings.UpdateChecklistFromFilter();
 					break;
-				case RegistrationMode.Task:
-				case RegistrationMode.Capture:
+				case RegistrationMode.InspectionPlan:
+				case RegistrationMode.TestPlan:
 					ProjectCache.Instance.Settings.UpdateControlPlanRegistrationFromFilter(ViewModel.RegistrationMode);
 					break;
 			}
@@ -551,6 +544,12 @@ namespace Field.Views
                 await TileView?.ShowSpot(mapPosition, type, GetAdaptableOffset(AccountForSafeArea), mapOffset, offsetX);
             }
 		}
+
+		/// <summary>
+		/// The part of the page the spot keeps clear of: the safe area, when the page accounts for it.
+		/// </summary>
+		private Thickness GetAdaptableOffset(bool accountForSafeArea) =>
+			accountForSafeArea ? Common.DependencyServices.DependencyServiceFactory.AppUtils.GetSafeAreaInset(false) : new Thickness(0);
 
 		/// <summary>
 		/// With no stored zoom, the default is written back into the selection so later calls reuse

@@ -2,11 +2,8 @@ using BIMProxy;
 using Common;
 using Common.BimEngine;
 using Common.Controls;
-using Common.Enums;
 using Common.Extensions;
 using Common.Models;
-using Common.Models.Collaboration;
-using Common.Repositories.Collaboration;
 using Common.Resources;
 using Common.Utilities;
 using Calbedex.Shared.Geometry2D;
@@ -14,18 +11,15 @@ using Calbedex.Shared.Geometry3D;
 using Field.Caching;
 using Field.Controls;
 using Field.Models;
-using Field.Resources;
 using Field.Service;
 using Field.Utilities;
 using Field.ViewModels;
-using Field.ViewModels.Annotations;
 using Field.ViewModels.Popups;
 using Field.Views.Popups;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Field.Views.BimChecklists;
 using Realms;
 using Syncfusion.SfPdfViewer.XForms;
 using Xamarin.Forms;
@@ -613,8 +607,7 @@ namespace Field.Views
                 ViewModel.Selection.BuildingBaseID,
                 ViewModel.Selection.ElementUniqueID,
                 ViewModel.Selection.ElementName,
-                showButtons: ViewModel.Mode != Mode.SelectLocation && ViewModel.Mode != Mode.ViewLocation,
-                showDeleteButton: false);
+                showRegistrations: ViewModel.Mode != Mode.SelectLocation && ViewModel.Mode != Mode.ViewLocation);
 
             await Navigation.PushModalAsyncFixed(new ExtendedNavigationPage(page));
         }

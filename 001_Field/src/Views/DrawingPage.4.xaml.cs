@@ -180,7 +180,7 @@ namespace Field.Views
 			ViewModel.TaskReplyClicked -= ViewModel_TaskReplyClicked;
 			ViewModel.CaptureAddClicked -= ViewModel_CaptureAddClicked;
 			ViewModel.LocationChanged -= ViewModel_LocationChanged;
-			BimEngine.Loader.BuildingUpdated -= Loader_BuildingUpdated;
+			Common.BimEngine.Loader.BuildingUpdated -= Loader_BuildingUpdated;
 
 			TileView?.Dispose();
 			CubeView?.Dispose();

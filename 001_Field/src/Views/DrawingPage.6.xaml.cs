@@ -7,19 +7,14 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Calbedex.Shared.Geometry3D;
 using Calbedex.Shared.Geometry2D;
-using Calbedex.Shared.ModelTransformations;
 using Common;
 using Common.Controls;
 using Common.DependencyServices;
-using Common.Events;
-using Common.Logging;
 using Common.Resources;
 using Common.Utilities;
 using BIMProxy;
 using Field.Caching;
 using Field.Controls;
-using Field.Enums;
-using Field.Local;
 using Field.Models;
 using Field.Service;
 using Field.Services;
@@ -28,7 +23,6 @@ using Field.ViewModels;
 using Color = Xamarin.Forms.Color;
 using Font = Xamarin.Forms.Font;
 using MR.Gestures;
-using TileProvider = Common.Map.TileProvider;
 
 #pragma warning disable IDE1006 // Naming Styles
 
@@ -62,7 +56,7 @@ namespace Field.Views
                     ViewModel.Selection = BimSelection.From(drawing);
                     // Reloads the cached BIM data without a forced import so the new selection's
                     // drawing is loaded.
-                    ProjectCache.Instance?.Bim?.Update(forceImport: false, forceLoad: true);
+                    ProjectCache.Instance?.Bim?.Update(loadFromCache: false, force: true);
                 }
             }
         }
@@ -120,7 +114,7 @@ namespace Field.Views
                         var sideMargin = MainGrid.Width - CubeView.Width;
 
                         Callout3D.ComputeSize((int)MainGrid.Width, (int)MainGrid.Height, (int)(cubeTapPoint.Value.X + sideMargin), (int)(cubeTapPoint.Value.Y + bottomMargin), true);
-                        SetCalloutSpot(ref CalloutSpot3D, useDefaultWhenNull: true, cubeTapPoint, sideMargin, bottomMargin);
+                        SetCalloutSpot(ref CalloutSpot3D, visible: true, cubeTapPoint, sideMargin, bottomMargin);
 
                         ViewModel.SetTargetPosition(CubeView.ClickPosition);
                         ViewModel.SetElement(element);

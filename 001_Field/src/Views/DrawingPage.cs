@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Common.Controls;
-using Common.Cross;
 using Common.DependencyServices;
 using Common.Extensions;
 using Common.Models;
@@ -182,7 +181,7 @@ namespace Field.Views
 			var buttons = new List<string> { infoLabel };
 			if (ViewModel.Selection.CanMeasure)
 				buttons.Add(measureLabel);
-			if (ViewModel.Mode == Mode.Full && !ViewModel.Selection.IsSeparate 
+			if (ViewModel.Mode == Mode.ViewRegistrations && !ViewModel.Selection.IsSeparate 
 				&& ViewModel.RegistrationMode != RegistrationMode.Capture360 && ViewModel.RegistrationMode != RegistrationMode.CapturePhotoAlbum)
 				buttons.Add(prepareOfflineLabel);
 			if (ViewModel.Selection?.IsSeparate ?? false)

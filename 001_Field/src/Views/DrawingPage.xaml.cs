@@ -1,5 +1,4 @@
 using Common.Caching;
-using Common.Caching.ColorCache;
 using Common.Controls;
 using Common.DependencyServices;
 using Common.Extensions;

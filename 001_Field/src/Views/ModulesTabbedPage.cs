@@ -105,7 +105,7 @@ namespace Field.Views
             HandleApplinkDelayed(CurrentAppLink);
             CurrentAppLink = null;
             SetTabBadges();
-            DependencyServices.AppUtils.CheckOSVersionCompability();
+            Common.DependencyServices.AppUtils.CheckOSVersionCompability();
 
             // The recovery check runs once per process, since the flag is static;
             // WrongPasswordHandler also waits for this flag, so no password alert appears before
@@ -525,7 +525,7 @@ namespace Field.Views
             // Set before the alert and never reset here, so the alert appears at most once in this
             // process.
             showingWrongPassword = true;
-            Xamarin.Essentials.MainThread.BeginInvokeOnMainThread(() => DependencyServices.DependencyServiceFactory.AppUtils.DisplayAlert(
+            Xamarin.Essentials.MainThread.BeginInvokeOnMainThread(() => Common.DependencyServices.DependencyServiceFactory.AppUtils.DisplayAlert(
                 L.T("Authentication failed"),
                 L.T("Have you changed your password recently? Your registrations cannot be sent unless you log out and log in again."),
                 new AlertButton(L.T("Log out"), AlertButton.Type.Primary, LogOut)));

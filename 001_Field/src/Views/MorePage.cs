@@ -15,7 +15,7 @@ using Common.Models;
 using Common.Utilities;
 using Common.Views;
 using Common.Views.Popups;
-using CalbedexShared.RPC.BaseClient;
+using static CalbedexShared.RPC.BaseClient;
 using Field.Caching;
 using Field.Caching.Synchronization;
 using Field.Controls.Form;

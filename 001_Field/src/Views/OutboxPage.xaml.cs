@@ -6,8 +6,6 @@ using Common;
 using Common.Caching;
 using Common.Controls;
 using Common.Extensions;
-using Common.Rendering;
-using Common.Services.WS.BimService;
 using Common.Utilities;
 using Common.ViewModels;
 using Common.Views;

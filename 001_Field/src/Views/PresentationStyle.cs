@@ -1,6 +1,3 @@
-using Field.Resx;
-using Field.Themes;
-using Field.Views.Pages;
 using Xamarin.Forms;
 
 namespace Field.Views

@@ -2,7 +2,6 @@ using Common;
 using Common.Controls;
 using Common.Extensions;
 using Common.Models;
-using Common.Services.WS.BimService;
 using Common.Utilities;
 using Common.Views;
 using Common.Views.Popups;
@@ -21,7 +20,6 @@ using Common.DependencyServices;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
-using Field.Services.ProjectAccess;
 
 namespace Field.Views
 {

@@ -6,7 +6,6 @@ using Common.Controls;
 using Common.Controls.FAB;
 using Common.Extensions;
 using Common.Models;
-using Common.Notifications;
 using Common.Utilities;
 using Common.Views;
 using Field.Controls.Report;
@@ -54,7 +53,7 @@ namespace Field.Views
         /// </summary>
         public ReportPage (ReportViewModel viewModel)
 		{
-			DaluxUtil.AppRater.ReportOpened();
+			CalbedexUtil.AppRater.ReportOpened();
 
             ViewModel = viewModel;
             this.SetViewModel(viewModel);
@@ -65,7 +64,7 @@ namespace Field.Views
 
             // Toolbar is built once here with whatever Task is at this point. It is rebuilt on
             // every ReportReady, once Task and the permissions are known.
-            ViewModel.Update(userInitiated: true);
+            ViewModel.Update(loadFromCache: true);
 
             SetupToolbarItems();
         }
@@ -138,7 +137,7 @@ namespace Field.Views
                 // Otherwise nothing new would show in the report.
                 if (logToTask)
                 {
-                    ViewModel.Update(userInitiated: false); // Refresh to see reply task in report
+                    ViewModel.Update(loadFromCache: false); // Refresh to see reply task in report
                 }
             };
             page.Sent += onSent;
@@ -173,7 +172,7 @@ namespace Field.Views
             onSent += (o, e) =>
             {
                 popPage();
-                ViewModel.Update(userInitiated: false); // Refresh to see reply task in report
+                ViewModel.Update(loadFromCache: false); // Refresh to see reply task in report
             };
             page.Sent += onSent;
             page.Cancelled += onCancelled;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Field.ViewModels;
 using Xamarin.Forms;
 using Field.Caching;
@@ -15,6 +16,13 @@ namespace Field.Views
         public event EventHandler<APP_Subordinate> ItemSelected;
 
         private SelectResponsibleViewModel ViewModel => base.ViewModel as SelectResponsibleViewModel;
+
+        public SelectResponsiblePage(List<APP_Subordinate> subordinates, int currentResponsibleRoleID, int? currentWorkDescriptionID)
+            : base(new SelectResponsibleViewModel(subordinates, currentResponsibleRoleID, currentWorkDescriptionID))
+        {
+            base.ItemSelected += OnItemSelected;
+            ViewModel.Dropdown_Clicked += OnDropdownClicked;
+        }
 
         private void OnItemSelected(object sender, ListItem listItem)
         {

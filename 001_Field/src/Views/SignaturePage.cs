@@ -1,6 +1,5 @@
 using System;
 using Xamarin.Forms;
-using Field.Resx;
 using Field.Utilities;
 using Common.Utilities;
 using Common.Controls;

@@ -92,7 +92,7 @@ namespace Field.Views
             (string name, string existingSignatureImage, bool isReadOnly, Action<SaveResult> saved, Action cancelled)
         {
             // The image URL is HTTPSified once here so both page variants load it the same way.
-            existingSignatureImage = Utilities.HTTPSify(existingSignatureImage);
+            existingSignatureImage = Common.Utilities.Utilities.HTTPSify(existingSignatureImage);
             if (Device.Idiom == TargetIdiom.Tablet)
             {
                 return new SignaturePagePopup

@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using Common;
 using Common.Controls.Form;
 using Common.Extensions;
-using Common.Resx;
 using Common.Utilities;
 using Common.Views;
 using Common.Controls;
@@ -43,7 +42,7 @@ namespace Field.Views
 			ProjectCache.Instance.TaskConfiguration.StatusChanged += TaskConfiguration_StatusChanged;
 			ViewModel.FooterChanged += ViewModel_FooterChanged;
             ViewModel.ItemsChanged += ViewModel_ItemsChanged;
-			ViewModel.Update(firstTry: true);
+			ViewModel.Update(loadFromCache: true);
 
 			EnablePullToRefresh = true;
 			TopStatusBarEnabled = true;
@@ -56,7 +55,7 @@ namespace Field.Views
 			base.OnAppearing();
 			if (!justCreated)
 			{
-                ViewModel?.Update(firstTry: false);
+                ViewModel?.Update(loadFromCache: false);
             }
 			justCreated = false;
             ViewModel?.UpdateDraftNumber();

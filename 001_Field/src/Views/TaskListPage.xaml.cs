@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 using Field.Service;
 using Field.Caching.Synchronization;
 using Field.ViewModels;
-using Field.ViewModels.Cells;
 using Field.Utilities;
 using Field.Models;
 using Common.Utilities;
@@ -18,7 +17,6 @@ using Common.Views;
 
 namespace Field.Views
 {
-	[XamlFilePath("Views/TaskListPage.xaml")]
 	public partial class TaskListPage : ExtendedContentPage
 	{
 		public TaskListViewModel ViewModel;
@@ -72,7 +70,7 @@ namespace Field.Views
 		{
 			// Loads off the UI thread; a faulted load is passed to error reporting instead of
 			// going unobserved.
-			Task.Run(() => ViewModel.Update(firstTry: true)).ContinueWith(CalbedexUtil.ReportError, TaskContinuationOptions.OnlyOnFaulted);
+			Task.Run(() => ViewModel.Update(loadFromCache: true)).ContinueWith(CalbedexUtil.ReportError, TaskContinuationOptions.OnlyOnFaulted);
 		}
 
 		void SetupToolbar()
@@ -121,7 +119,7 @@ namespace Field.Views
 			var taskFilter = (TaskFilter)ViewModel.TaskFilter.Clone();
 			taskFilter.RemoveLocationFiltering();
 
-			var drawingPage = new DrawingPage(taskFilter, selection, center: true, fetchFilter: true, addCalloutToPage: true);
+			var drawingPage = new DrawingPage(taskFilter, selection, saveToCache: true, canChangeLocation: true, accountForSafeArea: true);
 			Navigation.PushAsyncFixed(drawingPage);
 		}
 
@@ -129,7 +127,7 @@ namespace Field.Views
 		{
             // The filter page gets a copy, so edits only apply when FilterSelected assigns the
             // result back.
-            var filterPage = new Views.Popups.TaskFilterMainPage((ViewModel.Filter?.Clone() as TaskFilter), ViewModel.Folder, isFilterBuildingLocked: ViewModel.IsFilterBuildingLocked);
+            var filterPage = new Views.Popups.TaskFilterMainPage((ViewModel.Filter?.Clone() as TaskFilter), ViewModel.Folder, zoneIsStatic: ViewModel.IsFilterBuildingLocked);
             filterPage.FilterSelected += TaskFilterMainPage_OnFilterSelected;
             filterPage.Popped += TaskFilterMainPage_OnPopped;
             await Navigation.PushModalAsyncFixed(new ExtendedNavigationPage(filterPage));

@@ -1,6 +1,4 @@
-using Field.Objects;
 using Field.Services;
-using Field.Services.Repositories;
 using Xamarin.Forms;
 
 namespace Field.Views

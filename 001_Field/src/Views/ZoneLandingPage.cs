@@ -1,6 +1,5 @@
 using CalbedexShared;
 using Field.Caching;
-using Field.DeviceConfiguration;
 using Common.Extensions;
 using System;
 using Common.Utilities;
@@ -62,6 +61,13 @@ namespace Field.Views
             }
         }
 
+
+        /// <summary>
+        /// A zone has no properties: ShowProperties stays false, so no row leads here.
+        /// </summary>
+        protected override void ShowElementInfo()
+        {
+        }
 
         protected async override void ShowControlPlan(APP_ControlPlan controlPlan)
         {

@@ -12,10 +12,40 @@ namespace CalbedexShared.RPC
 	/// Posts an XML command to the service URL and reads the XML answer: a Response element that
 	/// holds the value, or an Error element with a result code and a message. A "WrongEndpoint"
 	/// error runs WrongEndpointHandler and sends the command once more; any other error goes to
-	/// HandleServerError and, unless that handled it, is thrown as an RpcServerException.
+	/// HandleServerError and, unless that handled it, is thrown as a ServerException. A failed
+	/// transport throws NetworkException, an answer that isn't XML ProtocolException.
 	/// </summary>
 	public class BaseClient
 	{
+		/// <summary>
+		/// The server answered with an error: its result code, its own message and the answer.
+		/// </summary>
+		public class ServerException : Exception
+		{
+			public string ResultCode { get; }
+			public XElement Xml { get; }
+
+			public ServerException(string resultCode, string message, XElement xml) : base(message)
+			{
+				ResultCode = resultCode;
+				Xml = xml;
+			}
+		}
+
+		public class NetworkException : Exception
+		{
+			public NetworkException(Exception inner) : base(inner.Message, inner)
+			{
+			}
+		}
+
+		public class ProtocolException : Exception
+		{
+			public ProtocolException(string message) : base(message)
+			{
+			}
+		}
+
 		static readonly HttpClient Http = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
 
 		public string URL { get; set; }
@@ -78,7 +108,7 @@ namespace CalbedexShared.RPC
 				}
 				catch (Exception e)
 				{
-					errorhandler?.Invoke(e, (e as RpcServerException)?.Xml);
+					errorhandler?.Invoke(e, (e as ServerException)?.Xml);
 					return;
 				}
 				callback?.Invoke(result);
@@ -97,15 +127,29 @@ namespace CalbedexShared.RPC
 
 		HttpResponseMessage Post(CommandBuilder command)
 		{
-			using (var cancel = new CancellationTokenSource(TimeoutMilis))
-				return Http.Send(Request(command), cancel.Token);
+			try
+			{
+				using (var cancel = new CancellationTokenSource(TimeoutMilis))
+					return Http.Send(Request(command), cancel.Token);
+			}
+			catch (Exception e) when (e is HttpRequestException || e is OperationCanceledException)
+			{
+				throw new NetworkException(e);
+			}
 		}
 
 		async Task<XElement> PostAsync(CommandBuilder command)
 		{
-			using (var cancel = new CancellationTokenSource(TimeoutMilis))
-			using (var response = await Http.SendAsync(Request(command), cancel.Token).ConfigureAwait(false))
-				return Parse(response, await response.Content.ReadAsStringAsync().ConfigureAwait(false));
+			try
+			{
+				using (var cancel = new CancellationTokenSource(TimeoutMilis))
+				using (var response = await Http.SendAsync(Request(command), cancel.Token).ConfigureAwait(false))
+					return Parse(response, await response.Content.ReadAsStringAsync().ConfigureAwait(false));
+			}
+			catch (Exception e) when (e is HttpRequestException || e is OperationCanceledException)
+			{
+				throw new NetworkException(e);
+			}
 		}
 
 		static XElement Read(HttpResponseMessage response)
@@ -117,10 +161,9 @@ namespace CalbedexShared.RPC
 
 		static XElement Parse(HttpResponseMessage response, string body)
 		{
-			if (body.TrimStart().StartsWith("<"))
-				return XElement.Parse(body);
-			response.EnsureSuccessStatusCode();
-			throw new InvalidDataException("The service answered with no XML");
+			if (!body.TrimStart().StartsWith("<"))
+				throw new ProtocolException($"The service answered {(int)response.StatusCode} with no XML");
+			return XElement.Parse(body);
 		}
 
 		static bool IsWrongEndpoint(XElement answer) => answer.Name == "Error" && (string)answer.Attribute("Result") == "WrongEndpoint";
@@ -132,7 +175,7 @@ namespace CalbedexShared.RPC
 			var result = (string)answer.Attribute("Result");
 			var message = (string)answer.Attribute("Message");
 			if (!HandleServerError(result, message))
-				throw new RpcServerException(result, message, answer);
+				throw new ServerException(result, message, answer);
 		}
 
 		static T ToValue<T>(XElement answer) => answer.Name == "Error" ? default(T)

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using Common.Caching.Synchronization;
-using Common.Services;
 using Common.Utilities;
 using Calbedex.Shared.Xml;
 using Field.Models;

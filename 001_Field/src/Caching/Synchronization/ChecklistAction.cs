@@ -1,6 +1,5 @@
 using Common.Caching.Synchronization;
 using Common.Models;
-using Common.Services;
 using Field.Models;
 using Field.Service;
 using Field.Services;
@@ -30,7 +29,7 @@ namespace Field.Caching.Synchronization
         {
         }
 
-        public ChecklistAction(PostChecklist checklist, int typeID, int? plannedID, int projectID, bool isHoldPointsChecklist)
+        public ChecklistAction(PostChecklist checklist, int typeID, int? plannedID, int projectID, bool isHoldPointsChecklist = false)
         {
             // Parameters
 

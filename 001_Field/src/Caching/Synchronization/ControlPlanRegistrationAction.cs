@@ -1,6 +1,5 @@
 using Common.Caching.Synchronization;
 using Common.Models;
-using Common.Services;
 using Field.Models;
 using Field.Service;
 using Field.Services;

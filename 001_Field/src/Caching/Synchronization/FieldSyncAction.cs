@@ -1,6 +1,5 @@
 using Common.Caching.Synchronization;
 using Common.Models;
-using Common.Services;
 using Common.Utilities;
 using Field.Models;
 using Field.Service;

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Common.Caching.Synchronization;
 using Common.Models;
-using Field.BimViewer;
 using Field.Services;
 
 namespace Field.Caching.Synchronization

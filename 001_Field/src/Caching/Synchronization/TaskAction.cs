@@ -8,7 +8,6 @@ using Field.Services;
 using Field.Service;
 using Common.Caching;
 using Realms;
-using Field.BimViewer;
 
 namespace Field.Caching.Synchronization
 {
@@ -128,7 +127,7 @@ namespace Field.Caching.Synchronization
 				// currently open project.
 				if (item != null && Data.ProjectID == WS.ProjectID)
 				{
-					var taskCache = ProjectCache.Instance.GetTaskListCache(null);
+					var taskCache = ProjectCache.Instance.GetTaskListCache();
 					// The cache may or may not already contain the task (depending on
 					// current folder). However for a new task the item does not exists in the
 					// cache at all!

@@ -276,7 +276,7 @@ namespace Common.Caching
         }
 
         [Preserve(AllMembers = true)]
-        private class KeyValueEntry : RealmObject
+        internal class KeyValueEntry : RealmObject
         {
             [Preserve]
             public string Cache { get; set; }

@@ -32,13 +32,13 @@ namespace Field.Controls.Cells
             NameLabel.IsVisible = !string.IsNullOrWhiteSpace(NameLabel.Text);
             SubtitleLabel.IsVisible = !string.IsNullOrWhiteSpace(SubtitleLabel.Text);
 
-            var deviceSizePoints = DependencyServices.DependencyServiceFactory.AppUtils.GetDeviceDimensions();
+            var deviceSizePoints = Common.DependencyServices.DependencyServiceFactory.AppUtils.GetDeviceDimensions();
             // The label width is the device width minus the horizontal padding. With a width of
             // 375 and padding 15+15, the width is 345.
             var labelWidth = (float)deviceSizePoints.Width - MainStackLayout.Padding.HorizontalThickness;
 
-            var nameLabelHeight = !NameLabel.IsVisible ? 0 : DependencyServices.DependencyServiceFactory.AppUtils.MeasureTextSize(NameLabel.Text, NameLabel.FontSize, NameLabel.FontAttributes, (float)labelWidth).Height;
-            var subtitleLabelHeight = !SubtitleLabel.IsVisible ? 0 : DependencyServices.DependencyServiceFactory.AppUtils.MeasureTextSize(
+            var nameLabelHeight = !NameLabel.IsVisible ? 0 : Common.DependencyServices.DependencyServiceFactory.AppUtils.MeasureTextSize(NameLabel.Text, NameLabel.FontSize, NameLabel.FontAttributes, (float)labelWidth).Height;
+            var subtitleLabelHeight = !SubtitleLabel.IsVisible ? 0 : Common.DependencyServices.DependencyServiceFactory.AppUtils.MeasureTextSize(
                                           SubtitleLabel.Text,
                                           SubtitleLabel.FontSize,
                                           SubtitleLabel.FontAttributes,

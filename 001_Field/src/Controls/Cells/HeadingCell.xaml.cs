@@ -1,6 +1,5 @@
 using Common;
 using Common.Controls;
-using Common.Controls.Base;
 using Common.Extensions;
 using Common.Utilities;
 using Field.DependencyServices;
@@ -34,7 +33,7 @@ namespace Field.Controls.Cells
 
             MainGrid.Padding = new Thickness(12, grdPadTop, 16, 7.5);
             MainGrid.BackgroundColor = headingEntry.IsHoldPointReturnDescription ?
-                DaluxUtil.WarningColor :
+                CalbedexUtil.WarningColor :
                 DependencyService.Get<IFieldUtils>().TableViewBackgroundColor;
 
             StatusIcon.Source = headingEntry.StatusIcon;

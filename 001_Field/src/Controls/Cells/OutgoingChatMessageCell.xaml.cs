@@ -1,8 +1,6 @@
 using Common;
 using Common.Controls;
 using Common.Extensions;
-using Common.Locale;
-using Common.Services.Rest;
 using Common.Utilities;
 using Common.ViewModels;
 using Common.Views;
@@ -20,7 +18,7 @@ using SourceProvider = Common.Extensions.SourceProvider;
 namespace Field.Controls.Cells
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class OutgoingChatMessageCell : ViewCell
+    public partial class OutgoingChatMessageCell : Xamarin.Forms.ViewCell
     {
         public OutgoingChatMessageCell()
         {

@@ -1,7 +1,6 @@
 using Common.Controls.Form;
 using System.Collections.Generic;
 using Xamarin.Forms;
-using Field.Resources;
 using System;
 
 namespace Field.Controls.Form

@@ -1,7 +1,6 @@
 using Common;
 using Common.Controls;
 using Common.Controls.Form;
-using Common.Services.Pdf;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -524,7 +524,7 @@ namespace Field.Controls.Report
                 }
                 // A clone is passed so that changes made on the drawing page do not alter this
                 // view's Selection.
-                var drawingPage = new DrawingPage(Selection.Clone(), Mode.ViewLocation, orphanedRemoved:false,reloadBackgrounds: false);
+                var drawingPage = new DrawingPage(Selection.Clone(), Mode.ViewLocation, canChangeLocation: false, accountForSafeArea: false);
                 Navigation.PushAsyncFixed(drawingPage);
             });
         }

@@ -421,7 +421,7 @@ namespace Field.ModuleFileStore.Caching
                     return true;
 
                 // If the transitive parameter is true, then see if this file is of the same version as Files, PublishedFiles or SharedFiles
-                if (file.IsTransitivelySelectedForOffline(item.type))
+                if (FileOfflineManager.IsTransitivelySelectedForOffline(file, item.type))
                 {
                     // Only counts when that file is the same upload and its data is actually in
                     // the DataCache.

@@ -12,7 +12,6 @@ using Common.Utilities;
 using Common.ViewModels;
 using Common.Views;
 
-using CalbedexShared.Dxfs;
 using Field.Caching;
 using Field.ModuleFileStore.Caching;
 using Field.ModuleFileStore.ViewModels;
@@ -26,7 +25,7 @@ using Xamarin.Forms;
 
 namespace Field.ModuleFileStore.Utilities
 {
-    class FileStoreUtilities
+    static class FileStoreUtilities
     {
         #region File properties
 
@@ -88,7 +87,7 @@ namespace Field.ModuleFileStore.Utilities
             return FileUtilities.GetFileIcon(fileType);
         }
 
-        public static string GetIcon(APP_FileStoreFolder folder)
+        public static string GetIcon(this APP_FileStoreFolder folder)
         {
             return "FolderSelected.png";
         }
@@ -98,9 +97,9 @@ namespace Field.ModuleFileStore.Utilities
         /// offline status. The third ActionSheetItem argument is true when the file is already
         /// included through an offline-selected parent.
         /// </summary>
-        public static async Task HandleDropDownTap(APP_FileStoreFile item, INavigation navigation, bool isSelectionMode = false)
+        public static async Task HandleDropDownTap(this APP_FileStoreFile item, INavigation navigation, bool isSelectionMode = false)
         {
-            var hasOffline = FileOfflineManager.Instance.GetStatus(item) != OfflineAvailability.None;
+            var hasOffline = FileOfflineManager.Instance.GetStatus(item) != OfflineStatus.None;
             var icon = GetIcon(item);
             var needsDownloadAlert = FileOfflineManager.IsTransitivelySelectedForOffline(item);
             var isDrawing = item.DrawingID.HasValue;
@@ -133,9 +132,9 @@ namespace Field.ModuleFileStore.Utilities
         /// Same as the file overload, with no info entry; in selection mode the sheet has no
         /// options.
         /// </summary>
-        public static async Task HandleDropDownTap(APP_FileStoreFolder item, bool isSelectionMode = false)
+        public static async Task HandleDropDownTap(this APP_FileStoreFolder item, bool isSelectionMode = false)
         {
-            var hasOffline = FileOfflineManager.Instance.GetStatus(item) != OfflineAvailability.None;
+            var hasOffline = FileOfflineManager.Instance.GetStatus(item) != OfflineStatus.None;
             var icon = GetIcon(item);
             var needsDownloadAlert = FileOfflineManager.IsTransitivelySelectedForOffline(item);
             var makeAvailableOffline = new ActionSheetItem(L.T("Make available offline"), "CloudDownload.png", needsDownloadAlert);
@@ -146,7 +145,7 @@ namespace Field.ModuleFileStore.Utilities
             // folder's own Size is at least 1.
             var formattedSize = Common.Utilities.Utilities.FormatFileSize(ProjectCache.Instance
                 .GetFileStoreFolderCache(item.FolderType)
-                .GetSubFolders(item.ID, includeCurrentFolder: true, includeChildren: true)
+                .GetSubFolders(item.ID, includeSelf: true, recursive: true)
                 .Sum(f => f.Size));
             var result = await ActionSheet.Show(actionSheetItems, item.Name, icon, item.Size < 1 ? null : formattedSize);
             var cat = FieldAnalytics.Category.GetCategoryForFileStoreFolderTypeFolder(item.FolderType);
@@ -160,7 +159,7 @@ namespace Field.ModuleFileStore.Utilities
             }
         }
 
-        public static async Task<Page> GetFilePage(APP_FileStoreFile file, bool modal = true, List<GalleryItem> relatedGalleryItems = null)
+        public static async Task<Page> GetFilePage(this APP_FileStoreFile file, bool modal = true, List<GalleryItem> relatedGalleryItems = null)
         {
             var fileClass = file.GetFileClass();
             var fileType = file.GetFileType();
@@ -174,7 +173,7 @@ namespace Field.ModuleFileStore.Utilities
                     // If the drawing cannot be loaded, a DrawingPage is still opened by ID; this
                     // path ignores the modal argument.
                     if (viewDrawing == null)
-                        return new DrawingPage(new TaskFilter(), file.DrawingID.Value, false, false, true, specificFile: file);
+                        return new DrawingPage(new TaskFilter(), file.DrawingID.Value, false, false, true, file: file);
                     var selection = BimSelection.From(viewDrawing);
                     selection.FileStoreFile = file;
                     return new DrawingPage(new TaskFilter(), selection, false, false, modal);
@@ -292,7 +291,7 @@ namespace Field.ModuleFileStore.Utilities
                 .Where(f => f.Data is int)
                 .Select(f => (int)f.Data)
                 .ToList();
-            return new FolderPage(APP_FileStoreFolderTypeEnum.Files, rootFolder: null, filterFile: (file) =>
+            return new FolderPage(APP_FileStoreFolderTypeEnum.Files, folder: null, filePicked: (file) =>
             {
                 // Returning false keeps the picker open and rejects a file that is already
                 // attached.

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using BimServer.ViewModels;
 using Common.DependencyServices;
 using Common.Extensions;
 using Common.Utilities;

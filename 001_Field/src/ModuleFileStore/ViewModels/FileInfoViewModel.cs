@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using BimServer.ViewModels;
 using Common.DependencyServices;
 using Common.Extensions;
 using Common.Utilities;

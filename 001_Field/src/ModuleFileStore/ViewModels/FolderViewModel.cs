@@ -9,7 +9,6 @@ using Common.ViewModels;
 using Field.Caching;
 using Field.ModuleFileStore.Caching;
 using Field.ModuleFileStore.Utilities;
-using Field.Resources;
 using Field.Service;
 using Xamarin.Forms;
 

@@ -3,7 +3,6 @@ using Common.Utilities;
 using Common.ViewModels;
 using Field.Caching;
 using Field.ModuleFileStore.Utilities;
-using Field.Resources;
 using Field.Service;
 using Xamarin.Forms;
 

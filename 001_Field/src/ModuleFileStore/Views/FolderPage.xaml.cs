@@ -85,7 +85,7 @@ namespace Field.ModuleFileStore.Views
 		{
 			this.SetViewModel(viewModel);
 
-            Task.Run(() => ViewModel.Update(refreshCaches: true)).ContinueWith(CalbedexUtil.ReportError, TaskContinuationOptions.OnlyOnFaulted);
+            Task.Run(() => ViewModel.Update(loadFromCache: true)).ContinueWith(CalbedexUtil.ReportError, TaskContinuationOptions.OnlyOnFaulted);
 
 			InitializeComponent();
 
@@ -175,7 +175,7 @@ namespace Field.ModuleFileStore.Views
 					else
 					{
 						var galleryItems = file.GetFileClass() == FileClass.Media ? ViewModel.GalleryItems : null;
-						var page = await file.GetFilePage(galleryItems : galleryItems);
+						var page = await file.GetFilePage(relatedGalleryItems: galleryItems);
 						if (page is GalleryPage galleryPage)
 							galleryPage.Closed += FolderPage_Closed;
 
@@ -255,7 +255,7 @@ namespace Field.ModuleFileStore.Views
 		void UploadPage_Popped(object sender, EventArgs e)
 		{
 			(sender as UploadFilePage).Popped -= UploadPage_Popped;
-			ViewModel.Update();
+			ViewModel.Update(false);
 		}
 
 		void OfflineButton_OnClicked()

@@ -6,7 +6,6 @@ using Common.Utilities;
 
 namespace Field.ModuleFreeBIM.Views
 {
-    [XamlFilePath("ModuleFreeBIM/Views/SignupPage.xaml")]
     public partial class SignupPage
     {
         private readonly SignupViewModel ViewModel;

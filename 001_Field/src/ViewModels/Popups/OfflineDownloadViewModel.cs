@@ -43,7 +43,7 @@ namespace Field.ViewModels.Popups
 			// Update runs before the handlers are attached. If the cache raised CacheChanged
 			// synchronously, the event would be missed and the chain would stay on this step.
 			// Compare DownloadTaskFolders, which subscribes first.
-			ProjectCache.Instance.ProjectConfiguration.Update(reset: false, updateIfCacheAvailable: false, onlyFromCache: true);
+			ProjectCache.Instance.ProjectConfiguration.Update(loadFromCache: true, force: false, triggerUpdate: false);
             ProjectCache.Instance.ProjectConfiguration.CacheChanged += ProjectConfigurationChanged;
 			ProjectCache.Instance.ProjectConfiguration.StatusChanged += ProjectConfigurationStatusChanged;
 		}
@@ -81,7 +81,7 @@ namespace Field.ViewModels.Popups
 
             ProjectCache.Instance.TaskFolder.CacheChanged += TaskFolderChanged;
             ProjectCache.Instance.TaskFolder.StatusChanged += TaskFolderStatusChanged;
-            ProjectCache.Instance.TaskFolder.Update(reset: false, updateIfCacheAvailable: false, onlyFromCache: true);
+            ProjectCache.Instance.TaskFolder.Update(loadFromCache: true, force: false, triggerUpdate: false);
         }
 
         private void TaskFolderChanged(object sender, object e)
@@ -125,7 +125,7 @@ namespace Field.ViewModels.Popups
 
             HeaderLabel = L.T("Downloading task configuration");
 
-            ProjectCache.Instance.TaskConfiguration.Update(reset: false, updateIfCacheAvailable: false, onlyFromCache: true);
+            ProjectCache.Instance.TaskConfiguration.Update(loadFromCache: true, force: false, triggerUpdate: false);
             ProjectCache.Instance.TaskConfiguration.CacheChanged += TaskConfigurationChanged;
             ProjectCache.Instance.TaskConfiguration.StatusChanged += TaskConfigurationStatusChanged;
         }
@@ -164,7 +164,7 @@ namespace Field.ViewModels.Popups
 
             ProjectCache.Instance.ChecklistFolder.CacheChanged += ChecklistFolderChanged;
             ProjectCache.Instance.ChecklistFolder.StatusChanged += ChecklistFolderStatusChanged;
-            ProjectCache.Instance.ChecklistFolder.Update(reset: false, updateIfCacheAvailable: false, onlyFromCache: true);
+            ProjectCache.Instance.ChecklistFolder.Update(loadFromCache: true, force: false, triggerUpdate: false);
         }
 
         private void ChecklistFolderChanged(object sender, object e)
@@ -215,7 +215,7 @@ namespace Field.ViewModels.Popups
 
             HeaderLabel = L.T("Downloading checklist configuration");
 
-            ProjectCache.Instance.ChecklistConfiguration.Update(reset: false, updateIfCacheAvailable: false, onlyFromCache: true);
+            ProjectCache.Instance.ChecklistConfiguration.Update(loadFromCache: true, force: false, triggerUpdate: false);
             ProjectCache.Instance.ChecklistConfiguration.CacheChanged += ChecklistConfigurationChanged;
             ProjectCache.Instance.ChecklistConfiguration.StatusChanged += ChecklistConfigurationStatusChanged;
         }
@@ -251,7 +251,7 @@ namespace Field.ViewModels.Popups
 
             HeaderLabel = L.T("Downloading control plan configuration");
 
-            ProjectCache.Instance.ControlPlanConfiguration.Update(reset: false, updateIfCacheAvailable: false, onlyFromCache: true);
+            ProjectCache.Instance.ControlPlanConfiguration.Update(loadFromCache: true, force: false, triggerUpdate: false);
             ProjectCache.Instance.ControlPlanConfiguration.CacheChanged += ControlPlanConfigurationChanged;
             ProjectCache.Instance.ControlPlanConfiguration.StatusChanged += ControlPlanConfigurationStatusChanged;
         }
@@ -291,7 +291,7 @@ namespace Field.ViewModels.Popups
             DashboardCaches = ProjectCache.Instance.GetDashboardCaches();
             DashboardCaches.ForEach(dashboardCardCache =>
             {
-                dashboardCardCache.Update(reset: false, updateIfCacheAvailable: false, onlyFromCache: true);
+                dashboardCardCache.Update(loadFromCache: true, force: false, triggerUpdate: false);
                 dashboardCardCache.StatusChanged += DashboardCardCacheOnStatusChanged;
                 dashboardCardCache.CacheChanged += DashboardCardCacheOnCacheChanged;
             });

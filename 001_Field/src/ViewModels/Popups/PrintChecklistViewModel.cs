@@ -132,10 +132,10 @@ namespace Field.ViewModels.Popups
                         // ExtraLargeImagesTask only counts for the single report, and
                         // IsWorkerReportSimple only for the worker report; OverviewDrawing and
                         // StatusReport ignore both.
-                        res = this.ExtraLargeImagesTask ? Service.ChecklistExportChecklistTaskPrintTypeEnum.SingleReportExtraLargeImages : Service.ChecklistExportChecklistTaskPrintTypeEnum.SingleReport;
+                        res = this.ExtraLargeImagesTask ? Service.ChecklistExportChecklistTaskPrintTypeEnum.SingleReportLargeImages : Service.ChecklistExportChecklistTaskPrintTypeEnum.SingleReport;
                         break;
                     case PrintTaskTypes.WorkerReport:
-                        res = this.IsWorkerReportSimple ? Service.ChecklistExportChecklistTaskPrintTypeEnum.WorkerReportSimple : Service.ChecklistExportChecklistTaskPrintTypeEnum.WorkerReport;
+                        res = this.IsWorkerReportSimple ? Service.ChecklistExportChecklistTaskPrintTypeEnum.CorrespondanceReportSimple : Service.ChecklistExportChecklistTaskPrintTypeEnum.CorrespondanceReport;
                         break;
                     case PrintTaskTypes.OverviewDrawing:
                         res = Service.ChecklistExportChecklistTaskPrintTypeEnum.OverviewDrawing;

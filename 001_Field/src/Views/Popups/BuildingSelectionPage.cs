@@ -1,7 +1,6 @@
 using BIMProxy;
 using Common.Caching;
 using Common.Controls;
-using Common.Structures;
 using Common.Utilities;
 using Common.ViewModels;
 using Common.Views.Popups;
@@ -162,7 +161,7 @@ namespace Field.Views.Popups
 
                     listItem.Detail = count > 0 ? count.ToString() : "";
                 }
-            }).ContinueWith(DaluxUtil.ReportError, TaskContinuationOptions.OnlyOnFaulted);
+            }).ContinueWith(CalbedexUtil.ReportError, TaskContinuationOptions.OnlyOnFaulted);
         }
 
         private void UpdateStatus()

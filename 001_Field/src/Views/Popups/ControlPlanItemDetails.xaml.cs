@@ -32,7 +32,7 @@ namespace Field.Views.Popups
             });
             MainStack.Children.Add(new Label
             {
-                Text = DaluxUtil.Join(" · ", controlPlanType.Name, controlPlanGroup.Name),
+                Text = CalbedexUtil.Join(" · ", controlPlanType.Name, controlPlanGroup.Name),
                 TextColor = Color.DarkGray,
                 FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
                 Margin = new Thickness(10, 0, 10, 0)

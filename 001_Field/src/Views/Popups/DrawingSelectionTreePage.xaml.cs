@@ -7,7 +7,6 @@ using CarouselView.FormsPlugin.Abstractions;
 using Common.Caching;
 using Common.Controls;
 using Common.Controls.Tree;
-using Common.Debugging;
 using Common.Extensions;
 using Common.Models;
 using Common.Utilities;

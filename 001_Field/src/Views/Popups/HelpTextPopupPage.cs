@@ -82,7 +82,7 @@ namespace Field.Views.Popups
                 var button = new Button()
                 {
                     Text = HelpFile.FileName,
-                    TextColor = DaluxUtil.DaluxGreenColor,
+                    TextColor = CalbedexUtil.CalbedexGreenColor,
                     BackgroundColor = Color.Transparent,
                     Command = new ClickCommand(OpenHelpFile),
                     VerticalOptions = LayoutOptions.End,

@@ -133,7 +133,7 @@ namespace Field.Views.Popups
 
             if (fatTaskFolders.Any())
             {
-                var folderNames = DaluxUtil.Join(", ", fatTaskFolders.Select(x => x.Name));
+                var folderNames = CalbedexUtil.Join(", ", fatTaskFolders.Select(x => x.Name));
                 var text = string.Format(L.T("offline_task_download_limit_message", "The following folders cannot be downloaded to offline because they contain too many tasks:\n{0}"), folderNames);
 
                 _ = DisplayAlert(L.T("Too many tasks"), text, L.T("OK"));

@@ -59,8 +59,8 @@ namespace Field.Views.Popups
 			// Only show the control options when necessary
 			List<SegmentedControlOption> options = RegistrationUtilities.GetSegmentedControlOptions(
 				ProjectCache.Instance.ProjectConfiguration.Project?.FormsEnabled == true,
-				CaptureUtilities.GetAccessLevel(CaptureTypeEnum.Image360) != CaptureLevelEnum.None,
-				CaptureUtilities.GetAccessLevel(CaptureTypeEnum.Photo) != CaptureLevelEnum.None,
+				CaptureUtilities.GetAccessLevel(CaptureTypeEnum.Image360) != APP_CaptureAccessLevelEnum.NoAccess,
+				CaptureUtilities.GetAccessLevel(CaptureTypeEnum.Photo) != APP_CaptureAccessLevelEnum.NoAccess,
 				ProjectCache.Instance.ProjectConfiguration.Project?.TestPlansEnabled == true,
 				ProjectCache.Instance.ProjectConfiguration.Project?.InspectionPlansEnabled == true);
 			// With one option or none there is nothing to switch, so the row is collapsed to zero
@@ -402,7 +402,7 @@ namespace Field.Views.Popups
 				DisplayAlert(L.T("Could not retrieve forms"), L.T("Please try again later."), L.T("OK"));
 				// A forced retry is started in the background. This tap still returns, and the
 				// user must try again.
-				ProjectCache.Instance.ChecklistConfiguration.Update(userInitiated: false, force: true, notifyUser: true);
+				ProjectCache.Instance.ChecklistConfiguration.Update(loadFromCache: false, force: true, triggerUpdate: true);
 				return;
 			}
 

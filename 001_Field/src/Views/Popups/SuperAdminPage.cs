@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Common.Controls.Form;
 using Common.DependencyServices;
+using Common.Extensions;
 using Common.Utilities;
 using Common.Views;
 using Xamarin.Forms;

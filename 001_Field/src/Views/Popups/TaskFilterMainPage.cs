@@ -4,7 +4,6 @@ using System.Linq;
 using Common.Caching;
 using Common.Controls;
 using Common.Controls.Form;
-using Common.CustomEventArgs;
 using Common.Extensions;
 using Common.Utilities;
 using Field.Caching;

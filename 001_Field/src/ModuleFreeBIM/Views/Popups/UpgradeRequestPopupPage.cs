@@ -77,7 +77,7 @@ namespace Field.ModuleFreeBIM.Views.Popups
                 Title = L.T("Your information"),
                 Children = new List<FormEntry>
                 {
-                    EmailEntry = new TextFormEntry
+                    (EmailEntry = new TextFormEntry
                     {
                         Label = L.T("Email"),
                         Value = UserData.IsDemoUser ? null : UserData.Email,
@@ -85,20 +85,20 @@ namespace Field.ModuleFreeBIM.Views.Popups
                         Keyboard = Keyboard.Email,
                         AutoCorrect = false,
                         IsRequired = true
-                    },
-                    PhoneNumberEntry = new TextFormEntry
+                    }),
+                    (PhoneNumberEntry = new TextFormEntry
                     {
                         Label = L.T("Phone number"),
                         Value = UserData.PhoneNumber,
                         Keyboard = Keyboard.Telephone,
                         IsRequired = true
-                    },
-                    RoleEntry = new NavigateFormEntry
+                    }),
+                    (RoleEntry = new NavigateFormEntry
                     {
                         Label = L.T("Role"),
                         Clicked = SelectRole,
                         IsRequired = true
-                    }
+                    })
                 }
             });
 
@@ -107,10 +107,10 @@ namespace Field.ModuleFreeBIM.Views.Popups
                 Title = L.T("Message"),
                 Children = new List<FormEntry>
                 {
-                    MessageEntry = new Common.Controls.Form.Entries.TextMultiLineFormEntry
+                    (MessageEntry = new Common.Controls.Form.Entries.TextMultiLineFormEntry
                     {
                         MinimumLines = 3
-                    }
+                    })
                 }
             });
 

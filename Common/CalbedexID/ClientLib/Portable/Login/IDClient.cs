@@ -5,7 +5,7 @@ namespace CalbedexID.ClientLib.Portable.Login
 {
 	/// <summary>
 	/// The ID service: signs a user in with e-mail and password, and finds the user an auth
-	/// belongs to. A refused sign-in is thrown as an RpcServerException.
+	/// belongs to. A refused sign-in is thrown as a BaseClient.ServerException.
 	/// </summary>
 	public class IDClient : BaseClient
 	{

@@ -1,0 +1,7 @@
+namespace BIMProxy
+{
+	public class ViewBuildingModelFragment
+	{
+		public int ID { get; set; }
+	}
+}

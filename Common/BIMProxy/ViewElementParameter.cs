@@ -1,0 +1,8 @@
+namespace BIMProxy
+{
+	public class ViewElementParameter
+	{
+		public string Name { get; set; }
+		public string Value { get; set; }
+	}
+}

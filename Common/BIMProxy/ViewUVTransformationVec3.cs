@@ -1,0 +1,9 @@
+namespace BIMProxy
+{
+	public class ViewUVTransformationVec3
+	{
+		public double X { get; set; }
+		public double Y { get; set; }
+		public double Z { get; set; }
+	}
+}

@@ -1,0 +1,10 @@
+namespace Common.DependencyServices
+{
+	public enum ConnectionType
+	{
+		None,
+		Wifi,
+		Mobile,
+		Other
+	}
+}

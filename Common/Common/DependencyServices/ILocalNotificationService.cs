@@ -1,0 +1,7 @@
+namespace Common.DependencyServices
+{
+	public interface ILocalNotificationService
+	{
+		void ClearScheduledOrDeliveredNotification(int notificationID);
+	}
+}

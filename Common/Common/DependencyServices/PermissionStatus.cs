@@ -1,0 +1,10 @@
+namespace Common.DependencyServices
+{
+	public enum PermissionStatus
+	{
+		Unknown,
+		Denied,
+		Restricted,
+		Granted
+	}
+}

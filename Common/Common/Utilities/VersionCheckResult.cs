@@ -1,0 +1,10 @@
+namespace Common.Utilities
+{
+	public enum VersionCheckResult
+	{
+		Undefined,
+		IsLatest,
+		OlderSupported,
+		OlderUnsupported
+	}
+}

@@ -1,0 +1,9 @@
+namespace Common.Views
+{
+    public enum ScreenOrientation
+    {
+        Unknown,
+        Portrait,
+        Landscape
+    }
+}

@@ -1,0 +1,58 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Common.DependencyServices;
+using Common.Models;
+using Common.Utilities;
+
+namespace FieldHost
+{
+	/// <summary>
+	/// The other device services the Android head registers, for this machine: the photo library
+	/// and document picker hand over the files the user names with the host's `pick` command, app
+	/// settings are kept in memory, and local notifications are recorded.
+	/// </summary>
+	public class HostPhotoUtil : IPhotoUtil
+	{
+		public static readonly Queue<string> PickedFiles = new Queue<string>();
+
+		public PhotoFile CreatePhotoFile(byte[] data, FileType type = FileType.JpgImage)
+		{
+			var path = Path.Combine(new HostFileSystem().CacheFolderPath, Guid.NewGuid() + ".jpg");
+			File.WriteAllBytes(path, data);
+			return new PhotoFile(path);
+		}
+
+		public PhotoFile CreateTransparentPhotoFile(int width, int height) => CreatePhotoFile(new byte[0]);
+
+		public List<KeyValuePair<string, string>> GetMetadata(Stream imageStream) => new List<KeyValuePair<string, string>>();
+
+		public bool IsCameraAvailableForDevice() => false;
+
+		public void ShowPhotoPicker(Action<List<PhotoFile>> picked) => picked(PickedFiles.Count == 0 ? new List<PhotoFile>() : new List<PhotoFile> { new PhotoFile(PickedFiles.Dequeue()) });
+
+		public void Show360PhotoPicker(Action<List<Photo360>> picked) => picked(new List<Photo360>());
+	}
+
+	public class HostDocumentPicker : IDocumentPicker
+	{
+		public void ShowDocumentPicker(Action<string> picked) => picked(HostPhotoUtil.PickedFiles.Count == 0 ? null : HostPhotoUtil.PickedFiles.Dequeue());
+	}
+
+	public class HostAppSettings : IAppSettings
+	{
+		readonly Dictionary<string, bool> _values = new Dictionary<string, bool>();
+
+		public bool GetBool(string key) => _values.TryGetValue(key, out var value) && value;
+
+		public void SetBool(string key, bool value) => _values[key] = value;
+	}
+
+	public class HostLocalNotifications : ILocalNotificationService
+	{
+		public static readonly List<int> Cleared = new List<int>();
+
+		public void ClearScheduledOrDeliveredNotification(int notificationID) => Cleared.Add(notificationID);
+	}
+}

@@ -1,0 +1,298 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
+using Stubs.Phone;
+using Xamarin.Forms;
+
+namespace FieldHost
+{
+	/// <summary>
+	/// The phone's screen as text: prints the page on top (and a popup over it), and carries out
+	/// what a user does on it: type into an entry, tap a button, toolbar item, tab, list row or
+	/// tapped element, press back.
+	/// </summary>
+	public class Screen
+	{
+		readonly TimeSpan _settle;
+
+		public Screen(TimeSpan settle)
+		{
+			_settle = settle;
+		}
+
+		public string Execute(string line)
+		{
+			var parts = line.Trim().Split(new[] { ' ' }, 2);
+			var argument = parts.Length > 1 ? parts[1] : "";
+			string error = null;
+			switch (parts[0])
+			{
+				case "":
+				case "show":
+					break;
+				case "type":
+					var field = argument.Split(new[] { ' ' }, 2);
+					error = Type(field[0], field.Length > 1 ? field[1] : "");
+					break;
+				case "tap":
+					error = Tap(argument);
+					break;
+				case "back":
+					Back();
+					break;
+				default:
+					error = "unknown command: " + parts[0];
+					break;
+			}
+			Settle();
+			return (error == null ? "" : "! " + error + "\n") + Show();
+		}
+
+		public void Settle() => PhoneMainThread.RunUntilIdle(_settle);
+
+		/// <summary>
+		/// The page on top: its title, tabs and toolbar, then each label, entry, button and list row
+		/// it shows; a popup follows the page it covers.
+		/// </summary>
+		public string Show()
+		{
+			var text = new StringBuilder();
+			var page = PhoneScreen.TopPage;
+			if (page == null)
+				return "(no page)";
+			text.AppendLine("== " + (page.Title ?? page.GetType().Name));
+			if (page.Parent is TabbedPage tabs)
+				text.AppendLine("tabs: " + string.Join(" ", tabs.Children.Select(t => t == tabs.CurrentPage ? "[" + t.Title + "]" : t.Title)));
+			foreach (var item in ToolbarItems(page))
+				text.AppendLine("toolbar: " + item.Text);
+			Print(page, text);
+			foreach (var popup in PopupNavigation.Instance.PopupStack)
+			{
+				text.AppendLine("-- popup " + (popup.Title ?? popup.GetType().Name));
+				Print(popup, text);
+			}
+			Alerts.Print(text);
+			return text.ToString().TrimEnd();
+		}
+
+		static IEnumerable<ToolbarItem> ToolbarItems(Page page)
+		{
+			for (Element e = page; e is Page p; e = e.Parent)
+				foreach (var item in p.ToolbarItems)
+					yield return item;
+		}
+
+		static Page Surface => (Page)PopupNavigation.Instance.PopupStack.LastOrDefault() ?? PhoneScreen.TopPage;
+
+		static void Print(Element element, StringBuilder text)
+		{
+			if (element is VisualElement visual && !visual.IsVisible)
+				return;
+			switch (element)
+			{
+				case Label label:
+					var value = label.FormattedText?.ToString() ?? label.Text;
+					if (!string.IsNullOrWhiteSpace(value))
+						text.AppendLine(value.Trim());
+					return;
+				case Entry entry:
+					text.AppendLine($"entry [{entry.Placeholder}]: {(entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? "***" : entry.Text)}");
+					return;
+				case Editor editor:
+					text.AppendLine($"entry [{editor.Placeholder}]: {editor.Text}");
+					return;
+				case SearchBar search:
+					text.AppendLine($"search [{search.Placeholder}]: {search.Text}");
+					return;
+				case Button button:
+					if (!string.IsNullOrWhiteSpace(button.Text))
+						text.AppendLine("button: " + button.Text + (button.IsEnabled ? "" : " (off)"));
+					return;
+				case Switch toggle:
+					text.AppendLine("switch: " + (toggle.IsToggled ? "on" : "off"));
+					return;
+				case ListView list:
+					foreach (var row in Rows(list))
+						text.AppendLine("row: " + row.Text);
+					return;
+				case TableView table:
+					foreach (var section in table.Root)
+						foreach (var cell in section)
+							text.AppendLine("row: " + CellText(cell));
+					return;
+			}
+			foreach (var child in ((IElementController)element).LogicalChildren.ToList())
+				Print(child, text);
+		}
+
+		class Row
+		{
+			public string Text;
+			public object Item;
+			public int Group;
+			public int Index;
+			public Cell Cell;
+		}
+
+		static IEnumerable<Row> Rows(ListView list)
+		{
+			var source = list.ItemsSource;
+			if (source == null)
+				yield break;
+			var groups = list.IsGroupingEnabled ? source.Cast<object>().ToList() : new List<object> { source };
+			for (var g = 0; g < groups.Count; g++)
+			{
+				if (list.IsGroupingEnabled)
+				{
+					var header = groups[g]?.ToString();
+					if (list.GroupDisplayBinding == null && list.GroupHeaderTemplate == null && groups[g] is IEnumerable)
+						header = (groups[g].GetType().GetProperty("Title") ?? groups[g].GetType().GetProperty("Name") ?? groups[g].GetType().GetProperty("Key"))?.GetValue(groups[g])?.ToString() ?? header;
+					yield return new Row { Text = "# " + header, Group = g, Index = -1 };
+				}
+				var index = 0;
+				foreach (var item in (IEnumerable)groups[g])
+				{
+					var cell = CreateCell(list, item);
+					yield return new Row { Text = CellText(cell) ?? item?.ToString(), Item = item, Group = g, Index = index++, Cell = cell };
+				}
+			}
+		}
+
+		static Cell CreateCell(ListView list, object item)
+		{
+			var template = list.ItemTemplate;
+			if (template is DataTemplateSelector selector)
+				template = selector.SelectTemplate(item, list);
+			var cell = template?.CreateContent() as Cell ?? new TextCell { Text = item?.ToString() };
+			cell.BindingContext = item;
+			cell.Parent = list;
+			return cell;
+		}
+
+		static string CellText(Cell cell)
+		{
+			switch (cell)
+			{
+				case TextCell textCell:
+					return string.Join(" | ", new[] { textCell.Text, textCell.Detail }.Where(t => !string.IsNullOrWhiteSpace(t)));
+				case SwitchCell switchCell:
+					return switchCell.Text + ": " + (switchCell.On ? "on" : "off");
+				case EntryCell entryCell:
+					return entryCell.Label + ": " + entryCell.Text;
+				case ViewCell viewCell when viewCell.View != null:
+					var text = new StringBuilder();
+					Print(viewCell.View, text);
+					return string.Join(" | ", text.ToString().Split('\n').Select(t => t.Trim()).Where(t => t.Length > 0));
+				default:
+					return null;
+			}
+		}
+
+		string Type(string field, string value)
+		{
+			if (Alerts.Type(field, value))
+				return null;
+			var target = All(Surface).FirstOrDefault(e => Placeholder(e)?.Equals(field, StringComparison.OrdinalIgnoreCase) == true)
+				?? Surface.FindByName<Element>(field);
+			switch (target)
+			{
+				case SearchBar search:
+					search.Text = value;
+					search.OnSearchButtonPressed();
+					return null;
+				case InputView input:
+					input.Text = value;
+					return null;
+				default:
+					return "no entry " + field;
+			}
+		}
+
+		static string Placeholder(Element element) => (element as InputView)?.Placeholder;
+
+		string Tap(string text)
+		{
+			bool Matches(string candidate) => candidate != null && candidate.Trim().Equals(text, StringComparison.OrdinalIgnoreCase);
+			if (Alerts.Tap(Matches))
+				return null;
+			if (Alerts.Any)
+				return "an alert is open";
+			var surface = Surface;
+			var button = All(surface).OfType<Button>().FirstOrDefault(b => b.IsVisible && Matches(b.Text));
+			if (button != null)
+			{
+				if (!button.IsEnabled)
+					return "button is off: " + text;
+				((IButtonController)button).SendClicked();
+				return null;
+			}
+			var toolbarItem = surface is PopupPage ? null : ToolbarItems(surface).FirstOrDefault(t => Matches(t.Text));
+			if (toolbarItem != null)
+			{
+				((IMenuItemController)toolbarItem).Activate();
+				return null;
+			}
+			if (!(surface is PopupPage) && surface.Parent is TabbedPage tabs && tabs.Children.FirstOrDefault(t => Matches(t.Title)) is Page tab)
+			{
+				tabs.CurrentPage = tab;
+				return null;
+			}
+			foreach (var list in All(surface).OfType<ListView>().Where(l => l.IsVisible))
+			{
+				var row = Rows(list).FirstOrDefault(r => r.Index >= 0 && (Matches(r.Text) || r.Text?.Split(new[] { " | " }, StringSplitOptions.None).Any(Matches) == true));
+				if (row != null)
+				{
+					list.NotifyRowTapped(row.Group, row.Index, row.Cell);
+					return null;
+				}
+			}
+			var label = All(surface).FirstOrDefault(e => e is Label l && Matches(l.Text) && IsShown(l));
+			for (var element = label; element != null && element != surface; element = element.Parent)
+			{
+				if (element is MR.Gestures.IGestureAwareControl gestures)
+				{
+					gestures.RaiseTap();
+					return null;
+				}
+				if (element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer tap)
+				{
+					tap.SendTapped(view);
+					return null;
+				}
+			}
+			return "nothing to tap: " + text;
+		}
+
+		static bool IsShown(Element element)
+		{
+			for (; element != null; element = element.Parent)
+				if (element is VisualElement visual && !visual.IsVisible)
+					return false;
+			return true;
+		}
+
+		void Back()
+		{
+			var popup = PopupNavigation.Instance.PopupStack.LastOrDefault();
+			if (popup != null)
+			{
+				if (!popup.SendBackButtonPressed())
+					PopupNavigation.Instance.PopAsync();
+				return;
+			}
+			PhoneScreen.PressBack();
+		}
+
+		static IEnumerable<Element> All(Element root)
+		{
+			yield return root;
+			foreach (var child in ((IElementController)root).LogicalChildren.ToList())
+				foreach (var element in All(child))
+					yield return element;
+		}
+	}
+}
