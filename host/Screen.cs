@@ -65,7 +65,7 @@ namespace FieldHost
 			if (page == null)
 				return "(no page)";
 			text.AppendLine("== " + (page.Title ?? page.GetType().Name));
-			if (page.Parent is TabbedPage tabs)
+			if (Tabs(page) is TabbedPage tabs)
 				text.AppendLine("tabs: " + string.Join(" ", tabs.Children.Select(t => t == tabs.CurrentPage ? "[" + t.Title + "]" : t.Title)));
 			foreach (var item in ToolbarItems(page))
 				text.AppendLine("toolbar: " + item.Text);
@@ -84,6 +84,13 @@ namespace FieldHost
 			for (Element e = page; e is Page p; e = e.Parent)
 				foreach (var item in p.ToolbarItems)
 					yield return item;
+		}
+
+		static TabbedPage Tabs(Element page)
+		{
+			while (page != null && !(page is TabbedPage))
+				page = page.Parent;
+			return (TabbedPage)page;
 		}
 
 		static Page Surface => (Page)PopupNavigation.Instance.PopupStack.LastOrDefault() ?? PhoneScreen.TopPage;
@@ -148,10 +155,10 @@ namespace FieldHost
 			{
 				if (list.IsGroupingEnabled)
 				{
-					var header = groups[g]?.ToString();
-					if (list.GroupDisplayBinding == null && list.GroupHeaderTemplate == null && groups[g] is IEnumerable)
-						header = (groups[g].GetType().GetProperty("Title") ?? groups[g].GetType().GetProperty("Name") ?? groups[g].GetType().GetProperty("Key"))?.GetValue(groups[g])?.ToString() ?? header;
-					yield return new Row { Text = "# " + header, Group = g, Index = -1 };
+					var group = groups[g];
+					var header = (group?.GetType().GetProperty("Title") ?? group?.GetType().GetProperty("Name") ?? group?.GetType().GetProperty("Key"))?.GetValue(group)?.ToString();
+					if (!string.IsNullOrWhiteSpace(header))
+						yield return new Row { Text = "# " + header, Group = g, Index = -1 };
 				}
 				var index = 0;
 				foreach (var item in (IEnumerable)groups[g])
@@ -214,9 +221,17 @@ namespace FieldHost
 
 		static string Placeholder(Element element) => (element as InputView)?.Placeholder;
 
+		/// <summary>
+		/// Taps what shows the text exactly or, failing that, what begins with it.
+		/// </summary>
 		string Tap(string text)
 		{
-			bool Matches(string candidate) => candidate != null && candidate.Trim().Equals(text, StringComparison.OrdinalIgnoreCase);
+			var error = Tap(candidate => candidate != null && candidate.Trim().Equals(text, StringComparison.OrdinalIgnoreCase), text);
+			return error == null ? null : Tap(candidate => candidate != null && candidate.Trim().StartsWith(text, StringComparison.OrdinalIgnoreCase), text) == null ? null : error;
+		}
+
+		string Tap(Func<string, bool> Matches, string text)
+		{
 			if (Alerts.Tap(Matches))
 				return null;
 			if (Alerts.Any)
@@ -236,7 +251,7 @@ namespace FieldHost
 				((IMenuItemController)toolbarItem).Activate();
 				return null;
 			}
-			if (!(surface is PopupPage) && surface.Parent is TabbedPage tabs && tabs.Children.FirstOrDefault(t => Matches(t.Title)) is Page tab)
+			if (!(surface is PopupPage) && Tabs(surface) is TabbedPage tabs && tabs.Children.FirstOrDefault(t => Matches(t.Title)) is Page tab)
 			{
 				tabs.CurrentPage = tab;
 				return null;
@@ -287,10 +302,16 @@ namespace FieldHost
 			PhoneScreen.PressBack();
 		}
 
+		/// <summary>
+		/// The element and all that it shows, the views of its list rows included.
+		/// </summary>
 		static IEnumerable<Element> All(Element root)
 		{
 			yield return root;
-			foreach (var child in ((IElementController)root).LogicalChildren.ToList())
+			var children = ((IElementController)root).LogicalChildren.ToList();
+			if (root is ListView list && list.IsVisible)
+				children.AddRange(Rows(list).Select(r => (r.Cell as ViewCell)?.View).Where(v => v != null));
+			foreach (var child in children)
 				foreach (var element in All(child))
 					yield return element;
 		}

@@ -1,63 +1,69 @@
 // Stand-in for the project server's mobile entry point: answers the app's commands for the
-// signed-in user from the store.
+// signed-in user from the store. Each command is a method of this class named as the command,
+// taking the request; the areas (projects, tasks, ...) stand in their own partial files.
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Field.Service;
 
 namespace FieldServer
 {
-	public class FieldService
+	public partial class FieldService
 	{
 		readonly Store _store;
+		readonly Dictionary<string, MethodInfo> _commands;
 
 		public FieldService(Store store)
 		{
 			_store = store;
+			_commands = typeof(FieldService).GetMethods(BindingFlags.Instance | BindingFlags.NonPublic)
+				.Where(m => m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType == typeof(Request))
+				.ToDictionary(m => m.Name);
 		}
+
+		/// <summary>
+		/// What a command handler gets: the command, its signed-in user and, when the user belongs
+		/// to the command's project, that project.
+		/// </summary>
+		protected class Request
+		{
+			public Command Command;
+			public SeedUser User;
+			public ProjectItem Project;
+
+			public T Arg<T>(string name) => Command.Arg<T>(name);
+		}
+
+		/// <summary>
+		/// Commands that need no project of the user's.
+		/// </summary>
+		static readonly HashSet<string> WithoutProject = new HashSet<string> { "GetProjectCompactItems3", "GetProjectServiceBaseUrl", "GetUserProfile" };
 
 		public object Handle(Command command)
 		{
 			var user = _store.UserForAuth(command.Auth) ?? throw new CommandException("UnknownAuthentication", "Unrecognized auth");
+			if (!_commands.TryGetValue(command.Name, out var method))
+				throw new CommandException("ServerError", "Unknown command " + command.Name);
 			var project = _store.ProjectsOf(user).FirstOrDefault(p => p.ID == command.ProjectID);
-			switch (command.Name)
+			if (project == null && !WithoutProject.Contains(command.Name))
+				return Activator.CreateInstance(method.ReturnType == typeof(object) ? typeof(RemoteResponse) : method.ReturnType) is RemoteResponse refused
+					? Refuse(refused) : throw new CommandException("PermissionFail", "No access to the project");
+			try
 			{
-				case "GetProjectCompactItems3":
-					return new ResponseListProjectCompactItem3
-					{
-						Value = _store.ProjectsOf(user).Select(p => new ProjectCompactItem3
-						{
-							ID = p.ID, SiteUserID = user.UserID, SiteRightsID = p.SiteRightsID, Name = p.Name, LanguageID = p.LanguageID,
-							IsFavorited = p.IsFavorited, Blocked = p.Blocked, HasModuleFreeBim = p.HasModuleFreeBim, IsInfrastructure = p.IsInfrastructure
-						}).ToList()
-					};
-				case "GetProjectServiceBaseUrl":
-					return new ResponseString { Value = _store.ProjectsOf(user).FirstOrDefault(p => p.ID == command.Arg<int>("requestedProjectID"))?.ServiceBaseUrl };
-				case "GetUserProfile":
-					return new ResponseUserProfileData { Value = Profile(user) };
+				return method.Invoke(this, new object[] { new Request { Command = command, User = user, Project = project } });
 			}
-			if (project == null)
-				return new RemoteResponse { Result = RemoteResponseExecutionResultEnum.PermissionFail, Message = "No access to the project" };
-			switch (command.Name)
+			catch (TargetInvocationException e)
 			{
-				case "GetProject3":
-					return new ResponseProject2 { Project = project, UseProjectLanguage = user.LanguagePerProject, UserLanguageID = user.Language };
-				case "GetProjectConfiguration":
-					return new ResponseAPP_ProjectConfiguration
-					{
-						Value = new APP_ProjectConfiguration
-						{
-							Project = project, UseProjectLanguage = user.LanguagePerProject, UserLanguageID = user.Language,
-							LanguageID = project.LanguageID, UserProfileData = Profile(user)
-						}
-					};
-				default:
-					throw new CommandException("ServerError", "Unknown command " + command.Name);
+				throw e.InnerException;
 			}
 		}
 
-		static UserProfileData Profile(SeedUser user) => new UserProfileData
+		static RemoteResponse Refuse(RemoteResponse response)
 		{
-			FirstName = user.FirstName, LastName = user.LastName, Company = user.Company, Phone = user.Phone,
-			Language = user.Language, LanguagePerProject = user.LanguagePerProject
-		};
+			response.Result = RemoteResponseExecutionResultEnum.PermissionFail;
+			response.Message = "No access to the project";
+			return response;
+		}
 	}
 }

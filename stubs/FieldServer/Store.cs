@@ -9,7 +9,7 @@ using Newtonsoft.Json;
 
 namespace FieldServer
 {
-	public class Store
+	public partial class Store
 	{
 		public List<SeedUser> Users { get; set; } = new List<SeedUser>();
 		public List<ProjectItem> Projects { get; set; } = new List<ProjectItem>();

@@ -1,0 +1,41 @@
+// Stand-in server: the user's projects, their configuration and the user's profile.
+using System.Linq;
+using Field.Service;
+
+namespace FieldServer
+{
+	public partial class FieldService
+	{
+		ResponseListProjectCompactItem3 GetProjectCompactItems3(Request r) => new ResponseListProjectCompactItem3
+		{
+			Value = _store.ProjectsOf(r.User).Select(p => new ProjectCompactItem3
+			{
+				ID = p.ID, SiteUserID = r.User.UserID, SiteRightsID = p.SiteRightsID, Name = p.Name, LanguageID = p.LanguageID,
+				IsFavorited = p.IsFavorited, Blocked = p.Blocked, HasModuleFreeBim = p.HasModuleFreeBim, IsInfrastructure = p.IsInfrastructure
+			}).ToList()
+		};
+
+		ResponseString GetProjectServiceBaseUrl(Request r) =>
+			new ResponseString { Value = _store.ProjectsOf(r.User).FirstOrDefault(p => p.ID == r.Arg<int>("requestedProjectID"))?.ServiceBaseUrl };
+
+		ResponseUserProfileData GetUserProfile(Request r) => new ResponseUserProfileData { Value = Profile(r.User) };
+
+		ResponseProject2 GetProject3(Request r) =>
+			new ResponseProject2 { Project = r.Project, UseProjectLanguage = r.User.LanguagePerProject, UserLanguageID = r.User.Language };
+
+		ResponseAPP_ProjectConfiguration GetProjectConfiguration(Request r) => new ResponseAPP_ProjectConfiguration
+		{
+			Value = new APP_ProjectConfiguration
+			{
+				Project = r.Project, UseProjectLanguage = r.User.LanguagePerProject, UserLanguageID = r.User.Language,
+				LanguageID = r.Project.LanguageID, UserProfileData = Profile(r.User)
+			}
+		};
+
+		static UserProfileData Profile(SeedUser user) => new UserProfileData
+		{
+			FirstName = user.FirstName, LastName = user.LastName, Company = user.Company, Phone = user.Phone,
+			Language = user.Language, LanguagePerProject = user.LanguagePerProject
+		};
+	}
+}

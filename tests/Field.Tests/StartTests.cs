@@ -1,0 +1,74 @@
+using System.Linq;
+using Xunit;
+
+namespace Field.Tests
+{
+	/// <summary>
+	/// The start, log in, choosing a project and logging out, through the host as a user does them.
+	/// </summary>
+	[Collection("server")]
+	public class StartTests
+	{
+		readonly ServerFixture _server;
+
+		public StartTests(ServerFixture server)
+		{
+			_server = server;
+		}
+
+		[Fact]
+		public void StartShowsLoginUntilLoggedInThenOpensTheLastProject()
+		{
+			string folder;
+			using (var app = new HostSession())
+			{
+				folder = app.DataFolder;
+				Assert.StartsWith("== Log in", app.Screen);
+
+				var projects = app.LogIn("local/anna@example.com", "anna-pass");
+				Assert.Contains("row: Harbour House", projects);
+				Assert.Contains("row: School Extension", projects);
+				Assert.DoesNotContain("Ring Road Bridge", projects);
+
+				Assert.Contains("tabs: [Home", app.Do("tap Harbour House"));
+			}
+			using (var app = new HostSession(folder))
+			{
+				Assert.Contains("tabs: [Home (local)] Locations (local) Box (local) More (local)", app.Screen);
+				Assert.Contains("Harbour House", app.Do("tap More"));
+			}
+		}
+
+		[Fact]
+		public void LogInRefusesEmptyEmailUnknownEndpointAndWrongPassword()
+		{
+			using (var app = new HostSession())
+			{
+				Assert.Contains("Please enter your e-mail address.", app.Do("tap Log in"));
+				Assert.Contains("Endpoint does not exist", app.LogIn("nowhere/anna@example.com", "anna-pass"));
+				var refused = app.LogIn("local/anna@example.com", "bo-pass");
+				Assert.Contains("Wrong e-mail or password.", refused);
+				Assert.DoesNotContain("-- popup", refused);
+			}
+		}
+
+		[Fact]
+		public void MoreSwitchesProjectAndLogsOut()
+		{
+			using (var app = new HostSession())
+			{
+				app.LogIn("local/anna@example.com", "anna-pass", "Harbour House");
+				app.Do("tap More");
+				app.Do("tap Project");
+				var switched = app.Do("tap School Extension");
+				Assert.Contains("row: Project | School Extension", switched);
+				Assert.DoesNotContain("Box (local)", switched.Split('\n').First(l => l.StartsWith("tabs:")));
+
+				Assert.Contains("Are you sure you want to log out?", app.Do("tap Log out"));
+				Assert.StartsWith("== Log in", app.Do("tap Log out"));
+				using (var restarted = new HostSession(app.DataFolder))
+					Assert.StartsWith("== Log in", restarted.Screen);
+			}
+		}
+	}
+}
