@@ -45,7 +45,7 @@ namespace FieldHost
 			});
 			MessagingCenter.Subscribe<Page, PromptArguments>(owner, Page.PromptSignalName, (page, args) =>
 			{
-				var alert = new Alert { Title = args.Title, Message = args.Message, Placeholder = args.Placeholder ?? "", Text = args.InitialValue };
+				var alert = new Alert { Title = args.Title, Message = args.Message, Placeholder = string.IsNullOrEmpty(args.Placeholder) ? "Answer" : args.Placeholder, Text = args.InitialValue };
 				alert.Buttons.Add((args.Accept, a => args.SetResult(a.Text)));
 				alert.Buttons.Add((args.Cancel, a => args.SetResult(null)));
 				Open.Add(alert);
@@ -90,12 +90,14 @@ namespace FieldHost
 		public static bool Type(string field, string value)
 		{
 			var alert = Open.LastOrDefault();
-			if (alert?.Placeholder == null || (alert.Placeholder != field && alert.Placeholder != ""))
+			if (!HasEntry(field))
 				return false;
 			alert.Text = value;
 			return true;
 		}
 
 		public static bool Any => Open.Count > 0;
+
+		public static bool HasEntry(string field) => string.Equals(Open.LastOrDefault()?.Placeholder, field, StringComparison.OrdinalIgnoreCase);
 	}
 }

@@ -35,8 +35,10 @@ namespace FieldHost
 				case "show":
 					break;
 				case "type":
-					var field = argument.Split(new[] { ' ' }, 2);
-					error = Type(field[0], field.Length > 1 ? field[1] : "");
+					// The field is the longest start of the argument that names an entry.
+					var words = argument.Split(' ');
+					var count = Enumerable.Range(1, words.Length).Reverse().FirstOrDefault(n => Find(string.Join(" ", words.Take(n))) != null);
+					error = Type(string.Join(" ", words.Take(Math.Max(count, 1))), string.Join(" ", words.Skip(Math.Max(count, 1))));
 					break;
 				case "tap":
 					error = Tap(argument);
@@ -203,9 +205,7 @@ namespace FieldHost
 		{
 			if (Alerts.Type(field, value))
 				return null;
-			var target = All(Surface).FirstOrDefault(e => Placeholder(e)?.Equals(field, StringComparison.OrdinalIgnoreCase) == true)
-				?? Surface.FindByName<Element>(field);
-			switch (target)
+			switch (Find(field))
 			{
 				case SearchBar search:
 					search.Text = value;
@@ -218,6 +218,9 @@ namespace FieldHost
 					return "no entry " + field;
 			}
 		}
+
+		static Element Find(string field) => Alerts.HasEntry(field) ? new Entry() : All(Surface).FirstOrDefault(e => Placeholder(e)?.Equals(field, StringComparison.OrdinalIgnoreCase) == true)
+			?? All(Surface).FirstOrDefault(e => e.StyleId == field);
 
 		static string Placeholder(Element element) => (element as InputView)?.Placeholder;
 
@@ -268,14 +271,14 @@ namespace FieldHost
 			var label = All(surface).FirstOrDefault(e => e is Label l && Matches(l.Text) && IsShown(l));
 			for (var element = label; element != null && element != surface; element = element.Parent)
 			{
-				if (element is MR.Gestures.IGestureAwareControl gestures)
-				{
-					gestures.RaiseTap();
-					return null;
-				}
 				if (element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer tap)
 				{
 					tap.SendTapped(view);
+					return null;
+				}
+				if (element is MR.Gestures.IGestureAwareControl gestures)
+				{
+					gestures.RaiseTap();
 					return null;
 				}
 			}

@@ -16,6 +16,10 @@ namespace FieldServer
 		public string Phone { get; set; }
 		public string Language { get; set; }
 		public bool LanguagePerProject { get; set; }
+		/// <summary>
+		/// A standing auth, for an account that signs in without a password (the demo user).
+		/// </summary>
+		public string Auth { get; set; }
 		public List<int> Projects { get; set; } = new List<int>();
 	}
 }

@@ -16,7 +16,13 @@ namespace FieldServer
 
 		readonly ConcurrentDictionary<string, SeedUser> _auths = new ConcurrentDictionary<string, SeedUser>();
 
-		public static Store Load(string seedPath) => JsonConvert.DeserializeObject<Store>(File.ReadAllText(seedPath));
+		public static Store Load(string seedPath)
+		{
+			var store = JsonConvert.DeserializeObject<Store>(File.ReadAllText(seedPath));
+			foreach (var user in store.Users.Where(u => u.Auth != null))
+				store._auths[user.Auth] = user;
+			return store;
+		}
 
 		/// <summary>
 		/// A new auth for the user whose e-mail and password match, or null.

@@ -89,6 +89,12 @@ namespace Stubs.Phone
                     application.ModalPopped += OnModalPopped;
                 }
 
+                if (previous == null)
+                {
+                    // Popups are shown over the page they cover, as pages are.
+                    Rg.Plugins.Popup.Services.PopupNavigation.Instance.Pushing += (sender, e) => Show(e.Page, false);
+                }
+
                 Application = application;
                 Application.Current = application;
                 application.SendStart();
@@ -127,7 +133,7 @@ namespace Stubs.Phone
             return handled;
         }
 
-        private static void Show(Page root)
+        private static void Show(Page root, bool appearing = true)
         {
             if (root == null)
             {
@@ -138,7 +144,10 @@ namespace Stubs.Phone
             var screen = Device.Info.ScaledScreenSize;
             root.Layout(new Rectangle(0, 0, screen.Width, screen.Height));
             root.ForceLayout();
-            root.SendAppearing();
+            if (appearing)
+            {
+                root.SendAppearing();
+            }
         }
 
         private static void OnApplicationPropertyChanging(object sender, Xamarin.Forms.PropertyChangingEventArgs e)

@@ -80,7 +80,7 @@ namespace Field.Tests
 				if (!_host.WaitForExit(10000))
 					_host.Kill();
 			}
-			catch (InvalidOperationException)
+			catch (Exception e) when (e is InvalidOperationException || e is IOException)
 			{
 			}
 			_host.Dispose();

@@ -23,7 +23,7 @@ namespace Field.Tests
 
 			var projects = Field(user.Auth).GetProjectCompactItems3().Value;
 
-			Assert.Equal(new[] { "Harbour House", "School Extension" }, projects.Select(p => p.Name));
+			Assert.Equal(new[] { "Harbour House", "School Extension", "Old Depot" }, projects.Select(p => p.Name));
 			var other = await new IDClient(IDEndpoint).LoginAsync("bo@example.com", "bo-pass");
 			Assert.Equal(new[] { 103 }, (await Field(other.Auth).GetProjectCompactItems3Async()).Value.Select(p => p.ID));
 		}

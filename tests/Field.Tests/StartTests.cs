@@ -30,6 +30,8 @@ namespace Field.Tests
 				Assert.Contains("row: School Extension", projects);
 				Assert.DoesNotContain("Ring Road Bridge", projects);
 
+				Assert.Contains("-- alert Project has been closed", app.Do("tap Old Depot"));
+				Assert.Contains("-- popup", app.Do("tap OK"));
 				Assert.Contains("tabs: [Home", app.Do("tap Harbour House"));
 			}
 			using (var app = new HostSession(folder))

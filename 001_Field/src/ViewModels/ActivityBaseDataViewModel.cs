@@ -12,8 +12,9 @@ namespace Field.ViewModels
         public APP_ActivityBaseData ActivityBaseData;
         private readonly int ActivityID;
 
-        public ActivityBaseDataViewModel(APP_ActivityBaseData baseData)
+        public ActivityBaseDataViewModel(APP_ActivityBaseData baseData, int activityID)
         {
+            ActivityID = activityID;
             ActivityBaseData = baseData;
 
             PullToRefreshCommand = new Command(async () =>
@@ -34,8 +35,6 @@ namespace Field.ViewModels
 
             try
             {
-                // ActivityID is never assigned in this class, so this requests the default id of
-                // zero.
                 ActivityBaseData = (await Services.WS.Field.GetActivityBaseDataAsync(ActivityID)).Value;
             }
             catch (Exception)

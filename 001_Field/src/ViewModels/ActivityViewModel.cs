@@ -74,7 +74,7 @@ namespace Field.ViewModels
         {
             get
             {
-                if (!ShowControlPlan)
+                if (!ShowControlPlan || Caching.ProjectCache.Instance.ControlPlanConfiguration.ControlPlans == null)
                     return null;
                 
                 return Caching.ProjectCache.Instance.ControlPlanConfiguration.GetControlPlanFromItemID(
@@ -112,8 +112,8 @@ namespace Field.ViewModels
         /// <returns></returns>
         public async Task RefreshActivityData()
         {
-            // NoData stays true unless the whole load succeeds, including the zone and building
-            // lookup.
+            // NoData stays true unless the whole load succeeds; a zone or building not (yet) cached
+            // leaves ZoneID and Building empty.
             IsBusy = NoData = true;
             SetStatusChanged();
 
@@ -145,10 +145,9 @@ namespace Field.ViewModels
                 OnPropertyChanged(nameof(DetailsDescriptionText));
                 
                 //load location data
-                var zone = Caching.ProjectCache.Instance.ProjectConfiguration.GetZoneByName(ZoneName);
-                ZoneID = zone.ID;
-                var buildingData = Caching.ProjectCache.Instance.Bim.GetBuildingData(zone.BuildingBaseID);
-                Building = buildingData.Building.Name;
+                var zone = Caching.ProjectCache.Instance.ProjectConfiguration.GetAllZones()?.FirstOrDefault(z => z.Name == ZoneName);
+                ZoneID = zone?.ID ?? 0;
+                Building = zone == null ? null : Caching.ProjectCache.Instance.Bim.GetBuildingData(zone.BuildingBaseID)?.Building?.Name;
 
                 NoData = false;
             }

@@ -17,9 +17,9 @@ namespace Field.Views
         private readonly ActivityBaseDataViewModel ViewModel;
         private readonly StackLayout Rows;
 
-        public ActivityBaseDataPage(APP_ActivityBaseData baseData)
+        public ActivityBaseDataPage(APP_ActivityBaseData baseData, int activityID)
         {
-            ViewModel = new ActivityBaseDataViewModel(baseData) { PageTitle = L.T("Details") };
+            ViewModel = new ActivityBaseDataViewModel(baseData, activityID) { PageTitle = L.T("Details") };
             SetViewModel(ViewModel);
             ViewModel.PropertyChanged += ViewModel_PropertyChanged;
 

@@ -158,7 +158,7 @@ namespace Field.Views {
 		}
 
 		private async void Details_Clicked() {
-			ActivityBaseDataPage page = new ActivityBaseDataPage(this.ViewModel.ActivityOverviewData.BaseData);
+			ActivityBaseDataPage page = new ActivityBaseDataPage(this.ViewModel.ActivityOverviewData.BaseData, this.ViewModel.ActivityID);
 			await this.Navigation.PushAsyncFixed(page, true);
 		}
 

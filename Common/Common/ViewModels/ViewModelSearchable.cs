@@ -230,6 +230,11 @@ namespace Common.ViewModels
                 }
             }
 
+            // Items that arrive after the status was set end a "no data" state.
+            if (NoData && GetItemCount() > 0)
+            {
+                NoData = false;
+            }
             OnPropertyChanged(nameof(SearchedItems));
         }
 
