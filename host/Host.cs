@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using Common.DependencyServices;
+using Common.Utilities;
 using Field;
 using Field.DependencyServices;
 using Field.Models;
@@ -15,6 +16,8 @@ namespace FieldHost
 	/// </summary>
 	public static class Host
 	{
+		const string LocalServer = "http://localhost:54799";
+
 		public static Screen Start(string dataFolder, Product product, string appLink = null, int settleMilliseconds = 400)
 		{
 			if (!string.IsNullOrEmpty(dataFolder))
@@ -30,7 +33,10 @@ namespace FieldHost
 			DependencyService.Register<ILocalNotificationService, HostLocalNotifications>();
 			Alerts.Install();
 			App.AppLinkURL = appLink;
-			PhoneScreen.Load(new App(product));
+			var app = new App(product);
+			// The version list, like the "local" endpoint's services, comes from this machine's server.
+			VersionCheckBase.Instance.VersionURL = LocalServer + new Uri(VersionCheckBase.Instance.VersionURL).AbsolutePath;
+			PhoneScreen.Load(app);
 			var screen = new Screen(TimeSpan.FromMilliseconds(settleMilliseconds));
 			screen.Settle();
 			return screen;

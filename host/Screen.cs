@@ -28,6 +28,7 @@ namespace FieldHost
 		{
 			var parts = line.Trim().Split(new[] { ' ' }, 2);
 			var argument = parts.Length > 1 ? parts[1] : "";
+			var opened = PhoneOpenedUris.All.Count;
 			string error = null;
 			switch (parts[0])
 			{
@@ -46,12 +47,18 @@ namespace FieldHost
 				case "back":
 					Back();
 					break;
+				case "pick":
+					// The file the user picks in the photo library or document picker, next time it opens.
+					HostPhotoUtil.PickedFiles.Enqueue(argument);
+					break;
 				default:
 					error = "unknown command: " + parts[0];
 					break;
 			}
 			Settle();
-			return (error == null ? "" : "! " + error + "\n") + Show();
+			// What the command handed to another app (mail, dialer, browser) shows under the page.
+			var handed = string.Concat(PhoneOpenedUris.All.Skip(opened).Select(uri => "\n-- opened " + uri));
+			return (error == null ? "" : "! " + error + "\n") + Show() + handed;
 		}
 
 		public void Settle() => PhoneMainThread.RunUntilIdle(_settle);
@@ -70,7 +77,7 @@ namespace FieldHost
 			if (Tabs(page) is TabbedPage tabs)
 				text.AppendLine("tabs: " + string.Join(" ", tabs.Children.Select(t => t == tabs.CurrentPage ? "[" + t.Title + "]" : t.Title)));
 			foreach (var item in ToolbarItems(page))
-				text.AppendLine("toolbar: " + item.Text);
+				text.AppendLine("toolbar: " + ToolbarText(item));
 			Print(page, text);
 			foreach (var popup in PopupNavigation.Instance.PopupStack)
 			{
@@ -87,6 +94,13 @@ namespace FieldHost
 				foreach (var item in p.ToolbarItems)
 					yield return item;
 		}
+
+		/// <summary>
+		/// A toolbar item's text or, for one that shows only an icon, the icon's name ("Plus.png" reads "Plus").
+		/// </summary>
+		static string ToolbarText(ToolbarItem item) =>
+			!string.IsNullOrEmpty(item.Text) ? item.Text
+				: item.IconImageSource is FileImageSource file ? System.IO.Path.GetFileNameWithoutExtension(file.File) : item.Text;
 
 		static TabbedPage Tabs(Element page)
 		{
@@ -179,6 +193,7 @@ namespace FieldHost
 			var cell = template?.CreateContent() as Cell ?? new TextCell { Text = item?.ToString() };
 			cell.BindingContext = item;
 			cell.Parent = list;
+			RegistrationCells.Dress(cell);
 			return cell;
 		}
 
@@ -248,7 +263,7 @@ namespace FieldHost
 				((IButtonController)button).SendClicked();
 				return null;
 			}
-			var toolbarItem = surface is PopupPage ? null : ToolbarItems(surface).FirstOrDefault(t => Matches(t.Text));
+			var toolbarItem = surface is PopupPage ? null : ToolbarItems(surface).FirstOrDefault(t => Matches(ToolbarText(t)));
 			if (toolbarItem != null)
 			{
 				((IMenuItemController)toolbarItem).Activate();
@@ -276,7 +291,7 @@ namespace FieldHost
 					tap.SendTapped(view);
 					return null;
 				}
-				if (element is MR.Gestures.IGestureAwareControl gestures)
+				if (element is MR.Gestures.IGestureAwareControl gestures && gestures.HasTapHandlers)
 				{
 					gestures.RaiseTap();
 					return null;

@@ -38,6 +38,8 @@ namespace FieldServer
 			var id = new IdService(store);
 			app.MapPost("/EntryPoints/Mobile/FieldServiceMobile.aspx", context => Answer(context, field.Handle));
 			app.MapPost("/id/service.aspx", context => Answer(context, id.Handle));
+			app.MapGet("/mobileversions{product}.xml", () => Results.Text(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "mobileversions.xml")), "text/xml"));
+			app.MapPost("/binaryupload.aspx", context => Answer(context, new UploadService(store).Handle));
 			app.Start();
 			return new Server(app, store);
 		}

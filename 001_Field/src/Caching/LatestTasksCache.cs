@@ -18,6 +18,7 @@ namespace Field.Caching
     {
         public LatestTasksCache(string realmPath) : base(realmPath)
         {
+            ExpirationTime = null;
         }
 
         protected override void LoadRemoteData() { throw new NotSupportedException(); }

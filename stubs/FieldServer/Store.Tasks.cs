@@ -1,0 +1,113 @@
+// Stand-in server: the projects' task configuration (types, roles and who is on them) and the
+// tasks, seeded and committed since, with the files uploaded into binary store slots.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Field.Service;
+
+namespace FieldServer
+{
+	public partial class Store
+	{
+		public List<SeedTaskConfiguration> TaskConfiguration { get; set; } = new List<SeedTaskConfiguration>();
+		public List<StoredTask> Tasks { get; set; } = new List<StoredTask>();
+
+		/// <summary>
+		/// Upload slots handed out by CreateBinaryStoreUploadSlots, with the bytes sent into each.
+		/// </summary>
+		public Dictionary<string, byte[]> UploadSlots { get; } = new Dictionary<string, byte[]>();
+
+		public readonly object TaskLock = new object();
+
+		public SeedTaskConfiguration TaskConfigurationOf(int projectID) =>
+			TaskConfiguration.FirstOrDefault(c => c.ProjectID == projectID) ?? new SeedTaskConfiguration { ProjectID = projectID };
+
+		public List<StoredTask> TasksOf(int projectID)
+		{
+			lock (TaskLock)
+				return Tasks.Where(t => t.ProjectID == projectID).ToList();
+		}
+	}
+
+	public class SeedTaskConfiguration
+	{
+		public int ProjectID { get; set; }
+		public List<APP_TaskTemplate> Templates { get; set; } = new List<APP_TaskTemplate>();
+		public List<SeedRole> Roles { get; set; } = new List<SeedRole>();
+		public List<APP_WorkPackage> WorkPackages { get; set; } = new List<APP_WorkPackage>();
+		public List<ViewPropertyDefinition> PropertyDefinitions { get; set; } = new List<ViewPropertyDefinition>();
+		public List<TaskTypePermissions> TaskTypePermissionsList { get; set; }
+
+		public SeedRole Role(int roleID) => Roles.FirstOrDefault(r => r.RoleID == roleID);
+
+		public List<int> RolesOfUser(int userID) => Roles.Where(r => r.UserIDs.Contains(userID)).Select(r => r.RoleID).ToList();
+	}
+
+	/// <summary>
+	/// A role of the seed with the users on it.
+	/// </summary>
+	public class SeedRole
+	{
+		public int RoleID { get; set; }
+		public int ParentID { get; set; }
+		public int RootRoleID { get; set; }
+		public string DisplayName { get; set; }
+		public string DisplayDetail { get; set; }
+		public bool AllowCreateTask { get; set; }
+		public RoleTypeEnum RoleType { get; set; } = RoleTypeEnum.Task;
+		public int? WorkPackageID { get; set; }
+		public string WorkPackageName { get; set; }
+		public int? DisciplineID { get; set; }
+		public List<int> UserIDs { get; set; } = new List<int>();
+	}
+
+	/// <summary>
+	/// A task as the server holds it: its state (which folder it stands in for whom follows from
+	/// it), who made it, the role responsible and what was posted.
+	/// </summary>
+	public class StoredTask
+	{
+		public int ProjectID { get; set; }
+		public int TaskID { get; set; }
+		public string Guid { get; set; }
+		public int TypeID { get; set; }
+		public string Title { get; set; }
+		public string Description { get; set; }
+		/// <summary>
+		/// Inbox (waits for the responsible), Ongoing, Rejected, Completed (waits for the creator's
+		/// approval), Approved or Discontinued.
+		/// </summary>
+		public FolderFilterKindEnum State { get; set; } = FolderFilterKindEnum.Inbox;
+		public int CreatedByUserID { get; set; }
+		public int? CreatedForRoleID { get; set; }
+		public int ResponsibleRoleID { get; set; }
+		public DateTime? Deadline { get; set; }
+		public DateTime Created { get; set; }
+		public DateTime Modified { get; set; }
+		public int RevisionID { get; set; } = 1;
+		public List<PropertyValue> Properties { get; set; } = new List<PropertyValue>();
+		public List<PostLocation> Locations { get; set; } = new List<PostLocation>();
+		/// <summary>
+		/// Attachments: the file name and the upload slot holding the bytes.
+		/// </summary>
+		public List<StoredAttachment> Attachments { get; set; } = new List<StoredAttachment>();
+		public List<StoredLogEntry> Log { get; set; } = new List<StoredLogEntry>();
+	}
+
+	public class StoredAttachment
+	{
+		public string FileName { get; set; }
+		public string SlotGuid { get; set; }
+		public int Size { get; set; }
+	}
+
+	/// <summary>
+	/// One line of a task's log: what was done, by whom, when.
+	/// </summary>
+	public class StoredLogEntry
+	{
+		public string Title { get; set; }
+		public DateTime Date { get; set; }
+		public string Text { get; set; }
+	}
+}

@@ -1,0 +1,161 @@
+using System;
+using System.Linq;
+using FieldServer;
+using Xunit;
+
+namespace Field.Tests
+{
+	/// <summary>
+	/// Tasks through the host as a user reaches them: the dashboard's inbox card, the folders and
+	/// their lists, composing and sending a task, and the checks that stop a send.
+	/// </summary>
+	[Collection("server")]
+	public class TaskTests
+	{
+		readonly ServerFixture _server;
+
+		public TaskTests(ServerFixture server)
+		{
+			_server = server;
+		}
+
+		/// <summary>
+		/// Shows the screen again until it holds the text (the caches load in the background).
+		/// </summary>
+		static string ShowUntil(HostSession app, string text)
+		{
+			for (var i = 0; i < 20 && !app.Screen.Contains(text); i++)
+				app.Do("show");
+			return app.Screen;
+		}
+
+		static HostSession LogInToHarbourHouse()
+		{
+			var app = new HostSession();
+			app.LogIn("local/anna@example.com", "anna-pass", "Harbour House");
+			return app;
+		}
+
+		[Fact]
+		public void InboxCardAndFoldersListTheUsersTasks()
+		{
+			using (var app = LogInToHarbourHouse())
+			{
+				var home = ShowUntil(app, "Cracked tile in lobby");
+				Assert.Contains("Check fire door closer", home);
+				Assert.DoesNotContain("Paint touch-up in corridor", home);
+
+				ShowUntil(app, "Updated");
+				var inbox = app.Do("tap Inbox (folder)");
+				for (var i = 0; i < 10 && inbox.Contains("-- alert Project configuration is updating"); i++)
+				{
+					app.Do("tap OK");
+					inbox = app.Do("tap Inbox (folder)");
+				}
+				Assert.StartsWith("== Inbox", inbox);
+				Assert.Contains("row: Cracked tile in lobby | D-1001", inbox);
+				Assert.Contains("row: Check fire door closer | N-1003", inbox);
+				Assert.DoesNotContain("Missing handrail on stair B", inbox);
+
+				app.Do("back");
+				var folders = app.Do("tap Show all folders");
+				Assert.Contains("row: Inbox | 2 | ›", folders);
+				Assert.Contains("row: Closed | 1 | ›", folders);
+				Assert.DoesNotContain("Gutter leaks at gym", app.Do("tap All"));
+				app.Do("back");
+				var ongoing = app.Do("tap Ongoing");
+				Assert.Contains("row: Missing handrail on stair B | D-1002", ongoing);
+				Assert.Contains("row: Loose socket in room 204 | D-1005", ongoing);
+			}
+		}
+
+		[Fact]
+		public void ComposedTaskIsSentToTheServerAndListed()
+		{
+			var title = "Replace lamp " + Guid.NewGuid().ToString("N").Substring(0, 6);
+			using (var app = LogInToHarbourHouse())
+			{
+				ShowUntil(app, "Cracked tile in lobby");
+				Assert.Contains("row: (N) Note", app.Do("tap New registration"));
+				app.Do("tap (N) Note");
+				Assert.Contains("row: Electrician | Holm El", app.Do("tap Responsible *"));
+				app.Do("tap Electrician");
+				app.Do("tap Subject *");
+				app.Do("type Subject " + title);
+				app.Do("tap Use \"" + title + "\"");
+				var compose = app.Do("type Description The lamp on level 2 flickers.");
+				Assert.Contains("row: Subject * | " + title, compose);
+				Assert.Contains("row: Responsible * | Electrician | Holm El", compose);
+				Assert.Contains("-- alert No location", app.Do("tap Send"));
+				app.Do("tap Send without location");
+
+				StoredTask task = null;
+				for (var i = 0; i < 20 && (task = _server.Server.Store.TasksOf(101).FirstOrDefault(t => t.Title == title)) == null; i++)
+					app.Do("show");
+				Assert.NotNull(task);
+				Assert.Equal(2, task.TypeID);
+				Assert.Equal(12, task.ResponsibleRoleID);
+				Assert.Equal(1, task.CreatedByUserID);
+				Assert.Equal("The lamp on level 2 flickers.", task.Description);
+
+				ShowUntil(app, "Show all folders");
+				app.Do("tap Show all folders");
+				Assert.Contains("row: " + title + " | N-" + task.TaskID, app.Do("tap Ongoing"));
+			}
+		}
+
+		[Fact]
+		public void ComposeChecksStopTheSendWithTheirMessage()
+		{
+			var longTitle = new string('x', 101);
+			using (var app = LogInToHarbourHouse())
+			{
+				ShowUntil(app, "Cracked tile in lobby");
+				app.Do("tap New registration");
+				app.Do("tap (IR) Inspection remark");
+				var missing = app.Do("tap Send");
+				Assert.Contains("-- alert Missing fields", missing);
+				foreach (var field in new[] { "Responsible", "Subject", "Location", "Deadline", "Description", "Trade" })
+					Assert.Contains("• " + field, missing);
+				app.Do("tap OK");
+
+				app.Do("tap Subject *");
+				app.Do("type Subject " + longTitle);
+				app.Do("tap Use \"" + longTitle + "\"");
+				Assert.Contains("-- alert Title too long", app.Do("tap Send"));
+				app.Do("tap OK");
+
+				app.Do("tap Responsible *");
+				app.Do("tap Electrician");
+				app.Do("tap Subject *");
+				app.Do("tap Clear");
+				app.Do("type Subject Check the railing");
+				app.Do("tap Use \"Check the railing\"");
+				app.Do("type Description Railing wobbles.");
+				missing = app.Do("tap Send");
+				Assert.Contains("-- alert Missing fields", missing);
+				Assert.DoesNotContain("• Subject", missing);
+				Assert.DoesNotContain("• Responsible", missing);
+				Assert.Contains("• Location", missing);
+				app.Do("tap OK");
+
+				// A type whose location is optional asks before it sends without one; Cancel keeps
+				// the task on the page.
+				Assert.Contains("alert Do you want to save your changes?", app.Do("back"));
+				app.Do("tap Delete draft");
+				ShowUntil(app, "Show all folders");
+				app.Do("tap New registration");
+				app.Do("tap (N) Note");
+				app.Do("tap Responsible *");
+				app.Do("tap Electrician");
+				app.Do("tap Subject *");
+				app.Do("type Subject Not sent yet");
+				app.Do("tap Use \"Not sent yet\"");
+				app.Do("type Description Waits for a location.");
+				Assert.Contains("-- alert No location", app.Do("tap Send"));
+				Assert.StartsWith("== Note", app.Do("tap Cancel"));
+				Assert.DoesNotContain(_server.Server.Store.TasksOf(101), t => t.Title == "Not sent yet");
+			}
+		}
+	}
+}
