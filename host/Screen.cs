@@ -47,6 +47,18 @@ namespace FieldHost
 				case "back":
 					Back();
 					break;
+				case "link":
+					// As FieldMainActivity.HandleIntent hands an app link to the app.
+					Field.App.AppLinkURL = argument;
+					if (Application.Current is Field.App app && app.IsAppInForeground)
+						app.AppLinkHandler(null);
+					break;
+				case "offline":
+					Xamarin.Essentials.Connectivity.SetNetworkAccess(Xamarin.Essentials.NetworkAccess.None);
+					break;
+				case "online":
+					Xamarin.Essentials.Connectivity.SetNetworkAccess(Xamarin.Essentials.NetworkAccess.Internet, Xamarin.Essentials.ConnectionProfile.WiFi);
+					break;
 				case "pick":
 					// The file the user picks in the photo library or document picker, next time it opens.
 					HostPhotoUtil.PickedFiles.Enqueue(argument);
@@ -279,11 +291,15 @@ namespace FieldHost
 				var row = Rows(list).FirstOrDefault(r => r.Index >= 0 && (Matches(r.Text) || r.Text?.Split(new[] { " | " }, StringSplitOptions.None).Any(Matches) == true));
 				if (row != null)
 				{
-					list.NotifyRowTapped(row.Group, row.Index, row.Cell);
+					// A row whose view takes taps itself (a tap gesture on the cell's view) gets the tap there, as on the phone.
+					if (row.Cell is ViewCell viewCell && viewCell.View?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer rowTap)
+						rowTap.SendTapped(viewCell.View);
+					else
+						list.NotifyRowTapped(row.Group, row.Index, row.Cell);
 					return null;
 				}
 			}
-			var label = All(surface).FirstOrDefault(e => e is Label l && Matches(l.Text) && IsShown(l));
+			var label = All(surface).FirstOrDefault(e => e is Label l && Matches(l.FormattedText?.ToString() ?? l.Text) && IsShown(l));
 			for (var element = label; element != null && element != surface; element = element.Parent)
 			{
 				if (element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer tap)
@@ -297,8 +313,26 @@ namespace FieldHost
 					return null;
 				}
 			}
+			// A page title made tappable (a title view with a tap) is tapped by the page's title.
+			if (NavigationPage.GetTitleView(surface) is View titleView && Matches(surface.Title)
+				&& titleView.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer titleTap)
+			{
+				titleTap.SendTapped(titleView);
+				return null;
+			}
+			// An entry or search bar, by its placeholder, takes the focus as a tapped field does.
+			var input = All(surface).OfType<InputView>().FirstOrDefault(i => IsShown(i) && Matches(Placeholder(i)));
+			if (input != null)
+			{
+				((IElementController)input).SetValueFromRenderer(IsFocusedKey, false);
+				((IElementController)input).SetValueFromRenderer(IsFocusedKey, true);
+				return null;
+			}
 			return "nothing to tap: " + text;
 		}
+
+		static readonly BindablePropertyKey IsFocusedKey = (BindablePropertyKey)typeof(VisualElement)
+			.GetField("IsFocusedPropertyKey", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
 
 		static bool IsShown(Element element)
 		{
