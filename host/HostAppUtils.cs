@@ -34,8 +34,11 @@ namespace FieldHost
 			return new Size(size.Width, size.Height);
 		}
 
+		/// <summary>
+		/// An alert given no buttons gets an OK that closes it, as the phone's alert dialog does.
+		/// </summary>
 		public void DisplayAlert(string title, string message, params AlertButton[] buttons) =>
-			Alerts.Show(title, message, buttons.Select(b => (b.Text, b.Action)).ToArray());
+			Alerts.Show(title, message, buttons.Length == 0 ? new[] { ("OK", (Action)null) } : buttons.Select(b => (b.Text, b.Action)).ToArray());
 
 		public void PerformHapticFeedback()
 		{

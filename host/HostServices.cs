@@ -53,6 +53,11 @@ namespace FieldHost
 	{
 		public static readonly List<int> Cleared = new List<int>();
 
-		public void ClearScheduledOrDeliveredNotification(int notificationID) => Cleared.Add(notificationID);
+		public void ClearScheduledOrDeliveredNotification(int notificationID)
+		{
+			Cleared.Add(notificationID);
+			lock (Common.Models.Notification.Scheduled)
+				Common.Models.Notification.Scheduled.Remove(notificationID);
+		}
 	}
 }

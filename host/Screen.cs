@@ -47,6 +47,9 @@ namespace FieldHost
 				case "back":
 					Back();
 					break;
+				case "hold":
+					error = Hold(argument);
+					break;
 				case "link":
 					// As FieldMainActivity.HandleIntent hands an app link to the app.
 					Field.App.AppLinkURL = argument;
@@ -87,9 +90,14 @@ namespace FieldHost
 				return "(no page)";
 			text.AppendLine("== " + (page.Title ?? page.GetType().Name));
 			if (Tabs(page) is TabbedPage tabs)
+			{
 				text.AppendLine("tabs: " + string.Join(" ", tabs.Children.Select(t => t == tabs.CurrentPage ? "[" + t.Title + "]" : t.Title)));
+				var badges = tabs.Children.Where(t => Common.Controls.ExtendedTabbedPage.GetBadge(t) != null).Select(t => t.Title + ": " + Common.Controls.ExtendedTabbedPage.GetBadge(t)).ToList();
+				if (badges.Count > 0)
+					text.AppendLine("badges: " + string.Join(", ", badges));
+			}
 			foreach (var item in ToolbarItems(page))
-				text.AppendLine("toolbar: " + ToolbarText(item));
+				text.AppendLine("toolbar: " + ToolbarText(item) + (item.IsEnabled ? "" : " (off)"));
 			Print(page, text);
 			foreach (var popup in PopupNavigation.Instance.PopupStack)
 			{
@@ -97,7 +105,36 @@ namespace FieldHost
 				Print(popup, text);
 			}
 			Alerts.Print(text);
+			// Local notifications due, as the phone's notification shade shows them.
+			lock (Common.Models.Notification.Scheduled)
+				foreach (var notification in Common.Models.Notification.Scheduled.Values.Where(n => n.DueTime <= DateTime.Now))
+					text.AppendLine("-- notification " + notification.Title + ": " + notification.Message);
 			return text.ToString().TrimEnd();
+		}
+
+		/// <summary>
+		/// What the drawing shows, as the tile engine would draw it: the drawing, its rooms, links
+		/// and markups, and the pins and signs (registrations) placed on it, at their map positions.
+		/// </summary>
+		static void PrintDrawing(Field.Controls.DrawingTileMapView drawing, StringBuilder text)
+		{
+			string At(Calbedex.Shared.Geometry2D.Double2 p) => string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:0.##}, {1:0.##})", p.X, p.Y);
+			text.AppendLine("drawing: " + (drawing.Selection?.Drawing?.Name ?? drawing.Selection?.Level?.Name ?? "map"));
+			foreach (var room in drawing.Rooms ?? new List<Field.Models.RoomDrawingPolygon>())
+				text.AppendLine("room: " + (room.Room?.DisplayName ?? room.Room?.Name));
+			foreach (var link in drawing.DrawingLinks ?? new List<Field.Service.APP_DrawingLink>())
+				text.AppendLine("link: " + (link.Name ?? link.DrawingName) + " " + At(new Calbedex.Shared.Geometry2D.Double2(link.U, link.V)));
+			foreach (var markup in drawing.DrawingMarkups ?? new List<Field.Service.APP_DrawingMarkup>())
+				text.AppendLine("markup: " + markup.ShapeType + (string.IsNullOrEmpty(markup.Label) ? "" : " " + markup.Label));
+			foreach (var element in drawing.OverlayElements)
+			{
+				if (element is Common.Overlay.TextSignOverlayElement signs)
+					foreach (var sign in signs.Signs)
+						text.AppendLine("sign: " + sign.Text + " " + At(sign.Position));
+				else if (element is Common.Overlay.BitmapOverlayElement bitmaps)
+					foreach (var bitmap in bitmaps.Bitmaps)
+						text.AppendLine("pin: " + bitmap.ID + " " + At(bitmap.Position));
+			}
 		}
 
 		static IEnumerable<ToolbarItem> ToolbarItems(Page page)
@@ -129,6 +166,9 @@ namespace FieldHost
 				return;
 			switch (element)
 			{
+				case Field.Controls.DrawingTileMapView drawing:
+					PrintDrawing(drawing, text);
+					return;
 				case Label label:
 					var value = label.FormattedText?.ToString() ?? label.Text;
 					if (!string.IsNullOrWhiteSpace(value))
@@ -151,6 +191,8 @@ namespace FieldHost
 					text.AppendLine("switch: " + (toggle.IsToggled ? "on" : "off"));
 					return;
 				case ListView list:
+					if (list.Header is View listHeader && !((IElementController)list).LogicalChildren.Contains(listHeader))
+						Print(listHeader, text);
 					foreach (var row in Rows(list))
 						text.AppendLine("row: " + row.Text);
 					return;
@@ -219,6 +261,10 @@ namespace FieldHost
 					return switchCell.Text + ": " + (switchCell.On ? "on" : "off");
 				case EntryCell entryCell:
 					return entryCell.Label + ": " + entryCell.Text;
+				case ViewCell treeCell when treeCell.View == null && treeCell.BindingContext is Common.Controls.Tree.TreeNode node:
+					// A tree row brings no view of its own (TreeView.SetupContent gives it one): its title and detail.
+					var detail = node.GetType().GetProperty("Detail")?.GetValue(node) as string;
+					return new string(' ', 2 * Math.Max(0, node.Depth)) + node.Title + (string.IsNullOrEmpty(detail) ? "" : " | " + detail);
 				case ViewCell viewCell when viewCell.View != null:
 					var text = new StringBuilder();
 					Print(viewCell.View, text);
@@ -267,6 +313,14 @@ namespace FieldHost
 			if (Alerts.Any)
 				return "an alert is open";
 			var surface = Surface;
+			// A switch shows no text: "switch N" flips the N-th switch shown ("switch" the first).
+			var switches = All(surface).OfType<Switch>().Where(IsShown).ToList();
+			for (var n = 1; n <= switches.Count && text.StartsWith("switch", StringComparison.OrdinalIgnoreCase); n++)
+				if ((n == 1 && Matches("switch")) || Matches("switch " + n))
+				{
+					switches[n - 1].IsToggled = !switches[n - 1].IsToggled;
+					return null;
+				}
 			var button = All(surface).OfType<Button>().FirstOrDefault(b => b.IsVisible && Matches(b.Text));
 			if (button != null)
 			{
@@ -278,6 +332,8 @@ namespace FieldHost
 			var toolbarItem = surface is PopupPage ? null : ToolbarItems(surface).FirstOrDefault(t => Matches(ToolbarText(t)));
 			if (toolbarItem != null)
 			{
+				if (!toolbarItem.IsEnabled)
+					return "toolbar item is off: " + text;
 				((IMenuItemController)toolbarItem).Activate();
 				return null;
 			}
@@ -331,6 +387,24 @@ namespace FieldHost
 			return "nothing to tap: " + text;
 		}
 
+		/// <summary>
+		/// A long press on the list row that shows the text (exactly or at its start).
+		/// </summary>
+		string Hold(string text)
+		{
+			if (Alerts.Any)
+				return "an alert is open";
+			var rows = All(Surface).OfType<ListView>().Where(l => l.IsVisible).SelectMany(Rows).Where(r => r.Index >= 0).ToList();
+			var row = rows.FirstOrDefault(r => r.Text?.Split(new[] { " | " }, StringSplitOptions.None).Any(t => t.Trim().Equals(text, StringComparison.OrdinalIgnoreCase)) == true)
+				?? rows.FirstOrDefault(r => r.Text?.Trim().StartsWith(text, StringComparison.OrdinalIgnoreCase) == true);
+			if (row == null)
+				return "nothing to hold: " + text;
+			if (!(row.Cell is MR.Gestures.ViewCell cell))
+				return "the row takes no long press: " + text;
+			cell.RaiseLongPress();
+			return null;
+		}
+
 		static readonly BindablePropertyKey IsFocusedKey = (BindablePropertyKey)typeof(VisualElement)
 			.GetField("IsFocusedPropertyKey", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
 
@@ -363,6 +437,8 @@ namespace FieldHost
 			var children = ((IElementController)root).LogicalChildren.ToList();
 			if (root is ListView list && list.IsVisible)
 				children.AddRange(Rows(list).Select(r => (r.Cell as ViewCell)?.View).Where(v => v != null));
+			if (root is ListView shown && shown.IsVisible && shown.Header is View header && !children.Contains(header))
+				children.Add(header);
 			foreach (var child in children)
 				foreach (var element in All(child))
 					yield return element;

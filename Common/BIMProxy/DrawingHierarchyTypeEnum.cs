@@ -1,5 +1,9 @@
 namespace BIMProxy
 {
+	/// <summary>
+	/// Some kinds go by two names, those share a value: a level (location with an elevation) and
+	/// a drawing bound to it, as the drawing tree and the selection name them.
+	/// </summary>
 	public enum DrawingHierarchyTypeEnum
 	{
 		ProjectLevel,
@@ -8,9 +12,9 @@ namespace BIMProxy
 		Location,
 		LocationElevation,
 		Storey,
-		Level,
-		Drawing,
 		BoundDrawing,
-		NonBoundDrawing
+		NonBoundDrawing,
+		Level = LocationElevation,
+		Drawing = BoundDrawing
 	}
 }

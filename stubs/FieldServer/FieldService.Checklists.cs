@@ -46,7 +46,8 @@ namespace FieldServer
 			lock (_store.ChecklistLock)
 				return new ResponseListChecklistCompactItem
 				{
-					Value = ProjectChecklists(r).Where(c => typeIDs.Contains(c.TypeID)).Select(c => ToCompact(r, c)).ToList()
+					Value = ProjectChecklists(r).Where(c => typeIDs.Contains(c.TypeID)).Select(c => ToCompact(r, c))
+						.Concat(_store.ControlPlanRegistrationRows(r.Project.ID, typeIDs)).ToList()
 				};
 		}
 

@@ -18,7 +18,7 @@ namespace FieldServer
 		ResponseString GetProjectServiceBaseUrl(Request r) =>
 			new ResponseString { Value = _store.ProjectsOf(r.User).FirstOrDefault(p => p.ID == r.Arg<int>("requestedProjectID"))?.ServiceBaseUrl };
 
-		ResponseUserProfileData GetUserProfile(Request r) => new ResponseUserProfileData { Value = Profile(r.User) };
+		ResponseUserProfileData GetUserProfile(Request r) => new ResponseUserProfileData { Value = StoredProfile(r) };
 
 		ResponseProject2 GetProject3(Request r) =>
 			new ResponseProject2 { Project = r.Project, UseProjectLanguage = r.User.LanguagePerProject, UserLanguageID = r.User.Language };

@@ -52,6 +52,7 @@ namespace FieldServer
 		ResponseAPP_TaskFolderResult GetTaskFolders2(Request r)
 		{
 			var items = TaskItemsFor(r);
+			var drafts = DraftCount(r);
 			return new ResponseAPP_TaskFolderResult
 			{
 				Value = new APP_TaskFolderResult
@@ -60,8 +61,8 @@ namespace FieldServer
 					{
 						Name = f.Name, FolderType = f.Type, Filters = f.Filters.ToList(), Count = InFolder(items, f.Filters.ToList()).Count()
 					}).ToList(),
-					DraftCount = 0,
-					HasDrafts = false,
+					DraftCount = drafts,
+					HasDrafts = drafts > 0,
 					CustomFilterFolders = new List<APP_CustomTaskFilterFolder>(),
 				}
 			};
@@ -80,8 +81,6 @@ namespace FieldServer
 			var ids = r.Arg<List<int>>("taskIDs") ?? new List<int>();
 			return new ResponseListAPP_Task { Value = _store.TasksOf(r.Project.ID).Where(t => ids.Contains(t.TaskID)).Select(t => ToTask(r, t)).ToList() };
 		}
-
-		ResponseListAPP_Draft GetDrafts(Request r) => new ResponseListAPP_Draft { Value = new List<APP_Draft>() };
 
 		ResponseAPP_DashboardInboxCard GetDashboardInboxCard(Request r)
 		{
@@ -102,11 +101,15 @@ namespace FieldServer
 			return new ResponseListString { Value = slots };
 		}
 
+		/// <summary>
+		/// A refused commit is answered as an Error, as the app's client reads a refusal: the
+		/// outbox keeps the task, failed, with the message.
+		/// </summary>
 		ResponseAPP_Task CommitTask4(Request r)
 		{
 			var post = r.Arg<PostTask>("task");
 			if (post == null)
-				return new ResponseAPP_Task { Result = RemoteResponseExecutionResultEnum.ServerError, Message = "No task" };
+				throw new CommandException("ServerError", "No task");
 			var config = _store.TaskConfigurationOf(r.Project.ID);
 			var now = DateTime.UtcNow;
 			StoredTask task;
@@ -116,16 +119,16 @@ namespace FieldServer
 				task = _store.Tasks.FirstOrDefault(t => t.ProjectID == r.Project.ID && (post.TaskID != 0 ? t.TaskID == post.TaskID : post.Guid != null && t.Guid == post.Guid));
 				var creates = post.Action == TaskActionEnum.New || post.Action == TaskActionEnum.CreateObservation;
 				if (task == null && !creates)
-					return new ResponseAPP_Task { Result = RemoteResponseExecutionResultEnum.FlowFail, Message = "Task not found" };
+					throw new CommandException("FlowFail", "Task not found");
 				if (task == null)
 				{
 					var template = config.Templates.FirstOrDefault(t => t.TypeID == post.TypeID && t.IsActive);
 					if (template == null)
-						return new ResponseAPP_Task { Result = RemoteResponseExecutionResultEnum.FlowFail, Message = "Template not found" };
+						throw new CommandException("FlowFail", "Template not found");
 					if (string.IsNullOrWhiteSpace(post.Title))
-						return new ResponseAPP_Task { Result = RemoteResponseExecutionResultEnum.FlowFail, Message = "The task has no subject" };
+						throw new CommandException("FlowFail", "The task has no subject");
 					if (!template.IsSafetyObservation && config.Role(post.ResponsibleRoleID) == null)
-						return new ResponseAPP_Task { Result = RemoteResponseExecutionResultEnum.FlowFail, Message = "Responsible not found" };
+						throw new CommandException("FlowFail", "Responsible not found");
 					task = new StoredTask
 					{
 						ProjectID = r.Project.ID,
@@ -153,6 +156,7 @@ namespace FieldServer
 					Apply(r, config, task, post, now);
 				}
 			}
+			RemoveCommittedDraft(r, post);
 			return new ResponseAPP_Task { Value = ToTask(r, task) };
 		}
 
@@ -333,7 +337,7 @@ namespace FieldServer
 				Task = new PostTask
 				{
 					ProjectID = task.ProjectID, TaskID = task.TaskID, Guid = task.Guid, Title = task.Title, TypeID = task.TypeID,
-					ResponsibleRoleID = task.ResponsibleRoleID, Deadline = task.Deadline, Description = task.Description,
+					ResponsibleRoleID = task.ResponsibleRoleID, Deadline = task.Deadline,
 					CreatedForRoleID = task.CreatedForRoleID, LastRevisionID = task.RevisionID, Locations = task.Locations, Properties = task.Properties,
 					RecentUserRoleID = config.RolesOfUser(r.User.UserID).FirstOrDefault(),
 				},

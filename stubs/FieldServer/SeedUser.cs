@@ -21,5 +21,9 @@ namespace FieldServer
 		/// </summary>
 		public string Auth { get; set; }
 		public List<int> Projects { get; set; } = new List<int>();
+		/// <summary>
+		/// The user's licence doesn't cover being added to a group: adding needs an extra licence.
+		/// </summary>
+		public bool NeedsExtraLicense { get; set; }
 	}
 }

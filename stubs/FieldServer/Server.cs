@@ -39,7 +39,12 @@ namespace FieldServer
 			app.MapPost("/EntryPoints/Mobile/FieldServiceMobile.aspx", context => Answer(context, field.Handle));
 			app.MapPost("/id/service.aspx", context => Answer(context, id.Handle));
 			app.MapGet("/mobileversions{product}.xml", () => Results.Text(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "mobileversions.xml")), "text/xml"));
+			var bim = new BimService(store, url);
+			app.MapPost("/EntryPoints/Mobile/BIMProxy.aspx", context => Answer(context, bim.Handle));
+			app.MapGet("/bim/drawings/{id:int}/{file}", (int id, string file) => bim.DrawingFile(id, file) is string xml ? Results.Text(xml, "text/xml") : Results.NotFound());
 			app.MapPost("/binaryupload.aspx", context => Answer(context, new UploadService(store).Handle));
+			app.MapGet("/files/{uploadID}/{name}", (HttpContext context) => FieldService.FileStoreDownload(store, context));
+			app.MapGet("/reports/{key}/{name}", (HttpContext context) => FieldService.ReportDownload(store, context));
 			app.Start();
 			return new Server(app, store);
 		}

@@ -17,6 +17,21 @@ namespace FieldServer
 		/// </summary>
 		public Dictionary<string, byte[]> UploadSlots { get; } = new Dictionary<string, byte[]>();
 
+		/// <summary>
+		/// Drafts saved by the users, one per draft guid, each with the task as it was posted.
+		/// </summary>
+		public List<StoredDraft> Drafts { get; set; } = new List<StoredDraft>();
+
+		/// <summary>
+		/// The front pages a reminder can be sent as, per project (seed).
+		/// </summary>
+		public List<SeedFrontPageTemplate> TaskFrontPageTemplates { get; set; } = new List<SeedFrontPageTemplate>();
+
+		/// <summary>
+		/// PDF reports made by PrintPdfReport, by the key in their address.
+		/// </summary>
+		public Dictionary<string, byte[]> ReportPdfs { get; } = new Dictionary<string, byte[]>();
+
 		public readonly object TaskLock = new object();
 
 		public SeedTaskConfiguration TaskConfigurationOf(int projectID) =>
@@ -109,5 +124,26 @@ namespace FieldServer
 		public string Title { get; set; }
 		public DateTime Date { get; set; }
 		public string Text { get; set; }
+	}
+
+	/// <summary>
+	/// A draft as the server keeps it: whose it is and the task it holds.
+	/// </summary>
+	public class StoredDraft
+	{
+		public int DraftID { get; set; }
+		public string DraftGuid { get; set; }
+		public int ProjectID { get; set; }
+		public int UserID { get; set; }
+		public int Revision { get; set; }
+		public DateTime Modified { get; set; }
+		public PostTask Task { get; set; }
+	}
+
+	public class SeedFrontPageTemplate
+	{
+		public int ProjectID { get; set; }
+		public int ID { get; set; }
+		public string Name { get; set; }
 	}
 }

@@ -169,9 +169,38 @@ namespace Stubs.Phone
             if (old != null && old != Application.MainPage)
             {
                 old.SendDisappearing();
+                DropModalPages();
             }
 
             Show(RootPage);
+        }
+
+        /// <summary>
+        /// As Android's platform does when a new main page is set (a new navigation model): the
+        /// modal pages shown over the old main page go with it.
+        /// </summary>
+        private static void DropModalPages()
+        {
+            var navigation = Application.MainPage?.Navigation;
+            Application.ModalPopped -= OnModalPopped;
+            try
+            {
+                while (navigation != null && navigation.ModalStack.Count > 0)
+                {
+                    var modal = navigation.ModalStack[navigation.ModalStack.Count - 1];
+                    _ = navigation.PopModalAsync(false);
+                    if (navigation.ModalStack.LastOrDefault() == modal)
+                    {
+                        break;
+                    }
+
+                    modal.SendDisappearing();
+                }
+            }
+            finally
+            {
+                Application.ModalPopped += OnModalPopped;
+            }
         }
 
         private static void OnModalPushing(object sender, ModalPushingEventArgs e)

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 
@@ -18,7 +19,8 @@ namespace Field.Tests
 
 		public HostSession(string dataFolder = null, params string[] arguments)
 		{
-			DataFolder = dataFolder ?? Directory.CreateTempSubdirectory("field-host-").FullName;
+			// A folder of its own under a folder of its own: the app also looks beside its data folder.
+			DataFolder = dataFolder ?? Path.Combine(Directory.CreateTempSubdirectory("field-host-").FullName, "data");
 			var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
 			start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "FieldHost.dll"));
 			start.ArgumentList.Add("--data");
@@ -33,10 +35,29 @@ namespace Field.Tests
 
 		public StringBuilder Errors { get; } = new StringBuilder();
 
+		/// <summary>
+		/// Carries out the command, then looks again until the screen stops changing, as a user
+		/// waits for a page that loads in the background.
+		/// </summary>
 		public string Do(string command)
 		{
 			_host.StandardInput.WriteLine(command);
-			return Screen = ReadScreen();
+			var screen = ReadScreen();
+			// The host's answer to the command itself ("! ...") stays in front.
+			var answer = screen.StartsWith("! ") ? screen.Substring(0, screen.IndexOf('\n') + 1) : "";
+			screen = screen.Substring(answer.Length);
+			// So do the lines of what the command handed to another app.
+			var opened = string.Concat(screen.Split('\n').Where(l => l.StartsWith("-- opened ")).Select(l => "\n" + l));
+			screen = string.Join("\n", screen.Split('\n').Where(l => !l.StartsWith("-- opened ")));
+			for (var look = 0; look < 10; look++)
+			{
+				_host.StandardInput.WriteLine("show");
+				var again = ReadScreen();
+				if (again == screen)
+					break;
+				screen = again;
+			}
+			return Screen = answer + screen + opened;
 		}
 
 		/// <summary>

@@ -47,9 +47,10 @@ namespace Field.Tests
 
 				ShowUntil(app, "Updated");
 				var inbox = app.Do("tap Inbox (folder)");
-				for (var i = 0; i < 10 && inbox.Contains("-- alert Project configuration is updating"); i++)
+				for (var i = 0; i < 20 && inbox.Contains("-- alert Project configuration is updating"); i++)
 				{
 					app.Do("tap OK");
+					app.Do("show");
 					inbox = app.Do("tap Inbox (folder)");
 				}
 				Assert.StartsWith("== Inbox", inbox);

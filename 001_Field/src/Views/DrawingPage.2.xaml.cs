@@ -541,7 +541,8 @@ namespace Field.Views
                     offsetX = Width / 4;
                 }
 
-                await TileView?.ShowSpot(mapPosition, type, GetAdaptableOffset(AccountForSafeArea), mapOffset, offsetX);
+                if (TileView != null)
+                    await TileView.ShowSpot(mapPosition, type, GetAdaptableOffset(AccountForSafeArea), mapOffset, offsetX);
             }
 		}
 

@@ -60,7 +60,15 @@ namespace Common.Caching
 			{
 				if (loadFromCache)
 				{
-					await PokeAsync(false);
+					// Data read before is handed to the listeners again, as a first read would.
+					if (DataLoaded)
+					{
+						DispatchCacheChanged();
+					}
+					else
+					{
+						await PokeAsync(false);
+					}
 				}
 				if (offline)
 				{

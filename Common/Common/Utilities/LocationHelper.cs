@@ -24,7 +24,7 @@ namespace Common.Utilities
 
 		public static bool IsListening { get; private set; }
 
-		/// <summary>The last known position; null when none is known.</summary>
+		/// <summary>The last known position; one at 0, 0 when none is known (callers read it unchecked).</summary>
 		public static GeoPosition SavedPosition
 		{
 			get
@@ -35,7 +35,7 @@ namespace Common.Utilities
 					if (json != null)
 						savedPosition = JsonConvert.DeserializeObject<GeoPosition>(json);
 				}
-				return savedPosition;
+				return savedPosition ?? new GeoPosition();
 			}
 			private set
 			{

@@ -198,7 +198,8 @@ namespace Common.Controls
             var at = SpotPosition(position);
             if (at == null)
                 return;
-            if (this is Field.Controls.DrawingTileMapView drawing)
+            // The drawing map view draws its own icons (it holds textures for the Icon* types only).
+            if (this is Field.Controls.DrawingTileMapView drawing && type.ToString().StartsWith("Icon"))
             {
                 drawing.ShowSpot(at.Value, type);
                 return;

@@ -1,0 +1,195 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using FieldServer;
+using Xunit;
+
+namespace Field.Tests
+{
+	/// <summary>
+	/// Inspection and test plans through the host as a user reaches them: the dashboard's cards, the
+	/// plans of a type, a plan's items, an item's registrations, and composing a registration.
+	/// </summary>
+	[Collection("server")]
+	public class ControlPlanTests
+	{
+		readonly ServerFixture _server;
+
+		public ControlPlanTests(ServerFixture server)
+		{
+			_server = server;
+		}
+
+		static string ShowUntil(HostSession app, string text)
+		{
+			for (var i = 0; i < 20 && !app.Screen.Contains(text); i++)
+				app.Do("show");
+			return app.Screen;
+		}
+
+		static HostSession LogInToHarbourHouse()
+		{
+			var app = new HostSession();
+			app.LogIn("local/anna@example.com", "anna-pass", "Harbour House");
+			ShowUntil(app, "Inspection plans");
+			return app;
+		}
+
+		[Fact]
+		public void PlansOfEachTypeShowTheirGroupsAndItems()
+		{
+			using (var app = LogInToHarbourHouse())
+			{
+				app.Do("tap Inspection plans");
+				var plans = ShowUntil(app, "Facade inspection plan");
+				Assert.StartsWith("== Inspection plans", plans);
+				Assert.Contains("row: # Concrete works", plans);
+				Assert.Contains("row: Structure inspection plan", plans);
+				Assert.DoesNotContain("Old inspection plan", plans);
+				Assert.DoesNotContain("Installations test plan", plans);
+
+				var plan = app.Do("tap Structure inspection plan");
+				Assert.StartsWith("== Structure inspection plan", plan);
+				Assert.Contains("row: # Reinforcement", plan);
+				Assert.Contains("row: 1.2 Rebar spacing", plan);
+				Assert.Contains("row: # Casting", plan);
+				Assert.Contains("row: 2.2 Curing", plan);
+
+				var item = app.Do("tap 1.1 Rebar cover");
+				Assert.StartsWith("== 1.1", item);
+				Assert.Contains("toolbar: Plus", item);
+				Assert.Contains("toolbar: Filter", item);
+
+				app.Do("back");
+				app.Do("back");
+				app.Do("back");
+				app.Do("tap Test plans");
+				var tests = ShowUntil(app, "Installations test plan");
+				Assert.StartsWith("== Test plans", tests);
+				Assert.Contains("row: # Plumbing", tests);
+				Assert.DoesNotContain("Structure inspection plan", tests);
+				Assert.Contains("row: 1.1 Pressure test supply lines", app.Do("tap Installations test plan"));
+			}
+		}
+
+		[Fact]
+		public void RegistrationNeedsPhotoOrCommentAsksForLocationAndIsStored()
+		{
+			using (var app = LogInToHarbourHouse())
+			{
+				app.Do("tap Inspection plans");
+				ShowUntil(app, "Structure inspection plan");
+				app.Do("tap Structure inspection plan");
+				app.Do("tap 1.2 Rebar spacing");
+				var compose = app.Do("tap Plus");
+				Assert.StartsWith("== Reinforcement", compose);
+				Assert.Contains("row: 1.2 Rebar spacing", compose);
+
+				// Neither photo nor comment: refused.
+				Assert.Contains("-- alert Photo or comment is required", app.Do("tap Save"));
+				app.Do("tap OK");
+
+				// No location: asked first; cancel keeps the page.
+				app.Do("type Comment Spacing 150 mm checked on axis B");
+				Assert.Contains("-- alert No location", app.Do("tap Save"));
+				Assert.StartsWith("== Reinforcement", app.Do("tap Cancel"));
+				Assert.Empty(_server.Server.Store.RegistrationsOf(101).Where(x => x.Comment == "Spacing 150 mm checked on axis B"));
+
+				app.Do("tap Save");
+				var list = app.Do("tap Save without location");
+				Assert.StartsWith("== 1.2", list);
+
+				StoredRegistration stored = null;
+				for (var i = 0; i < 50 && stored == null; i++)
+				{
+					Thread.Sleep(100);
+					app.Do("show");
+					stored = _server.Server.Store.RegistrationsOf(101).FirstOrDefault(x => x.Comment == "Spacing 150 mm checked on axis B");
+				}
+				Assert.NotNull(stored);
+				Assert.Equal(201, stored.ControlPlanID);
+				Assert.Equal(9101, stored.ChecklistTypeID);
+				Assert.Equal(new[] { 2012 }, stored.ItemIDs);
+				Assert.Equal("Anna Berg", stored.CreatedBy);
+				Assert.Null(stored.Location);
+				var row = _server.Server.Store.ControlPlanRegistrationRows(101, new[] { 9101 }.ToList()).Single(x => x.ID == stored.ID);
+				Assert.Contains("1.2 Rebar spacing", row.Title);
+				Assert.Equal(new[] { 2012 }, row.ControlPlanItemIDs);
+			}
+		}
+
+		[Fact]
+		public void PhotoAlbumIsRefusedWithoutPhotosAndWithoutLocation()
+		{
+			var photo = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "controlplan-test-photo.png");
+			System.IO.File.WriteAllBytes(photo, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGP4z8AAAAMBAQDJ/pLvAAAAAElFTkSuQmCC"));
+			var pointsBefore = _server.Server.Store.CapturePointsOf(101).Count;
+			using (var app = LogInToHarbourHouse())
+			{
+				app.Do("tap New registration");
+				app.Do("tap Photo album");
+				var album = app.Do("tap New photo album");
+				Assert.Contains("No photos", album);
+
+				Assert.Contains("-- alert No photos", app.Do("tap Save"));
+				app.Do("tap OK");
+
+				app.Do("tap Add");
+				app.Do("type Photo file " + photo);
+				Assert.Contains("1 photo", app.Do("tap Take photo"));
+				Assert.Contains("1 photo", app.Do("tap Done"));
+
+				Assert.Contains("-- alert Location is required", app.Do("tap Save"));
+				app.Do("tap OK");
+				Assert.Equal(pointsBefore, _server.Server.Store.CapturePointsOf(101).Count);
+			}
+		}
+
+		/// <summary>
+		/// The server's side of the save checks: what a capture point and a registration need, what
+		/// is kept, and how registrations count in the items' extents per zone.
+		/// </summary>
+		[Fact]
+		public async System.Threading.Tasks.Task ServerChecksAndKeepsCapturePointsAndCountsRegistrations()
+		{
+			var user = await new CalbedexID.ClientLib.Portable.Login.IDClient("http://localhost:54799/id/service.aspx").LoginAsync("anna@example.com", "anna-pass");
+			var field = new Field.Service.FieldServiceMobileClient(new Field.Service.BasicRequestInfo { Session = new Field.Service.SessionRequest { Auth = user.Auth } }, 101,
+				"http://localhost:54799/EntryPoints/Mobile/FieldServiceMobile.aspx");
+			var location = new Field.Service.PostLocation { DrawingID = 1, MapU = 0.5, MapV = 0.5,
+				LocationZones = new List<Field.Service.ZoneLayerAndZone> { new Field.Service.ZoneLayerAndZone { ZoneLayerName = "Levels", ZoneName = "Level 1" } } };
+			var item = new Field.Service.APP_PostCaptureItem { Guid = Guid.NewGuid().ToString(), Type = Field.Service.CaptureTypeEnum.Photo, ImageBytes = new byte[] { 1, 2, 3 } };
+			Field.Service.APP_PostCaptureLocationPoint Point(string name, Field.Service.PostLocation at, params Field.Service.APP_PostCaptureItem[] items) =>
+				new Field.Service.APP_PostCaptureLocationPoint { Guid = Guid.NewGuid().ToString(), Name = name, Location = at, Items = items.ToList(), LocationChanged = true };
+
+			Assert.Equal("Add at least one photo", field.CommitCaptureLocationPoint(Point("Stair B", location)).Message);
+			Assert.Equal("The location point has no location", field.CommitCaptureLocationPoint(Point("Stair B", null, item)).Message);
+			Assert.Equal("The location point has no name", field.CommitCaptureLocationPoint(Point(" ", location, item)).Message);
+			Assert.Equal("The name is longer than 50 characters", field.CommitCaptureLocationPoint(Point(new string('x', 51), location, item)).Message);
+			Assert.Equal(Field.Service.RemoteResponseExecutionResultEnum.Success, field.CommitCaptureLocationPoint(Point("Stair B", location, item)).Result);
+
+			var listed = field.GetCaptureCompactItems().Value.Single(p => p.Name == "Stair B");
+			Assert.Equal(new[] { "Level 1" }, listed.Location.Zones);
+			var point = field.GetCaptureLocationPoint(listed.ID).Value;
+			Assert.Equal(item.Guid, point.Items.Single().Guid);
+
+			var registration = new Field.Service.APP_PostControlPlanRegistration { Guid = Guid.NewGuid().ToString(), ItemIDs = new List<int> { 2111 }, ControlPlanID = 211, Photos = new List<Field.Service.PostImage>() };
+			Assert.Equal("Add a photo or a comment", field.CommitControlPlanRegistration(registration).Message);
+			registration.Comment = "Held 10 bar for 30 min";
+			registration.ItemIDs = new List<int>();
+			Assert.Equal("Select at least one inspection point", field.CommitControlPlanRegistration(registration).Message);
+			registration.ItemIDs = new List<int> { 2011 };
+			Assert.Equal("Inspection point not found", field.CommitControlPlanRegistration(registration).Message);
+			registration.ItemIDs = new List<int> { 2111 };
+			registration.Location = location;
+			registration.LocationAction = Field.Service.PostActionEnum.Save;
+			Assert.Equal(Field.Service.RemoteResponseExecutionResultEnum.Success, field.CommitControlPlanRegistration(registration).Result);
+
+			var extent = field.GetControlPlanItemsExtents(new List<int> { 2111, 2112 }, Field.Service.ControlPlanTypeEnum.TestPlan, new List<string> { "Level 1", "Level 2" }).Value.ItemExtents;
+			Assert.Equal((2, 1, 1), extent.Where(e => e.ControlPlanItemID == 2111).Select(e => (e.PlannedCount, e.ClosedCount, e.OpenCount)).Single());
+			Assert.Equal(0, extent.Single(e => e.ControlPlanItemID == 2112).PlannedCount);
+			var stored = _server.Server.Store.RegistrationsOf(101).Single(x => x.Guid == registration.Guid);
+			Assert.Equal("Held 10 bar for 30 min", field.GetControlPlanRegistrations(new List<int> { stored.ID }).Value.Single().PostData.Comment);
+		}
+	}
+}

@@ -1,0 +1,241 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+using CalbedexID.ClientLib.Portable.Login;
+using CalbedexShared.RPC;
+using Field.Service;
+using Xunit;
+
+namespace Field.Tests
+{
+	/// <summary>
+	/// The file store (the Box tab) through the host as a user has it: browsing the areas and lists,
+	/// searching, opening a file and its information, uploading.
+	/// </summary>
+	[Collection("server")]
+	public class FileStoreTests
+	{
+		readonly ServerFixture _server;
+
+		public FileStoreTests(ServerFixture server)
+		{
+			_server = server;
+		}
+
+		/// <summary>
+		/// Shows the screen again until it holds the text; the app loads some pages in the background.
+		/// </summary>
+		static string WaitFor(HostSession app, string text)
+		{
+			for (var i = 0; i < 40 && !app.Screen.Contains(text); i++)
+			{
+				Thread.Sleep(250);
+				app.Do("show");
+			}
+			return app.Screen;
+		}
+
+		static HostSession OpenBox()
+		{
+			var app = new HostSession();
+			app.LogIn("local/anna@example.com", "anna-pass", "Harbour House");
+			app.Do("tap Box");
+			WaitFor(app, "row: Photos");
+			return app;
+		}
+
+		[Fact]
+		public void BoxShowsFoldersNewestVersionsDistributionListsAndVersionSets()
+		{
+			using (var app = OpenBox())
+			{
+				var root = app.Screen;
+				Assert.Contains("== Files (local)", root);
+				Assert.Contains("row: # Folders\nrow: Contracts\nrow: Drawings\nrow: Photos\nrow: # Files\nrow: Project handbook.pdf | 609 B", root);
+
+				app.Do("tap Drawings");
+				var drawings = WaitFor(app, "row: Site plan level 1.pdf");
+				Assert.Contains("row: Architect", drawings);
+				Assert.Contains("row: Site plan level 1.pdf | 609 B · 11/20/2026 10:30", drawings);
+				Assert.Single(drawings.Split('\n').Where(l => l.StartsWith("row: Site plan level 1.pdf")));
+
+				app.Do("back");
+				WaitFor(app, "== Files (local)");
+				Assert.Contains("button: Version sets", app.Do("tap Files (local)"));
+				app.Do("tap Distribution lists");
+				Assert.Contains("row: Client\nrow: Subcontractors", WaitFor(app, "row: Subcontractors"));
+				app.Do("tap Subcontractors");
+				Assert.Contains("row: Facade east.png | 135 B · 11/25/2026 14:00\nrow: Site plan level 1.pdf | 609 B · 11/20/2026 10:30", WaitFor(app, "row: Site plan"));
+
+				app.Do("back");
+				WaitFor(app, "== Distribution lists");
+				app.Do("tap Distribution lists");
+				app.Do("tap Version sets");
+				WaitFor(app, "row: Tender");
+				app.Do("tap Tender");
+				// The tender set holds the first version of the site plan.
+				Assert.Contains("row: Site plan level 1.pdf | 609 B · 10/01/2026 09:00", WaitFor(app, "row: Site plan"));
+			}
+		}
+
+		[Fact]
+		public void SearchFindsFilesInThisFolderOrAllFoldersAndKeepsTheQuery()
+		{
+			using (var app = OpenBox())
+			{
+				Assert.Contains("== Search", app.Do("tap Search"));
+				app.Do("type Search hand");
+				Assert.Contains("row: Project handbook.pdf | Files", WaitFor(app, "row: Project handbook.pdf"));
+
+				// In this folder only the root's own files; in all folders those of every folder.
+				app.Do("type Search facade");
+				Assert.DoesNotContain("row: Facade east.png", WaitFor(app, "search [Search]: facade"));
+				app.Do("tap All folders");
+				Assert.Contains("row: Facade east.png | Photos", WaitFor(app, "row: Facade east.png"));
+
+				// Under 3 characters the earlier searches show instead.
+				app.Do("type Search fa");
+				var history = WaitFor(app, "row: facade");
+				Assert.DoesNotContain("row: Facade east.png", history);
+
+				app.Do("type Search facade");
+				WaitFor(app, "row: Facade east.png");
+				app.Do("tap Facade east.png");
+				Assert.Contains("Facade, east side", WaitFor(app, "Facade, east side"));
+			}
+		}
+
+		[Fact]
+		public void FileOpensInThePdfViewerAndItsInfoShowsTheVersionAndProperties()
+		{
+			using (var app = OpenBox())
+			{
+				app.Do("tap Drawings");
+				WaitFor(app, "row: Site plan level 1.pdf");
+				app.Do("tap Site plan level 1.pdf");
+				var viewer = WaitFor(app, "1 pages");
+				Assert.Contains("== Site plan level 1.pdf", viewer);
+				Assert.Contains("button: Open file", viewer);
+
+				app.Do("tap Info");
+				var info = WaitFor(app, "Discipline");
+				Assert.Contains("Version\n2", info);
+				Assert.Contains("Size\n609 B", info);
+				Assert.Contains("Description\nRevised after the fire review.", info);
+				Assert.Contains("Discipline\nArchitecture\nStatus\nApproved", info);
+
+				app.Do("tap Close");
+				app.Do("back");
+				app.Do("back");
+				WaitFor(app, "row: Contracts");
+				app.Do("tap Contracts");
+				Assert.Contains("You do not have access to the files in this folder.", WaitFor(app, "You do not have access"));
+			}
+		}
+
+		[Fact]
+		public void UploadIsRefusedWithoutWritePermissionThenStandsInTheFolderAndIsFoundAndOpened()
+		{
+			var pdf = Path.Combine(AppContext.BaseDirectory, "files", "site-plan-level-1.pdf");
+			using (var app = OpenBox())
+			{
+				app.Do("tap Drawings");
+				WaitFor(app, "row: Architect");
+				app.Do("tap Architect");
+				WaitFor(app, "== Architect");
+				app.Do("pick " + pdf);
+				Assert.Contains("-- alert No permissions", app.Do("tap Plus"));
+				app.Do("tap OK");
+				app.Do("back");
+				WaitFor(app, "== Drawings");
+
+				app.Do("pick " + pdf);
+				app.Do("tap Plus");
+				var upload = WaitFor(app, "row: Folder | Drawings");
+				Assert.Contains("row: entry [Name]: site-plan-level-1.pdf", upload);
+
+				app.Do("type Name      ");
+				Assert.Contains("-- alert File name is missing", app.Do("tap Upload"));
+				app.Do("tap OK");
+
+				app.Do("type Name Pour record L2.pdf");
+				app.Do("tap Upload");
+				var folder = WaitFor(app, "row: Pour record L2.pdf");
+				Assert.Contains("== Drawings", folder);
+				Assert.Contains("row: Pour record L2.pdf | 609 B", folder);
+
+				var store = _server.Server.Store;
+				lock (store.FileStoreLock)
+				{
+					var file = store.FileStore.Files.Single(f => f.Filename == "Pour record L2.pdf");
+					Assert.Equal(1002, file.FolderID);
+					Assert.Equal(1, file.Version);
+					Assert.Equal(File.ReadAllBytes(pdf), store.FileStore.Data(file.Data));
+				}
+
+				app.Do("tap Search");
+				app.Do("tap All folders");
+				app.Do("type Search pour rec");
+				WaitFor(app, "row: Pour record L2.pdf");
+				app.Do("tap Pour record L2.pdf");
+				var viewer = WaitFor(app, "1 pages");
+				Assert.Contains("== Pour record L2.pdf", viewer);
+			}
+		}
+
+		[Fact]
+		public async Task ServerRulesUploadsVersionsSearchPermissionsAndDownloads()
+		{
+			var user = await new IDClient("http://localhost:54799/id/service.aspx").LoginAsync("anna@example.com", "anna-pass");
+			var field = new FieldServiceMobileClient(new BasicRequestInfo { Session = new SessionRequest { Auth = user.Auth } }, 101,
+				"http://localhost:54799/EntryPoints/Mobile/FieldServiceMobile.aspx");
+			var bytes = new byte[] { 1, 2, 3, 4, 5 };
+			APP_FileUploadData Upload(int folderID, string name) => new APP_FileUploadData { FileData = bytes, FolderID = folderID, FileName = name, Modified = DateTime.UtcNow };
+
+			// Uploads: Files folders with write permission only, a name, and the same name again is
+			// the next version of the same file.
+			Assert.Equal(RemoteResponseExecutionResultEnum.PermissionFail, field.FileStoreUpload(Upload(1005, "Rules check.pdf")).Result);
+			Assert.Equal(RemoteResponseExecutionResultEnum.FlowFail, field.FileStoreUpload(Upload(2002, "Rules check.pdf")).Result);
+			Assert.Equal(RemoteResponseExecutionResultEnum.FlowFail, field.FileStoreUpload(Upload(1002, "  ")).Result);
+			var logID = field.FileStoreGetLatestLogID().Value;
+			Assert.Equal(RemoteResponseExecutionResultEnum.Success, field.FileStoreUpload(Upload(1003, "Rules check.pdf")).Result);
+			Assert.Equal(RemoteResponseExecutionResultEnum.Success, field.FileStoreUpload(Upload(1003, "Rules check.pdf")).Result);
+			Assert.Equal(logID + 2, field.FileStoreGetLatestLogID().Value);
+			var photos = field.FileStoreGetFiles2(APP_FileStoreFolderTypeEnum.Files, 1003).Value;
+			var check = Assert.Single(photos, f => f.Filename == "Rules check.pdf");
+			Assert.Equal(2, check.Version);
+			Assert.Equal("5 B", check.SizeString);
+			var folders = field.FileStoreGetFolders2(APP_FileStoreFolderTypeEnum.Files, 0).Value.Folders;
+			Assert.Equal(1001, folders.First().ID);
+			Assert.Equal(photos.Count, folders.Single(f => f.ID == 1003).FileCount);
+
+			// Versions: the area holds the newest, a version set the version it was made with.
+			Assert.Equal(2, field.FileStoreGetFilesByMasterID2(APP_FileStoreFolderTypeEnum.Files, new List<int> { 501 }).Value.Single().Version);
+			var tender = field.FileStoreGetVersionSetFilesByMasterID(401, new List<int> { 501 }).Value.Single();
+			Assert.Equal(1, tender.Version);
+			Assert.Equal(APP_FileStoreFolderTypeEnum.VersionSet, tender.FolderType);
+			Assert.Equal(401, tender.ListID);
+			Assert.Equal(2, field.FileStoreGetDistributionLists2().Value.Single(l => l.Name == "Subcontractors").FileCount);
+
+			// Search: at least 3 characters; files of unreadable folders are not found.
+			Assert.Equal(RemoteResponseExecutionResultEnum.FlowFail, field.FileStoreSearch2("si", APP_FileStoreFolderTypeEnum.Files, 1001, false).Result);
+			Assert.Empty(field.FileStoreSearch2("contract", APP_FileStoreFolderTypeEnum.Files, 1001, false).Value.Files);
+			Assert.Equal(new[] { 1 }, field.FileStoreSearch2("site plan", APP_FileStoreFolderTypeEnum.VersionSet, 401, true).Value.Files.Select(f => f.Version));
+			Assert.Equal(RemoteResponseExecutionResultEnum.PermissionFail, field.FileStoreGetFiles2(APP_FileStoreFolderTypeEnum.Files, 1004).Result);
+
+			// Downloads: only with a user's auth, and not from unreadable folders.
+			using (var http = new HttpClient())
+			{
+				var url = field.FileStoreGetFiles2(APP_FileStoreFolderTypeEnum.Files, 1003).Value.Single(f => f.Filename == "Rules check.pdf").DownloadURL2;
+				Assert.Equal(HttpStatusCode.Unauthorized, (await http.GetAsync(url)).StatusCode);
+				Assert.Equal(bytes, await http.GetByteArrayAsync(url + "?auth=" + user.Auth));
+				Assert.Equal(HttpStatusCode.NotFound, (await http.GetAsync("http://127.0.0.1:54799/files/5/Main%20contract.pdf?auth=" + user.Auth)).StatusCode);
+			}
+		}
+	}
+}

@@ -1,0 +1,257 @@
+using System;
+using System.Linq;
+using FieldServer;
+using Xunit;
+
+namespace Field.Tests
+{
+	/// <summary>
+	/// The outbox as a user meets it: tasks composed offline wait in More → Outbox (the More tab's
+	/// badge counts them) and are sent when the phone is back online; Delete and Move to draft from
+	/// the outbox; a send the server refuses stays with its error and the local notification.
+	/// </summary>
+	[Collection("server")]
+	public class OutboxTests
+	{
+		readonly ServerFixture _server;
+
+		public OutboxTests(ServerFixture server)
+		{
+			_server = server;
+		}
+
+		static string ShowUntil(HostSession app, string text)
+		{
+			for (var i = 0; i < 20 && !app.Screen.Contains(text); i++)
+				app.Do("show");
+			return app.Screen;
+		}
+
+		static HostSession LogInToHarbourHouse()
+		{
+			var app = new HostSession();
+			app.LogIn("local/anna@example.com", "anna-pass", "Harbour House");
+			ShowUntil(app, "Cracked tile in lobby");
+			return app;
+		}
+
+		static string NewTitle(string what) => what + " " + Guid.NewGuid().ToString("N").Substring(0, 6);
+
+		/// <summary>
+		/// Composes a note for the electrician from the Home tab and sends it without a location.
+		/// </summary>
+		static string ComposeNote(HostSession app, string title)
+		{
+			app.Do("tap Home");
+			ShowUntil(app, "Show all folders");
+			app.Do("tap New registration");
+			app.Do("tap (N) Note");
+			app.Do("tap Responsible *");
+			app.Do("tap Electrician");
+			app.Do("tap Subject *");
+			app.Do("type Subject " + title);
+			app.Do("tap Use \"" + title + "\"");
+			app.Do("type Description Written offline.");
+			Assert.Contains("-- alert No location", app.Do("tap Send"));
+			return app.Do("tap Send without location");
+		}
+
+		bool OnServer(string title) => _server.Server.Store.TasksOf(101).Any(t => t.Title == title);
+
+		[Fact]
+		public void TaskComposedOfflineWaitsInTheOutboxAndIsSentOnline()
+		{
+			var title = NewTitle("Fix gutter");
+			using (var app = LogInToHarbourHouse())
+			{
+				Assert.Contains("No internet connection", app.Do("offline"));
+				var home = ComposeNote(app, title);
+				Assert.Contains("More (local): 1", ShowUntil(app, "More (local): 1"));
+
+				Assert.Contains("row: Outbox | 1 | ›", app.Do("tap More"));
+				var outbox = app.Do("tap Outbox");
+				Assert.StartsWith("== Outbox", outbox);
+				Assert.Contains("row: # Tasks", outbox);
+				Assert.Contains(title + " | Not sent", outbox);
+				Assert.False(OnServer(title));
+
+				// Tapping the row opens the task to edit it; it is still what was typed.
+				app.Do("tap N " + title);
+				Assert.Contains("row: Subject * | " + title, ShowUntil(app, "row: Subject *"));
+				app.Do("back");
+				if (app.Screen.Contains("-- alert"))
+					app.Do("tap Save");
+				ShowUntil(app, "== Outbox");
+
+				app.Do("online");
+				Assert.Contains("Outbox is empty", ShowUntil(app, "Outbox is empty"));
+				for (var i = 0; i < 20 && !OnServer(title); i++)
+					app.Do("show");
+				var task = _server.Server.Store.TasksOf(101).Single(t => t.Title == title);
+				Assert.Equal(2, task.TypeID);
+				Assert.Equal(12, task.ResponsibleRoleID);
+				Assert.Equal("Written offline.", task.Description);
+				Assert.DoesNotContain("More (local):", app.Do("show"));
+			}
+		}
+
+		[Fact]
+		public void DeleteAndMoveToDraftTakeTasksOutOfTheOutbox()
+		{
+			var deleted = NewTitle("Delete me");
+			var drafted = NewTitle("Draft me");
+			using (var app = LogInToHarbourHouse())
+			{
+				app.Do("offline");
+				ComposeNote(app, deleted);
+				app.Do("tap More");
+				var outbox = app.Do("tap Outbox");
+				Assert.Contains(deleted + " | Not sent | button: ⋯", outbox);
+				var sheet = app.Do("tap ⋯");
+				Assert.Contains("button: Delete", sheet);
+				Assert.Contains("button: Move to draft", sheet);
+				Assert.Contains("Outbox is empty", app.Do("tap Delete"));
+
+				// The More tab still shows the outbox.
+				ComposeNote(app, drafted);
+				app.Do("tap More");
+				Assert.Contains(drafted + " | Not sent", ShowUntil(app, drafted));
+				app.Do("tap ⋯");
+				Assert.Contains("Outbox is empty", app.Do("tap Move to draft"));
+
+				// Back online nothing is sent: one was deleted, the other waits as a draft.
+				app.Do("online");
+				for (var i = 0; i < 5; i++)
+					app.Do("show");
+				Assert.Contains("Outbox is empty", app.Screen);
+				Assert.False(OnServer(deleted));
+				Assert.False(OnServer(drafted));
+			}
+		}
+
+		[Fact]
+		public void SendRefusedByTheServerStaysWithItsErrorAndANotification()
+		{
+			var title = NewTitle("Refused");
+			var template = _server.Server.Store.TaskConfigurationOf(101).Templates.Single(t => t.TypeID == 2);
+			using (var app = LogInToHarbourHouse())
+			{
+				try
+				{
+					app.Do("offline");
+					ComposeNote(app, title);
+					// The type is switched off on the server while the task waits in the outbox.
+					template.IsActive = false;
+					app.Do("online");
+					var home = ShowUntil(app, "-- notification");
+					Assert.Contains("-- notification Outbox: Failed to send registration", home);
+					Assert.Contains("More (local): 1", home);
+
+					app.Do("tap More");
+					var outbox = app.Do("tap Outbox");
+					Assert.Contains(title + " | Failed to send | Template not found", outbox);
+					Assert.DoesNotContain("-- notification", outbox);
+					Assert.False(OnServer(title));
+				}
+				finally
+				{
+					template.IsActive = true;
+				}
+			}
+		}
+
+		/// <summary>
+		/// The app ends mid-edit of a task; the next start offers it back: Recover reopens the
+		/// editor with what was typed, Delete data discards it for good.
+		/// </summary>
+		[Fact]
+		public void TaskLeftByTheAppsEndIsOfferedOnTheNextStart()
+		{
+			var title = NewTitle("Unsaved");
+			string folder;
+			using (var app = LogInToHarbourHouse())
+			{
+				folder = app.DataFolder;
+				app.Do("tap New registration");
+				app.Do("tap (N) Note");
+				app.Do("tap Responsible *");
+				app.Do("tap Electrician");
+				app.Do("tap Subject *");
+				app.Do("type Subject " + title);
+				app.Do("tap Use \"" + title + "\"");
+				Assert.Contains("row: Subject * | " + title, app.Do("type Description Typed before the end."));
+			}
+
+			using (var app = new HostSession(folder))
+			{
+				var offer = ShowUntil(app, "-- alert Do you want to recover your task?");
+				Assert.Contains("-- alert Do you want to recover your task?", offer);
+				Assert.Contains("button: Recover", offer);
+				Assert.Contains("button: Delete data", offer);
+				app.Do("tap Recover");
+				var editor = ShowUntil(app, "row: Subject *");
+				Assert.StartsWith("== Note", editor);
+				Assert.Contains("row: Subject * | " + title, editor);
+				Assert.Contains("row: Responsible * | Electrician | Holm El", editor);
+				Assert.Contains("Typed before the end.", editor);
+			}
+
+			using (var app = new HostSession(folder))
+			{
+				Assert.Contains("-- alert Do you want to recover your task?", ShowUntil(app, "-- alert Do you want to recover your task?"));
+				var home = app.Do("tap Delete data");
+				Assert.DoesNotContain("-- alert", home);
+				Assert.DoesNotContain("== Note", home);
+			}
+
+			using (var app = new HostSession(folder))
+			{
+				var home = ShowUntil(app, "Cracked tile in lobby");
+				for (var i = 0; i < 3; i++)
+					home = app.Do("show");
+				Assert.DoesNotContain("recover", home);
+				Assert.False(OnServer(title));
+			}
+		}
+
+		/// <summary>
+		/// More → Prepare for offline: refused without a connection; online it stores the chosen
+		/// task folders, and offline the inbox and a task's report show what was stored.
+		/// </summary>
+		[Fact]
+		public void PreparedForOfflineTheInboxAndAReportShowOffline()
+		{
+			using (var app = LogInToHarbourHouse())
+			{
+				ShowUntil(app, "Show all folders");
+				app.Do("tap Show all folders");
+				ShowUntil(app, "row: Inbox | 2");
+				app.Do("tap More");
+				app.Do("tap Prepare for offline");
+				Assert.Contains("row: Tasks | Inbox | ›", ShowUntil(app, "row: Tasks | Inbox"));
+
+				app.Do("offline");
+				var refused = app.Do("tap Download");
+				Assert.Contains("-- alert No connection", refused);
+				Assert.Contains("You cannot prepare for offline when you have no internet connection.", refused);
+				app.Do("tap OK");
+				app.Do("online");
+
+				app.Do("tap Download");
+				Assert.Contains("You can now use the app offline.", ShowUntil(app, "You can now use the app offline."));
+				app.Do("tap OK");
+				app.Do("back");
+
+				app.Do("offline");
+				app.Do("tap Home");
+				app.Do("back");
+				var inbox = app.Do("tap Inbox (folder)");
+				Assert.Contains("row: Cracked tile in lobby | D-1001", inbox);
+				app.Do("tap Cracked tile in lobby");
+				var report = ShowUntil(app, "Created by");
+				Assert.StartsWith("== D-1001", report);
+				Assert.Contains("Cracked tile in lobby", report);
+			}
+		}
+	}
+}
