@@ -187,9 +187,10 @@ namespace Field.Tests
 
 				ShowUntil(app, "Show all folders");
 				var folders = app.Do("tap Show all folders");
-				for (var i = 0; i < 10 && !folders.Contains("row: Drafts | "); i++)
+				var draftsRow = "row: Drafts | " + store.Drafts.Count(d => d.ProjectID == 101 && d.UserID == 1) + " | ›";
+				for (var i = 0; i < 20 && !folders.Contains(draftsRow); i++)
 					folders = app.Do("show");
-				Assert.Contains("row: Drafts | " + store.Drafts.Count(d => d.ProjectID == 101 && d.UserID == 1) + " | ›", folders);
+				Assert.Contains(draftsRow, folders);
 				var drafts = app.Do("tap Drafts");
 				drafts = ShowUntil(app, title);
 				Assert.Contains("row: # Personal drafts", drafts);
