@@ -46,7 +46,7 @@ namespace Field.Tests
 				Assert.Contains("Level 3 slab", WaitFor(app, "== CI-2"));
 
 				// A notification's link to another project's task: that project opens, the checklist goes.
-				app.Do("link daluxfieldnotification:opentask/1006/102");
+				app.Do("link " + Field.Models.AppLink.NotificationDataScheme_Android + ":opentask/1006/102");
 				Assert.StartsWith("== D-1006", WaitFor(app, "== D-1006"));
 				Assert.StartsWith("== Home (local)\ntabs: [Home (local)] Locations (local) More (local)", app.Do("tap OK"));
 
