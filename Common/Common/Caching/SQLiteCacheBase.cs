@@ -146,13 +146,18 @@ namespace Common.Caching
 		}
 
 		/// <summary>
-		/// Calls each handler on its own, so one that throws does not stop the others or the
-		/// update that raised the event.
+		/// Calls each handler on its own, on the main thread as the pages that listen need, so one
+		/// that throws does not stop the others or the update that raised the event.
 		/// </summary>
 		protected void Raise<TArgs>(Delegate handlers, TArgs args)
 		{
 			if (handlers == null)
 			{
+				return;
+			}
+			if (Xamarin.Forms.Device.IsInvokeRequired)
+			{
+				Xamarin.Forms.Device.BeginInvokeOnMainThread(() => Raise(handlers, args));
 				return;
 			}
 			foreach (var handler in handlers.GetInvocationList())
