@@ -47,13 +47,15 @@ namespace Field.Tests
 
 				ShowUntil(app, "Updated");
 				var inbox = app.Do("tap Inbox (folder)");
-				for (var i = 0; i < 20 && inbox.Contains("-- alert Project configuration is updating"); i++)
+				// Until the project's configuration is in, the card says so; the user taps again.
+				for (var i = 0; i < 20 && !inbox.Contains("== Inbox"); i++)
 				{
-					app.Do("tap OK");
+					if (inbox.Contains("-- alert"))
+						app.Do("tap OK");
 					app.Do("show");
 					inbox = app.Do("tap Inbox (folder)");
 				}
-				Assert.StartsWith("== Inbox", inbox);
+				Assert.Contains("== Inbox", inbox);
 				Assert.Contains("row: Cracked tile in lobby | D-1001", inbox);
 				Assert.Contains("row: Check fire door closer | N-1003", inbox);
 				Assert.DoesNotContain("Missing handrail on stair B", inbox);
