@@ -25,6 +25,9 @@ namespace Field.Tests
 			start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "FieldHost.dll"));
 			start.ArgumentList.Add("--data");
 			start.ArgumentList.Add(DataFolder);
+			// The host waits this long for the app to go quiet after each command, as on a slow phone.
+			start.ArgumentList.Add("--settle");
+			start.ArgumentList.Add("1000");
 			foreach (var argument in arguments)
 				start.ArgumentList.Add(argument);
 			_host = Process.Start(start);
