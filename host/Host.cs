@@ -23,6 +23,7 @@ namespace FieldHost
 			if (!string.IsNullOrEmpty(dataFolder))
 				PhoneStorage.DataFolder = dataFolder;
 			PhoneSetup.Install();
+			ServerRequests.Count();
 			SynchronizationContext.SetSynchronizationContext(PhoneMainThread.Context);
 			DependencyService.Register<IFieldUtils, HostFieldUtils>();
 			DependencyService.Register<IAppUtils, HostAppUtils>();

@@ -76,7 +76,16 @@ namespace FieldHost
 			return (error == null ? "" : "! " + error + "\n") + Show() + handed;
 		}
 
-		public void Settle() => PhoneMainThread.RunUntilIdle(_settle);
+		/// <summary>
+		/// Runs the app until it has been quiet for the settle period with no request to a server
+		/// under way, as a user waits for a page that loads.
+		/// </summary>
+		public void Settle()
+		{
+			PhoneMainThread.RunUntilIdle(_settle);
+			while (ServerRequests.Active > 0 && PhoneMainThread.RunUntil(() => ServerRequests.Active == 0, TimeSpan.FromSeconds(30)))
+				PhoneMainThread.RunUntilIdle(_settle);
+		}
 
 		/// <summary>
 		/// The page on top: its title, tabs and toolbar, then each label, entry, button and list row

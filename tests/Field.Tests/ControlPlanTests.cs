@@ -21,18 +21,12 @@ namespace Field.Tests
 			_server = server;
 		}
 
-		static string ShowUntil(HostSession app, string text)
-		{
-			for (var i = 0; i < 20 && !app.Screen.Contains(text); i++)
-				app.Do("show");
-			return app.Screen;
-		}
 
 		static HostSession LogInToHarbourHouse()
 		{
 			var app = new HostSession();
 			app.LogIn("local/anna@example.com", "anna-pass", "Harbour House");
-			ShowUntil(app, "Inspection plans");
+			app.WaitFor("Inspection plans");
 			return app;
 		}
 
@@ -42,7 +36,7 @@ namespace Field.Tests
 			using (var app = LogInToHarbourHouse())
 			{
 				app.Do("tap Inspection plans");
-				var plans = ShowUntil(app, "Facade inspection plan");
+				var plans = app.WaitFor("Facade inspection plan");
 				Assert.StartsWith("== Inspection plans", plans);
 				Assert.Contains("row: # Concrete works", plans);
 				Assert.Contains("row: Structure inspection plan", plans);
@@ -65,7 +59,7 @@ namespace Field.Tests
 				app.Do("back");
 				app.Do("back");
 				app.Do("tap Test plans");
-				var tests = ShowUntil(app, "Installations test plan");
+				var tests = app.WaitFor("Installations test plan");
 				Assert.StartsWith("== Test plans", tests);
 				Assert.Contains("row: # Plumbing", tests);
 				Assert.DoesNotContain("Structure inspection plan", tests);
@@ -79,7 +73,7 @@ namespace Field.Tests
 			using (var app = LogInToHarbourHouse())
 			{
 				app.Do("tap Inspection plans");
-				ShowUntil(app, "Structure inspection plan");
+				app.WaitFor("Structure inspection plan");
 				app.Do("tap Structure inspection plan");
 				app.Do("tap 1.2 Rebar spacing");
 				var compose = app.Do("tap Plus");

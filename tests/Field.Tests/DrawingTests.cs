@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Threading;
 using Xunit;
 
 namespace Field.Tests
@@ -18,25 +17,16 @@ namespace Field.Tests
 			_server = server;
 		}
 
-		static string WaitFor(HostSession app, string text)
-		{
-			for (var i = 0; i < 20 && !app.Screen.Contains(text); i++)
-			{
-				Thread.Sleep(250);
-				app.Do("show");
-			}
-			return app.Screen;
-		}
 
 		static void OpenTree(HostSession app)
 		{
 			app.LogIn("local/anna@example.com", "anna-pass", "Harbour House");
 			app.Do("tap Locations");
-			WaitFor(app, "Select location");
+			app.WaitFor("Select location");
 			app.Do("tap Select location");
-			WaitFor(app, "row: Main building");
+			app.WaitFor("row: Main building");
 			app.Do("tap Main building");
-			WaitFor(app, "row: Level 2");
+			app.WaitFor("row: Level 2");
 		}
 
 		[Fact]
@@ -46,9 +36,9 @@ namespace Field.Tests
 			{
 				OpenTree(app);
 				app.Do("tap Level 1");
-				WaitFor(app, "A-101 Plan level 1");
+				app.WaitFor("A-101 Plan level 1");
 				app.Do("tap A-101 Plan level 1");
-				var screen = WaitFor(app, "room: 102 Office");
+				var screen = app.WaitFor("room: 102 Office");
 				Assert.Contains("drawing: A-101 Plan level 1", screen);
 				Assert.Contains("room: 101 Lobby", screen);
 				Assert.Contains("markup: Cloud Check door width", screen);
@@ -65,9 +55,9 @@ namespace Field.Tests
 			{
 				OpenTree(app);
 				app.Do("tap Level 2");
-				WaitFor(app, "A-201 Plan level 2");
+				app.WaitFor("A-201 Plan level 2");
 				app.Do("tap A-201 Plan level 2");
-				var screen = WaitFor(app, "room: 201 Meeting room");
+				var screen = app.WaitFor("room: 201 Meeting room");
 				Assert.Contains("drawing: A-201 Plan level 2", screen);
 				Assert.DoesNotContain("room: 101 Lobby", screen);
 				Assert.Contains("Level 2", screen);

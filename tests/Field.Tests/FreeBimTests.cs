@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Threading;
 using Field.Service;
 using Xunit;
 
@@ -19,15 +18,6 @@ namespace Field.Tests
 			_server = server;
 		}
 
-		static string WaitFor(HostSession app, string text)
-		{
-			for (var i = 0; i < 20 && !app.Screen.Contains(text); i++)
-			{
-				Thread.Sleep(250);
-				app.Do("show");
-			}
-			return app.Screen;
-		}
 
 		[Fact]
 		public void AnAdministratorInvitesAUserAndRequestsAModule()
@@ -37,7 +27,7 @@ namespace Field.Tests
 			{
 				app.LogIn("local/frida@example.com", "frida-pass", "Garden Studio");
 				app.Do("tap Users (local)");
-				var users = WaitFor(app, "row: Frida Nygaard");
+				var users = app.WaitFor("row: Frida Nygaard");
 				Assert.Contains("row: # Administrators\nrow: Frida Nygaard | Nygaard Tegnestue", users);
 
 				// An address that isn't one is refused before anything is sent.
@@ -51,7 +41,7 @@ namespace Field.Tests
 				app.Do("tap New");
 				app.Do("type Enter email address... carl@example.com");
 				app.Do("tap Invite");
-				Assert.Contains("row: # Users\nrow: Carl Dahl (invited) | Dahl VVS", WaitFor(app, "Carl Dahl"));
+				Assert.Contains("row: # Users\nrow: Carl Dahl (invited) | Dahl VVS", app.WaitFor("row: # Users\nrow: Carl Dahl (invited) | Dahl VVS"));
 				lock (store.FreeBimLock)
 					Assert.Single(store.FreeBimInvitations, i => i.ProjectID == 106 && i.Email == "carl@example.com" && i.InvitedByUserID == 6 && i.UserID == 4);
 
@@ -59,11 +49,11 @@ namespace Field.Tests
 				app.Do("tap New");
 				app.Do("type Enter email address... carl@example.com");
 				app.Do("tap Invite");
-				Assert.Contains("-- alert Invitation failed\ncarl@example.com is already a user of the project", WaitFor(app, "Invitation failed"));
+				Assert.Contains("-- alert Invitation failed\ncarl@example.com is already a user of the project", app.WaitFor("-- alert Invitation failed\ncarl@example.com is already a user of the project"));
 				app.Do("tap OK");
 
 				app.Do("tap More features (local)");
-				var features = WaitFor(app, "button: Request Design");
+				var features = app.WaitFor("button: Request Design");
 				Assert.Contains("Design\nCoordinate the design\nbutton: Clash detection\nbutton: Model comments\nbutton: Request Design", features);
 				Assert.Contains("-- popup UpgradeDetailPopupPage\nModel comments", app.Do("tap Model comments"));
 				app.Do("back");
@@ -81,7 +71,7 @@ namespace Field.Tests
 					Assert.DoesNotContain(store.FreeBimPromotionRequests, q => q.UserID == 6);
 				app.Do("tap switch 1");
 				app.Do("tap Send");
-				Assert.Contains("-- alert Thank you\nWe will contact you soon.", WaitFor(app, "Thank you"));
+				Assert.Contains("-- alert Thank you\nWe will contact you soon.", app.WaitFor("-- alert Thank you\nWe will contact you soon."));
 				lock (store.FreeBimLock)
 				{
 					var request = Assert.Single(store.FreeBimPromotionRequests, q => q.UserID == 6).Request;
@@ -98,7 +88,7 @@ namespace Field.Tests
 			{
 				app.Do("type E-mail local/");
 				app.Do("tap Try demo");
-				WaitFor(app, "row: Demo House");
+				app.WaitFor("row: Demo House");
 				app.Do("tap Demo House");
 				var users = app.Do("tap Users (local)");
 				Assert.Contains("Thank you for trying Calbedex BIM Viewer\nThis is just a demo project, but you can add as many people as you want by creating your own free project.", users);

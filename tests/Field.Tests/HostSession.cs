@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Field.Tests
@@ -61,6 +62,21 @@ namespace Field.Tests
 				screen = again;
 			}
 			return Screen = answer + screen + opened;
+		}
+
+		/// <summary>
+		/// Shows the screen again until it holds the text, for up to two minutes: the app loads some
+		/// pages in the background, and a slow machine takes its time.
+		/// </summary>
+		public string WaitFor(string text)
+		{
+			var clock = Stopwatch.StartNew();
+			while (!Screen.Contains(text) && clock.Elapsed < TimeSpan.FromMinutes(2))
+			{
+				Thread.Sleep(250);
+				Do("show");
+			}
+			return Screen;
 		}
 
 		/// <summary>
