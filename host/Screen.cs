@@ -36,6 +36,8 @@ namespace FieldHost
 				case "show":
 					break;
 				case "type":
+					// The text keeps its trailing spaces (a text of spaces only is typed as such).
+					argument = line.TrimStart().Split(new[] { ' ' }, 2).ElementAtOrDefault(1) ?? "";
 					// The field is the longest start of the argument that names an entry.
 					var words = argument.Split(' ');
 					var count = Enumerable.Range(1, words.Length).Reverse().FirstOrDefault(n => Find(string.Join(" ", words.Take(n))) != null);
@@ -47,8 +49,14 @@ namespace FieldHost
 				case "back":
 					Back();
 					break;
+				case "pull":
+					error = Pull();
+					break;
 				case "hold":
 					error = Hold(argument);
+					break;
+				case "draw":
+					error = Draw();
 					break;
 				case "link":
 					// As FieldMainActivity.HandleIntent hands an app link to the app.
@@ -56,11 +64,19 @@ namespace FieldHost
 					if (Application.Current is Field.App app && app.IsAppInForeground)
 						app.AppLinkHandler(null);
 					break;
+				case "push":
+					// A push notification the user opens: its data as key=value pairs, handed to the
+					// app as the phone's notification service hands it over.
+					Common.Models.PushNotifications.Deliver(argument.Split(' ', StringSplitOptions.RemoveEmptyEntries)
+						.Select(pair => pair.Split(new[] { '=' }, 2)).ToDictionary(pair => pair[0], pair => pair.ElementAtOrDefault(1) ?? ""));
+					break;
 				case "offline":
 					Xamarin.Essentials.Connectivity.SetNetworkAccess(Xamarin.Essentials.NetworkAccess.None);
 					break;
 				case "online":
-					Xamarin.Essentials.Connectivity.SetNetworkAccess(Xamarin.Essentials.NetworkAccess.Internet, Xamarin.Essentials.ConnectionProfile.WiFi);
+					// "online cellular": the Internet over the mobile network only, no WiFi.
+					Xamarin.Essentials.Connectivity.SetNetworkAccess(Xamarin.Essentials.NetworkAccess.Internet,
+						argument == "cellular" ? Xamarin.Essentials.ConnectionProfile.Cellular : Xamarin.Essentials.ConnectionProfile.WiFi);
 					break;
 				case "pick":
 					// The file the user picks in the photo library or document picker, next time it opens.
@@ -204,6 +220,8 @@ namespace FieldHost
 						Print(listHeader, text);
 					foreach (var row in Rows(list))
 						text.AppendLine("row: " + row.Text);
+					if (list.Footer is View listFooter)
+						Print(listFooter, text);
 					return;
 				case TableView table:
 					foreach (var section in table.Root)
@@ -311,9 +329,92 @@ namespace FieldHost
 		/// </summary>
 		string Tap(string text)
 		{
+			if (TapDrawing(text) is string drawingError)
+				return drawingError.Length == 0 ? null : drawingError;
+			// "<row> | <button>": the button in the list row that shows <row> (a row's more-button).
+			var split = text.LastIndexOf(" | ", StringComparison.Ordinal);
+			if (split > 0 && !Alerts.Any && RowButton(text.Substring(0, split).Trim(), text.Substring(split + 3).Trim()) is Button rowButton)
+			{
+				((IButtonController)rowButton).SendClicked();
+				return null;
+			}
 			var error = Tap(candidate => candidate != null && candidate.Trim().Equals(text, StringComparison.OrdinalIgnoreCase), text);
-			return error == null ? null : Tap(candidate => candidate != null && candidate.Trim().StartsWith(text, StringComparison.OrdinalIgnoreCase), text) == null ? null : error;
+			return error == null ? null : Tap(candidate => candidate != null && candidate.Trim().StartsWith(text, StringComparison.OrdinalIgnoreCase), text) == null ? null : TapIcon(text) ? null : error;
 		}
+
+		/// <summary>
+		/// An icon that shows no text (an image button, or an image in a tapped frame), by its image's name ("Login.png" reads "Login").
+		/// </summary>
+		static bool TapIcon(string name)
+		{
+			if (Alerts.Any)
+				return false;
+			var icon = All(Surface).FirstOrDefault(e => IsShown(e) && (e is ImageButton || e is Image)
+				&& ((e as ImageButton)?.Source ?? (e as Image)?.Source) is FileImageSource file && System.IO.Path.GetFileNameWithoutExtension(file.File).Equals(name, StringComparison.OrdinalIgnoreCase));
+			if (icon is ImageButton imageButton)
+			{
+				((IButtonController)imageButton).SendClicked();
+				return true;
+			}
+			for (var element = icon; element != null && element != Surface; element = element.Parent)
+				if (element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer tap)
+				{
+					tap.SendTapped(view);
+					return true;
+				}
+			return false;
+		}
+
+		/// <summary>
+		/// A tap on the drawing shown, as a finger on the map: "room <name>" in the middle of the
+		/// room, "pin <text>" on the pin or sign, "point <x>, <y>" at that map position. Null when
+		/// the text names none of them ("" when tapped).
+		/// </summary>
+		static string TapDrawing(string text)
+		{
+			var parts = text.Split(new[] { ' ' }, 2);
+			if (parts.Length < 2 || !new[] { "room", "pin", "point" }.Contains(parts[0].ToLowerInvariant()))
+				return null;
+			var drawing = All(Surface).OfType<Field.Controls.DrawingTileMapView>().FirstOrDefault(IsShown);
+			if (drawing == null)
+				return null;
+			var name = parts[1].Trim();
+			Calbedex.Shared.Geometry2D.Double2? at = null;
+			switch (parts[0].ToLowerInvariant())
+			{
+				case "room":
+					var room = drawing.Rooms?.FirstOrDefault(r => string.Equals(r.Room?.DisplayName ?? r.Room?.Name, name, StringComparison.OrdinalIgnoreCase));
+					if (room != null)
+						at = (room.Polygon.MapSpaceBoundingBox.Min + room.Polygon.MapSpaceBoundingBox.Max) * 0.5;
+					break;
+				case "pin":
+					foreach (var element in drawing.OverlayElements)
+					{
+						if (element is Common.Overlay.TextSignOverlayElement signs)
+							at = at ?? signs.Signs.FirstOrDefault(s => string.Equals(s.Text, name, StringComparison.OrdinalIgnoreCase))?.Position;
+						else if (element is Common.Overlay.BitmapOverlayElement bitmaps)
+							at = at ?? bitmaps.Bitmaps.FirstOrDefault(b => b.ID.ToString() == name)?.Position;
+					}
+					break;
+				case "point":
+					var xy = name.Split(',');
+					if (xy.Length == 2 && double.TryParse(xy[0].Trim().Trim('('), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var x)
+						&& double.TryParse(xy[1].Trim().Trim(')'), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var y))
+						at = new Calbedex.Shared.Geometry2D.Double2(x, y);
+					break;
+			}
+			if (at == null)
+				return "nothing on the drawing: " + text;
+			drawing.TapAt(at.Value);
+			return "";
+		}
+
+		static Button RowButton(string rowText, string buttonText) =>
+			All(Surface).OfType<ListView>().Where(l => l.IsVisible).SelectMany(Rows)
+				.Where(r => r.Index >= 0 && r.Cell is ViewCell cell && cell.View != null
+					&& r.Text?.Split(new[] { " | " }, StringSplitOptions.None).Any(t => t.Trim().Equals(rowText, StringComparison.OrdinalIgnoreCase)) == true)
+				.SelectMany(r => All(((ViewCell)r.Cell).View).OfType<Button>())
+				.FirstOrDefault(b => IsShown(b) && b.IsEnabled && b.Text?.Trim() == buttonText);
 
 		string Tap(Func<string, bool> Matches, string text)
 		{
@@ -411,6 +512,34 @@ namespace FieldHost
 			if (!(row.Cell is MR.Gestures.ViewCell cell))
 				return "the row takes no long press: " + text;
 			cell.RaiseLongPress();
+			return null;
+		}
+
+		/// <summary>
+		/// Pulls the page's refresh view down, as the user's swipe does: it refreshes and runs its command.
+		/// </summary>
+		static string Pull()
+		{
+			if (Alerts.Any)
+				return "an alert is open";
+			var refresh = All(Surface).OfType<RefreshView>().FirstOrDefault(IsShown);
+			if (refresh == null)
+				return "nothing to pull";
+			refresh.IsRefreshing = true;
+			return null;
+		}
+
+		/// <summary>
+		/// A signature drawn on the pad that shows: the stand-in pad adds a stroke on a tap.
+		/// </summary>
+		static string Draw()
+		{
+			if (Alerts.Any)
+				return "an alert is open";
+			var pad = All(Surface).OfType<Common.Controls.EditableImage>().FirstOrDefault(IsShown);
+			if (pad == null)
+				return "nothing to draw on";
+			pad.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(pad);
 			return null;
 		}
 

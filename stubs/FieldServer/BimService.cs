@@ -1,6 +1,7 @@
 // Stand-in for the BIM proxy: answers the BIM commands (site, buildings, levels, rooms, drawing
 // hierarchy, drawings) of a signed-in user for a site that one of the user's projects reaches
-// through its site rights, from the store's BIM seed; and serves each drawing's tile properties.
+// through its site rights, from the store's BIM seed; and serves each drawing's tile properties,
+// one by one or zipped.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -107,6 +108,24 @@ namespace FieldServer
 						new XAttribute("MaxX", (d.Width * scale).ToString(CultureInfo.InvariantCulture)), new XAttribute("MaxY", (d.Height * scale).ToString(CultureInfo.InvariantCulture))).ToString();
 				default:
 					return null;
+			}
+		}
+
+		/// <summary>
+		/// The drawing's files in one zip, as a device downloads a drawing to keep it offline;
+		/// null for an unknown drawing.
+		/// </summary>
+		public byte[] DrawingZip(int drawingID)
+		{
+			if (DrawingFile(drawingID, "ImageProperties.xml") == null)
+				return null;
+			using (var memory = new System.IO.MemoryStream())
+			{
+				using (var zip = new System.IO.Compression.ZipArchive(memory, System.IO.Compression.ZipArchiveMode.Create))
+					foreach (var file in new[] { "ImageProperties.xml", "MapProperties.xml" })
+						using (var writer = new System.IO.StreamWriter(zip.CreateEntry(file).Open()))
+							writer.Write(DrawingFile(drawingID, file));
+				return memory.ToArray();
 			}
 		}
 

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Field.Service;
+using Microsoft.AspNetCore.Http;
 
 namespace FieldServer
 {
@@ -149,13 +150,43 @@ namespace FieldServer
 					projectRoadblockID = roadblock.ProjectLevelID;
 				}
 				var fileID = _store.Activities.SelectMany(x => x.Comments).SelectMany(c => c.Files).Select(f => f.ID).DefaultIfEmpty(0).Max();
-				var files = (post.Files ?? new List<APP_ActivityFile>()).Select(f => new APP_ActivityFile
-				{
-					ID = ++fileID, FileName = f.FileName, Extension = System.IO.Path.GetExtension(f.FileName ?? ""), Guid = Guid.NewGuid().ToString(), UploadID = f.UploadID
-				}).ToList();
+				var files = (post.Files ?? new List<APP_ActivityFile>()).Select(f => CommentFile(f, ++fileID)).ToList();
 				AddComment(a, r.User, APP_ActivityCommentTypeEnum.Comment, post.Comment, files, projectRoadblockID);
+				var comment = a.Comments.Last();
+				comment.NotifyManagement = post.NotifyManagement;
+				comment.NotifyPreviousTeam = post.NotifyPreviousTeam;
+				comment.NotifyNextTeam = post.NotifyNextTeam;
 			}
 			return new RemoteResponse();
+		}
+
+		/// <summary>
+		/// A posted file as the comment keeps it: its bytes are stored and served at its URL.
+		/// </summary>
+		APP_ActivityFile CommentFile(APP_ActivityFile posted, int id)
+		{
+			var file = new APP_ActivityFile
+			{
+				ID = id, FileName = posted.FileName, Extension = System.IO.Path.GetExtension(posted.FileName ?? ""), Guid = Guid.NewGuid().ToString(), UploadID = posted.UploadID
+			};
+			if (posted.Data != null)
+			{
+				_store.ActivityFileData[file.Guid] = posted.Data;
+				// At 127.0.0.1, as the app's debug build rewrites localhost when it downloads.
+				file.URL = file.ThumbnailURL = Server.DefaultUrl.Replace("://localhost", "://127.0.0.1") + "/activityfiles/" + file.Guid + "/" + Uri.EscapeDataString(file.FileName ?? "");
+			}
+			return file;
+		}
+
+		/// <summary>
+		/// A file posted with a comment, by the Guid in its URL.
+		/// </summary>
+		public static IResult ActivityFileDownload(Store store, string guid)
+		{
+			byte[] data;
+			lock (store.ActivitiesLock)
+				store.ActivityFileData.TryGetValue(guid ?? "", out data);
+			return data == null ? Results.NotFound() : Results.Bytes(data);
 		}
 
 		/// <summary>

@@ -16,6 +16,9 @@ namespace FieldServer
 			{
 				var seed = _store.Checklists;
 				var typeIDs = Templates(r).Select(t => t.TypeID).ToList();
+				// An item without description files has an empty list, as the app reads it (Prepare for offline collects them).
+				foreach (var item in Templates(r).SelectMany(t => Flatten(t.Items ?? new List<APP_ChecklistTemplateItem>())))
+					item.DescriptionFiles = item.DescriptionFiles ?? new List<RemoteDescriptionFile>();
 				return new ResponseAPP_ChecklistConfiguration
 				{
 					Value = new APP_ChecklistConfiguration
@@ -101,7 +104,10 @@ namespace FieldServer
 						ProjectID = r.Project.ID, TypeID = template.TypeID,
 						Number = all.Where(c => c.TypeID == template.TypeID).Select(c => c.Number).DefaultIfEmpty(0).Max() + 1,
 						CreatedBy = UserName(r.User), Created = DateTime.UtcNow,
-						HoldPointCurrentID = template.IsHoldPointsChecklist ? template.HoldPoints?.FirstOrDefault()?.ID : null
+						// A new hold point checklist starts at the hold point of the work package (role) it is sent to.
+						HoldPointCurrentID = !template.IsHoldPointsChecklist ? null
+							: _store.Checklists.HoldPointRoles.FirstOrDefault(h => h.ChecklistTypeID == template.TypeID && h.RoleID == post.HoldPointCurrentRoleID)?.HoldPointID
+								?? template.HoldPoints?.FirstOrDefault()?.ID
 					};
 					all.Add(checklist);
 				}
@@ -122,6 +128,40 @@ namespace FieldServer
 					checklist.Closed = post.Closed;
 			}
 			return new RemoteResponse();
+		}
+
+		/// <summary>
+		/// The checklist as a one-page PDF: its number and type, then each answered item of the
+		/// template with its answer; served at /reports/{key}/{name} like the task reports.
+		/// </summary>
+		ResponseString PrintChecklist(Request r)
+		{
+			var id = r.Arg<int>("checklistID");
+			var lines = new List<string>();
+			string name;
+			lock (_store.ChecklistLock)
+			{
+				var checklist = ProjectChecklists(r).FirstOrDefault(c => c.ID == id);
+				if (checklist == null)
+					return new ResponseString { Result = RemoteResponseExecutionResultEnum.FlowFail, Message = "Unknown checklist " + id };
+				var view = ToView(r, checklist);
+				var template = Templates(r).FirstOrDefault(t => t.ID == checklist.TemplateID);
+				name = view.IdentificationField;
+				lines.Add(view.IdentificationField + "  " + view.TypeName);
+				lines.Add("");
+				foreach (var item in template?.Items == null ? new List<APP_ChecklistTemplateItem>() : Flatten(template.Items))
+				{
+					var answer = view.ValueItems.FirstOrDefault(v => v.Key == item.Key && v.DataTypeEnum != ChecklistItemDataTypeEnum.Attachment);
+					var value = answer?.DataTypeEnum == ChecklistItemDataTypeEnum.Signature ? answer.Comment
+						: answer?.ListSelectionValues?.Count > 0 ? string.Join(", ", answer.ListSelectionValues.Select(v => v.Value)) : answer?.Value;
+					if (!string.IsNullOrWhiteSpace(value))
+						lines.Add(item.Name + ": " + value);
+				}
+			}
+			var key = Guid.NewGuid().ToString("N");
+			lock (_store.TaskLock)
+				_store.ReportPdfs[key] = OnePagePdf(lines, 10);
+			return new ResponseString { Value = Server.DefaultUrl.Replace("://localhost", "://127.0.0.1") + "/reports/" + key + "/" + Uri.EscapeDataString(name + ".pdf") };
 		}
 
 		static RemoteResponse Refused(string message) =>

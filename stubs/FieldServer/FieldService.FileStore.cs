@@ -35,7 +35,8 @@ namespace FieldServer
 							{
 								FolderType = type, ID = f.ID, Name = f.Name, ParentID = f.ParentID,
 								CanReadFiles = f.CanRead, CanWriteFiles = f.CanWrite, FileCount = own,
-								Size = inside.Sum(x => (double)FileSize(x)), ContainsFiles = inside.Any(),
+								// Its own files' size: the app adds up the sizes of a folder and its subfolders.
+								Size = files.Where(x => x.FolderID == f.ID).Sum(x => (double)FileSize(x)), ContainsFiles = inside.Any(),
 								Detail = own == 1 ? "1 file" : own + " files"
 							};
 						}).ToList()
@@ -196,7 +197,8 @@ namespace FieldServer
 				};
 				var current = result.Files.Concat(result.PublishedFiles).Concat(result.DistributionListFiles).Concat(result.VersionSetFiles).ToList();
 				var existing = data.ExistingFiles ?? new List<APP_FileStoreFileReference>();
-				result.UpdatedFiles = current.Where(f => existing.Any(e => e.AssetMasterID == f.AssetMasterID && e.UploadID != f.UploadID)).ToList();
+				// To download: the kept files the device lacks, or holds in another version.
+				result.UpdatedFiles = current.Where(f => !existing.Any(e => e.AssetMasterID == f.AssetMasterID && e.UploadID == f.UploadID)).ToList();
 				result.RemovedFiles = existing.Where(e => !fs.Files.Any(f => f.AssetMasterID == e.AssetMasterID && f.ProjectID == r.Project.ID))
 					.Select(e => new APP_FileStoreFile { AssetMasterID = e.AssetMasterID, UploadID = e.UploadID }).ToList();
 				result.RemovedFolders = new List<APP_FileStoreFolder>();

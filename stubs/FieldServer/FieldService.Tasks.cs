@@ -53,6 +53,7 @@ namespace FieldServer
 		{
 			var items = TaskItemsFor(r);
 			var drafts = DraftCount(r);
+			var saved = _store.TaskConfigurationOf(r.Project.ID).SavedFilters;
 			return new ResponseAPP_TaskFolderResult
 			{
 				Value = new APP_TaskFolderResult
@@ -63,7 +64,10 @@ namespace FieldServer
 					}).ToList(),
 					DraftCount = drafts,
 					HasDrafts = drafts > 0,
-					CustomFilterFolders = new List<APP_CustomTaskFilterFolder>(),
+					CustomFilterFolders = saved.GroupBy(f => f.Folder).Select(g => new APP_CustomTaskFilterFolder
+					{
+						Name = g.Key, Filters = g.Select(f => new APP_CustomTaskFilter { Name = f.Name, ViewID = f.ViewID }).ToList()
+					}).ToList(),
 				}
 			};
 		}
@@ -72,9 +76,15 @@ namespace FieldServer
 			new ResponseListTaskCompactItem { Value = InFolder(TaskItemsFor(r), r.Arg<List<FolderFilterKindEnum>>("filters") ?? new List<FolderFilterKindEnum>()).ToList() };
 
 		/// <summary>
-		/// No saved filters are seeded, so a view holds no tasks.
+		/// The user's tasks that a saved filter picks.
 		/// </summary>
-		ResponseListTaskCompactItem GetTaskCompactItemsByViewID(Request r) => new ResponseListTaskCompactItem { Value = new List<TaskCompactItem>() };
+		ResponseListTaskCompactItem GetTaskCompactItemsByViewID(Request r)
+		{
+			var filter = _store.TaskConfigurationOf(r.Project.ID).SavedFilters.FirstOrDefault(f => f.ViewID == r.Arg<int>("viewID"));
+			if (filter == null)
+				throw new CommandException("FlowFail", "Filter not found");
+			return new ResponseListTaskCompactItem { Value = TaskItemsFor(r).Where(t => filter.TypeIDs.Contains(t.TypeID)).ToList() };
+		}
 
 		ResponseListAPP_Task GetTasks(Request r)
 		{
@@ -292,6 +302,7 @@ namespace FieldServer
 				WorkPackageID = responsible?.WorkPackageID,
 				WorkPackageName = responsible?.WorkPackageName,
 				WorkflowID = responsible?.DisciplineID,
+				Location = ToCompactLocation(task.Locations.FirstOrDefault()),
 			};
 		}
 

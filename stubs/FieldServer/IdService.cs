@@ -30,7 +30,7 @@ namespace FieldServer
 		IDUser ToIDUser(string auth)
 		{
 			var user = _store.UserForAuth(auth);
-			return user == null ? null : new IDUser { UserID = user.UserID, Guid = user.Guid, EMail = user.Email, Name = user.FirstName + " " + user.LastName, Auth = auth };
+			return user == null ? null : new IDUser { UserID = user.UserID, Guid = user.Guid, EMail = user.Email, Name = user.FirstName + " " + user.LastName, Auth = auth, IsSuperAdmin = user.IsSuperAdmin };
 		}
 	}
 }

@@ -25,5 +25,9 @@ namespace FieldServer
 		/// The user's licence doesn't cover being added to a group: adding needs an extra licence.
 		/// </summary>
 		public bool NeedsExtraLicense { get; set; }
+		/// <summary>
+		/// Signs in as a super admin (the ID service says so).
+		/// </summary>
+		public bool IsSuperAdmin { get; set; }
 	}
 }

@@ -42,9 +42,11 @@ namespace FieldServer
 			var bim = new BimService(store, url);
 			app.MapPost("/EntryPoints/Mobile/BIMProxy.aspx", context => Answer(context, bim.Handle));
 			app.MapGet("/bim/drawings/{id:int}/{file}", (int id, string file) => bim.DrawingFile(id, file) is string xml ? Results.Text(xml, "text/xml") : Results.NotFound());
+			app.MapGet("/bim/drawings/{id:int}.zip", (int id) => bim.DrawingZip(id) is byte[] zip ? Results.Bytes(zip, "application/zip") : Results.NotFound());
 			app.MapPost("/binaryupload.aspx", context => Answer(context, new UploadService(store).Handle));
 			app.MapGet("/files/{uploadID}/{name}", (HttpContext context) => FieldService.FileStoreDownload(store, context));
 			app.MapGet("/reports/{key}/{name}", (HttpContext context) => FieldService.ReportDownload(store, context));
+			app.MapGet("/activityfiles/{guid}/{name}", (string guid) => FieldService.ActivityFileDownload(store, guid));
 			app.Start();
 			return new Server(app, store);
 		}

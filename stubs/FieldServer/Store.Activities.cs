@@ -11,6 +11,11 @@ namespace FieldServer
 		public List<SeedActivity> Activities { get; set; } = new List<SeedActivity>();
 
 		public readonly object ActivitiesLock = new object();
+
+		/// <summary>
+		/// The bytes of the files posted with comments, by the file's Guid.
+		/// </summary>
+		public Dictionary<string, byte[]> ActivityFileData { get; } = new Dictionary<string, byte[]>();
 	}
 
 	/// <summary>
@@ -51,5 +56,8 @@ namespace FieldServer
 		public DateTime CreatedTime { get; set; }
 		public List<APP_ActivityFile> Files { get; set; } = new List<APP_ActivityFile>();
 		public int? ProjectRoadblockID { get; set; }
+		public bool NotifyManagement { get; set; }
+		public bool NotifyPreviousTeam { get; set; }
+		public bool NotifyNextTeam { get; set; }
 	}
 }

@@ -52,10 +52,22 @@ namespace FieldServer
 		public List<APP_WorkPackage> WorkPackages { get; set; } = new List<APP_WorkPackage>();
 		public List<ViewPropertyDefinition> PropertyDefinitions { get; set; } = new List<ViewPropertyDefinition>();
 		public List<TaskTypePermissions> TaskTypePermissionsList { get; set; }
+		public List<SeedSavedFilter> SavedFilters { get; set; } = new List<SeedSavedFilter>();
 
 		public SeedRole Role(int roleID) => Roles.FirstOrDefault(r => r.RoleID == roleID);
 
 		public List<int> RolesOfUser(int userID) => Roles.Where(r => r.UserIDs.Contains(userID)).Select(r => r.RoleID).ToList();
+	}
+
+	/// <summary>
+	/// A saved task filter of the seed, in its folder: it picks the tasks of its types.
+	/// </summary>
+	public class SeedSavedFilter
+	{
+		public string Folder { get; set; }
+		public int ViewID { get; set; }
+		public string Name { get; set; }
+		public List<int> TypeIDs { get; set; } = new List<int>();
 	}
 
 	/// <summary>

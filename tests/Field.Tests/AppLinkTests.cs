@@ -56,5 +56,20 @@ namespace Field.Tests
 				Assert.StartsWith("== Outbox", app.Do("link calbedex:opentask/x/101"));
 			}
 		}
+
+		[Fact]
+		public void PushNotificationsOpenTheirAnnouncementAndActivity()
+		{
+			using (var app = new HostSession())
+			{
+				app.LogIn("local/anna@example.com", "anna-pass", "Harbour House");
+				app.WaitFor("Formwork level 2 slab");
+				app.Do("push action=open_announcement project_id=101 announcement_id=1001");
+				Assert.Contains("-- popup Crane inspection on Thursday", app.WaitFor("-- popup Crane inspection on Thursday"));
+				app.Do("tap Close");
+				app.Do("push action=open_activity project_id=101 activity_id=2002");
+				Assert.Contains("Pour and finish the level 2 slab.", app.WaitFor("Pour and finish the level 2 slab."));
+			}
+		}
 	}
 }

@@ -21,7 +21,6 @@ namespace Field.Tests
 			_server = server;
 		}
 
-
 		static HostSession LogInToHarbourHouse()
 		{
 			var app = new HostSession();

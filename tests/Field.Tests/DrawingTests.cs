@@ -17,7 +17,6 @@ namespace Field.Tests
 			_server = server;
 		}
 
-
 		static void OpenTree(HostSession app)
 		{
 			app.LogIn("local/anna@example.com", "anna-pass", "Harbour House");
@@ -61,6 +60,63 @@ namespace Field.Tests
 				Assert.Contains("drawing: A-201 Plan level 2", screen);
 				Assert.DoesNotContain("room: 101 Lobby", screen);
 				Assert.Contains("Level 2", screen);
+			}
+		}
+
+		[Fact]
+		public void ATappedRoomListsItsRegistrationsAndOpensOne()
+		{
+			using (var app = new HostSession())
+			{
+				OpenTree(app);
+				app.Do("tap Level 1");
+				app.WaitFor("A-101 Plan level 1");
+				app.Do("tap A-101 Plan level 1");
+				app.WaitFor("sign: D-1002");
+				app.Do("tap room 101 Lobby");
+				// The room's counts come from the server's tasks placed in it.
+				var sheet = app.WaitFor("1 task · 0 checklists");
+				Assert.Contains("Rooms and zones\n101 Lobby", sheet);
+				Assert.Contains("D-1002\nMissing handrail on stair B", sheet);
+				app.Do("tap Missing handrail on stair B");
+				var report = app.WaitFor("== D-1002");
+				Assert.Contains("Handrail missing between floors 2 and 3.", report);
+			}
+		}
+
+		[Fact]
+		public void APhotoAlbumPointMadeInARoomIsSavedWithTheDrawingsLocation()
+		{
+			var photo = System.IO.Path.Combine(System.AppContext.BaseDirectory, "files", "facade-photo.png");
+			using (var app = new HostSession())
+			{
+				OpenTree(app);
+				app.Do("tap Level 1");
+				app.WaitFor("A-101 Plan level 1");
+				app.Do("tap A-101 Plan level 1");
+				app.WaitFor("room: 102 Office");
+				app.Do("tap room 102 Office");
+				app.WaitFor("New registration");
+				app.Do("tap New registration");
+				app.WaitFor("button: Photo album");
+				app.Do("tap Photo album");
+				app.WaitFor("row: New photo album");
+				app.Do("tap New photo album");
+				app.WaitFor("No photos");
+				app.Do("pick " + photo);
+				app.Do("tap More");
+				app.Do("tap Add from photo library");
+				app.WaitFor("1 photo");
+				app.Do("tap Save");
+				Assert.Contains("sign: Office 102", app.WaitFor("sign: Office 102"));
+
+				var clock = System.Diagnostics.Stopwatch.StartNew();
+				while (_server.Server.Store.CapturePointsOf(101).All(p => p.Location?.RoomExternalID != "R-102") && clock.Elapsed < System.TimeSpan.FromMinutes(2))
+					app.Do("show");
+				var point = _server.Server.Store.CapturePointsOf(101).Single(p => p.Location?.RoomExternalID == "R-102");
+				Assert.StartsWith("Office 102", point.Name);
+				Assert.Equal("A-101", point.Location.DrawingExternalID);
+				Assert.Single(point.Items);
 			}
 		}
 	}

@@ -15,7 +15,7 @@ namespace Field.Tests
 {
 	/// <summary>
 	/// The file store (the Box tab) through the host as a user has it: browsing the areas and lists,
-	/// searching, opening a file and its information, uploading.
+	/// searching, opening a file and its information, keeping files offline, uploading.
 	/// </summary>
 	[Collection("server")]
 	public class FileStoreTests
@@ -27,25 +27,12 @@ namespace Field.Tests
 			_server = server;
 		}
 
-		/// <summary>
-		/// Shows the screen again until it holds the text; the app loads some pages in the background.
-		/// </summary>
-		static string WaitFor(HostSession app, string text)
-		{
-			for (var i = 0; i < 40 && !app.Screen.Contains(text); i++)
-			{
-				Thread.Sleep(250);
-				app.Do("show");
-			}
-			return app.Screen;
-		}
-
 		static HostSession OpenBox()
 		{
 			var app = new HostSession();
 			app.LogIn("local/anna@example.com", "anna-pass", "Harbour House");
 			app.Do("tap Box");
-			WaitFor(app, "row: Photos");
+			app.WaitFor("row: Photos");
 			return app;
 		}
 
@@ -54,32 +41,32 @@ namespace Field.Tests
 		{
 			using (var app = OpenBox())
 			{
-				var root = app.Screen;
+				var root = app.WaitFor("row: # Folders\nrow: Contracts\nrow: Drawings\nrow: Photos\nrow: # Files\nrow: Project handbook.pdf | 609 B");
 				Assert.Contains("== Files (local)", root);
 				Assert.Contains("row: # Folders\nrow: Contracts\nrow: Drawings\nrow: Photos\nrow: # Files\nrow: Project handbook.pdf | 609 B", root);
 
 				app.Do("tap Drawings");
-				var drawings = WaitFor(app, "row: Site plan level 1.pdf");
+				var drawings = app.WaitFor("row: Site plan level 1.pdf");
 				Assert.Contains("row: Architect", drawings);
 				Assert.Contains("row: Site plan level 1.pdf | 609 B · 11/20/2026 10:30", drawings);
 				Assert.Single(drawings.Split('\n').Where(l => l.StartsWith("row: Site plan level 1.pdf")));
 
 				app.Do("back");
-				WaitFor(app, "== Files (local)");
+				app.WaitFor("== Files (local)");
 				Assert.Contains("button: Version sets", app.Do("tap Files (local)"));
 				app.Do("tap Distribution lists");
-				Assert.Contains("row: Client\nrow: Subcontractors", WaitFor(app, "row: Subcontractors"));
+				Assert.Contains("row: Client\nrow: Subcontractors", app.WaitFor("row: Client\nrow: Subcontractors"));
 				app.Do("tap Subcontractors");
-				Assert.Contains("row: Facade east.png | 135 B · 11/25/2026 14:00\nrow: Site plan level 1.pdf | 609 B · 11/20/2026 10:30", WaitFor(app, "row: Site plan"));
+				Assert.Contains("row: Facade east.png | 135 B · 11/25/2026 14:00\nrow: Site plan level 1.pdf | 609 B · 11/20/2026 10:30", app.WaitFor("row: Facade east.png | 135 B · 11/25/2026 14:00\nrow: Site plan level 1.pdf | 609 B · 11/20/2026 10:30"));
 
 				app.Do("back");
-				WaitFor(app, "== Distribution lists");
+				app.WaitFor("== Distribution lists");
 				app.Do("tap Distribution lists");
 				app.Do("tap Version sets");
-				WaitFor(app, "row: Tender");
+				app.WaitFor("row: Tender");
 				app.Do("tap Tender");
 				// The tender set holds the first version of the site plan.
-				Assert.Contains("row: Site plan level 1.pdf | 609 B · 10/01/2026 09:00", WaitFor(app, "row: Site plan"));
+				Assert.Contains("row: Site plan level 1.pdf | 609 B · 10/01/2026 09:00", app.WaitFor("row: Site plan level 1.pdf | 609 B · 10/01/2026 09:00"));
 			}
 		}
 
@@ -90,40 +77,47 @@ namespace Field.Tests
 			{
 				Assert.Contains("== Search", app.Do("tap Search"));
 				app.Do("type Search hand");
-				Assert.Contains("row: Project handbook.pdf | Files", WaitFor(app, "row: Project handbook.pdf"));
+				Assert.Contains("row: Project handbook.pdf | Files", app.WaitFor("row: Project handbook.pdf | Files"));
 
 				// In this folder only the root's own files; in all folders those of every folder.
 				app.Do("type Search facade");
-				Assert.DoesNotContain("row: Facade east.png", WaitFor(app, "search [Search]: facade"));
+				Assert.DoesNotContain("row: Facade east.png", app.WaitFor("search [Search]: facade"));
 				app.Do("tap All folders");
-				Assert.Contains("row: Facade east.png | Photos", WaitFor(app, "row: Facade east.png"));
+				Assert.Contains("row: Facade east.png | Photos", app.WaitFor("row: Facade east.png | Photos"));
 
 				// Under 3 characters the earlier searches show instead.
 				app.Do("type Search fa");
-				var history = WaitFor(app, "row: facade");
+				var history = app.WaitFor("row: facade");
 				Assert.DoesNotContain("row: Facade east.png", history);
 
 				app.Do("type Search facade");
-				WaitFor(app, "row: Facade east.png");
+				app.WaitFor("row: Facade east.png");
 				app.Do("tap Facade east.png");
-				Assert.Contains("Facade, east side", WaitFor(app, "Facade, east side"));
+				Assert.Contains("Facade, east side", app.WaitFor("Facade, east side"));
 			}
 		}
 
 		[Fact]
-		public void FileOpensInThePdfViewerAndItsInfoShowsTheVersionAndProperties()
+		public void FileOpensInThePdfViewerOrAsADrawingAndItsInfoShowsTheVersionAndProperties()
 		{
 			using (var app = OpenBox())
 			{
 				app.Do("tap Drawings");
-				WaitFor(app, "row: Site plan level 1.pdf");
+				app.WaitFor("row: Architect");
+				app.Do("tap Architect");
+				app.WaitFor("row: A-101 Plan level 1.pdf");
+				app.Do("tap A-101 Plan level 1.pdf");
+				Assert.StartsWith("== DrawingPage", app.WaitFor("drawing: A-101 Plan level 1"));
+				app.Do("back");
+				app.Do("back");
+				app.WaitFor("row: Site plan level 1.pdf");
 				app.Do("tap Site plan level 1.pdf");
-				var viewer = WaitFor(app, "1 pages");
+				var viewer = app.WaitFor("1 pages");
 				Assert.Contains("== Site plan level 1.pdf", viewer);
 				Assert.Contains("button: Open file", viewer);
 
 				app.Do("tap Info");
-				var info = WaitFor(app, "Discipline");
+				var info = app.WaitFor("Discipline");
 				Assert.Contains("Version\n2", info);
 				Assert.Contains("Size\n609 B", info);
 				Assert.Contains("Description\nRevised after the fire review.", info);
@@ -132,9 +126,9 @@ namespace Field.Tests
 				app.Do("tap Close");
 				app.Do("back");
 				app.Do("back");
-				WaitFor(app, "row: Contracts");
+				app.WaitFor("row: Contracts");
 				app.Do("tap Contracts");
-				Assert.Contains("You do not have access to the files in this folder.", WaitFor(app, "You do not have access"));
+				Assert.Contains("You do not have access to the files in this folder.", app.WaitFor("You do not have access to the files in this folder."));
 			}
 		}
 
@@ -145,18 +139,18 @@ namespace Field.Tests
 			using (var app = OpenBox())
 			{
 				app.Do("tap Drawings");
-				WaitFor(app, "row: Architect");
+				app.WaitFor("row: Architect");
 				app.Do("tap Architect");
-				WaitFor(app, "== Architect");
+				app.WaitFor("== Architect");
 				app.Do("pick " + pdf);
 				Assert.Contains("-- alert No permissions", app.Do("tap Plus"));
 				app.Do("tap OK");
 				app.Do("back");
-				WaitFor(app, "== Drawings");
+				app.WaitFor("== Drawings");
 
 				app.Do("pick " + pdf);
 				app.Do("tap Plus");
-				var upload = WaitFor(app, "row: Folder | Drawings");
+				var upload = app.WaitFor("row: Folder | Drawings");
 				Assert.Contains("row: entry [Name]: site-plan-level-1.pdf", upload);
 
 				app.Do("type Name      ");
@@ -165,7 +159,7 @@ namespace Field.Tests
 
 				app.Do("type Name Pour record L2.pdf");
 				app.Do("tap Upload");
-				var folder = WaitFor(app, "row: Pour record L2.pdf");
+				var folder = app.WaitFor("row: Pour record L2.pdf");
 				Assert.Contains("== Drawings", folder);
 				Assert.Contains("row: Pour record L2.pdf | 609 B", folder);
 
@@ -181,10 +175,67 @@ namespace Field.Tests
 				app.Do("tap Search");
 				app.Do("tap All folders");
 				app.Do("type Search pour rec");
-				WaitFor(app, "row: Pour record L2.pdf");
+				app.WaitFor("row: Pour record L2.pdf");
 				app.Do("tap Pour record L2.pdf");
-				var viewer = WaitFor(app, "1 pages");
+				var viewer = app.WaitFor("1 pages");
 				Assert.Contains("== Pour record L2.pdf", viewer);
+			}
+		}
+
+		[Fact]
+		public void FolderKeptOfflineComesDownOnWiFiOnlyAndShowsOffline()
+		{
+			using (var app = OpenBox())
+			{
+				// The files kept on the device, and those of Drawings and its subfolder on the server
+				// (with what other tests uploaded there).
+				var kept = Path.Combine(app.DataFolder, "PersistentCache", "DataCache");
+				string[] Kept() => Directory.Exists(kept) ? Directory.GetFiles(kept).Where(f => !f.EndsWith(".tmp")).Select(f => Convert.ToBase64String(File.ReadAllBytes(f))).OrderBy(b => b).ToArray() : new string[0];
+				var store = _server.Server.Store;
+				string[] drawings;
+				lock (store.FileStoreLock)
+					drawings = store.FileStore.Latest(101, APP_FileStoreFolderTypeEnum.Files).Where(f => f.FolderID == 1002 || f.FolderID == 1005)
+						.Select(f => Convert.ToBase64String(store.FileStore.Data(f.Data))).OrderBy(b => b).ToArray();
+
+				app.Do("online cellular");
+				app.Do("tap Drawings");
+				app.WaitFor("row: Site plan level 1.pdf");
+				Assert.Contains("toolbar: Remove from device", app.Do("tap Make available offline"));
+				app.Do("tap Architect");
+				app.WaitFor("row: A-101 Plan level 1.pdf");
+				Assert.Contains("-- alert Cannot remove this folder", app.Do("tap Remove from device"));
+				app.Do("tap OK");
+				Assert.Empty(Kept());
+
+				// On WiFi the folder's files, the subfolder's drawing too, come down.
+				app.Do("online");
+				for (var i = 0; i < 40 && Kept().Length < drawings.Length; i++)
+				{
+					Thread.Sleep(250);
+					app.Do("show");
+				}
+				Assert.Equal(drawings, Kept());
+
+				app.Do("offline");
+				app.Do("back");
+				app.Do("back");
+				app.Do("tap Files (local)");
+				app.Do("tap Offline files");
+				Assert.StartsWith("== Offline files", app.WaitFor("row: # Files\nrow: Drawings | "));
+				app.Do("tap Drawings");
+				app.WaitFor("row: Site plan level 1.pdf");
+				app.Do("tap Site plan level 1.pdf");
+				Assert.Contains("1 pages", app.WaitFor("1 pages"));
+
+				// Offline a search looks in the files on the device, and a file's information can't load.
+				app.Do("back");
+				app.Do("tap Search");
+				app.Do("type Search site plan");
+				var search = app.WaitFor("row: Site plan level 1.pdf | Drawings");
+				Assert.Contains("The results are limited. Connect to the internet to get all results.", search);
+				app.Do("tap Cancel");
+				app.Do("link calbedex:openasset/3/101");
+				Assert.Contains("No connection", app.WaitFor("No connection"));
 			}
 		}
 

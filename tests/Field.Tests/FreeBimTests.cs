@@ -18,7 +18,6 @@ namespace Field.Tests
 			_server = server;
 		}
 
-
 		[Fact]
 		public void AnAdministratorInvitesAUserAndRequestsAModule()
 		{

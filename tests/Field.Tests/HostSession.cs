@@ -28,7 +28,7 @@ namespace Field.Tests
 			start.ArgumentList.Add(DataFolder);
 			// The host waits this long for the app to go quiet after each command, as on a slow phone.
 			start.ArgumentList.Add("--settle");
-			start.ArgumentList.Add("1000");
+			start.ArgumentList.Add("600");
 			foreach (var argument in arguments)
 				start.ArgumentList.Add(argument);
 			_host = Process.Start(start);

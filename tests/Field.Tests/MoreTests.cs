@@ -26,22 +26,12 @@ namespace Field.Tests
 
 		Store Store => _server.Server.Store;
 
-		/// <summary>
-		/// Shows the screen again until it holds the text (pages load in the background).
-		/// </summary>
-		static string ShowUntil(HostSession app, string text)
-		{
-			for (var i = 0; i < 20 && !app.Screen.Contains(text); i++)
-				app.Do("show");
-			return app.Screen;
-		}
-
 		static HostSession OpenMore()
 		{
 			var app = new HostSession();
 			app.LogIn("local/anna@example.com", "anna-pass", "Harbour House");
 			app.Do("tap More");
-			ShowUntil(app, "row: Anna Berg | anna@example.com");
+			app.WaitFor("row: Anna Berg | anna@example.com");
 			return app;
 		}
 
@@ -54,7 +44,7 @@ namespace Field.Tests
 				using (var app = OpenMore())
 				{
 					app.Do("tap Anna Berg");
-					var profile = ShowUntil(app, "row: First name | entry [First name]: Anna");
+					var profile = app.WaitFor("row: First name | entry [First name]: Anna");
 					Assert.Contains("row: Company | entry [Company]: Nordbyg", profile);
 					Assert.Contains("row: New tasks | switch: off", profile);
 
@@ -62,7 +52,7 @@ namespace Field.Tests
 					app.Do("type Company Nordbyg A/S");
 					app.Do("tap New tasks");
 					var more = app.Do("tap Save");
-					Assert.Contains("row: Annie Berg | anna@example.com", ShowUntil(app, "row: Annie Berg"));
+					Assert.Contains("row: Annie Berg | anna@example.com", app.WaitFor("row: Annie Berg | anna@example.com"));
 
 					lock (Store.MoreLock)
 					{
@@ -72,7 +62,7 @@ namespace Field.Tests
 					}
 
 					app.Do("tap Annie Berg");
-					var again = ShowUntil(app, "entry [First name]: Annie");
+					var again = app.WaitFor("entry [First name]: Annie");
 					Assert.Contains("row: Company | entry [Company]: Nordbyg A/S", again);
 					Assert.Contains("row: New tasks | switch: on", again);
 				}
@@ -94,7 +84,7 @@ namespace Field.Tests
 			using (var app = OpenMore())
 			{
 				app.Do("tap Anna Berg");
-				ShowUntil(app, "entry [Phone]: +45 2000 0001");
+				app.WaitFor("entry [Phone]: +45 2000 0001");
 				app.Do("type Phone 123");
 
 				Assert.Contains("-- alert Do you want to save the changes?", app.Do("back"));
@@ -108,6 +98,52 @@ namespace Field.Tests
 				Assert.StartsWith("== MorePage", app.Do("tap Discard changes"));
 				lock (Store.MoreLock)
 					Assert.Equal("+45 2000 0001", Store.Users.Single(u => u.UserID == 1).Phone);
+
+				// Offline the profile never loads, so Save stays off.
+				Assert.Contains("toolbar: Save (off)", app.Do("tap Anna Berg"));
+			}
+		}
+
+		[Fact]
+		public void AChangedLanguageReloadsTheTabsInIt()
+		{
+			var anna = Store.Users.Single(u => u.UserID == 1);
+			try
+			{
+				using (var app = OpenMore())
+				{
+					app.Do("tap Anna Berg");
+					app.WaitFor("row: Language | English");
+					app.Do("tap Language");
+					Assert.Contains("row: Language | Danish", app.Do("tap Danish"));
+					app.Do("tap Save");
+					Assert.Contains("tabs: Hjem (local) Lokationer (local) Box (local) [Mere (local)]", app.WaitFor("tabs: Hjem (local) Lokationer (local) Box (local) [Mere (local)]"));
+					lock (Store.MoreLock)
+						Assert.Equal("da", anna.Language);
+				}
+			}
+			finally
+			{
+				lock (Store.MoreLock)
+					anna.Language = "en";
+			}
+		}
+
+		/// <summary>
+		/// Only a super admin (as the ID service says at sign-in) sees Super Admin in More.
+		/// </summary>
+		[Fact]
+		public void ASuperAdminTurnsOnDoubleTextInSuperAdmin()
+		{
+			using (var app = new HostSession())
+			{
+				app.LogIn("local/eva@example.com", "eva-pass", "Harbour House");
+				app.Do("tap More");
+				app.WaitFor("row: Super Admin");
+				Assert.Contains("row: Show double text | switch: off", app.Do("tap Super Admin"));
+				Assert.Contains("-- alert A reload is required", app.Do("tap Show double text"));
+				app.Do("tap Reload pages");
+				Assert.Contains("tabs: Home Home (local)", app.WaitFor("tabs: Home Home (local)"));
 			}
 		}
 
@@ -117,7 +153,7 @@ namespace Field.Tests
 			using (var app = OpenMore())
 			{
 				app.Do("tap Contacts");
-				var contacts = ShowUntil(app, "row: Eva Lund");
+				var contacts = app.WaitFor("row: Eva Lund");
 				Assert.Contains("row: Anna Berg | Nordbyg", contacts);
 				Assert.Contains("row: Carl Dahl (invited) | Dahl VVS", contacts);
 				Assert.Contains("row: Eva Lund | Lund Arkitekter", contacts);
@@ -145,7 +181,7 @@ namespace Field.Tests
 				using (var app = OpenMore())
 				{
 					app.Do("tap Groups");
-					var groups = ShowUntil(app, "row: Site management");
+					var groups = app.WaitFor("row: Site management");
 					Assert.Contains("row: Plumbing", groups);
 
 					var plumbing = app.Do("tap Plumbing");
@@ -158,7 +194,7 @@ namespace Field.Tests
 					Assert.DoesNotContain("Carl Dahl", site);
 
 					app.Do("tap Add");
-					ShowUntil(app, "row: Eva Lund");
+					app.WaitFor("row: Eva Lund");
 					Assert.Contains("-- alert License required", app.Do("tap Eva Lund"));
 					app.Do("tap OK");
 					lock (Store.MoreLock)
@@ -188,15 +224,16 @@ namespace Field.Tests
 			{
 				app.LogIn("local/anna@example.com", "anna-pass", "Harbour House");
 				app.Do("tap More");
-				ShowUntil(app, "row: Anna Berg | anna@example.com");
+				app.WaitFor("row: Anna Berg | anna@example.com");
 
+				Assert.DoesNotContain("Super Admin", app.Screen);
 				var about = app.Do("tap About");
 				Assert.Contains("-- alert About\nVersion: ", about);
 				app.Do("tap OK");
 
 				Assert.Contains("button: Send diagnostic data", app.Do("hold Anna Berg"));
 				app.Do("tap Send diagnostic data");
-				Assert.Contains("Diagnostic data was successfully sent", ShowUntil(app, "Diagnostic data was successfully sent"));
+				Assert.Contains("Diagnostic data was successfully sent", app.WaitFor("Diagnostic data was successfully sent"));
 				app.Do("tap OK");
 
 				lock (Store.MoreLock)

@@ -20,18 +20,11 @@ namespace Field.Tests
 			_server = server;
 		}
 
-		static string ShowUntil(HostSession app, string text)
-		{
-			for (var i = 0; i < 20 && !app.Screen.Contains(text); i++)
-				app.Do("show");
-			return app.Screen;
-		}
-
 		static HostSession LogInToHarbourHouse()
 		{
 			var app = new HostSession();
 			app.LogIn("local/anna@example.com", "anna-pass", "Harbour House");
-			ShowUntil(app, "Cracked tile in lobby");
+			app.WaitFor("Cracked tile in lobby");
 			return app;
 		}
 
@@ -43,7 +36,7 @@ namespace Field.Tests
 		static string ComposeNote(HostSession app, string title)
 		{
 			app.Do("tap Home");
-			ShowUntil(app, "Show all folders");
+			app.WaitFor("Show all folders");
 			app.Do("tap New registration");
 			app.Do("tap (N) Note");
 			app.Do("tap Responsible *");
@@ -66,7 +59,7 @@ namespace Field.Tests
 			{
 				Assert.Contains("No internet connection", app.Do("offline"));
 				var home = ComposeNote(app, title);
-				Assert.Contains("More (local): 1", ShowUntil(app, "More (local): 1"));
+				Assert.Contains("More (local): 1", app.WaitFor("More (local): 1"));
 
 				Assert.Contains("row: Outbox | 1 | ›", app.Do("tap More"));
 				var outbox = app.Do("tap Outbox");
@@ -77,14 +70,14 @@ namespace Field.Tests
 
 				// Tapping the row opens the task to edit it; it is still what was typed.
 				app.Do("tap N " + title);
-				Assert.Contains("row: Subject * | " + title, ShowUntil(app, "row: Subject *"));
+				Assert.Contains("row: Subject * | " + title, app.WaitFor("row: Subject *"));
 				app.Do("back");
 				if (app.Screen.Contains("-- alert"))
 					app.Do("tap Save");
-				ShowUntil(app, "== Outbox");
+				app.WaitFor("== Outbox");
 
 				app.Do("online");
-				Assert.Contains("Outbox is empty", ShowUntil(app, "Outbox is empty"));
+				Assert.Contains("Outbox is empty", app.WaitFor("Outbox is empty"));
 				for (var i = 0; i < 20 && !OnServer(title); i++)
 					app.Do("show");
 				var task = _server.Server.Store.TasksOf(101).Single(t => t.Title == title);
@@ -115,7 +108,7 @@ namespace Field.Tests
 				// The More tab still shows the outbox.
 				ComposeNote(app, drafted);
 				app.Do("tap More");
-				Assert.Contains(drafted + " | Not sent", ShowUntil(app, drafted));
+				Assert.Contains(drafted + " | Not sent", app.WaitFor(drafted));
 				app.Do("tap ⋯");
 				Assert.Contains("Outbox is empty", app.Do("tap Move to draft"));
 
@@ -143,12 +136,14 @@ namespace Field.Tests
 					// The type is switched off on the server while the task waits in the outbox.
 					template.IsActive = false;
 					app.Do("online");
-					var home = ShowUntil(app, "-- notification");
+					var home = app.WaitFor("-- notification");
 					Assert.Contains("-- notification Outbox: Failed to send registration", home);
 					Assert.Contains("More (local): 1", home);
 
 					app.Do("tap More");
-					var outbox = app.Do("tap Outbox");
+					app.Do("tap Outbox");
+					// Opening the outbox sends it again, and the server refuses it again.
+					var outbox = app.WaitFor(title + " | Failed to send | Template not found");
 					Assert.Contains(title + " | Failed to send | Template not found", outbox);
 					Assert.DoesNotContain("-- notification", outbox);
 					Assert.False(OnServer(title));
@@ -184,12 +179,12 @@ namespace Field.Tests
 
 			using (var app = new HostSession(folder))
 			{
-				var offer = ShowUntil(app, "-- alert Do you want to recover your task?");
+				var offer = app.WaitFor("-- alert Do you want to recover your task?");
 				Assert.Contains("-- alert Do you want to recover your task?", offer);
 				Assert.Contains("button: Recover", offer);
 				Assert.Contains("button: Delete data", offer);
 				app.Do("tap Recover");
-				var editor = ShowUntil(app, "row: Subject *");
+				var editor = app.WaitFor("row: Subject *");
 				Assert.StartsWith("== Note", editor);
 				Assert.Contains("row: Subject * | " + title, editor);
 				Assert.Contains("row: Responsible * | Electrician | Holm El", editor);
@@ -198,7 +193,7 @@ namespace Field.Tests
 
 			using (var app = new HostSession(folder))
 			{
-				Assert.Contains("-- alert Do you want to recover your task?", ShowUntil(app, "-- alert Do you want to recover your task?"));
+				Assert.Contains("-- alert Do you want to recover your task?", app.WaitFor("-- alert Do you want to recover your task?"));
 				var home = app.Do("tap Delete data");
 				Assert.DoesNotContain("-- alert", home);
 				Assert.DoesNotContain("== Note", home);
@@ -206,7 +201,7 @@ namespace Field.Tests
 
 			using (var app = new HostSession(folder))
 			{
-				var home = ShowUntil(app, "Cracked tile in lobby");
+				var home = app.WaitFor("Cracked tile in lobby");
 				for (var i = 0; i < 3; i++)
 					home = app.Do("show");
 				Assert.DoesNotContain("recover", home);
@@ -215,20 +210,68 @@ namespace Field.Tests
 		}
 
 		/// <summary>
-		/// More → Prepare for offline: refused without a connection; online it stores the chosen
-		/// task folders, and offline the inbox and a task's report show what was stored.
+		/// The app ends mid-edit of a new checklist; the next start offers it back and Recover
+		/// reopens the editor with what was typed.
 		/// </summary>
 		[Fact]
-		public void PreparedForOfflineTheInboxAndAReportShowOffline()
+		public void ChecklistLeftByTheAppsEndIsRecoveredOnTheNextStart()
+		{
+			var area = NewTitle("Slab");
+			string folder;
+			using (var app = LogInToHarbourHouse())
+			{
+				folder = app.DataFolder;
+				app.Do("tap Forms");
+				app.WaitFor("row: Concrete inspection");
+				app.Do("tap Concrete inspection");
+				app.WaitFor("toolbar: Plus");
+				// The list's own Prepare for offline, with no checklist found, has nothing to download.
+				app.Do("type Search nothing like this");
+				Assert.Contains("No registrations selected", app.Do("tap Prepare for offline"));
+				app.Do("tap Cancel");
+				app.Do("tap Plus");
+				app.WaitFor("row: Formwork clean");
+				app.Do("type Area " + area);
+				app.Do("tap Yes");
+				Assert.Contains("entry [Remarks]: Typed before the end.", app.Do("type Remarks Typed before the end."));
+			}
+
+			using (var app = new HostSession(folder))
+			{
+				var offer = app.WaitFor("-- alert Do you want to recover your checklist?");
+				Assert.Contains("-- alert Do you want to recover your checklist?", offer);
+				Assert.Contains("button: Delete data", offer);
+				app.Do("tap Recover");
+				var editor = app.WaitFor("entry [Area]: " + area);
+				Assert.StartsWith("== Concrete inspection", editor);
+				Assert.Contains("entry [Area]: " + area, editor);
+				Assert.Contains("button: Yes (chosen)", editor);
+				Assert.Contains("entry [Remarks]: Typed before the end.", editor);
+			}
+		}
+
+		/// <summary>
+		/// More → Prepare for offline: refused without a connection; online it stores the chosen
+		/// task folders and checklists, and offline a checklist, the dashboard, the inbox and a
+		/// task's report show what was stored, until "Clear offline content" empties the store.
+		/// </summary>
+		[Fact]
+		public void PreparedForOfflineTheDashboardInboxReportAndChecklistShowOffline()
 		{
 			using (var app = LogInToHarbourHouse())
 			{
-				ShowUntil(app, "Show all folders");
+				app.WaitFor("Show all folders");
 				app.Do("tap Show all folders");
-				ShowUntil(app, "row: Inbox | 2");
+				app.WaitFor("row: Inbox | 2");
+				app.Do("back");
+				app.Do("tap Forms");
+				app.WaitFor("row: Concrete inspection");
 				app.Do("tap More");
 				app.Do("tap Prepare for offline");
-				Assert.Contains("row: Tasks | Inbox | ›", ShowUntil(app, "row: Tasks | Inbox"));
+				Assert.Contains("row: Tasks | Inbox | ›", app.WaitFor("row: Tasks | Inbox | ›"));
+				Assert.Contains("row: Concrete inspection (1) | switch: off", app.Do("tap Checklists"));
+				app.Do("tap switch 1");
+				Assert.Contains("row: Checklists | Concrete inspection | ›", app.Do("back"));
 
 				app.Do("offline");
 				var refused = app.Do("tap Download");
@@ -238,19 +281,38 @@ namespace Field.Tests
 				app.Do("online");
 
 				app.Do("tap Download");
-				Assert.Contains("You can now use the app offline.", ShowUntil(app, "You can now use the app offline."));
+				Assert.Contains("You can now use the app offline.", app.WaitFor("You can now use the app offline."));
 				app.Do("tap OK");
 				app.Do("back");
 
 				app.Do("offline");
 				app.Do("tap Home");
+				app.Do("tap Concrete inspection");
+				app.Do("tap Completed");
+				app.Do("tap CI-1");
+				Assert.Contains("entry [Area]: Level 1 slab", app.WaitFor("entry [Area]: Level 1 slab"));
 				app.Do("back");
+				app.Do("back");
+				var home = app.Do("back");
+				Assert.Contains("No internet connection", home);
+				Assert.Contains("Crane inspection on Thursday", home);
 				var inbox = app.Do("tap Inbox (folder)");
 				Assert.Contains("row: Cracked tile in lobby | D-1001", inbox);
 				app.Do("tap Cracked tile in lobby");
-				var report = ShowUntil(app, "Created by");
+				var report = app.WaitFor("Created by");
 				Assert.StartsWith("== D-1001", report);
 				Assert.Contains("Cracked tile in lobby", report);
+
+				app.Do("tap More");
+				app.Do("tap Prepare for offline");
+				Assert.Contains("-- alert Are you sure you want to clear all offline data?", app.Do("tap Clear offline content"));
+				app.Do("tap Clear");
+				app.Do("back");
+				app.Do("tap Home");
+				app.Do("back");
+				home = app.Do("back");
+				Assert.DoesNotContain("Crane inspection on Thursday", home);
+				Assert.Contains("No checklists", app.Do("tap Forms"));
 			}
 		}
 	}

@@ -20,13 +20,6 @@ namespace Field.Tests
 			_server = server;
 		}
 
-		static string ShowUntil(HostSession app, string text)
-		{
-			for (var i = 0; i < 20 && !app.Screen.Contains(text); i++)
-				app.Do("show");
-			return app.Screen;
-		}
-
 		/// <summary>
 		/// A task a colleague (Bo, the electrician) made for Anna's role, as the server holds it.
 		/// </summary>
@@ -54,11 +47,11 @@ namespace Field.Tests
 		{
 			var app = new HostSession();
 			app.LogIn("local/anna@example.com", "anna-pass", "Harbour House");
-			ShowUntil(app, title);
-			ShowUntil(app, "Updated");
+			app.WaitFor(title);
+			app.WaitFor("Updated");
 			TapWhenConfigured(app, "tap Inbox (folder)");
 			TapWhenConfigured(app, "tap " + title);
-			ShowUntil(app, "button: Reply");
+			app.WaitFor("button: Reply");
 			return app;
 		}
 
@@ -103,12 +96,56 @@ namespace Field.Tests
 				// The report opened again shows the reply the server sent back.
 				app.Do("back");
 				app.Do("tap " + task.Title);
-				var report = ShowUntil(app, "Not our trade.");
+				var report = app.WaitFor("Not our trade.");
 				Assert.Contains("Reject by Anna Berg", report);
 				Assert.Contains("Rejected", report);
 			}
 		}
 	
+		[Fact]
+		public void ApproveFromTheListRowWaitsOfflineAndIsSent()
+		{
+			// Anna's own task that the electrician reported ready.
+			var task = TaskForAnna("Fixed lamp " + Guid.NewGuid().ToString("N").Substring(0, 6));
+			lock (_server.Server.Store.TaskLock)
+			{
+				task.CreatedByUserID = 1;
+				task.CreatedForRoleID = 11;
+				task.ResponsibleRoleID = 12;
+				task.State = FolderFilterKindEnum.Completed;
+			}
+			using (var app = new HostSession())
+			{
+				app.LogIn("local/anna@example.com", "anna-pass", "Harbour House");
+				app.WaitFor("Show all folders");
+				app.Do("tap Show all folders");
+				app.WaitFor("row: Inbox |");
+				app.Do("tap Inbox");
+				app.WaitFor("row: " + task.Title);
+				var sheet = TapWhenConfigured(app, "tap " + task.Title + " | ⋯");
+				Assert.Contains("-- popup ActionSheet", sheet);
+				Assert.Contains("button: Approve close", sheet);
+				Assert.Contains("Approve close", app.Do("tap Approve close"));
+				app.Do("type Description Works now.");
+				app.Do("offline");
+				app.Do("tap Send");
+
+				// Queued in the outbox, the task takes no other action until it is sent.
+				Assert.Contains("-- alert Pending update", app.Do("tap " + task.Title + " | ⋯"));
+				app.Do("tap OK");
+				// Offline, the list opened again shows the rows the cache kept.
+				app.Do("back");
+				app.Do("tap Inbox");
+				Assert.Contains("row: " + task.Title, app.WaitFor("row: " + task.Title));
+				Assert.Equal(FolderFilterKindEnum.Completed, task.State);
+				app.Do("online");
+				for (var i = 0; i < 20 && task.State != FolderFilterKindEnum.Approved; i++)
+					app.Do("show");
+				Assert.Equal(FolderFilterKindEnum.Approved, task.State);
+				Assert.Equal("Works now.", task.Log.Last().Text);
+			}
+		}
+
 		[Fact]
 		public void ReportDownloadsItsPdfRemindsAndRequestsExternalInput()
 		{
@@ -119,14 +156,14 @@ namespace Field.Tests
 				// Download PDF: the print settings, then the viewer with the report the print service made.
 				Assert.Contains("-- popup Download PDF", app.Do("tap Download PDF"));
 				app.Do("tap Download PDF");
-				Assert.Contains("Downloaded", ShowUntil(app, "Downloaded"));
+				Assert.Contains("Downloaded", app.WaitFor("Downloaded"));
 				lock (store.TaskLock)
 					Assert.Contains(store.ReportPdfs.Values, pdf => System.Text.Encoding.Latin1.GetString(pdf).StartsWith("%PDF-1.4") && System.Text.Encoding.Latin1.GetString(pdf).Contains(task.Title));
 				Assert.Contains("button: Reply", app.Do("back"));
 
 				// A reminder without recipients is refused; one to Carl is logged on the task.
 				app.Do("tap Send reminder");
-				var reminder = ShowUntil(app, "button: Carl Dahl");
+				var reminder = app.WaitFor("button: Carl Dahl");
 				Assert.Contains(task.Title, reminder);
 				Assert.Contains("button: Overdue notice", reminder);
 				var refused = app.Do("tap Send");
@@ -136,7 +173,7 @@ namespace Field.Tests
 				app.Do("tap Carl Dahl");
 				app.Do("type Message Please clear it today.");
 				app.Do("tap Send");
-				ShowUntil(app, "Please clear it today.");
+				app.WaitFor("Please clear it today.");
 				Assert.Contains("Reminder from Anna Berg to Carl Dahl", app.Screen);
 				Assert.Equal("Please clear it today.", task.Log.Last().Text);
 
@@ -152,7 +189,7 @@ namespace Field.Tests
 				app.Do("type Company name Tiles Ltd");
 				app.Do("type Message Can you look at the drain?");
 				app.Do("tap Send request");
-				var report = ShowUntil(app, "Can you look at the drain?");
+				var report = app.WaitFor("Can you look at the drain?");
 				Assert.Contains("External input requested by Anna Berg from Tom Tiler (Tiles Ltd) <tom@tiles.example>", report);
 				Assert.DoesNotContain("-- popup", report);
 				Assert.Equal("Can you look at the drain?", task.Log.Last().Text);
@@ -167,7 +204,7 @@ namespace Field.Tests
 			using (var app = new HostSession())
 			{
 				app.LogIn("local/anna@example.com", "anna-pass", "Harbour House");
-				ShowUntil(app, "Show all folders");
+				app.WaitFor("Show all folders");
 				app.Do("tap New registration");
 				app.Do("tap (N) Note");
 				app.Do("tap Responsible *");
@@ -185,28 +222,27 @@ namespace Field.Tests
 				Assert.Equal(1, draft.UserID);
 				Assert.Equal("Half done.", draft.Task.Description);
 
-				ShowUntil(app, "Show all folders");
+				app.WaitFor("Show all folders");
 				var folders = app.Do("tap Show all folders");
 				var draftsRow = "row: Drafts | " + store.Drafts.Count(d => d.ProjectID == 101 && d.UserID == 1) + " | ›";
 				for (var i = 0; i < 20 && !folders.Contains(draftsRow); i++)
 					folders = app.Do("show");
 				Assert.Contains(draftsRow, folders);
 				var drafts = app.Do("tap Drafts");
-				drafts = ShowUntil(app, title);
+				drafts = app.WaitFor(title);
 				Assert.Contains("row: # Personal drafts", drafts);
 				Assert.Contains("row: " + title + " | Note · Electrician", drafts);
 
 				// Reopened, the draft is the task as it was left; sent, it takes the draft's place.
 				var compose = app.Do("tap " + title);
-				compose = ShowUntil(app, "Half done.");
+				compose = app.WaitFor("Half done.");
 				Assert.Contains("row: Subject * | " + title, compose);
 				Assert.Contains("row: Responsible * | Electrician | Holm El", compose);
 				app.Do("tap Send");
-				if (app.Screen.Contains("-- alert No location"))
-					app.Do("tap Send without location");
 				StoredTask task = null;
+				// A reopened draft whose save is still in the outbox is sent without the location question.
 				for (var i = 0; i < 20 && (task = store.TasksOf(101).FirstOrDefault(t => t.Title == title)) == null; i++)
-					app.Do("show");
+					app.Do(app.Screen.Contains("-- alert No location") ? "tap Send without location" : "show");
 				Assert.NotNull(task);
 				Assert.Equal(12, task.ResponsibleRoleID);
 				Assert.DoesNotContain(store.Drafts, d => d.DraftGuid == draft.DraftGuid);

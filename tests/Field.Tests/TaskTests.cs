@@ -19,16 +19,6 @@ namespace Field.Tests
 			_server = server;
 		}
 
-		/// <summary>
-		/// Shows the screen again until it holds the text (the caches load in the background).
-		/// </summary>
-		static string ShowUntil(HostSession app, string text)
-		{
-			for (var i = 0; i < 20 && !app.Screen.Contains(text); i++)
-				app.Do("show");
-			return app.Screen;
-		}
-
 		static HostSession LogInToHarbourHouse()
 		{
 			var app = new HostSession();
@@ -41,34 +31,77 @@ namespace Field.Tests
 		{
 			using (var app = LogInToHarbourHouse())
 			{
-				var home = ShowUntil(app, "Cracked tile in lobby");
+				var home = app.WaitFor("Cracked tile in lobby");
 				Assert.Contains("Check fire door closer", home);
 				Assert.DoesNotContain("Paint touch-up in corridor", home);
 
-				ShowUntil(app, "Updated");
+				app.WaitFor("Updated");
 				var inbox = app.Do("tap Inbox (folder)");
-				// Until the project's configuration is in, the card says so; the user taps again.
+				// Until the folders are in, the card says so; the user opens the folders (which
+				// loads them again) and taps again.
 				for (var i = 0; i < 20 && !inbox.Contains("== Inbox"); i++)
 				{
 					if (inbox.Contains("-- alert"))
 						app.Do("tap OK");
-					app.Do("show");
+					app.Do("tap Show all folders");
+					app.WaitFor("row: Inbox |");
+					app.Do("back");
 					inbox = app.Do("tap Inbox (folder)");
 				}
 				Assert.Contains("== Inbox", inbox);
+				inbox = app.WaitFor("row: Cracked tile in lobby | D-1001");
 				Assert.Contains("row: Cracked tile in lobby | D-1001", inbox);
 				Assert.Contains("row: Check fire door closer | N-1003", inbox);
 				Assert.DoesNotContain("Missing handrail on stair B", inbox);
 
 				app.Do("back");
-				var folders = app.Do("tap Show all folders");
+				app.Do("tap Show all folders");
+				var folders = app.WaitFor("row: Inbox | 2 | ›");
 				Assert.Contains("row: Inbox | 2 | ›", folders);
 				Assert.Contains("row: Closed | 1 | ›", folders);
-				Assert.DoesNotContain("Gutter leaks at gym", app.Do("tap All"));
+				app.Do("tap All");
+				Assert.DoesNotContain("Gutter leaks at gym", app.WaitFor("row: Cracked tile in lobby"));
 				app.Do("back");
-				var ongoing = app.Do("tap Ongoing");
+				app.Do("tap Ongoing");
+				var ongoing = app.WaitFor("row: Missing handrail on stair B | D-1002");
 				Assert.Contains("row: Missing handrail on stair B | D-1002", ongoing);
 				Assert.Contains("row: Loose socket in room 204 | D-1005", ongoing);
+			}
+		}
+
+		[Fact]
+		public void InboxIsFilteredByTypeAndASavedFilterListsItsTasks()
+		{
+			using (var app = LogInToHarbourHouse())
+			{
+				app.WaitFor("Show all folders");
+				app.Do("tap Show all folders");
+				app.WaitFor("row: Saved filters");
+				app.Do("tap Inbox");
+				app.WaitFor("row: Cracked tile in lobby");
+				app.Do("tap Filter");
+				app.Do("tap Task types");
+				// Switches: All task types, then (D) Defect, (IR) Inspection remark, (N) Note, ...
+				app.Do("tap switch");
+				Assert.Contains("row: (N) Note | switch: on", app.Do("tap switch 4"));
+				app.Do("back");
+				// With no folder chosen (New, Rejected, Reported ready all off), Accept stays off.
+				app.Do("tap switch 1");
+				app.Do("tap switch 2");
+				var filter = app.Do("tap switch 3");
+				Assert.Contains("row: Task types | Note | ›", filter);
+				Assert.Contains("toolbar: OK (off)", filter);
+				Assert.DoesNotContain("toolbar: OK (off)", app.Do("tap switch 3"));
+				app.Do("tap OK");
+				var list = app.WaitFor("row: Check fire door closer | N-1003");
+				Assert.DoesNotContain("Cracked tile in lobby", list);
+
+				app.Do("back");
+				Assert.Contains("row: Notes", app.Do("tap Saved filters"));
+				app.Do("tap Notes");
+				var notes = app.WaitFor("row: Check fire door closer | N-1003");
+				Assert.StartsWith("== Notes", notes);
+				Assert.DoesNotContain("Cracked tile in lobby", notes);
 			}
 		}
 
@@ -78,7 +111,7 @@ namespace Field.Tests
 			var title = "Replace lamp " + Guid.NewGuid().ToString("N").Substring(0, 6);
 			using (var app = LogInToHarbourHouse())
 			{
-				ShowUntil(app, "Cracked tile in lobby");
+				app.WaitFor("Cracked tile in lobby");
 				Assert.Contains("row: (N) Note", app.Do("tap New registration"));
 				app.Do("tap (N) Note");
 				Assert.Contains("row: Electrician | Holm El", app.Do("tap Responsible *"));
@@ -101,7 +134,7 @@ namespace Field.Tests
 				Assert.Equal(1, task.CreatedByUserID);
 				Assert.Equal("The lamp on level 2 flickers.", task.Description);
 
-				ShowUntil(app, "Show all folders");
+				app.WaitFor("Show all folders");
 				app.Do("tap Show all folders");
 				Assert.Contains("row: " + title + " | N-" + task.TaskID, app.Do("tap Ongoing"));
 			}
@@ -113,7 +146,7 @@ namespace Field.Tests
 			var longTitle = new string('x', 101);
 			using (var app = LogInToHarbourHouse())
 			{
-				ShowUntil(app, "Cracked tile in lobby");
+				app.WaitFor("Cracked tile in lobby");
 				app.Do("tap New registration");
 				app.Do("tap (IR) Inspection remark");
 				var missing = app.Do("tap Send");
@@ -146,7 +179,7 @@ namespace Field.Tests
 				// the task on the page.
 				Assert.Contains("alert Do you want to save your changes?", app.Do("back"));
 				app.Do("tap Delete draft");
-				ShowUntil(app, "Show all folders");
+				app.WaitFor("Show all folders");
 				app.Do("tap New registration");
 				app.Do("tap (N) Note");
 				app.Do("tap Responsible *");

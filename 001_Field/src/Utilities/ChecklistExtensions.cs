@@ -136,10 +136,10 @@ namespace Field.Utilities
         public static PostChecklistItem GetValueItem(this APP_ChecklistTemplateItem templateItem, PostChecklist checklist, bool canEditItem, string dynamicInstanceID = null)
         {
             // Signature items share keys with normal items, so they are excluded to keep a
-            // signature from being read as the answer.
+            // signature from being read as the answer (except for a signature item's own answer).
             var checklistItem = checklist.Items.FirstOrDefault(x => x.Key == templateItem.Key
                                                                  && x.DynamicInstanceID.IsSameDynamicInstance(dynamicInstanceID)
-                                                                 && x.DataType != (int)ChecklistItemDataTypeEnum.Signature);
+                                                                 && (x.DataType != (int)ChecklistItemDataTypeEnum.Signature || templateItem.ValueType == TemplateValueTypeEnum.Signature));
             if (checklistItem == null)
             {
                 // An ID of 0 marks a checklist not yet saved to the server.

@@ -427,16 +427,18 @@ namespace Field.Views
         /// </summary>
         private async void SendButtonClicked(object sender, System.EventArgs e)
         {
-            // Listeners are told before the send completes, and they are told even if sending
-            // later fails. They only learn that roadblocks may have changed.
-            if (ViewModel.IsClosingRoadblockComment || ViewModel.IsNewRoadblockComment)
-            {
-                RoadblocksChanged?.Invoke(this, System.EventArgs.Empty);
-            }
+            // Listeners are told after the send, so what they reload holds the roadblock. They
+            // only learn that roadblocks may have changed.
+            var roadblocksChanged = ViewModel.IsClosingRoadblockComment || ViewModel.IsNewRoadblockComment;
 
             // The input state below is reset only after the send has finished, so the flags the
             // view model reads while sending are still the ones the user chose.
             await ViewModel.SendMessage();
+
+            if (roadblocksChanged)
+            {
+                RoadblocksChanged?.Invoke(this, System.EventArgs.Empty);
+            }
 
             ViewModel.EditorPlaceholder = WriteACommentText;
             ViewModel.StatusBarMessage = CreatingNewCommentText;

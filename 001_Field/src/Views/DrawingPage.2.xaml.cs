@@ -366,7 +366,7 @@ namespace Field.Views
                     return;
                 }
 
-				TileView?.ShowSpot(dive, Common.Resources.ResourceManager.Type.RedTarget);
+				TileView?.ShowSpot((Double2?)dive, Common.Resources.ResourceManager.Type.RedTarget);
 
                 DrawingBottomSheetLayout.Push(BottomSheet2D);
                 // Pans the map when the tap falls within the sheet's opening height plus a 50 px

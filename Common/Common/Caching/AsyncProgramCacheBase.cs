@@ -10,6 +10,9 @@ namespace Common.Caching
 	public abstract class AsyncProgramCacheBase : SQLiteCacheBase
 	{
 		TaskCompletionSource<bool> updateCompletion = CompletedSource();
+		// Reading the stored data and taking the server's answer take turns: a read that ends
+		// after an answer would otherwise put the older data back.
+		readonly System.Threading.SemaphoreSlim dataTurn = new System.Threading.SemaphoreSlim(1, 1);
 
 		protected AsyncProgramCacheBase(ExtendedSQLiteConnection database) : base(database)
 		{
@@ -98,8 +101,16 @@ namespace Common.Caching
 			DispatchStatusChanged(false);
 			try
 			{
-				await LoadRemoteData();
-				await SaveToCache();
+				await dataTurn.WaitAsync();
+				try
+				{
+					await LoadRemoteData();
+					await SaveToCache();
+				}
+				finally
+				{
+					dataTurn.Release();
+				}
 				LastUpdated = DateTime.Now;
 				SaveLastUpdated();
 
@@ -151,6 +162,7 @@ namespace Common.Caching
 			DispatchStatusChanged(false);
 
 			var loaded = false;
+			await dataTurn.WaitAsync();
 			try
 			{
 				loaded = await LoadFromCache();
@@ -165,6 +177,10 @@ namespace Common.Caching
 				{
 					Common.Utilities.CalbedexUtil.ReportError(e);
 				}
+			}
+			finally
+			{
+				dataTurn.Release();
 			}
 
 			LoadingLocalData = false;
@@ -200,7 +216,7 @@ namespace Common.Caching
 
 		protected void DispatchStatusChanged(bool failed)
 		{
-			Raise(StatusChanged, failed);
+			Raise(() => StatusChanged, failed);
 		}
 
 		static TaskCompletionSource<bool> CompletedSource()

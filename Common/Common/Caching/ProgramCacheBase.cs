@@ -154,7 +154,7 @@ namespace Common.Caching
 
 		protected void DispatchStatusChanged()
 		{
-			Raise(StatusChanged, EventArgs.Empty);
+			Raise(() => StatusChanged, EventArgs.Empty);
 		}
 	}
 }

@@ -137,30 +137,27 @@ namespace Common.Caching
 
 		protected void DispatchCacheChanged()
 		{
-			Raise(CacheChanged, EventArgs.Empty);
+			Raise(() => CacheChanged, EventArgs.Empty);
 		}
 
 		protected void DispatchFailed()
 		{
-			Raise(Failed, EventArgs.Empty);
+			Raise(() => Failed, EventArgs.Empty);
 		}
 
 		/// <summary>
 		/// Calls each handler on its own, on the main thread as the pages that listen need, so one
-		/// that throws does not stop the others or the update that raised the event.
+		/// that throws does not stop the others or the update that raised the event. The handlers
+		/// are those subscribed when it runs there: one that unsubscribed in between is not called.
 		/// </summary>
-		protected void Raise<TArgs>(Delegate handlers, TArgs args)
+		protected void Raise<TArgs>(Func<Delegate> handlers, TArgs args)
 		{
-			if (handlers == null)
-			{
-				return;
-			}
 			if (Xamarin.Forms.Device.IsInvokeRequired)
 			{
 				Xamarin.Forms.Device.BeginInvokeOnMainThread(() => Raise(handlers, args));
 				return;
 			}
-			foreach (var handler in handlers.GetInvocationList())
+			foreach (var handler in handlers()?.GetInvocationList() ?? new Delegate[0])
 			{
 				try
 				{

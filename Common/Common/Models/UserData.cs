@@ -47,6 +47,7 @@ namespace Common.Models
 			DisplayedName = user.Name;
 			Auth = user.Auth;
 			IsDemoUser = false;
+			IsSuperAdmin = user.IsSuperAdmin;
 			SaveSettings();
 		}
 

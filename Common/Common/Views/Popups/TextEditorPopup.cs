@@ -21,6 +21,7 @@ namespace Common.Views.Popups
             CloseWhenBackgroundIsClicked = false;
             editor = new Editor
             {
+                StyleId = "Text",
                 Text = text,
                 Placeholder = placeholder,
                 Keyboard = keyboard ?? Keyboard.Default,

@@ -10,5 +10,6 @@ namespace CalbedexID.ClientLib.Portable.Login
 		public string EMail { get; set; }
 		public string Name { get; set; }
 		public string Auth { get; set; }
+		public bool IsSuperAdmin { get; set; }
 	}
 }
