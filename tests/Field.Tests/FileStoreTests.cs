@@ -32,7 +32,8 @@ namespace Field.Tests
 			var app = new HostSession();
 			app.LogIn("local/anna@example.com", "anna-pass", "Harbour House");
 			app.Do("tap Box");
-			app.WaitFor("row: Photos");
+			// The root has loaded its folders and files before the user goes on.
+			app.WaitFor("row: Project handbook.pdf");
 			return app;
 		}
 
