@@ -10,8 +10,8 @@ namespace FieldHost
 {
 	/// <summary>
 	/// The other device services the Android head registers, for this machine: the photo library
-	/// and document picker hand over the files the user names with the host's `pick` command, app
-	/// settings are kept in memory, and local notifications are recorded.
+	/// (360 photos too) and document picker hand over the files the user names with the host's
+	/// `pick` command, app settings are kept in memory, and local notifications are recorded.
 	/// </summary>
 	public class HostPhotoUtil : IPhotoUtil
 	{
@@ -32,7 +32,7 @@ namespace FieldHost
 
 		public void ShowPhotoPicker(Action<List<PhotoFile>> picked) => picked(PickedFiles.Count == 0 ? new List<PhotoFile>() : new List<PhotoFile> { new PhotoFile(PickedFiles.Dequeue()) });
 
-		public void Show360PhotoPicker(Action<List<Photo360>> picked) => picked(new List<Photo360>());
+		public void Show360PhotoPicker(Action<List<Photo360>> picked) => picked(PickedFiles.Count == 0 ? new List<Photo360>() : new List<Photo360> { new Photo360 { ImageFilePath = PickedFiles.Dequeue(), CreatedUTC = DateTime.UtcNow } });
 	}
 
 	public class HostDocumentPicker : IDocumentPicker

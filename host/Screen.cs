@@ -124,6 +124,8 @@ namespace FieldHost
 			foreach (var item in ToolbarItems(page))
 				text.AppendLine("toolbar: " + ToolbarText(item) + (item.IsEnabled ? "" : " (off)"));
 			Print(page, text);
+			if (page is Common.Views.ARPageBase ar)
+				Print3D(ar.ViewModel.FreeModelData, ar.ViewModel.FreeModelData?.Nodes, ar.ViewModel.ElementFilter?.FilterID ?? 0, text);
 			foreach (var popup in PopupNavigation.Instance.PopupStack)
 			{
 				text.AppendLine("-- popup " + (popup.Title ?? popup.GetType().Name));
@@ -162,6 +164,41 @@ namespace FieldHost
 			}
 		}
 
+		/// <summary>
+		/// What the 3D view (or the AR view) shows, as the engine would draw it: the view filter
+		/// applied and the model's elements shown.
+		/// </summary>
+		static void Print3D(Common.BimEngine.Loader.LoadedModelData model, IEnumerable<BimServer.Rendering.SlimNode> shown, int filterID, StringBuilder text)
+		{
+			var filter = model?.Filters?.FirstOrDefault(f => f.ID == filterID && filterID > 0);
+			if (filter != null)
+				text.AppendLine("filter: " + filter.Name);
+			foreach (var node in shown ?? new List<BimServer.Rendering.SlimNode>())
+				text.AppendLine("element: " + node.Name);
+		}
+
+		/// <summary>
+		/// A tap on an element the 3D view (or the AR view) shows: "element <name>". Null when the
+		/// text is no such tap ("" when tapped).
+		/// </summary>
+		static string Tap3D(string text)
+		{
+			if (!text.StartsWith("element ", StringComparison.OrdinalIgnoreCase) || Alerts.Any)
+				return null;
+			var name = text.Substring("element ".Length).Trim();
+			var ar = PhoneScreen.TopPage as Common.Views.ARPageBase;
+			var threeD = ar != null ? null : All(Surface).OfType<Common.Controls.ThreeDView>().FirstOrDefault(IsShown);
+			var nodes = ar != null ? ar.ViewModel.FreeModelData?.Nodes : threeD?.engine.VisibleNodes;
+			var node = nodes?.FirstOrDefault(n => string.Equals(n.Name, name, StringComparison.OrdinalIgnoreCase));
+			if (node == null)
+				return ar == null && threeD == null ? null : "no element shown: " + name;
+			if (ar != null)
+				ar.TapElement(node.ElementID);
+			else
+				threeD.TapElement(node.ElementID, new Point(Math.Max(0, threeD.Width) / 2, Math.Max(0, threeD.Height) / 2));
+			return "";
+		}
+
 		static IEnumerable<ToolbarItem> ToolbarItems(Page page)
 		{
 			for (Element e = page; e is Page p; e = e.Parent)
@@ -193,6 +230,14 @@ namespace FieldHost
 			{
 				case Field.Controls.DrawingTileMapView drawing:
 					PrintDrawing(drawing, text);
+					return;
+				case Common.Controls.ThreeDView threeD:
+					Print(threeD.Content, text);
+					Print3D(threeD.engine.Model, threeD.engine.VisibleNodes, threeD.engine.FilterID, text);
+					return;
+				case Field.Controls.CompletionDonutChart donut:
+					// The ring as drawn: the share it fills (none when nothing is planned).
+					text.AppendLine("donut: " + (double.IsNaN(donut.Fraction) ? "-" : Math.Round(donut.Fraction * 100) + "%"));
 					return;
 				case Label label:
 					var value = label.FormattedText?.ToString() ?? label.Text;
@@ -227,6 +272,11 @@ namespace FieldHost
 					foreach (var section in table.Root)
 						foreach (var cell in section)
 							text.AppendLine("row: " + CellText(cell));
+					return;
+				case Syncfusion.SfPdfViewer.XForms.SfPdfViewer viewer:
+					// The form fields of the document shown, as the viewer lets a user fill them in.
+					foreach (var field in PdfTextFields(viewer))
+						text.AppendLine($"pdf field [{field.Name}]: {field.Text}");
 					return;
 			}
 			foreach (var child in ((IElementController)element).LogicalChildren.ToList())
@@ -311,8 +361,22 @@ namespace FieldHost
 					search.Text = value;
 					search.OnSearchButtonPressed();
 					return null;
+				case Editor editor:
+					// A multi-line field is done with once typed in, as when the user leaves it on a phone.
+					editor.Text = value;
+					editor.SendCompleted();
+					return null;
 				case InputView input:
 					input.Text = value;
+					return null;
+				case Syncfusion.SfPdfViewer.XForms.SfPdfViewer viewer:
+					// Typed into the form field: the viewer then holds the document with the field filled in.
+					var document = new Syncfusion.Pdf.Parsing.PdfLoadedDocument(viewer.SaveDocument());
+					document.Form.Fields.OfType<Syncfusion.Pdf.Parsing.PdfLoadedTextBoxField>().First(f => f.Name == field).Text = value;
+					var filled = new System.IO.MemoryStream();
+					document.Save(filled);
+					document.Close(true);
+					viewer.LoadDocument(filled);
 					return null;
 				default:
 					return "no entry " + field;
@@ -320,7 +384,15 @@ namespace FieldHost
 		}
 
 		static Element Find(string field) => Alerts.HasEntry(field) ? new Entry() : All(Surface).FirstOrDefault(e => Placeholder(e)?.Equals(field, StringComparison.OrdinalIgnoreCase) == true)
-			?? All(Surface).FirstOrDefault(e => e.StyleId == field);
+			?? All(Surface).FirstOrDefault(e => e.StyleId == field)
+			?? All(Surface).OfType<Syncfusion.SfPdfViewer.XForms.SfPdfViewer>().FirstOrDefault(v => IsShown(v) && PdfTextFields(v).Any(f => f.Name == field));
+
+		/// <summary>
+		/// The text fields of the document a viewer shows, when it lets a user fill them in.
+		/// </summary>
+		static List<Syncfusion.Pdf.Parsing.PdfLoadedTextBoxField> PdfTextFields(Syncfusion.SfPdfViewer.XForms.SfPdfViewer viewer) =>
+			!viewer.EnableFormFilling || viewer.PageCount == 0 || viewer.SaveDocument() is not System.IO.Stream shown ? new List<Syncfusion.Pdf.Parsing.PdfLoadedTextBoxField>()
+				: new Syncfusion.Pdf.Parsing.PdfLoadedDocument(shown).Form.Fields.OfType<Syncfusion.Pdf.Parsing.PdfLoadedTextBoxField>().ToList();
 
 		static string Placeholder(Element element) => (element as InputView)?.Placeholder;
 
@@ -331,6 +403,8 @@ namespace FieldHost
 		{
 			if (TapDrawing(text) is string drawingError)
 				return drawingError.Length == 0 ? null : drawingError;
+			if (Tap3D(text) is string elementError)
+				return elementError.Length == 0 ? null : elementError;
 			// "<row> | <button>": the button in the list row that shows <row> (a row's more-button).
 			var split = text.LastIndexOf(" | ", StringComparison.Ordinal);
 			if (split > 0 && !Alerts.Any && RowButton(text.Substring(0, split).Trim(), text.Substring(split + 3).Trim()) is Button rowButton)
@@ -343,17 +417,19 @@ namespace FieldHost
 		}
 
 		/// <summary>
-		/// An icon that shows no text (an image button, or an image in a tapped frame), by its image's name ("Login.png" reads "Login").
+		/// An icon that shows no text (an image button, a button with an image only, or an image in a tapped frame), by its image's name ("Login.png" reads "Login")
+		/// or file name ("Login.png", where a tab or button begins with the name).
 		/// </summary>
 		static bool TapIcon(string name)
 		{
 			if (Alerts.Any)
 				return false;
-			var icon = All(Surface).FirstOrDefault(e => IsShown(e) && (e is ImageButton || e is Image)
-				&& ((e as ImageButton)?.Source ?? (e as Image)?.Source) is FileImageSource file && System.IO.Path.GetFileNameWithoutExtension(file.File).Equals(name, StringComparison.OrdinalIgnoreCase));
-			if (icon is ImageButton imageButton)
+			var icon = All(Surface).FirstOrDefault(e => IsShown(e) && (e is ImageButton || e is Image || (e is Button b && string.IsNullOrWhiteSpace(b.Text)))
+				&& ((e as ImageButton)?.Source ?? (e as Image)?.Source ?? (e as Button)?.ImageSource) is FileImageSource file
+				&& (string.Equals(System.IO.Path.GetFileNameWithoutExtension(file.File), name, StringComparison.OrdinalIgnoreCase) || string.Equals(file.File, name, StringComparison.OrdinalIgnoreCase)));
+			if (icon is IButtonController iconButton)
 			{
-				((IButtonController)imageButton).SendClicked();
+				iconButton.SendClicked();
 				return true;
 			}
 			for (var element = icon; element != null && element != Surface; element = element.Parent)
@@ -401,6 +477,15 @@ namespace FieldHost
 					if (xy.Length == 2 && double.TryParse(xy[0].Trim().Trim('('), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var x)
 						&& double.TryParse(xy[1].Trim().Trim(')'), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var y))
 						at = new Calbedex.Shared.Geometry2D.Double2(x, y);
+					// While measuring, the finger drags the measure handle so that its point lands
+					// there, as a user places the next measure point.
+					var handle = Spot(drawing, Common.Resources.ResourceManager.Type.IconTarget);
+					var measured = Spot(drawing, Common.Resources.ResourceManager.Type.IconStartPosition);
+					if (at != null && handle != null && measured != null)
+					{
+						drawing.DragAt(handle.Value, handle.Value + at.Value - measured.Value, () => PhoneMainThread.RunUntilIdle());
+						return "";
+					}
 					break;
 			}
 			if (at == null)
@@ -408,6 +493,12 @@ namespace FieldHost
 			drawing.TapAt(at.Value);
 			return "";
 		}
+
+		/// <summary>
+		/// Where the drawing shows the spot icon of that type, if it does.
+		/// </summary>
+		static Calbedex.Shared.Geometry2D.Double2? Spot(Field.Controls.DrawingTileMapView drawing, Common.Resources.ResourceManager.Type type) =>
+			drawing.OverlayElements.OfType<Common.Overlay.BitmapOverlayElement>().SelectMany(b => b.Bitmaps).FirstOrDefault(b => b.ID == (int)type)?.Position;
 
 		static Button RowButton(string rowText, string buttonText) =>
 			All(Surface).OfType<ListView>().Where(l => l.IsVisible).SelectMany(Rows)

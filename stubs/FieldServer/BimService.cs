@@ -8,6 +8,7 @@ using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 using BIMProxy;
+using Field.Models;
 
 namespace FieldServer
 {
@@ -95,7 +96,7 @@ namespace FieldServer
 		{
 			SeedDrawing d;
 			lock (_store.BimLock)
-				d = _store.Bim.Sites.SelectMany(s => s.Drawings).FirstOrDefault(x => x.ID == drawingID);
+				d = _store.Bim.Sites.SelectMany(s => s.Drawings).FirstOrDefault(x => x.ID == drawingID) ?? LevelPlan(drawingID);
 			if (d == null)
 				return null;
 			var scale = d.Scale ?? 1;
@@ -144,9 +145,16 @@ namespace FieldServer
 		static SeedDrawing Drawing(SeedSite site, int drawingID) =>
 			site.Drawings.FirstOrDefault(d => d.ID == drawingID) ?? throw new CommandException("InvalidInput", "Unknown drawing " + drawingID);
 
-		static ViewLevel ToLevel(SeedLevel l) => new ViewLevel
+		/// <summary>
+		/// A placed level's plan: served under the level's ID with the extent of the level's first drawing.
+		/// </summary>
+		SeedDrawing LevelPlan(int levelID) => _store.Bim.Sites.SelectMany(s => s.Buildings)
+			.SelectMany(b => b.Levels.Where(l => l.ID == levelID).SelectMany(l => b.Drawings.Where(d => d.LevelExternalID == l.ExternalID))).FirstOrDefault();
+
+		ViewLevel ToLevel(SeedLevel l) => new ViewLevel
 		{
-			ID = l.ID, ExternalID = l.ExternalID, Name = l.Name, Type = l.Type, Elevation = l.Elevation, CameraOffset = l.CameraOffset, CachePath = l.CachePath
+			ID = l.ID, ExternalID = l.ExternalID, Name = l.Name, Type = l.Type, Elevation = l.Elevation, CameraOffset = l.CameraOffset,
+			CachePath = l.CachePath ?? (l.IsPlaced() ? _baseUrl + "/bim/drawings/" + l.ID : null)
 		};
 
 		/// <summary>
@@ -162,9 +170,12 @@ namespace FieldServer
 		ViewDrawing ToDrawing(SeedSite site, SeedDrawing d)
 		{
 			var level = site.BuildingOf(d)?.Levels.FirstOrDefault(l => l.ExternalID == d.LevelExternalID);
+			// The app measures a distance on the drawing as its length in map units times Scale. The
+			// map is in metres (the image's pixels times the seed's metres a pixel, MapProperties.xml),
+			// so a scaled drawing has 1 metre a map unit.
 			return new ViewDrawing
 			{
-				ID = d.ID, ExternalID = d.ExternalID, Name = d.Name, LevelExternalID = d.LevelExternalID, FragmentID = d.ID, Discipline = d.Discipline, Scale = d.Scale,
+				ID = d.ID, ExternalID = d.ExternalID, Name = d.Name, LevelExternalID = d.LevelExternalID, FragmentID = d.ID, Discipline = d.Discipline, Scale = d.Scale.HasValue ? 1 : (double?)null,
 				Geometry = new ViewDrawingGeoInfo { CachePath = _baseUrl + "/bim/drawings/" + d.ID, Drawing2Site = LevelPlane(level) }
 			};
 		}

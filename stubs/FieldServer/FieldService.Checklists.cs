@@ -100,7 +100,7 @@ namespace FieldServer
 						return Refused("The checklist type can't be created");
 					checklist = new StoredChecklist
 					{
-						ID = all.Select(c => c.ID).DefaultIfEmpty(5000).Max() + 1, Guid = post.Guid ?? Guid.NewGuid().ToString(),
+						ID = all.Select(c => c.ID).Concat(_store.RegistrationsOf(r.Project.ID).Select(x => x.ID)).DefaultIfEmpty(5000).Max() + 1, Guid = post.Guid ?? Guid.NewGuid().ToString(),
 						ProjectID = r.Project.ID, TypeID = template.TypeID,
 						Number = all.Where(c => c.TypeID == template.TypeID).Select(c => c.Number).DefaultIfEmpty(0).Max() + 1,
 						CreatedBy = UserName(r.User), Created = DateTime.UtcNow,
@@ -143,7 +143,7 @@ namespace FieldServer
 			{
 				var checklist = ProjectChecklists(r).FirstOrDefault(c => c.ID == id);
 				if (checklist == null)
-					return new ResponseString { Result = RemoteResponseExecutionResultEnum.FlowFail, Message = "Unknown checklist " + id };
+					return PrintRegistration(r, id);
 				var view = ToView(r, checklist);
 				var template = Templates(r).FirstOrDefault(t => t.ID == checklist.TemplateID);
 				name = view.IdentificationField;
@@ -291,7 +291,7 @@ namespace FieldServer
 				ZoneLayerID = template?.ZoneLayerID, ZoneLayerIDForLatestTemplate = template?.ZoneLayerID,
 				LogFirst = new ViewCommitLog { ID = c.CommitLogID, UserDisplayName = c.CreatedBy, DateTime = c.Created, DisplayDate = c.Created.ToString("MM/dd/yyyy HH:mm") },
 				LogLast = new ViewCommitLog { ID = c.CommitLogID, UserDisplayName = c.ModifiedBy, DateTime = c.Modified, DisplayDate = c.Modified.ToString("MM/dd/yyyy HH:mm") },
-				Tasks = new List<ViewChecklistTask>(),
+				Tasks = ChecklistTasks(c),
 				ValueItems = c.Items.Select(i => new ViewChecklistItem
 				{
 					ID = i.ID, CommitLogID = c.CommitLogID, DataType = i.DataType, DataTypeEnum = (ChecklistItemDataTypeEnum)i.DataType, Key = i.Key,
@@ -310,6 +310,21 @@ namespace FieldServer
 					HoldPointReturnBy = c.HoldPointReturnBy, HoldPointReturnDescription = c.HoldPointReturnDescription
 				}
 			};
+		}
+
+		/// <summary>
+		/// The tasks made from the checklist's items, each with its item's key and its state's colour.
+		/// </summary>
+		List<ViewChecklistTask> ChecklistTasks(StoredChecklist c)
+		{
+			var config = _store.TaskConfigurationOf(c.ProjectID);
+			return _store.TasksOf(c.ProjectID).Where(t => t.ChecklistItemKey != null && (t.ChecklistID == c.ID || t.ChecklistGuid != null && t.ChecklistGuid == c.Guid))
+				.Select(t => new ViewChecklistTask
+				{
+					TaskID = t.TaskID, ChecklistID = c.ID, Key = t.ChecklistItemKey, DynamicInstanceID = t.ChecklistItemInstanceID, Title = t.Title,
+					IdentificationField = Identification(config.Templates.FirstOrDefault(x => x.TypeID == t.TypeID), t),
+					FillColor = (int)(StateColors.TryGetValue(t.State, out var color) ? color : 0x757575), HasAttachments = t.Attachments.Count > 0
+				}).ToList();
 		}
 
 		static List<APP_ChecklistTemplateItem> Flatten(List<APP_ChecklistTemplateItem> items) =>

@@ -10,8 +10,19 @@ namespace FieldServer
 {
 	public partial class FieldService
 	{
-		ResponseAPP_ControlPlanConfiguration GetControlPlanConfiguration(Request r) =>
-			new ResponseAPP_ControlPlanConfiguration { Value = new APP_ControlPlanConfiguration { ControlPlans = _store.ControlPlansOf(r.Project.ID) } };
+		/// <summary>
+		/// The plans of the project; a reader of the project's plans gets them without create rights.
+		/// </summary>
+		ResponseAPP_ControlPlanConfiguration GetControlPlanConfiguration(Request r)
+		{
+			var plans = _store.ControlPlansOf(r.Project.ID);
+			if (_store.IsControlPlanReader(r.Project.ID, r.User.UserID))
+			{
+				plans = Newtonsoft.Json.JsonConvert.DeserializeObject<List<APP_ControlPlan>>(Newtonsoft.Json.JsonConvert.SerializeObject(plans));
+				plans.ForEach(p => p.CanCreateRegistrations = false);
+			}
+			return new ResponseAPP_ControlPlanConfiguration { Value = new APP_ControlPlanConfiguration { ControlPlans = plans } };
+		}
 
 		/// <summary>
 		/// Per item: planned is the item's zones among those asked for (all its zones when none are
@@ -68,12 +79,16 @@ namespace FieldServer
 			var plan = _store.ControlPlansOf(r.Project.ID).FirstOrDefault(p => post.ControlPlanID != 0 ? p.ID == post.ControlPlanID : ItemIDsOf(p).Contains(itemIDs[0]));
 			if (plan == null || !itemIDs.All(ItemIDsOf(plan).Contains))
 				return Fail("Inspection point not found");
-			if (!plan.CanCreateRegistrations || !plan.IsActive)
+			if (!plan.CanCreateRegistrations || !plan.IsActive || _store.IsControlPlanReader(r.Project.ID, r.User.UserID))
 				return new RemoteResponse { Result = RemoteResponseExecutionResultEnum.PermissionFail, Message = "Registrations cannot be made on this plan" };
 			var photos = post.Photos ?? new List<PostImage>();
 			if (photos.Count == 0 && string.IsNullOrWhiteSpace(post.Comment))
 				return Fail("Add a photo or a comment");
 			var now = DateTime.UtcNow;
+			// Registrations are the plans' reflected checklists: one range of IDs with the checklists.
+			List<int> checklistIDs;
+			lock (_store.ChecklistLock)
+				checklistIDs = _store.Checklists.Checklists.Select(c => c.ID).ToList();
 			lock (_store.ControlPlanLock)
 			{
 				var stored = _store.Registrations.FirstOrDefault(x => x.ProjectID == r.Project.ID && (post.ID != 0 ? x.ID == post.ID : post.Guid != null && x.Guid == post.Guid));
@@ -84,7 +99,7 @@ namespace FieldServer
 					stored = new StoredRegistration
 					{
 						ProjectID = r.Project.ID,
-						ID = _store.Registrations.Select(x => x.ID).DefaultIfEmpty(5000).Max() + 1,
+						ID = _store.Registrations.Select(x => x.ID).Concat(checklistIDs).DefaultIfEmpty(5000).Max() + 1,
 						Guid = post.Guid ?? Guid.NewGuid().ToString(),
 						CreatedByUserID = r.User.UserID,
 						CreatedBy = r.User.FirstName + " " + r.User.LastName,
@@ -101,11 +116,30 @@ namespace FieldServer
 					stored.Location = post.Location;
 				else if (post.LocationAction == PostActionEnum.Delete)
 					stored.Location = null;
-				stored.Zones = ZonesOf(stored.Location);
+				stored.Zones = ZonesOf(stored.Location).Union(ZonesAt(r.Project.ID, stored.Location)).ToList();
 				// Photos kept are the ones sent again by Guid (already stored) plus the new ones.
 				stored.Photos = photos.Select(photo => Attachment(photo.BinaryStoreGuid, photo.Data, photo.FileName, stored.Photos)).Where(a => a != null).ToList();
 			}
 			return new RemoteResponse();
+		}
+
+		/// <summary>
+		/// A registration as PrintChecklist prints it (the registration is the plan's reflected
+		/// checklist): a one-page PDF of its row, plan, comment, photos and maker.
+		/// </summary>
+		ResponseString PrintRegistration(Request r, int id)
+		{
+			var row = _store.ControlPlanRegistrationRows(r.Project.ID, null).FirstOrDefault(x => x.ID == id);
+			if (row == null)
+				return new ResponseString { Result = RemoteResponseExecutionResultEnum.FlowFail, Message = "Unknown checklist " + id };
+			var registration = _store.RegistrationsOf(r.Project.ID).Single(x => x.ID == id);
+			var plan = _store.ControlPlansOf(r.Project.ID).FirstOrDefault(p => p.ID == registration.ControlPlanID);
+			var lines = new List<string> { row.Title + "  " + plan?.Name, "", "Comment: " + registration.Comment, "Photos: " + registration.Photos.Count,
+				"Zones: " + string.Join(", ", registration.Zones), "Created by: " + registration.CreatedBy + " " + registration.Created.ToString("yyyy-MM-dd HH:mm") };
+			var key = Guid.NewGuid().ToString("N");
+			lock (_store.TaskLock)
+				_store.ReportPdfs[key] = OnePagePdf(lines, 10);
+			return new ResponseString { Value = Server.DefaultUrl.Replace("://localhost", "://127.0.0.1") + "/reports/" + key + "/" + Uri.EscapeDataString(row.Title.Split(' ')[0] + ".pdf") };
 		}
 
 		ResponseListAPP_CaptureCompactItem GetCaptureCompactItems(Request r) => new ResponseListAPP_CaptureCompactItem
@@ -188,6 +222,30 @@ namespace FieldServer
 			location?.LocationZones?.Select(z => z.ZoneName).Where(z => !string.IsNullOrEmpty(z)).Distinct().ToList() ?? new List<string>();
 
 		/// <summary>
+		/// The zones of the project whose outline on the location's drawing holds the location's point.
+		/// </summary>
+		List<string> ZonesAt(int projectID, PostLocation location)
+		{
+			if (string.IsNullOrEmpty(location?.DrawingExternalID))
+				return new List<string>();
+			return _store.ZoneLayersOf(projectID).SelectMany(layer => layer.Zones ?? new List<APP_Zone>())
+				.Where(zone => zone.DrawingExternalID == location.DrawingExternalID && Inside(zone.MapCoordinates, location.MapU, location.MapV))
+				.Select(zone => zone.Name).Distinct().ToList();
+		}
+
+		/// <summary>
+		/// Whether the point lies inside the polygon of x,y pairs (a ray crossing count).
+		/// </summary>
+		static bool Inside(List<double> xy, double x, double y)
+		{
+			var inside = false;
+			for (int i = 0, j = (xy?.Count ?? 0) - 2; i + 1 < (xy?.Count ?? 0); j = i, i += 2)
+				if ((xy[i + 1] > y) != (xy[j + 1] > y) && x < (xy[j] - xy[i]) * (y - xy[i + 1]) / (xy[j + 1] - xy[i + 1]) + xy[i])
+					inside = !inside;
+			return inside;
+		}
+
+		/// <summary>
 		/// A photo as stored: one uploaded into a slot names it; one sent inline gets a slot of its
 		/// own; one sent again by the Guid it was given before keeps its slot.
 		/// </summary>
@@ -239,8 +297,22 @@ namespace FieldServer
 			{
 				ID = i.ID, Guid = i.Guid, Type = i.Type,
 				CreationDate = new SimpleDateTime { Year = i.Created.Year, Month = i.Created.Month, Day = i.Created.Day, Hour = i.Created.Hour, Minute = i.Created.Minute },
+				// At 127.0.0.1, as the app's debug build rewrites localhost when it downloads.
+				ImageURL = Server.DefaultUrl.Replace("://localhost", "://127.0.0.1") + "/captures/" + i.SlotGuid + ".jpg",
+				ThumbnailURL = Server.DefaultUrl.Replace("://localhost", "://127.0.0.1") + "/captures/" + i.SlotGuid + ".jpg",
 			}).ToList(),
 		};
+
+		/// <summary>
+		/// A capture point's photo, by the upload slot that holds it.
+		/// </summary>
+		public static Microsoft.AspNetCore.Http.IResult CaptureDownload(Store store, string slot)
+		{
+			byte[] data;
+			lock (store.TaskLock)
+				store.UploadSlots.TryGetValue(slot ?? "", out data);
+			return data == null ? Microsoft.AspNetCore.Http.Results.NotFound() : Microsoft.AspNetCore.Http.Results.Bytes(data, "image/jpeg");
+		}
 
 		static ViewLocation ToViewLocation(PostLocation l) => l == null ? null : new ViewLocation
 		{

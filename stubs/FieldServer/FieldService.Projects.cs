@@ -28,7 +28,7 @@ namespace FieldServer
 			Value = new APP_ProjectConfiguration
 			{
 				Project = r.Project, UseProjectLanguage = r.User.LanguagePerProject, UserLanguageID = r.User.Language,
-				LanguageID = r.Project.LanguageID, UserProfileData = Profile(r.User)
+				LanguageID = r.Project.LanguageID, UserProfileData = Profile(r.User), ZoneLayers = _store.ZoneLayersOf(r.Project.ID)
 			}
 		};
 

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Field.Service;
+using Microsoft.AspNetCore.Http;
 
 namespace FieldServer
 {
@@ -127,7 +128,9 @@ namespace FieldServer
 			{
 				// A commit sent again (the outbox retrying) gives the task it made the first time.
 				task = _store.Tasks.FirstOrDefault(t => t.ProjectID == r.Project.ID && (post.TaskID != 0 ? t.TaskID == post.TaskID : post.Guid != null && t.Guid == post.Guid));
-				var creates = post.Action == TaskActionEnum.New || post.Action == TaskActionEnum.CreateObservation;
+				// A new RFI comes as ForwardRfi without a task number: the asker forwards it down to the responsible.
+				var creates = post.Action == TaskActionEnum.New || post.Action == TaskActionEnum.CreateObservation || post.Action == TaskActionEnum.CreateSafetyIssueFromObservation
+					|| (post.Action == TaskActionEnum.ForwardRfi && post.TaskID == 0);
 				if (task == null && !creates)
 					throw new CommandException("FlowFail", "Task not found");
 				if (task == null)
@@ -139,6 +142,9 @@ namespace FieldServer
 						throw new CommandException("FlowFail", "The task has no subject");
 					if (!template.IsSafetyObservation && config.Role(post.ResponsibleRoleID) == null)
 						throw new CommandException("FlowFail", "Responsible not found");
+					// Observations go to the project's safety managers.
+					if (template.IsSafetyObservation)
+						post.ResponsibleRoleID = config.Roles.FirstOrDefault(role => role.RoleType == RoleTypeEnum.SafetyReview)?.RoleID ?? 0;
 					task = new StoredTask
 					{
 						ProjectID = r.Project.ID,
@@ -149,17 +155,32 @@ namespace FieldServer
 						Description = post.Description,
 						State = FolderFilterKindEnum.Inbox,
 						CreatedByUserID = r.User.UserID,
-						CreatedForRoleID = post.CreatedForRoleID ?? config.RolesOfUser(r.User.UserID).Cast<int?>().FirstOrDefault(),
+						// A new RFI is asked from the role above its responsible, as the app reads the RFI's properties from that role.
+						CreatedForRoleID = post.CreatedForRoleID ?? (template.IsRfi && config.Role(post.ResponsibleRoleID).ParentID != 0 ? config.Role(post.ResponsibleRoleID).ParentID
+							: config.RolesOfUser(r.User.UserID).Cast<int?>().FirstOrDefault()),
 						ResponsibleRoleID = post.ResponsibleRoleID,
 						Deadline = post.Deadline,
 						Created = now,
 						Modified = now,
 						Properties = post.Properties ?? new List<PropertyValue>(),
 						Locations = post.Locations ?? new List<PostLocation>(),
+						ChecklistID = post.ChecklistID,
+						ChecklistGuid = post.ChecklistGuid,
+						ChecklistItemKey = post.ChecklistDataClassItemID,
+						ChecklistItemInstanceID = post.ChecklistDataClassItemIDDynamicInstanceID,
+						LinkToTaskID = post.LinkToTaskID,
 					};
 					task.Log.Add(new StoredLogEntry { Title = "Created by " + r.User.FirstName + " " + r.User.LastName, Date = now, Text = post.Description });
 					AddAttachments(task, post);
 					_store.Tasks.Add(task);
+					// A safety issue made from an observation archives the observation.
+					var observation = _store.Tasks.FirstOrDefault(t => t.ProjectID == r.Project.ID && t.TaskID == post.LinkToTaskID);
+					if (observation != null && post.ArchiveAssociatedObservations)
+					{
+						observation.State = FolderFilterKindEnum.Archived;
+						observation.Modified = now;
+						observation.Log.Add(new StoredLogEntry { Title = "Archived by " + r.User.FirstName + " " + r.User.LastName, Date = now, Text = "Safety issue " + Identification(template, task) });
+					}
 				}
 				else if (!creates)
 				{
@@ -194,6 +215,17 @@ namespace FieldServer
 				case TaskActionEnum.DiscontinuedClose:
 					task.State = FolderFilterKindEnum.Discontinued;
 					break;
+				case TaskActionEnum.ForwardRfi:
+				case TaskActionEnum.RequestInfoRfi:
+					if (config.Role(post.ResponsibleRoleID) != null)
+						task.ResponsibleRoleID = post.ResponsibleRoleID;
+					break;
+				case TaskActionEnum.ApproveCloseRfi:
+					task.State = FolderFilterKindEnum.ApprovedClosedRfi;
+					break;
+				case TaskActionEnum.RejectCloseRfi:
+					task.State = FolderFilterKindEnum.RejectedClosedRfi;
+					break;
 				case TaskActionEnum.Update:
 					if (task.State == FolderFilterKindEnum.Inbox)
 						task.State = FolderFilterKindEnum.Ongoing;
@@ -225,7 +257,9 @@ namespace FieldServer
 					slot = Guid.NewGuid().ToString();
 					_store.UploadSlots[slot] = photo.Data;
 				}
-				task.Attachments.Add(new StoredAttachment { FileName = photo.FileName, SlotGuid = slot, Size = _store.UploadSlots[slot]?.Length ?? 0 });
+				// Photos come without a name; the server names them in their order on the task.
+				var name = string.IsNullOrEmpty(photo.FileName) ? "Photo " + (task.Attachments.Count + 1) + "." + photo.Extension : photo.FileName;
+				task.Attachments.Add(new StoredAttachment { FileName = name, SlotGuid = slot, Size = _store.UploadSlots[slot]?.Length ?? 0 });
 			}
 		}
 
@@ -237,6 +271,17 @@ namespace FieldServer
 		{
 			var config = _store.TaskConfigurationOf(r.Project.ID);
 			return _store.TasksOf(r.Project.ID).Where(t => Concerns(config, t, r.User.UserID)).Select(t => ToItem(r, config, t)).ToList();
+		}
+
+		/// <summary>
+		/// GET /taskfiles/{slot}/{name}: the bytes uploaded into a slot of a task's attachment.
+		/// </summary>
+		public static IResult TaskFileDownload(Store store, string slot)
+		{
+			byte[] data;
+			lock (store.TaskLock)
+				data = store.Tasks.Any(t => t.Attachments.Any(a => a.SlotGuid == slot)) ? store.UploadSlots[slot] : null;
+			return data == null ? Results.NotFound() : Results.Bytes(data);
 		}
 
 		static IEnumerable<TaskCompactItem> InFolder(List<TaskCompactItem> items, List<FolderFilterKindEnum> filters) =>
@@ -295,7 +340,8 @@ namespace FieldServer
 				Deadline = task.Deadline,
 				ModifiedDate = task.Modified,
 				LatestRevisionID = task.RevisionID,
-				RecentUserRoleID = config.RolesOfUser(r.User.UserID).FirstOrDefault(),
+				// The user acts on the task from the responsible role when on it.
+				RecentUserRoleID = IsResponsible(config, task, r.User.UserID) ? task.ResponsibleRoleID : config.RolesOfUser(r.User.UserID).FirstOrDefault(),
 				CreatedForRoleID = task.CreatedForRoleID,
 				AssignedToRoleID = task.ResponsibleRoleID,
 				AssigneeCompanyName = responsible?.DisplayDetail,
@@ -342,7 +388,11 @@ namespace FieldServer
 						DateString = entry.Date.ToString("yyyy-MM-dd HH:mm"),
 						Lines = string.IsNullOrEmpty(entry.Text) ? new List<APP_TaskReportEntryLine>()
 							: new List<APP_TaskReportEntryLine> { new APP_TaskReportEntryLine { Key = "Description", Value = entry.Text, IsDescription = true } },
-						Attachments = i == 0 ? task.Attachments.Select((a, n) => new APP_TaskReportEntryAttachment { ID = n + 1, Caption = a.FileName }).ToList() : new List<APP_TaskReportEntryAttachment>(),
+						Attachments = i == 0 ? task.Attachments.Select((a, n) => new APP_TaskReportEntryAttachment
+						{
+							ID = n + 1, Caption = a.FileName,
+							RemoteFileUrl = Server.DefaultUrl.Replace("://localhost", "://127.0.0.1") + "/taskfiles/" + a.SlotGuid + "/" + Uri.EscapeDataString(a.FileName ?? ""),
+						}).ToList() : new List<APP_TaskReportEntryAttachment>(),
 					}).ToList(),
 				},
 				Task = new PostTask
@@ -359,7 +409,7 @@ namespace FieldServer
 		{
 			RoleID = role.RoleID, ParentID = role.ParentID, RootRoleID = role.RootRoleID, DisplayName = role.DisplayName, DisplayDetail = role.DisplayDetail,
 			AllowCreateTask = role.AllowCreateTask, RoleType = role.RoleType, WorkPackageID = role.WorkPackageID, WorkPackageName = role.WorkPackageName,
-			DisciplineID = role.DisciplineID, UserOnRole = role.UserIDs.Contains(user.UserID),
+			DisciplineID = role.DisciplineID, RfiTaskTypeID = role.RfiTaskTypeID, UserOnRole = role.UserIDs.Contains(user.UserID),
 		};
 	}
 }

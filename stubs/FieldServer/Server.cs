@@ -43,10 +43,16 @@ namespace FieldServer
 			app.MapPost("/EntryPoints/Mobile/BIMProxy.aspx", context => Answer(context, bim.Handle));
 			app.MapGet("/bim/drawings/{id:int}/{file}", (int id, string file) => bim.DrawingFile(id, file) is string xml ? Results.Text(xml, "text/xml") : Results.NotFound());
 			app.MapGet("/bim/drawings/{id:int}.zip", (int id) => bim.DrawingZip(id) is byte[] zip ? Results.Bytes(zip, "application/zip") : Results.NotFound());
+			app.MapGet("/bim/models/{buildingBaseID:int}/model.json", (int buildingBaseID) => FieldService.BimModelDownload(store, buildingBaseID));
 			app.MapPost("/binaryupload.aspx", context => Answer(context, new UploadService(store).Handle));
 			app.MapGet("/files/{uploadID}/{name}", (HttpContext context) => FieldService.FileStoreDownload(store, context));
 			app.MapGet("/reports/{key}/{name}", (HttpContext context) => FieldService.ReportDownload(store, context));
 			app.MapGet("/activityfiles/{guid}/{name}", (string guid) => FieldService.ActivityFileDownload(store, guid));
+			// The forms of PDF-type checklist templates, from files/.
+			app.MapGet("/checklistforms/{name}", (string name) => File.Exists(Path.Combine(AppContext.BaseDirectory, "files", Path.GetFileName(name)))
+				? Results.File(Path.Combine(AppContext.BaseDirectory, "files", Path.GetFileName(name)), "application/pdf") : Results.NotFound());
+			app.MapGet("/captures/{slot}.jpg", (string slot) => FieldService.CaptureDownload(store, slot));
+			app.MapGet("/taskfiles/{slot}/{name}", (string slot) => FieldService.TaskFileDownload(store, slot));
 			app.Start();
 			return new Server(app, store);
 		}

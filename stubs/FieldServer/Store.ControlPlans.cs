@@ -22,6 +22,22 @@ namespace FieldServer
 		public List<APP_ControlPlan> ControlPlansOf(int projectID) =>
 			ControlPlans.FirstOrDefault(c => c.ProjectID == projectID)?.Plans ?? new List<APP_ControlPlan>();
 
+		/// <summary>
+		/// The zone layers of each project (seeded): the zones the plans' items and the registrations name.
+		/// </summary>
+		public List<SeedZoneLayers> ZoneLayers { get; set; } = new List<SeedZoneLayers>();
+
+		public List<APP_ZoneLayer> ZoneLayersOf(int projectID) =>
+			ZoneLayers.FirstOrDefault(z => z.ProjectID == projectID)?.Layers ?? new List<APP_ZoneLayer>();
+
+		/// <summary>
+		/// Per project, the users who see its plans and registrations but make no registrations.
+		/// </summary>
+		public List<SeedControlPlanReaders> ControlPlanReaders { get; set; } = new List<SeedControlPlanReaders>();
+
+		public bool IsControlPlanReader(int projectID, int userID) =>
+			ControlPlanReaders.Any(c => c.ProjectID == projectID && c.UserIDs.Contains(userID));
+
 		public List<StoredRegistration> RegistrationsOf(int projectID)
 		{
 			lock (ControlPlanLock)
@@ -56,6 +72,8 @@ namespace FieldServer
 					ModifiedString = x.Modified.ToString("yyyy-MM-dd HH:mm"),
 					StatusColor = 0x43A047,
 					Locations = x.Zones.Count == 0 ? new List<LocationCompactItem>() : new List<LocationCompactItem> { new LocationCompactItem { Zones = x.Zones } },
+					// The filter page reads Location, a list locked to a zone Locations.
+					Location = x.Zones.Count == 0 ? null : new LocationCompactItem { Zones = x.Zones },
 					ControlPlanID = x.ControlPlanID,
 					ControlPlanItemIDs = x.ItemIDs,
 					Status = ChecklistStatusEnum.Completed,
@@ -68,6 +86,18 @@ namespace FieldServer
 	{
 		public int ProjectID { get; set; }
 		public List<APP_ControlPlan> Plans { get; set; } = new List<APP_ControlPlan>();
+	}
+
+	public class SeedControlPlanReaders
+	{
+		public int ProjectID { get; set; }
+		public List<int> UserIDs { get; set; } = new List<int>();
+	}
+
+	public class SeedZoneLayers
+	{
+		public int ProjectID { get; set; }
+		public List<APP_ZoneLayer> Layers { get; set; } = new List<APP_ZoneLayer>();
 	}
 
 	/// <summary>

@@ -85,6 +85,7 @@ namespace FieldServer
 		public int? WorkPackageID { get; set; }
 		public string WorkPackageName { get; set; }
 		public int? DisciplineID { get; set; }
+		public int? RfiTaskTypeID { get; set; }
 		public List<int> UserIDs { get; set; } = new List<int>();
 	}
 
@@ -115,10 +116,22 @@ namespace FieldServer
 		public List<PropertyValue> Properties { get; set; } = new List<PropertyValue>();
 		public List<PostLocation> Locations { get; set; } = new List<PostLocation>();
 		/// <summary>
+		/// The observation a safety issue was made from.
+		/// </summary>
+		public int? LinkToTaskID { get; set; }
+		/// <summary>
 		/// Attachments: the file name and the upload slot holding the bytes.
 		/// </summary>
 		public List<StoredAttachment> Attachments { get; set; } = new List<StoredAttachment>();
 		public List<StoredLogEntry> Log { get; set; } = new List<StoredLogEntry>();
+		/// <summary>
+		/// The checklist item the task was made from: the checklist (by ID, or by Guid while it was
+		/// new), the item's key and its repetition instance.
+		/// </summary>
+		public int ChecklistID { get; set; }
+		public string ChecklistGuid { get; set; }
+		public string ChecklistItemKey { get; set; }
+		public string ChecklistItemInstanceID { get; set; }
 	}
 
 	public class StoredAttachment

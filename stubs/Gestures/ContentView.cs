@@ -54,5 +54,14 @@ namespace MR.Gestures
         {
             gestures.RaiseTap(this, Bounds, position);
         }
+
+        /// <summary>
+        /// A one-finger drag on the view from one position to another; held runs while the finger
+        /// rests before it moves.
+        /// </summary>
+        public void RaisePan(Point from, Point to, Action held = null)
+        {
+            gestures.RaisePan(this, Bounds, from, to, held);
+        }
     }
 }

@@ -47,6 +47,20 @@ namespace MR.Gestures
             Raise(element, Tapped, TappedCommandProperty, new TapEventArgs { Touches = touches, ViewPosition = bounds });
         }
 
+        /// <summary>
+        /// One finger put down at from, moved to to and lifted: Down, Panning, Panned, Up; held runs
+        /// while the finger rests before it moves.
+        /// </summary>
+        public void RaisePan(BindableObject element, Rectangle bounds, Point from, Point to, Action held)
+        {
+            var delta = new Point(to.X - from.X, to.Y - from.Y);
+            Raise(element, Down, DownCommandProperty, new DownUpEventArgs { Touches = new[] { from }, ViewPosition = bounds });
+            held?.Invoke();
+            Raise(element, Panning, null, new PanEventArgs { Touches = new[] { to }, DeltaDistance = delta, ViewPosition = bounds });
+            Raise(element, Panned, null, new PanEventArgs { Touches = new[] { to }, DeltaDistance = delta, ViewPosition = bounds });
+            Raise(element, Up, UpCommandProperty, new DownUpEventArgs { Touches = new[] { to }, ViewPosition = bounds });
+        }
+
         private static void Raise<T>(BindableObject element, EventHandler<T> handler, BindableProperty command, T args)
         {
             handler?.Invoke(element, args);

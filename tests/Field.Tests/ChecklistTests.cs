@@ -99,6 +99,67 @@ namespace Field.Tests
 		}
 
 		[Fact]
+		public void AnItemGetsAPhotoACommentAndATaskThatTheServerHoldsAndTheReopenedItemShows()
+		{
+			var area = "Slab " + Guid.NewGuid().ToString("N").Substring(0, 6);
+			var title = "Fix cover " + area;
+			var photo = System.IO.Path.Combine(AppContext.BaseDirectory, "files", "facade-photo.png");
+			var store = _server.Server.Store;
+			using (var app = NewConcreteInspection("row: Rebar cover"))
+			{
+				app.Do("type Area " + area);
+				app.Do("tap Rebar cover");
+				app.WaitFor("row: Comment | entry [Comment]:");
+				app.Do("pick " + photo);
+				app.Do("tap Add photo");
+				app.Do("tap Photo library");
+				app.Do("type Comment Cover too thin");
+
+				// A new checklist is saved before a task is attached to its item.
+				Assert.Contains("-- alert Do you want to save the checklist?", app.Do("tap Add task"));
+				app.Do("tap Save and continue");
+				app.WaitFor("row: (N) Note");
+				app.FillInTask("(N) Note", "Electrician", title, "Add spacers");
+				app.Do("tap Send");
+				app.Do("tap Send without location");
+				var item = app.WaitFor("row: N\n");
+				Assert.Contains("row: Photos | facade-photo.png | button: Add photo", item);
+				Assert.Contains("row: Comment | entry [Comment]: Cover too thin", item);
+				app.Do("back");
+				app.Do("tap Save");
+				app.WaitFor("| " + area);
+
+				// The checklist and the task go through the outbox each.
+				StoredChecklist saved = null;
+				StoredTask task = null;
+				for (var i = 0; i < 40 && (saved == null || task == null); i++)
+				{
+					Thread.Sleep(250);
+					app.Do("show");
+					lock (store.ChecklistLock)
+						saved = store.Checklists.Checklists.SingleOrDefault(c => c.Items.Any(x => x.Key == "h-area" && x.Value == area) && c.Items.Any(x => x.Key == "b-rebar" && x.Comment == "Cover too thin"));
+					task = store.TasksOf(101).SingleOrDefault(t => t.Title == title);
+				}
+				Assert.NotNull(saved);
+				Assert.NotNull(task);
+				Assert.Equal((saved.Guid, "b-rebar", "Add spacers"), (task.ChecklistGuid, task.ChecklistItemKey, task.Description));
+				lock (store.ChecklistLock)
+				{
+					var attachment = saved.Items.Single(x => x.Key == "b-rebar" && x.DataTypeEnum == Field.Service.ChecklistItemDataTypeEnum.Attachment);
+					lock (store.TaskLock)
+						Assert.Equal(System.IO.File.ReadAllBytes(photo), store.UploadSlots[attachment.BinaryStoreGuid]);
+				}
+
+				app.Do("tap CI-" + saved.Number);
+				app.WaitFor("entry [Area]: " + area);
+				app.Do("tap Rebar cover");
+				var reopened = app.WaitFor("row: N-" + task.TaskID);
+				Assert.Contains("row: Comment | entry [Comment]: Cover too thin", reopened);
+				Assert.Contains("row: Photos | " + saved.Modified.ToString("MM/dd/yyyy") + " | button: Add photo", reopened);
+			}
+		}
+
+		[Fact]
 		public void ARowsMoreButtonDownloadsTheChecklistPdfButNotWhileItWaitsInTheOutbox()
 		{
 			var area = "Slab " + Guid.NewGuid().ToString("N").Substring(0, 6);
@@ -139,6 +200,45 @@ namespace Field.Tests
 						&& System.Text.Encoding.Latin1.GetString(pdf).Contains(row + "  Concrete inspection")
 						&& System.Text.Encoding.Latin1.GetString(pdf).Contains("Area: " + area)
 						&& System.Text.Encoding.Latin1.GetString(pdf).Contains("Remarks: Patched"));
+			}
+		}
+
+		[Fact]
+		public void APdfTypeChecklistIsFilledInOnItsFormCompletedSavedHeldByTheServerAndShowsItsFieldsWhenReopened()
+		{
+			var job = "Hot work " + Guid.NewGuid().ToString("N").Substring(0, 6);
+			using (var app = new HostSession())
+			{
+				app.LogIn("local/anna@example.com", "anna-pass", "Harbour House");
+				app.Do("tap Forms");
+				app.WaitFor("row: Work permit");
+				app.Do("tap Work permit");
+				app.WaitFor("toolbar: Plus");
+				app.Do("tap Plus");
+				Assert.Contains("pdf field [Job]: \npdf field [Issued to]:", app.WaitFor("pdf field [Issued to]"));
+				app.Do("type Job " + job);
+				app.Do("type Issued to Bo Lind");
+				app.Do("tap ● Started");
+				app.Do("tap Completed");
+				app.Do("back");
+				app.Do("tap Save");
+				app.WaitFor("button: Completed (");
+				app.Do("tap Completed");
+				var list = app.WaitFor("| " + job);
+
+				StoredChecklist saved;
+				lock (_server.Server.Store.ChecklistLock)
+					saved = _server.Server.Store.Checklists.Checklists.Single(c => c.Items.Any(i => i.Key == "p-job" && i.Value == job));
+				Assert.True(saved.Closed);
+				Assert.Equal(151, saved.TemplateID);
+				Assert.Equal("Bo Lind", saved.Items.Single(i => i.Key == "p-to").Value);
+				Assert.Contains("row: WP-" + saved.Number + " | " + job, list);
+
+				app.Do("tap WP-" + saved.Number);
+				var reopened = app.WaitFor("pdf field [Job]: " + job);
+				Assert.Contains("== WP-" + saved.Number + "\n", reopened);
+				Assert.Contains("● Completed", reopened);
+				Assert.Contains("pdf field [Issued to]: Bo Lind", reopened);
 			}
 		}
 

@@ -49,10 +49,21 @@ namespace Field.Tests
 				Assert.Contains("row: # Casting", plan);
 				Assert.Contains("row: 2.2 Curing", plan);
 
-				var item = app.Do("tap 1.1 Rebar cover");
+				app.Do("tap 1.1 Rebar cover");
+				var item = app.WaitFor("row: IP-5012 1.1 Rebar cover");
 				Assert.StartsWith("== 1.1", item);
 				Assert.Contains("toolbar: Plus", item);
-				Assert.Contains("toolbar: Filter", item);
+				Assert.Contains("row: IP-5011 1.1 Rebar cover | Bo Holm · Cover 40 mm in the pit", item);
+
+				// The filter's zones come from the project's zone layers; the list keeps the registrations in them.
+				app.Do("tap Filter");
+				Assert.Contains("row: Level 0", app.Do("tap Zone"));
+				app.Do("tap Level 0");
+				app.Do("tap OK");
+				var filtered = app.Do("tap OK");
+				Assert.Contains("row: IP-5011 1.1 Rebar cover", filtered);
+				Assert.DoesNotContain("IP-5012", filtered);
+				Assert.Contains("1 registration\n(Level 0)", filtered);
 
 				app.Do("back");
 				app.Do("back");
@@ -66,8 +77,52 @@ namespace Field.Tests
 			}
 		}
 
+		/// <summary>
+		/// From a point in a zone of a drawing, the plan's items show their completion in that zone
+		/// (the server counts the item's zones and the registrations in them); a registration made
+		/// there fills the item's ring.
+		/// </summary>
 		[Fact]
-		public void RegistrationNeedsPhotoOrCommentAsksForLocationAndIsStored()
+		public void ItemsShowTheirCompletionInTheZoneOfARegistrationMadeThere()
+		{
+			using (var app = LogInToHarbourHouse())
+			{
+				app.Do("tap Locations");
+				app.OpenDrawing("Level 1", "A-101 Plan level 1", "room: 102 Office");
+				// Below the rooms, in the zone "Level 1" of the zone layer "Levels".
+				app.Do("tap point 12, 10");
+				app.WaitFor("New registration");
+				app.Do("tap New registration");
+				app.Do("tap Inspection plans");
+				app.Do("tap Structure inspection plan");
+				var plan = app.WaitFor("row: 2.2 Curing | donut:");
+				Assert.Contains("row: 1.1 Rebar cover | donut: -", plan);
+				Assert.Contains("row: 1.3 Slab rebar | donut: 0%", plan);
+				Assert.Contains("row: 2.1 Concrete casting | donut: 0%", plan);
+
+				app.Do("tap 1.3 Slab rebar");
+				app.Do("tap New check");
+				app.Do("type Comment Slab rebar checked in level 1");
+				app.Do("tap Save");
+				var clock = System.Diagnostics.Stopwatch.StartNew();
+				while (!_server.Server.Store.RegistrationsOf(101).Any(x => x.Comment == "Slab rebar checked in level 1") && clock.Elapsed < TimeSpan.FromMinutes(2))
+					app.Do("show");
+				var stored = _server.Server.Store.RegistrationsOf(101).Single(x => x.Comment == "Slab rebar checked in level 1");
+				Assert.Equal(new[] { "Level 1" }, stored.Zones);
+
+				// A new check at the same point, its type chosen again: the item is complete in the zone.
+				app.Do("tap point 12, 10");
+				app.WaitFor("Create");
+				app.Do("tap Create");
+				app.Do("tap Reinforcement");
+				plan = app.WaitFor("row: 1.3 Slab rebar | donut: 100%");
+				Assert.Contains("row: 1.3 Slab rebar | donut: 100%", plan);
+				Assert.Contains("row: 2.1 Concrete casting | donut: 0%", plan);
+			}
+		}
+
+		[Fact]
+		public void RegistrationNeedsPhotoOrCommentAndAnInspectionPointAsksForLocationAndIsStored()
 		{
 			using (var app = LogInToHarbourHouse())
 			{
@@ -83,8 +138,18 @@ namespace Field.Tests
 				Assert.Contains("-- alert Photo or comment is required", app.Do("tap Save"));
 				app.Do("tap OK");
 
-				// No location: asked first; cancel keeps the page.
+				// No inspection point: refused.
 				app.Do("type Comment Spacing 150 mm checked on axis B");
+				app.Do("tap Add or remove");
+				app.Do("tap 1.2 Rebar spacing");
+				app.Do("tap OK");
+				Assert.Contains("-- alert No inspection points", app.Do("tap Save"));
+				app.Do("tap OK");
+				app.Do("tap Add or remove");
+				app.Do("tap 1.2 Rebar spacing");
+				app.Do("tap OK");
+
+				// No location: asked first; cancel keeps the page.
 				Assert.Contains("-- alert No location", app.Do("tap Save"));
 				Assert.StartsWith("== Reinforcement", app.Do("tap Cancel"));
 				Assert.Empty(_server.Server.Store.RegistrationsOf(101).Where(x => x.Comment == "Spacing 150 mm checked on axis B"));
@@ -112,8 +177,40 @@ namespace Field.Tests
 			}
 		}
 
+		/// <summary>
+		/// A user of the project who can't make registrations on its plans (a reader in the seed)
+		/// gets a registration as the print service's PDF instead of the editor.
+		/// </summary>
 		[Fact]
-		public void PhotoAlbumIsRefusedWithoutPhotosAndWithoutLocation()
+		public async System.Threading.Tasks.Task AUserWithoutCreateRightsGetsTheRegistrationAsPdf()
+		{
+			var comment = "Spacing read " + Guid.NewGuid().ToString("N").Substring(0, 6);
+			var anna = await new CalbedexID.ClientLib.Portable.Login.IDClient("http://localhost:54799/id/service.aspx").LoginAsync("anna@example.com", "anna-pass");
+			var field = new Field.Service.FieldServiceMobileClient(new Field.Service.BasicRequestInfo { Session = new Field.Service.SessionRequest { Auth = anna.Auth } }, 101,
+				"http://localhost:54799/EntryPoints/Mobile/FieldServiceMobile.aspx");
+			field.CommitControlPlanRegistration(new Field.Service.APP_PostControlPlanRegistration { Guid = Guid.NewGuid().ToString(), ItemIDs = new List<int> { 2012 }, ControlPlanID = 201, Comment = comment, Photos = new List<Field.Service.PostImage>() });
+			var row = "IP-" + _server.Server.Store.RegistrationsOf(101).Single(x => x.Comment == comment).ID + " 1.2 Rebar spacing";
+
+			using (var app = new HostSession())
+			{
+				app.LogIn("local/eva@example.com", "eva-pass", "Harbour House");
+				app.WaitFor("Inspection plans");
+				app.Do("tap Inspection plans");
+				app.WaitFor("Structure inspection plan");
+				app.Do("tap Structure inspection plan");
+				app.Do("tap 1.2 Rebar spacing");
+				Assert.DoesNotContain("toolbar: Plus", app.WaitFor("row: " + row));
+				app.Do("tap " + row);
+				var pdf = app.WaitFor("1 pages");
+				Assert.StartsWith("== " + row, pdf);
+				lock (_server.Server.Store.TaskLock)
+					Assert.Contains(_server.Server.Store.ReportPdfs.Values, p => System.Text.Encoding.Latin1.GetString(p).Contains(row + "  Structure inspection plan")
+						&& System.Text.Encoding.Latin1.GetString(p).Contains("Comment: " + comment));
+			}
+		}
+
+		[Fact]
+		public void PhotoAlbumIsRefusedWithoutPhotosLocationOrNameAndWithANameOver50Characters()
 		{
 			var photo = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "controlplan-test-photo.png");
 			System.IO.File.WriteAllBytes(photo, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGP4z8AAAAMBAQDJ/pLvAAAAAElFTkSuQmCC"));
@@ -135,7 +232,75 @@ namespace Field.Tests
 
 				Assert.Contains("-- alert Location is required", app.Do("tap Save"));
 				app.Do("tap OK");
+
+				// A room chosen on a drawing gives the location; then the name is checked.
+				app.Do("tap More");
+				app.Do("tap Change location");
+				app.OpenDrawing("Level 1", "A-101 Plan level 1", "room: 102 Office");
+				app.Do("tap room 102 Office");
+				app.WaitFor("Choose");
+				app.Do("tap Choose");
+				app.Do("tap More");
+				app.Do("tap Rename");
+				app.Do("type Location name ");
+				app.Do("tap OK");
+				Assert.Contains("-- alert Name is required", app.Do("tap Save"));
+				app.Do("tap OK");
+
+				app.Do("tap More");
+				app.Do("tap Rename");
+				app.Do("type Location name " + new string('x', 51));
+				app.Do("tap OK");
+				Assert.Contains("-- alert Name is too long", app.Do("tap Save"));
+				app.Do("tap OK");
 				Assert.Equal(pointsBefore, _server.Server.Store.CapturePointsOf(101).Count);
+			}
+		}
+
+		[Fact]
+		public void A360PhotoTakenInARoomAndOneQuickAddedFromItsDrawingCalloutAreStoredWithThePoint()
+		{
+			var photo = System.IO.Path.Combine(AppContext.BaseDirectory, "files", "facade-photo.png");
+			using (var app = LogInToHarbourHouse())
+			{
+				app.Do("tap Locations");
+				app.OpenDrawing("Level 1", "A-101 Plan level 1", "room: 101 Lobby");
+				app.Do("tap room 101 Lobby");
+				app.WaitFor("New registration");
+				app.Do("tap New registration");
+				app.WaitFor("button: 360 photo");
+				app.Do("tap 360 photo");
+				app.WaitFor("row: New 360 photo");
+				app.Do("tap New 360 photo");
+				app.WaitFor("No 360 photos");
+
+				// The 360 camera takes the picked file.
+				app.Do("pick " + photo);
+				Assert.Contains("1 of 1", app.Do("tap Add"));
+				app.Do("tap Save");
+				app.WaitFor("sign: Lobby 101 (");
+				StoredCapturePoint Point() => _server.Server.Store.CapturePointsOf(101).SingleOrDefault(p => p.Location?.RoomExternalID == "R-101" && p.Items.Any(i => i.Type == Field.Service.CaptureTypeEnum.Image360));
+				var clock = System.Diagnostics.Stopwatch.StartNew();
+				while (Point() == null && clock.Elapsed < TimeSpan.FromMinutes(2))
+					app.Do("show");
+				Assert.Equal("Lobby 101", Point().Name);
+
+				// The point's callout on the drawing adds a 360 photo to it.
+				app.Do("tap pin Lobby 101");
+				app.WaitFor("360 photos");
+				app.Do("pick " + photo);
+				var preview = app.Do("tap Add");
+				Assert.StartsWith("== 360 photo", preview);
+				Assert.StartsWith("== DrawingPage", app.Do("tap Use photo"));
+				while (Point().Items.Count < 2 && clock.Elapsed < TimeSpan.FromMinutes(4))
+					app.Do("show");
+				Assert.Equal(2, Point().Items.Count(i => i.Type == Field.Service.CaptureTypeEnum.Image360));
+				Assert.Equal("A-101", Point().Location.DrawingExternalID);
+
+				app.Do("tap pin Lobby 101");
+				app.WaitFor("360 photos");
+				app.Do("tap Lobby 101");
+				Assert.Contains("360° photo: ", app.WaitFor("2 of 2"));
 			}
 		}
 

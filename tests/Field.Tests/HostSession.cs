@@ -80,6 +80,38 @@ namespace Field.Tests
 		}
 
 		/// <summary>
+		/// From a page that offers "Select location": Main building's level and its drawing, until
+		/// the drawing shows the given text (a room or sign).
+		/// </summary>
+		public string OpenDrawing(string level, string drawing, string shown)
+		{
+			WaitFor("Select location");
+			Do("tap Select location");
+			WaitFor("row: Main building");
+			Do("tap Main building");
+			WaitFor("row: " + level);
+			Do("tap " + level);
+			WaitFor(drawing);
+			Do("tap " + drawing);
+			return WaitFor(shown);
+		}
+
+		/// <summary>
+		/// On the compose page's type list: picks the type and the responsible, takes the subject as
+		/// typed and types the description; the screen after that.
+		/// </summary>
+		public string FillInTask(string type, string responsible, string subject, string description)
+		{
+			Do("tap " + type);
+			Do("tap Responsible *");
+			Do("tap " + responsible);
+			Do("tap Subject *");
+			Do("type Subject " + subject);
+			Do("tap Use \"" + subject + "\"");
+			return Do("type Description " + description);
+		}
+
+		/// <summary>
 		/// Types the e-mail and password on the login page, logs in and, given a project, picks it.
 		/// </summary>
 		public string LogIn(string email, string password, string project = null)

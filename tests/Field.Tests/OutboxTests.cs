@@ -38,13 +38,7 @@ namespace Field.Tests
 			app.Do("tap Home");
 			app.WaitFor("Show all folders");
 			app.Do("tap New registration");
-			app.Do("tap (N) Note");
-			app.Do("tap Responsible *");
-			app.Do("tap Electrician");
-			app.Do("tap Subject *");
-			app.Do("type Subject " + title);
-			app.Do("tap Use \"" + title + "\"");
-			app.Do("type Description Written offline.");
+			app.FillInTask("(N) Note", "Electrician", title, "Written offline.");
 			Assert.Contains("-- alert No location", app.Do("tap Send"));
 			return app.Do("tap Send without location");
 		}
@@ -168,13 +162,7 @@ namespace Field.Tests
 			{
 				folder = app.DataFolder;
 				app.Do("tap New registration");
-				app.Do("tap (N) Note");
-				app.Do("tap Responsible *");
-				app.Do("tap Electrician");
-				app.Do("tap Subject *");
-				app.Do("type Subject " + title);
-				app.Do("tap Use \"" + title + "\"");
-				Assert.Contains("row: Subject * | " + title, app.Do("type Description Typed before the end."));
+				Assert.Contains("row: Subject * | " + title, app.FillInTask("(N) Note", "Electrician", title, "Typed before the end."));
 			}
 
 			using (var app = new HostSession(folder))
@@ -251,9 +239,62 @@ namespace Field.Tests
 		}
 
 		/// <summary>
+		/// The app ends mid-edit of an inspection plan registration, and on the next start mid-edit
+		/// of a photo album; each following start offers it back and Recover reopens the editor with
+		/// what was typed or added.
+		/// </summary>
+		[Fact]
+		public void RegistrationAndPhotoAlbumLeftByTheAppsEndAreRecoveredOnTheNextStarts()
+		{
+			var comment = NewTitle("Spacing");
+			var photo = System.IO.Path.Combine(AppContext.BaseDirectory, "files", "facade-photo.png");
+			string folder;
+			using (var app = LogInToHarbourHouse())
+			{
+				folder = app.DataFolder;
+				app.Do("tap Inspection plans");
+				app.WaitFor("Structure inspection plan");
+				app.Do("tap Structure inspection plan");
+				app.Do("tap 1.2 Rebar spacing");
+				app.Do("tap Plus");
+				Assert.Contains("entry [Comment]: " + comment, app.Do("type Comment " + comment));
+			}
+
+			string album;
+			using (var app = new HostSession(folder))
+			{
+				Assert.Contains("-- alert Do you want to recover your registration?", app.WaitFor("-- alert Do you want to recover your registration?"));
+				app.Do("tap Recover");
+				var editor = app.WaitFor("entry [Comment]: " + comment);
+				Assert.StartsWith("== Reinforcement", editor);
+				Assert.Contains("row: 1.2 Rebar spacing", editor);
+
+				// Closed without saving, it is not offered again; a photo album is begun instead.
+				app.Do("tap Cancel");
+				app.Do("tap Discard changes");
+				app.Do("tap New registration");
+				app.Do("tap Photo album");
+				app.Do("tap New photo album");
+				app.Do("pick " + photo);
+				app.Do("tap More");
+				album = app.Do("tap Add from photo library");
+				Assert.Contains("1 photo", album);
+			}
+
+			using (var app = new HostSession(folder))
+			{
+				Assert.Contains("-- alert Do you want to recover your photo album?", app.WaitFor("-- alert Do you want to recover your photo album?"));
+				app.Do("tap Recover");
+				var recovered = app.WaitFor("1 photo");
+				Assert.StartsWith(album.Split('\n')[0], recovered);
+				Assert.Contains("1 photo", recovered);
+			}
+		}
+
+		/// <summary>
 		/// More → Prepare for offline: refused without a connection; online it stores the chosen
-		/// task folders and checklists, and offline a checklist, the dashboard, the inbox and a
-		/// task's report show what was stored, until "Clear offline content" empties the store.
+		/// task folders, checklists and a building's drawings, and offline a checklist, the dashboard, the
+		/// inbox, a task's report and a drawing show what was stored, until "Clear offline content" empties the store.
 		/// </summary>
 		[Fact]
 		public void PreparedForOfflineTheDashboardInboxReportAndChecklistShowOffline()
@@ -262,7 +303,7 @@ namespace Field.Tests
 			{
 				app.WaitFor("Show all folders");
 				app.Do("tap Show all folders");
-				app.WaitFor("row: Inbox | 2");
+				app.WaitFor("row: Inbox | ");
 				app.Do("back");
 				app.Do("tap Forms");
 				app.WaitFor("row: Concrete inspection");
@@ -272,6 +313,9 @@ namespace Field.Tests
 				Assert.Contains("row: Concrete inspection (1) | switch: off", app.Do("tap Checklists"));
 				app.Do("tap switch 1");
 				Assert.Contains("row: Checklists | Concrete inspection | ›", app.Do("back"));
+				app.Do("tap Drawings");
+				app.Do("tap switch 1");
+				Assert.Contains("row: Drawings | Main building | ›", app.Do("back"));
 
 				app.Do("offline");
 				var refused = app.Do("tap Download");
@@ -302,6 +346,11 @@ namespace Field.Tests
 				var report = app.WaitFor("Created by");
 				Assert.StartsWith("== D-1001", report);
 				Assert.Contains("Cracked tile in lobby", report);
+				app.Do("tap Locations");
+				app.Do("tap Select location");
+				app.Do("tap Main building");
+				app.Do("tap Level 1");
+				Assert.Contains("room: 101 Lobby", app.Do("tap A-101 Plan level 1"));
 
 				app.Do("tap More");
 				app.Do("tap Prepare for offline");

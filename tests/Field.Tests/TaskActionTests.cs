@@ -147,6 +147,76 @@ namespace Field.Tests
 		}
 
 		[Fact]
+		public void RfiIsClosedAndAnObservationBecomesASafetyIssue()
+		{
+			var store = _server.Server.Store;
+			var question = "Door height " + Guid.NewGuid().ToString("N").Substring(0, 6);
+			var title = "Open shaft " + Guid.NewGuid().ToString("N").Substring(0, 6);
+			using (var app = new HostSession())
+			{
+				app.LogIn("local/anna@example.com", "anna-pass", "Harbour House");
+				// A new RFI to the site answers' role goes out as a forward from the design team above it.
+				app.WaitFor("New registration");
+				app.Do("tap New registration");
+				app.WaitFor("row: (RFI) Request for information");
+				app.FillInTask("(RFI) Request for information", "Site answers", question, "Which door height?");
+				app.Do("tap Send");
+				app.Do("tap Send without location");
+				StoredTask rfi = null;
+				for (var i = 0; i < 20 && (rfi = store.TasksOf(101).FirstOrDefault(t => t.Title == question)) == null; i++)
+					app.Do("show");
+				Assert.NotNull(rfi);
+				Assert.Equal((6, 15, (int?)16), (rfi.TypeID, rfi.ResponsibleRoleID, rfi.CreatedForRoleID));
+
+				// The dashboard's button opens an observation of the project's observation template.
+				app.WaitFor("Safety observation");
+				Assert.StartsWith("== Safety observation", app.Do("tap Safety observation"));
+				app.Do("tap Subject *");
+				app.Do("type Subject " + title);
+				app.Do("tap Use \"" + title + "\"");
+				app.Do("type Description No cover on the shaft.");
+				app.Do("tap Send");
+				app.Do("tap Send without location");
+				StoredTask observation = null;
+				for (var i = 0; i < 20 && (observation = store.TasksOf(101).FirstOrDefault(t => t.Title == title)) == null; i++)
+					app.Do("show");
+				Assert.NotNull(observation);
+				Assert.Equal((3, 17), (observation.TypeID, observation.ResponsibleRoleID));
+
+				app.WaitFor("Show all folders");
+				app.Do("tap Show all folders");
+				app.WaitFor("row: Inbox |");
+				app.Do("tap Inbox");
+				Assert.Contains("row: " + question + " | RFI-" + rfi.TaskID, app.WaitFor("row: " + title + " | SO-" + observation.TaskID));
+				var sheet = TapWhenConfigured(app, "tap " + rfi.Title + " | ⋯");
+				Assert.Contains("button: Request info", sheet);
+				app.Do("tap Approve, close");
+				app.Do("type Description Use 2.1 m doors.");
+				app.Do("tap Send");
+
+				// The observation, made a safety issue for the safety crew.
+				Assert.Contains("button: Create safety issue", app.Do("tap " + title + " | ⋯"));
+				app.Do("tap Create safety issue");
+				var compose = app.WaitFor("row: Archive linked observation | switch: on");
+				Assert.Contains("row: Responsible * | Safety crew | Holm El", compose);
+				Assert.Contains("entry [Description]: No cover on the shaft.", compose);
+				app.Do("tap Send");
+				StoredTask issue = null;
+				for (var i = 0; i < 20 && ((issue = store.TasksOf(101).FirstOrDefault(t => t.Title == title && t.TypeID == 7)) == null || rfi.State == FolderFilterKindEnum.Inbox); i++)
+					app.Do("show");
+				Assert.NotNull(issue);
+				Assert.Equal((18, observation.TaskID), (issue.ResponsibleRoleID, issue.LinkToTaskID));
+				Assert.Equal(FolderFilterKindEnum.Archived, observation.State);
+				Assert.Equal(FolderFilterKindEnum.ApprovedClosedRfi, rfi.State);
+				Assert.Equal("Use 2.1 m doors.", rfi.Log.Last().Text);
+
+				app.Do("back");
+				app.Do("tap Ongoing");
+				Assert.Contains("row: " + title + " | SI-" + issue.TaskID, app.WaitFor("row: " + title + " | SI-" + issue.TaskID));
+			}
+		}
+
+		[Fact]
 		public void ReportDownloadsItsPdfRemindsAndRequestsExternalInput()
 		{
 			var task = TaskForAnna("Blocked drain " + Guid.NewGuid().ToString("N").Substring(0, 6));
@@ -206,13 +276,7 @@ namespace Field.Tests
 				app.LogIn("local/anna@example.com", "anna-pass", "Harbour House");
 				app.WaitFor("Show all folders");
 				app.Do("tap New registration");
-				app.Do("tap (N) Note");
-				app.Do("tap Responsible *");
-				app.Do("tap Electrician");
-				app.Do("tap Subject *");
-				app.Do("type Subject " + title);
-				app.Do("tap Use \"" + title + "\"");
-				app.Do("type Description Half done.");
+				app.FillInTask("(N) Note", "Electrician", title, "Half done.");
 				app.Do("tap Save draft");
 
 				StoredDraft draft = null;

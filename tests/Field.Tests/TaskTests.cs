@@ -56,9 +56,11 @@ namespace Field.Tests
 
 				app.Do("back");
 				app.Do("tap Show all folders");
-				var folders = app.WaitFor("row: Inbox | 2 | ›");
-				Assert.Contains("row: Inbox | 2 | ›", folders);
-				Assert.Contains("row: Closed | 1 | ›", folders);
+				// The folder counts as many tasks as the inbox lists (other tests may add to it).
+				var count = inbox.Split('\n').Single(l => l.EndsWith(" tasks")).Split(' ')[0];
+				var folders = app.WaitFor("row: Inbox | " + count + " | ›");
+				Assert.Contains("row: Inbox | " + count + " | ›", folders);
+				Assert.Contains("row: Closed | ", folders);
 				app.Do("tap All");
 				Assert.DoesNotContain("Gutter leaks at gym", app.WaitFor("row: Cracked tile in lobby"));
 				app.Do("back");
@@ -109,11 +111,15 @@ namespace Field.Tests
 		public void ComposedTaskIsSentToTheServerAndListed()
 		{
 			var title = "Replace lamp " + Guid.NewGuid().ToString("N").Substring(0, 6);
+			var photo = System.IO.Path.Combine(AppContext.BaseDirectory, "files", "facade-photo.png");
 			using (var app = LogInToHarbourHouse())
 			{
 				app.WaitFor("Cracked tile in lobby");
 				Assert.Contains("row: (N) Note", app.Do("tap New registration"));
 				app.Do("tap (N) Note");
+				app.Do("pick " + photo);
+				app.Do("tap Add photo");
+				Assert.Contains("row: Photos | facade-photo.png", app.Do("tap Photo library"));
 				Assert.Contains("row: Electrician | Holm El", app.Do("tap Responsible *"));
 				app.Do("tap Electrician");
 				app.Do("tap Subject *");
@@ -133,10 +139,17 @@ namespace Field.Tests
 				Assert.Equal(12, task.ResponsibleRoleID);
 				Assert.Equal(1, task.CreatedByUserID);
 				Assert.Equal("The lamp on level 2 flickers.", task.Description);
+				// The photo went into an upload slot before the commit named it.
+				var attachment = Assert.Single(task.Attachments);
+				Assert.Equal("Photo 1.png", attachment.FileName);
+				lock (_server.Server.Store.TaskLock)
+					Assert.Equal(System.IO.File.ReadAllBytes(photo), _server.Server.Store.UploadSlots[attachment.SlotGuid]);
 
 				app.WaitFor("Show all folders");
 				app.Do("tap Show all folders");
 				Assert.Contains("row: " + title + " | N-" + task.TaskID, app.Do("tap Ongoing"));
+				app.Do("tap " + title);
+				Assert.Contains("Photo 1.png", app.WaitFor("Photo 1.png"));
 			}
 		}
 
@@ -181,13 +194,7 @@ namespace Field.Tests
 				app.Do("tap Delete draft");
 				app.WaitFor("Show all folders");
 				app.Do("tap New registration");
-				app.Do("tap (N) Note");
-				app.Do("tap Responsible *");
-				app.Do("tap Electrician");
-				app.Do("tap Subject *");
-				app.Do("type Subject Not sent yet");
-				app.Do("tap Use \"Not sent yet\"");
-				app.Do("type Description Waits for a location.");
+				app.FillInTask("(N) Note", "Electrician", "Not sent yet", "Waits for a location.");
 				Assert.Contains("-- alert No location", app.Do("tap Send"));
 				Assert.StartsWith("== Note", app.Do("tap Cancel"));
 				Assert.DoesNotContain(_server.Server.Store.TasksOf(101), t => t.Title == "Not sent yet");

@@ -429,7 +429,7 @@ namespace Field.Views
 
             formSections.Add(new FormSection
             {
-                Children = GetPropertyDefinitionFormEntries()
+                Children = GetAdditionalFieldsFormEntries()
             });
 
             formSections.Add(new FormSection
@@ -737,6 +737,16 @@ namespace Field.Views
             {
                 EditView.NotifyItemsChanged();
             }
+        }
+
+        /// <summary>
+        /// The template's property fields, remembered as the custom properties' entries.
+        /// </summary>
+        private List<FormEntry> GetAdditionalFieldsFormEntries()
+        {
+            var formEntries = GetPropertyDefinitionFormEntries();
+            CustomPropertiesFormEntryUIDs = new HashSet<string>(formEntries.Select(e => e.UID));
+            return formEntries;
         }
 
         private List<FormEntry> GetPropertyDefinitionFormEntries()

@@ -264,7 +264,7 @@ namespace Field.Views
 			}
 			task.TypeID = taskTypeId.Value;
 			task.Action = TaskActionEnum.New;
-			Navigation.PushModalAsyncFixed(new ExtendedNavigationPage(new ComposeTaskPage(task)));
+			Navigation.PushModalAsyncFixed(new ExtendedNavigationPage(new ComposeTaskPage(task, usePreviouslySelectedType: false)));
 		}
 
 		public override void DisposePage()

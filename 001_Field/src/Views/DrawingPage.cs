@@ -378,7 +378,7 @@ namespace Field.Views
 			CubeView.Tapped += CubeView_Tapped;
 			CubeView.Rotated += CubeView_Rotated;
 			CubeView.Moved += CubeView_Moved;
-			CubeView.ElementSelected += CubeView_ElementSelected;
+			CubeView.ElementSelected += CubeView_Tapped;
 			CubeView.ScreenshotTaken += CubeView_ScreenshotTaken;
 			CubeView.GPUBuffersDisposed += CubeView_GPUBuffersDisposed;
 			// Show3DView is bound two-way, so the view model's Show3DView and CubeView.IsVisible

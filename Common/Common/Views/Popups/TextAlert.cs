@@ -33,7 +33,8 @@ namespace Common.Views.Popups
         public TextAlert(string title, string text, int maxLength, Action<Result> callback)
         {
             this.callback = callback;
-            entry = new Entry { Text = text, MaxLength = maxLength > 0 ? maxLength : int.MaxValue };
+            // The title stands as the placeholder while the entry is empty.
+            entry = new Entry { Text = text, Placeholder = title, MaxLength = maxLength > 0 ? maxLength : int.MaxValue };
             primary = new Button { Text = L.T("OK"), BackgroundColor = Color.Transparent, TextColor = CalbedexUtil.CalbedexGreenColor, Command = new ClickCommand(Accept) };
             var cancel = new Button { Text = L.T("Cancel"), BackgroundColor = Color.Transparent, TextColor = Color.Gray, Command = new ClickCommand(Cancel) };
 

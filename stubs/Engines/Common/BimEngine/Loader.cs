@@ -1,12 +1,13 @@
 // Stand-in for the 3D model loader (downloads a building's model files and loads them into the
-// engine; not rebuilt here). No server here serves model files, so a building's model is what the
-// host gives with SetModel (its elements and view filters; none is an empty model). Download copies
-// it into the app's cache folder, as a download would; IsReady and Load read it from there.
+// engine; not rebuilt here). A building's model is what the BIM server serves at
+// bim/models/<building base ID>/model.json: its elements (with their properties) and view filters.
+// Download fetches it into the app's cache folder; IsReady and Load read it from there.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Threading.Tasks;
 using BimServer.Rendering;
 using BimServer.Shared.Lucene;
@@ -59,6 +60,15 @@ namespace Common.BimEngine
         }
 
         /// <summary>
+        /// The model as the server serves it.
+        /// </summary>
+        class ServedModel
+        {
+            public List<ViewElementUI> Elements { get; set; }
+            public List<ViewElementFilter> Filters { get; set; }
+        }
+
+        /// <summary>
         /// What a download writes besides the element index.
         /// </summary>
         class ModelFile
@@ -70,8 +80,7 @@ namespace Common.BimEngine
 
         const string ModelFileName = "model.json";
 
-        static readonly ConcurrentDictionary<int, (List<ViewElementUI> elements, List<ViewElementFilter> filters)> givenModels =
-            new ConcurrentDictionary<int, (List<ViewElementUI>, List<ViewElementFilter>)>();
+        static readonly HttpClient Http = new HttpClient { Timeout = TimeSpan.FromSeconds(60) };
         static readonly ConcurrentDictionary<int, bool> abortRequested = new ConcurrentDictionary<int, bool>();
 
         /// <summary>
@@ -80,27 +89,26 @@ namespace Common.BimEngine
         public static event EventHandler<int> BuildingUpdated;
 
         /// <summary>
-        /// The model the server would have for the building: its elements and view filters.
-        /// </summary>
-        public static void SetModel(int buildingBaseID, List<ViewElementUI> elements, List<ViewElementFilter> filters)
-        {
-            elements = elements ?? new List<ViewElementUI>();
-            // The 3D view draws each element in its element ID.
-            elements.ForEach(e => e.RenderColor = e.ElementID);
-            givenModels[buildingBaseID] = (elements, filters ?? new List<ViewElementFilter>());
-        }
-
-        /// <summary>
-        /// Whether the building's model is downloaded; when it is but the model has changed since,
-        /// updateAvailable is called.
+        /// Whether the building's model is downloaded; when it is but the server's model has
+        /// changed since, updateAvailable is called afterwards, off the calling thread.
         /// </summary>
         public static bool IsReady(ProxyClient bim, int buildingBaseID, Action updateAvailable)
         {
             var file = ReadModelFile(buildingBaseID);
             if (file == null)
                 return false;
-            if (givenModels.ContainsKey(buildingBaseID) && file.Source != Source(buildingBaseID))
-                updateAvailable?.Invoke();
+            Task.Run(async () =>
+            {
+                try
+                {
+                    if (await Source(bim, buildingBaseID) != file.Source)
+                        updateAvailable?.Invoke();
+                }
+                catch (Exception)
+                {
+                    // Offline or the server is away: the downloaded model stays.
+                }
+            });
             return true;
         }
 
@@ -115,11 +123,12 @@ namespace Common.BimEngine
             Action success, Action<string> error, IProgress<BimDownloadProgress> progress, SlowProxyClient cacheEnabled)
         {
             abortRequested.TryRemove(buildingBaseID, out _);
-            Task.Run(() =>
+            Task.Run(async () =>
             {
                 try
                 {
-                    string source = Source(buildingBaseID);
+                    progress?.Report(new BimDownloadProgress { Done3D = 0, Total3D = 1 });
+                    string source = await Source(bim, buildingBaseID);
                     if (!forceDownload && ReadModelFile(buildingBaseID)?.Source == source)
                     {
                         progress?.Report(new BimDownloadProgress { Done3D = 1, Total3D = 1, PropertiesDone = true });
@@ -127,10 +136,11 @@ namespace Common.BimEngine
                         return;
                     }
 
-                    givenModels.TryGetValue(buildingBaseID, out var model);
-                    var elements = model.elements ?? new List<ViewElementUI>();
-                    var filters = model.filters ?? new List<ViewElementFilter>();
-                    progress?.Report(new BimDownloadProgress { Done3D = 0, Total3D = 1 });
+                    var model = JsonConvert.DeserializeObject<ServedModel>(source);
+                    var elements = model?.Elements ?? new List<ViewElementUI>();
+                    var filters = model?.Filters ?? new List<ViewElementFilter>();
+                    // The 3D view draws each element in its element ID.
+                    elements.ForEach(e => e.RenderColor = e.ElementID);
                     if (abortRequested.TryRemove(buildingBaseID, out _))
                         return;
 
@@ -235,12 +245,18 @@ namespace Common.BimEngine
         }
 
         /// <summary>
-        /// Identifies the model given for the building, so a changed one shows as an update.
+        /// The building's model as the server serves it; kept with the download, so a changed one
+        /// shows as an update.
         /// </summary>
-        static string Source(int buildingBaseID)
+        static async Task<string> Source(ProxyClient bim, int buildingBaseID)
         {
-            givenModels.TryGetValue(buildingBaseID, out var model);
-            return JsonConvert.SerializeObject(new { model.elements, model.filters });
+            var server = new Uri(bim.URL).GetLeftPart(UriPartial.Authority);
+            using (var response = await Http.GetAsync(server + "/bim/models/" + buildingBaseID + "/model.json").ConfigureAwait(false))
+            {
+                if (!response.IsSuccessStatusCode)
+                    throw new Exception("The model of building " + buildingBaseID + " could not be downloaded");
+                return await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+            }
         }
     }
 }

@@ -154,6 +154,15 @@ namespace Common.Controls
             rendererView.RaiseTap(MapToPixelSpace(mapPosition));
         }
 
+        /// <summary>
+        /// A one-finger drag on the view from one map position to another, as a user's finger
+        /// moves; held runs while the finger rests before it moves.
+        /// </summary>
+        public void DragAt(Double2 from, Double2 to, Action held = null)
+        {
+            rendererView.RaisePan(MapToPixelSpace(from), MapToPixelSpace(to), held);
+        }
+
         public void AddOverlayElement(OverlayElementBase element)
         {
             tileRender.AddOverlayElement(element);
