@@ -172,8 +172,7 @@ namespace FieldServer
 			if (posted.Data != null)
 			{
 				_store.ActivityFileData[file.Guid] = posted.Data;
-				// At 127.0.0.1, as the app's debug build rewrites localhost when it downloads.
-				file.URL = file.ThumbnailURL = Server.DefaultUrl.Replace("://localhost", "://127.0.0.1") + "/activityfiles/" + file.Guid + "/" + Uri.EscapeDataString(file.FileName ?? "");
+				file.URL = file.ThumbnailURL = DownloadUrl("/activityfiles/" + file.Guid + "/" + Uri.EscapeDataString(file.FileName ?? ""));
 			}
 			return file;
 		}

@@ -158,10 +158,7 @@ namespace FieldServer
 						lines.Add(item.Name + ": " + value);
 				}
 			}
-			var key = Guid.NewGuid().ToString("N");
-			lock (_store.TaskLock)
-				_store.ReportPdfs[key] = OnePagePdf(lines, 10);
-			return new ResponseString { Value = Server.DefaultUrl.Replace("://localhost", "://127.0.0.1") + "/reports/" + key + "/" + Uri.EscapeDataString(name + ".pdf") };
+			return Report(lines, 10, name);
 		}
 
 		static RemoteResponse Refused(string message) =>

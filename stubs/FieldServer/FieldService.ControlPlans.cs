@@ -136,10 +136,7 @@ namespace FieldServer
 			var plan = _store.ControlPlansOf(r.Project.ID).FirstOrDefault(p => p.ID == registration.ControlPlanID);
 			var lines = new List<string> { row.Title + "  " + plan?.Name, "", "Comment: " + registration.Comment, "Photos: " + registration.Photos.Count,
 				"Zones: " + string.Join(", ", registration.Zones), "Created by: " + registration.CreatedBy + " " + registration.Created.ToString("yyyy-MM-dd HH:mm") };
-			var key = Guid.NewGuid().ToString("N");
-			lock (_store.TaskLock)
-				_store.ReportPdfs[key] = OnePagePdf(lines, 10);
-			return new ResponseString { Value = Server.DefaultUrl.Replace("://localhost", "://127.0.0.1") + "/reports/" + key + "/" + Uri.EscapeDataString(row.Title.Split(' ')[0] + ".pdf") };
+			return Report(lines, 10, row.Title.Split(' ')[0]);
 		}
 
 		ResponseListAPP_CaptureCompactItem GetCaptureCompactItems(Request r) => new ResponseListAPP_CaptureCompactItem
@@ -297,9 +294,8 @@ namespace FieldServer
 			{
 				ID = i.ID, Guid = i.Guid, Type = i.Type,
 				CreationDate = new SimpleDateTime { Year = i.Created.Year, Month = i.Created.Month, Day = i.Created.Day, Hour = i.Created.Hour, Minute = i.Created.Minute },
-				// At 127.0.0.1, as the app's debug build rewrites localhost when it downloads.
-				ImageURL = Server.DefaultUrl.Replace("://localhost", "://127.0.0.1") + "/captures/" + i.SlotGuid + ".jpg",
-				ThumbnailURL = Server.DefaultUrl.Replace("://localhost", "://127.0.0.1") + "/captures/" + i.SlotGuid + ".jpg",
+				ImageURL = DownloadUrl("/captures/" + i.SlotGuid + ".jpg"),
+				ThumbnailURL = DownloadUrl("/captures/" + i.SlotGuid + ".jpg"),
 			}).ToList(),
 		};
 

@@ -335,9 +335,8 @@ namespace FieldServer
 		APP_FileStoreFile ToApp(SeedFile file, APP_FileStoreFolderTypeEnum type, int? listID)
 		{
 			var size = FileSize(file);
-			// At 127.0.0.1, as the app's debug build rewrites localhost when it downloads: the
-			// cached copy is then found under the same address.
-			var url = Server.DefaultUrl.Replace("://localhost", "://127.0.0.1") + "/files/" + file.UploadID + "/" + Uri.EscapeDataString(file.Filename ?? "");
+			// The cached copy is found under the same address as the download's.
+			var url = DownloadUrl("/files/" + file.UploadID + "/" + Uri.EscapeDataString(file.Filename ?? ""));
 			var image = new[] { ".png", ".jpg", ".jpeg" }.Contains(System.IO.Path.GetExtension(file.Filename ?? "").ToLowerInvariant());
 			return new APP_FileStoreFile
 			{

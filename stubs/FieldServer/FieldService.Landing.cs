@@ -83,10 +83,7 @@ namespace FieldServer
 			var part = _store.BuildingParts.FirstOrDefault(p => p.ID == id && p.ProjectID == r.Project.ID);
 			if (part == null)
 				return new ResponseString { Result = RemoteResponseExecutionResultEnum.FlowFail, Message = "Unknown building part " + id };
-			var key = Guid.NewGuid().ToString("N");
-			lock (_store.TaskLock)
-				_store.ReportPdfs[key] = OnePagePdf(new[] { part.Name, "" }.Concat(part.Lines).ToList(), 10);
-			return new ResponseString { Value = Server.DefaultUrl.Replace("://localhost", "://127.0.0.1") + "/reports/" + key + "/" + Uri.EscapeDataString(part.Name + ".pdf") };
+			return Report(new[] { part.Name, "" }.Concat(part.Lines).ToList(), 10, part.Name);
 		}
 
 		/// <summary>

@@ -38,11 +38,7 @@ namespace FieldServer
 				lines.Add("Attachments:");
 				lines.AddRange(task.Attachments.Select(a => "    " + a.FileName + " (" + a.Size + " bytes)"));
 			}
-			var key = Guid.NewGuid().ToString("N");
-			lock (_store.TaskLock)
-				_store.ReportPdfs[key] = OnePagePdf(lines, r.Arg<bool>("largeImages") ? 12 : 10);
-			// At 127.0.0.1, as the app's debug build rewrites localhost when it downloads.
-			return new ResponseString { Value = Server.DefaultUrl.Replace("://localhost", "://127.0.0.1") + "/reports/" + key + "/" + Uri.EscapeDataString(report.IdentificationField + ".pdf") };
+			return Report(lines, r.Arg<bool>("largeImages") ? 12 : 10, report.IdentificationField);
 		}
 
 		/// <summary>
@@ -54,6 +50,23 @@ namespace FieldServer
 			lock (store.TaskLock)
 				store.ReportPdfs.TryGetValue((string)context.Request.RouteValues["key"] ?? "", out data);
 			return data == null ? Results.NotFound() : Results.Bytes(data, "application/pdf");
+		}
+
+		/// <summary>
+		/// An address on this server at 127.0.0.1, as the app's debug build rewrites localhost when it
+		/// downloads.
+		/// </summary>
+		static string DownloadUrl(string path) => Server.DefaultUrl.Replace("://localhost", "://127.0.0.1") + path;
+
+		/// <summary>
+		/// Keeps a one-page PDF of the lines as a report and answers its address, named name.pdf.
+		/// </summary>
+		ResponseString Report(List<string> lines, int fontSize, string name)
+		{
+			var key = Guid.NewGuid().ToString("N");
+			lock (_store.TaskLock)
+				_store.ReportPdfs[key] = OnePagePdf(lines, fontSize);
+			return new ResponseString { Value = DownloadUrl("/reports/" + key + "/" + Uri.EscapeDataString(name + ".pdf")) };
 		}
 
 		/// <summary>

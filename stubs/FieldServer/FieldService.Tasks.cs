@@ -391,7 +391,7 @@ namespace FieldServer
 						Attachments = i == 0 ? task.Attachments.Select((a, n) => new APP_TaskReportEntryAttachment
 						{
 							ID = n + 1, Caption = a.FileName,
-							RemoteFileUrl = Server.DefaultUrl.Replace("://localhost", "://127.0.0.1") + "/taskfiles/" + a.SlotGuid + "/" + Uri.EscapeDataString(a.FileName ?? ""),
+							RemoteFileUrl = DownloadUrl("/taskfiles/" + a.SlotGuid + "/" + Uri.EscapeDataString(a.FileName ?? "")),
 						}).ToList() : new List<APP_TaskReportEntryAttachment>(),
 					}).ToList(),
 				},
