@@ -25,9 +25,11 @@ namespace FieldHost
 
 		static readonly List<Alert> Open = new List<Alert>();
 
+		// MessagingCenter holds its subscribers weakly: the subscriber lives as long as the app.
+		static readonly object owner = new object();
+
 		public static void Install()
 		{
-			var owner = new object();
 			MessagingCenter.Subscribe<Page, AlertArguments>(owner, Page.AlertSignalName, (page, args) =>
 			{
 				var alert = new Alert { Title = args.Title, Message = args.Message };
