@@ -30,7 +30,10 @@ namespace FieldHost
 
 		public bool IsCameraAvailableForDevice() => false;
 
-		public void ShowPhotoPicker(Action<List<PhotoFile>> picked) => picked(PickedFiles.Count == 0 ? new List<PhotoFile>() : new List<PhotoFile> { new PhotoFile(PickedFiles.Dequeue()) });
+		/// <summary>
+		/// The picked photo comes with its metadata, as the phone's photo service hands it over (no EXIF here: an empty list).
+		/// </summary>
+		public void ShowPhotoPicker(Action<List<PhotoFile>> picked) => picked(PickedFiles.Count == 0 ? new List<PhotoFile>() : new List<PhotoFile> { new PhotoFile(PickedFiles.Dequeue()) { Metadata = GetMetadata(Stream.Null) } });
 
 		public void Show360PhotoPicker(Action<List<Photo360>> picked) => picked(PickedFiles.Count == 0 ? new List<Photo360>() : new List<Photo360> { new Photo360 { ImageFilePath = PickedFiles.Dequeue(), CreatedUTC = DateTime.UtcNow } });
 	}

@@ -78,6 +78,13 @@ namespace FieldHost
 					Xamarin.Essentials.Connectivity.SetNetworkAccess(Xamarin.Essentials.NetworkAccess.Internet,
 						argument == "cellular" ? Xamarin.Essentials.ConnectionProfile.Cellular : Xamarin.Essentials.ConnectionProfile.WiFi);
 					break;
+				case "sleep":
+					// The phone's app switch: the app goes to the background, and comes back with resume.
+					Application.Current.SendSleep();
+					break;
+				case "resume":
+					Application.Current.SendResume();
+					break;
 				case "pick":
 					// The file the user picks in the photo library or document picker, next time it opens.
 					HostPhotoUtil.PickedFiles.Enqueue(argument);
@@ -132,6 +139,8 @@ namespace FieldHost
 				Print(popup, text);
 			}
 			Alerts.Print(text);
+			if (Application.Current is Field.App app && !app.IsAppInForeground)
+				text.AppendLine("-- the app is in the background");
 			// Local notifications due, as the phone's notification shade shows them.
 			lock (Common.Models.Notification.Scheduled)
 				foreach (var notification in Common.Models.Notification.Scheduled.Values.Where(n => n.DueTime <= DateTime.Now))
@@ -259,6 +268,9 @@ namespace FieldHost
 					return;
 				case Switch toggle:
 					text.AppendLine("switch: " + (toggle.IsToggled ? "on" : "off"));
+					return;
+				case Picker picker:
+					text.AppendLine($"picker [{picker.Title}]: {(picker.SelectedIndex >= 0 ? picker.Items[picker.SelectedIndex] : "")}");
 					return;
 				case ListView list:
 					if (list.Header is View listHeader && !((IElementController)list).LogicalChildren.Contains(listHeader))
@@ -556,6 +568,13 @@ namespace FieldHost
 					return null;
 				}
 			}
+			// A picker, by its title, opens its list of items as the phone's dialog, where one is chosen.
+			var picker = All(surface).OfType<Picker>().FirstOrDefault(p => IsShown(p) && p.IsEnabled && Matches(p.Title));
+			if (picker != null)
+			{
+				Alerts.Show(picker.Title, null, picker.Items.Select((item, index) => (item, (Action)(() => picker.SelectedIndex = index))).Concat(new[] { ("Cancel", (Action)null) }).ToArray());
+				return null;
+			}
 			var label = All(surface).FirstOrDefault(e => e is Label l && Matches(l.FormattedText?.ToString() ?? l.Text) && IsShown(l));
 			for (var element = label; element != null && element != surface; element = element.Parent)
 			{
@@ -607,16 +626,23 @@ namespace FieldHost
 		}
 
 		/// <summary>
-		/// Pulls the page's refresh view down, as the user's swipe does: it refreshes and runs its command.
+		/// Pulls the page's refresh view or pull-to-refresh list down, as the user's swipe does: it
+		/// refreshes and runs its command.
 		/// </summary>
 		static string Pull()
 		{
 			if (Alerts.Any)
 				return "an alert is open";
 			var refresh = All(Surface).OfType<RefreshView>().FirstOrDefault(IsShown);
-			if (refresh == null)
+			if (refresh != null)
+			{
+				refresh.IsRefreshing = true;
+				return null;
+			}
+			var list = All(Surface).OfType<ListView>().FirstOrDefault(l => IsShown(l) && l.IsPullToRefreshEnabled);
+			if (list == null)
 				return "nothing to pull";
-			refresh.IsRefreshing = true;
+			((IListViewController)list).SendRefreshing();
 			return null;
 		}
 

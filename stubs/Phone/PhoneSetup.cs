@@ -36,6 +36,7 @@ namespace Stubs.Phone
                 }
 
                 DependencyService.Register<ISystemResourcesProvider, PhoneSystemResources>();
+                PhoneNetwork.Install();
                 installed = true;
             }
         }

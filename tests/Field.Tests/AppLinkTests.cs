@@ -49,8 +49,10 @@ namespace Field.Tests
 				app.Do("link calbedex:openpref/101");
 				Assert.Contains("row: First name | entry [First name]: Anna", app.WaitFor("row: First name | entry [First name]: Anna"));
 				app.Do("back");
-				app.Do("link calbedex:openoutbox/101");
-				Assert.Contains("Outbox is empty", app.WaitFor("Outbox is empty"));
+				// In the background the link waits; it opens when the app comes back.
+				app.Do("sleep");
+				Assert.Contains("-- the app is in the background", app.Do("link calbedex:openoutbox/101"));
+				Assert.Contains("Outbox is empty", app.Do("resume"));
 
 				// An unparsable link does nothing.
 				Assert.StartsWith("== Outbox", app.Do("link calbedex:opentask/x/101"));

@@ -140,6 +140,9 @@ namespace Field.Tests
 
 				// No inspection point: refused.
 				app.Do("type Comment Spacing 150 mm checked on axis B");
+				app.Do("pick " + System.IO.Path.Combine(AppContext.BaseDirectory, "files", "facade-photo.png"));
+				app.Do("tap Add photo");
+				app.Do("tap Photo library");
 				app.Do("tap Add or remove");
 				app.Do("tap 1.2 Rebar spacing");
 				app.Do("tap OK");
@@ -163,7 +166,7 @@ namespace Field.Tests
 				{
 					Thread.Sleep(100);
 					app.Do("show");
-					stored = _server.Server.Store.RegistrationsOf(101).FirstOrDefault(x => x.Comment == "Spacing 150 mm checked on axis B");
+					stored = _server.Server.Store.RegistrationsOf(101).FirstOrDefault(x => x.Comment == "Spacing 150 mm checked on axis B" && x.Photos.Count > 0);
 				}
 				Assert.NotNull(stored);
 				Assert.Equal(201, stored.ControlPlanID);
@@ -171,6 +174,7 @@ namespace Field.Tests
 				Assert.Equal(new[] { 2012 }, stored.ItemIDs);
 				Assert.Equal("Anna Berg", stored.CreatedBy);
 				Assert.Null(stored.Location);
+				Assert.Single(stored.Photos);
 				var row = _server.Server.Store.ControlPlanRegistrationRows(101, new[] { 9101 }.ToList()).Single(x => x.ID == stored.ID);
 				Assert.Contains("1.2 Rebar spacing", row.Title);
 				Assert.Equal(new[] { 2012 }, row.ControlPlanItemIDs);

@@ -220,6 +220,10 @@ namespace Field.Tests
 				app.Do("offline");
 				app.Do("back");
 				app.Do("back");
+				// A file never kept offline doesn't come down without the network.
+				app.Do("tap Project handbook.pdf");
+				Assert.Contains("Make the file available offline to open it without a connection.", app.WaitFor("Could not open file"));
+				app.Do("back");
 				app.Do("tap Files (local)");
 				app.Do("tap Offline files");
 				Assert.StartsWith("== Offline files", app.WaitFor("row: # Files\nrow: Drawings | "));

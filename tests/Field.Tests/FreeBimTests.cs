@@ -95,5 +95,29 @@ namespace Field.Tests
 				Assert.DoesNotContain("row: Demo User", users);
 			}
 		}
+
+		[Fact]
+		public void SignUpIsOnOnceALanguageIsPickedAndChecksTheEmailPasswordAndNetwork()
+		{
+			using (var app = new HostSession(null, "--freebim"))
+			{
+				app.Do("tap Sign up");
+				app.Do("type First name Frida");
+				app.Do("type Last name Holm");
+				app.Do("type Company Holm Byg");
+				app.Do("type E-mail frida.holm");
+				app.Do("type Password abcdefg1");
+				Assert.Contains("button: Sign up (off)", app.Do("tap Language"));
+				Assert.Contains("picker [Language]: Danish\n", app.Do("tap Danish"));
+				Assert.Contains("-- alert Please enter a valid email address.", app.Do("tap Sign up"));
+				app.Do("tap OK");
+				app.Do("type E-mail frida.holm@example.com");
+				Assert.Contains("-- alert Password has to be at least 8 characters", app.Do("tap Sign up"));
+				app.Do("tap OK");
+				app.Do("type Password Abcdefg1");
+				app.Do("offline");
+				Assert.Contains("-- alert No internet connection available.", app.Do("tap Sign up"));
+			}
+		}
 	}
 }

@@ -141,6 +141,12 @@ namespace Field.Tests
 					Assert.Contains(title + " | Failed to send | Template not found", outbox);
 					Assert.DoesNotContain("-- notification", outbox);
 					Assert.False(OnServer(title));
+
+					// Pulled down, the outbox sends again, and now the server takes it.
+					template.IsActive = true;
+					app.Do("pull");
+					Assert.Contains("Outbox is empty", app.WaitFor("Outbox is empty"));
+					Assert.True(OnServer(title));
 				}
 				finally
 				{
