@@ -19,7 +19,7 @@ namespace FieldServer
 			(APP_TaskFolderTypeEnum.Inbox, "Inbox", new[] { FolderFilterKindEnum.Inbox, FolderFilterKindEnum.Rejected, FolderFilterKindEnum.Completed }),
 			(APP_TaskFolderTypeEnum.Ongoing, "Ongoing", new[] { FolderFilterKindEnum.Ongoing }),
 			(APP_TaskFolderTypeEnum.AwaitingApproval, "Awaiting approval", new[] { FolderFilterKindEnum.AwaitingApproval }),
-			(APP_TaskFolderTypeEnum.Closed, "Closed", new[] { FolderFilterKindEnum.Approved, FolderFilterKindEnum.Discontinued }),
+			(APP_TaskFolderTypeEnum.Closed, "Closed", new[] { FolderFilterKindEnum.Approved, FolderFilterKindEnum.ApprovedFollowup, FolderFilterKindEnum.Discontinued }),
 			(APP_TaskFolderTypeEnum.All, "All", new[] { FolderFilterKindEnum.All }),
 		};
 
@@ -129,8 +129,10 @@ namespace FieldServer
 				// A commit sent again (the outbox retrying) gives the task it made the first time.
 				task = _store.Tasks.FirstOrDefault(t => t.ProjectID == r.Project.ID && (post.TaskID != 0 ? t.TaskID == post.TaskID : post.Guid != null && t.Guid == post.Guid));
 				// A new RFI comes as ForwardRfi without a task number: the asker forwards it down to the responsible.
+				// A create-and-close type's new task comes without a task number and with the action chosen on sending.
+				var createClose = post.TaskID == 0 && (post.Action == TaskActionEnum.Assign || post.Action == TaskActionEnum.ApproveClose || post.Action == TaskActionEnum.ApproveFollowup);
 				var creates = post.Action == TaskActionEnum.New || post.Action == TaskActionEnum.CreateObservation || post.Action == TaskActionEnum.CreateSafetyIssueFromObservation
-					|| (post.Action == TaskActionEnum.ForwardRfi && post.TaskID == 0);
+					|| (post.Action == TaskActionEnum.ForwardRfi && post.TaskID == 0) || createClose;
 				if (task == null && !creates)
 					throw new CommandException("FlowFail", "Task not found");
 				if (task == null)
@@ -171,7 +173,11 @@ namespace FieldServer
 						LinkToTaskID = post.LinkToTaskID,
 					};
 					task.Log.Add(new StoredLogEntry { Title = "Created by " + r.User.FirstName + " " + r.User.LastName, Date = now, Text = post.Description });
-					AddAttachments(task, post);
+					// The chosen action then takes the new task on, its photos with it.
+					if (createClose)
+						Apply(r, config, task, post, now);
+					else
+						AddAttachments(task, post);
 					_store.Tasks.Add(task);
 					// A safety issue made from an observation archives the observation.
 					var observation = _store.Tasks.FirstOrDefault(t => t.ProjectID == r.Project.ID && t.TaskID == post.LinkToTaskID);
@@ -208,6 +214,9 @@ namespace FieldServer
 					break;
 				case TaskActionEnum.ApproveClose:
 					task.State = FolderFilterKindEnum.Approved;
+					break;
+				case TaskActionEnum.ApproveFollowup:
+					task.State = FolderFilterKindEnum.ApprovedFollowup;
 					break;
 				case TaskActionEnum.Reject:
 					task.State = FolderFilterKindEnum.Rejected;

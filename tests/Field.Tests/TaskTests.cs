@@ -145,9 +145,22 @@ namespace Field.Tests
 				lock (_server.Server.Store.TaskLock)
 					Assert.Equal(System.IO.File.ReadAllBytes(photo), _server.Server.Store.UploadSlots[attachment.SlotGuid]);
 
+				// A create-and-close type asks for its action on sending; Assign creates the task and hands it on.
+				app.WaitFor("Show all folders");
+				app.Do("tap New registration");
+				app.FillInTask("(D) Defect", "Electrician", "Socket " + title, "The socket is loose.");
+				Assert.Contains("button: Approved followup", app.Do("tap Send"));
+				app.Do("tap Assign");
+				app.Do("tap Send without location");
+				StoredTask defect = null;
+				for (var i = 0; i < 20 && (defect = _server.Server.Store.TasksOf(101).FirstOrDefault(t => t.Title == "Socket " + title)) == null; i++)
+					app.Do("show");
+				Assert.Equal(12, defect?.ResponsibleRoleID);
+
 				app.WaitFor("Show all folders");
 				app.Do("tap Show all folders");
 				Assert.Contains("row: " + title + " | N-" + task.TaskID, app.Do("tap Ongoing"));
+				Assert.Contains("row: Socket " + title + " | D-" + defect.TaskID, app.Screen);
 				app.Do("tap " + title);
 				Assert.Contains("Photo 1.png", app.WaitFor("Photo 1.png"));
 			}
