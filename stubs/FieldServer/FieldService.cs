@@ -47,23 +47,20 @@ namespace FieldServer
 				throw new CommandException("ServerError", "Unknown command " + command.Name);
 			var project = _store.ProjectsOf(user).FirstOrDefault(p => p.ID == command.ProjectID);
 			if (project == null && !WithoutProject.Contains(command.Name))
-				return Activator.CreateInstance(method.ReturnType == typeof(object) ? typeof(RemoteResponse) : method.ReturnType) is RemoteResponse refused
-					? Refuse(refused) : throw new CommandException("PermissionFail", "No access to the project");
+				throw new CommandException("PermissionFail", "No access to the project");
+			object answer;
 			try
 			{
-				return method.Invoke(this, new object[] { new Request { Command = command, User = user, Project = project } });
+				answer = method.Invoke(this, new object[] { new Request { Command = command, User = user, Project = project } });
 			}
 			catch (TargetInvocationException e)
 			{
 				throw e.InnerException;
 			}
-		}
-
-		static RemoteResponse Refuse(RemoteResponse response)
-		{
-			response.Result = RemoteResponseExecutionResultEnum.PermissionFail;
-			response.Message = "No access to the project";
-			return response;
+			// The app reads no Result: a refusal goes back as an Error, which its client throws with the message the page shows.
+			if (answer is RemoteResponse refused && refused.Result != RemoteResponseExecutionResultEnum.Success)
+				throw new CommandException(refused.Result.ToString(), refused.Message);
+			return answer;
 		}
 	}
 }

@@ -319,11 +319,13 @@ namespace Field.Tests
 			var item = new Field.Service.APP_PostCaptureItem { Guid = Guid.NewGuid().ToString(), Type = Field.Service.CaptureTypeEnum.Photo, ImageBytes = new byte[] { 1, 2, 3 } };
 			Field.Service.APP_PostCaptureLocationPoint Point(string name, Field.Service.PostLocation at, params Field.Service.APP_PostCaptureItem[] items) =>
 				new Field.Service.APP_PostCaptureLocationPoint { Guid = Guid.NewGuid().ToString(), Name = name, Location = at, Items = items.ToList(), LocationChanged = true };
+			// A refusal comes back as the server's error, with its message.
+			string Refused(Func<object> send) => Assert.Throws<CalbedexShared.RPC.BaseClient.ServerException>(send).Message;
 
-			Assert.Equal("Add at least one photo", field.CommitCaptureLocationPoint(Point("Stair B", location)).Message);
-			Assert.Equal("The location point has no location", field.CommitCaptureLocationPoint(Point("Stair B", null, item)).Message);
-			Assert.Equal("The location point has no name", field.CommitCaptureLocationPoint(Point(" ", location, item)).Message);
-			Assert.Equal("The name is longer than 50 characters", field.CommitCaptureLocationPoint(Point(new string('x', 51), location, item)).Message);
+			Assert.Equal("Add at least one photo", Refused(() => field.CommitCaptureLocationPoint(Point("Stair B", location))));
+			Assert.Equal("The location point has no location", Refused(() => field.CommitCaptureLocationPoint(Point("Stair B", null, item))));
+			Assert.Equal("The location point has no name", Refused(() => field.CommitCaptureLocationPoint(Point(" ", location, item))));
+			Assert.Equal("The name is longer than 50 characters", Refused(() => field.CommitCaptureLocationPoint(Point(new string('x', 51), location, item))));
 			Assert.Equal(Field.Service.RemoteResponseExecutionResultEnum.Success, field.CommitCaptureLocationPoint(Point("Stair B", location, item)).Result);
 
 			var listed = field.GetCaptureCompactItems().Value.Single(p => p.Name == "Stair B");
@@ -332,12 +334,12 @@ namespace Field.Tests
 			Assert.Equal(item.Guid, point.Items.Single().Guid);
 
 			var registration = new Field.Service.APP_PostControlPlanRegistration { Guid = Guid.NewGuid().ToString(), ItemIDs = new List<int> { 2111 }, ControlPlanID = 211, Photos = new List<Field.Service.PostImage>() };
-			Assert.Equal("Add a photo or a comment", field.CommitControlPlanRegistration(registration).Message);
+			Assert.Equal("Add a photo or a comment", Refused(() => field.CommitControlPlanRegistration(registration)));
 			registration.Comment = "Held 10 bar for 30 min";
 			registration.ItemIDs = new List<int>();
-			Assert.Equal("Select at least one inspection point", field.CommitControlPlanRegistration(registration).Message);
+			Assert.Equal("Select at least one inspection point", Refused(() => field.CommitControlPlanRegistration(registration)));
 			registration.ItemIDs = new List<int> { 2011 };
-			Assert.Equal("Inspection point not found", field.CommitControlPlanRegistration(registration).Message);
+			Assert.Equal("Inspection point not found", Refused(() => field.CommitControlPlanRegistration(registration)));
 			registration.ItemIDs = new List<int> { 2111 };
 			registration.Location = location;
 			registration.LocationAction = Field.Service.PostActionEnum.Save;

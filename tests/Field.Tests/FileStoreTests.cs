@@ -154,6 +154,18 @@ namespace Field.Tests
 				var upload = app.WaitFor("row: Folder | Drawings");
 				Assert.Contains("row: entry [Name]: site-plan-level-1.pdf", upload);
 
+				// Into a folder the user may only read, the server refuses: the page stays and shows why.
+				app.Do("tap Folder");
+				app.Do("tap Drawings");
+				app.Do("tap Architect");
+				app.Do("tap OK");
+				app.Do("tap Upload");
+				Assert.Contains("== UploadFilePage", app.WaitFor("You do not have permissions to add files to this folder"));
+				app.Do("tap OK");
+				app.Do("tap Folder");
+				app.Do("tap Drawings");
+				app.Do("tap OK");
+
 				app.Do("type Name      ");
 				Assert.Contains("-- alert File name is missing", app.Do("tap Upload"));
 				app.Do("tap OK");
@@ -251,9 +263,9 @@ namespace Field.Tests
 
 			// Uploads: Files folders with write permission only, a name, and the same name again is
 			// the next version of the same file.
-			Assert.Equal(RemoteResponseExecutionResultEnum.PermissionFail, field.FileStoreUpload(Upload(1005, "Rules check.pdf")).Result);
-			Assert.Equal(RemoteResponseExecutionResultEnum.FlowFail, field.FileStoreUpload(Upload(2002, "Rules check.pdf")).Result);
-			Assert.Equal(RemoteResponseExecutionResultEnum.FlowFail, field.FileStoreUpload(Upload(1002, "  ")).Result);
+			Assert.Equal("PermissionFail", Assert.Throws<BaseClient.ServerException>(() => field.FileStoreUpload(Upload(1005, "Rules check.pdf"))).ResultCode);
+			Assert.Equal("FlowFail", Assert.Throws<BaseClient.ServerException>(() => field.FileStoreUpload(Upload(2002, "Rules check.pdf"))).ResultCode);
+			Assert.Equal("FlowFail", Assert.Throws<BaseClient.ServerException>(() => field.FileStoreUpload(Upload(1002, "  "))).ResultCode);
 			var logID = field.FileStoreGetLatestLogID().Value;
 			Assert.Equal(RemoteResponseExecutionResultEnum.Success, field.FileStoreUpload(Upload(1003, "Rules check.pdf")).Result);
 			Assert.Equal(RemoteResponseExecutionResultEnum.Success, field.FileStoreUpload(Upload(1003, "Rules check.pdf")).Result);
@@ -275,10 +287,10 @@ namespace Field.Tests
 			Assert.Equal(2, field.FileStoreGetDistributionLists2().Value.Single(l => l.Name == "Subcontractors").FileCount);
 
 			// Search: at least 3 characters; files of unreadable folders are not found.
-			Assert.Equal(RemoteResponseExecutionResultEnum.FlowFail, field.FileStoreSearch2("si", APP_FileStoreFolderTypeEnum.Files, 1001, false).Result);
+			Assert.Equal("FlowFail", Assert.Throws<BaseClient.ServerException>(() => field.FileStoreSearch2("si", APP_FileStoreFolderTypeEnum.Files, 1001, false)).ResultCode);
 			Assert.Empty(field.FileStoreSearch2("contract", APP_FileStoreFolderTypeEnum.Files, 1001, false).Value.Files);
 			Assert.Equal(new[] { 1 }, field.FileStoreSearch2("site plan", APP_FileStoreFolderTypeEnum.VersionSet, 401, true).Value.Files.Select(f => f.Version));
-			Assert.Equal(RemoteResponseExecutionResultEnum.PermissionFail, field.FileStoreGetFiles2(APP_FileStoreFolderTypeEnum.Files, 1004).Result);
+			Assert.Equal("PermissionFail", Assert.Throws<BaseClient.ServerException>(() => field.FileStoreGetFiles2(APP_FileStoreFolderTypeEnum.Files, 1004)).ResultCode);
 
 			// Downloads: only with a user's auth, and not from unreadable folders.
 			using (var http = new HttpClient())

@@ -44,12 +44,11 @@ namespace Field.Tests
 			var user = await new IDClient(IDEndpoint).LoginAsync("anna@example.com", "anna-pass");
 
 			var project = await Field(user.Auth, 101).GetProject3Async();
-			var foreign = Field(user.Auth, 103).GetProjectConfiguration();
+			var foreign = Assert.Throws<BaseClient.ServerException>(() => Field(user.Auth, 103).GetProjectConfiguration());
 
 			Assert.Equal("Harbour House", project.Project.Name);
 			Assert.Contains(CalbedexFieldModuleEnum.FileStore, project.Project.Modules);
-			Assert.Equal(RemoteResponseExecutionResultEnum.PermissionFail, foreign.Result);
-			Assert.Null(foreign.Value);
+			Assert.Equal("PermissionFail", foreign.ResultCode);
 		}
 	}
 }
