@@ -14,7 +14,7 @@ namespace FieldServer
 		{
 			var drawingID = r.Arg<int>("drawingID");
 			lock (_store.BimLock)
-				return new ResponseListAPP_DrawingLink { Value = BimSite(r).Links.Where(l => l.DrawingID == drawingID).ToList() };
+				return new ResponseListAPP_DrawingLink { Value = BimSite(r).Drawings.FirstOrDefault(d => d.ID == drawingID)?.Links ?? new List<APP_DrawingLink>() };
 		}
 
 		ResponseListAPP_DrawingMarkup GetDrawingMarkups(Request r)

@@ -1,5 +1,5 @@
 // Stand-in server: the BIM data of the projects' sites from the seed (buildings, levels with their
-// rooms, drawings with their scale and size, links, markups and file mappings); the drawing
+// rooms, drawings with their scale, size and links, markups and file mappings); the drawing
 // hierarchy and the drawings' geometry are computed from it.
 using System.Collections.Generic;
 using System.Linq;
@@ -40,7 +40,6 @@ namespace FieldServer
 		/// </summary>
 		public List<string> EPSGGrid { get; set; } = new List<string>();
 		public List<SeedBuilding> Buildings { get; set; } = new List<SeedBuilding>();
-		public List<APP_DrawingLink> Links { get; set; } = new List<APP_DrawingLink>();
 		public List<SeedMarkup> Markups { get; set; } = new List<SeedMarkup>();
 		public List<DrawingFileMapping> FileMappings { get; set; } = new List<DrawingFileMapping>();
 
@@ -77,6 +76,10 @@ namespace FieldServer
 		public double? Scale { get; set; }
 		public int Width { get; set; }
 		public int Height { get; set; }
+		/// <summary>
+		/// The links that sit on this drawing, each with the drawing it opens as its DrawingID.
+		/// </summary>
+		public List<APP_DrawingLink> Links { get; set; } = new List<APP_DrawingLink>();
 	}
 
 	public class SeedMarkup : APP_DrawingMarkup

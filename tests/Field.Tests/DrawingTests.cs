@@ -33,9 +33,14 @@ namespace Field.Tests
 				Assert.Contains("drawing: A-101 Plan level 1", screen);
 				Assert.Contains("room: 101 Lobby", screen);
 				Assert.Contains("markup: Cloud Check door width", screen);
-				Assert.Contains("link: ", screen);
+				Assert.Contains("link: A-201 Plan level 2 (18, 6)", screen);
 				var site = _server.Server.Store.Bim.SiteOfRights(5101);
 				Assert.Equal(2, site.Buildings.Single().Levels.Single(l => l.ExternalID == "L1").Rooms.Count);
+				// The link opens the drawing it leads to.
+				app.Do("tap point 18.5, 6.5");
+				app.WaitFor("Drawing links");
+				app.Do("tap A-201 Plan level 2");
+				Assert.Contains("room: 201 Meeting room", app.WaitFor("drawing: A-201 Plan level 2"));
 			}
 		}
 
