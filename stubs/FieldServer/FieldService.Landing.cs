@@ -1,6 +1,6 @@
 // Stand-in server: the landing pages of a room, a zone and a building element: their counts of the
-// stored tasks and checklists placed there, the room's properties, the seed's building parts (and
-// their printout), and the task and checklist lists behind the counts.
+// stored tasks and checklists placed there, the room's and the element's properties, the seed's
+// building parts (and their printout), and the task and checklist lists behind the counts.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -52,10 +52,14 @@ namespace FieldServer
 		{
 			var buildingBaseID = r.Arg<int>("buildingBaseID");
 			var elementUniqueID = r.Arg<string>("elementUniqueID");
-			return new ResponseAPP_LandingData
+			var data = LandingData(r, OnTask(OnElement(buildingBaseID, elementUniqueID)), OnElement(buildingBaseID, elementUniqueID), p => p.BuildingBaseID == buildingBaseID && p.ElementUniqueID == elementUniqueID);
+			var element = _store.BimModels.FirstOrDefault(m => m.BuildingBaseID == buildingBaseID)?.Elements.FirstOrDefault(e => e.UniqueID == elementUniqueID);
+			// The element's properties from the building's model, in the groups of the model's element info.
+			data.Properties = element == null ? null : new[] { element.NativesProperties, element.Properties, element.References }.Select(list => new APP_PropertyGroup
 			{
-				Value = LandingData(r, OnTask(OnElement(buildingBaseID, elementUniqueID)), OnElement(buildingBaseID, elementUniqueID), p => p.BuildingBaseID == buildingBaseID && p.ElementUniqueID == elementUniqueID)
-			};
+				Name = "", Properties = list?.Select(p => new APP_PropertyGroupKeyValue { Key = p.Key, Value = p.Value }).ToList() ?? new List<APP_PropertyGroupKeyValue>()
+			}).ToList();
+			return new ResponseAPP_LandingData { Value = data };
 		}
 
 		ResponseListTaskCompactItem GetTaskItemsForRoom(Request r) =>

@@ -112,6 +112,14 @@ namespace Field.Tests
 				Assert.Contains("You are not in the project that the QR code belongs to.", app.WaitFor("-- alert Wrong project"));
 				app.Do("tap OK");
 				Assert.Contains("This QR code is not recognized.", Scan(app, "LandingPage|?101|?Asset2D|?8"));
+
+				// An element's code opens its landing page, with the element's properties from the building's model.
+				app.Do("type QR code LandingPage|?101|?Element3D|?8101|?2Slab9pQR3YZsU6f7gK0cC|?Floor slab: Level 2");
+				app.Do("tap Scan");
+				app.WaitFor("row: Properties");
+				app.Do("tap Properties");
+				Assert.Contains("-- popup ElementInfoPage\nrow: IfcGUID | 2Slab9pQR3YZsU6f7gK0cC\nrow: Type | IfcSlab\nrow: Concrete | C30/37\nrow: Level | Level 2",
+					app.WaitFor("row: Level | Level 2"));
 			}
 		}
 
