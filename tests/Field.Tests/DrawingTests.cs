@@ -33,9 +33,14 @@ namespace Field.Tests
 				Assert.Contains("drawing: A-101 Plan level 1", screen);
 				Assert.Contains("room: 101 Lobby", screen);
 				Assert.Contains("markup: Cloud Check door width", screen);
-				Assert.Contains("link: ", screen);
+				Assert.Contains("link: A-201 Plan level 2 (18, 6)", screen);
 				var site = _server.Server.Store.Bim.SiteOfRights(5101);
 				Assert.Equal(2, site.Buildings.Single().Levels.Single(l => l.ExternalID == "L1").Rooms.Count);
+				// The link opens the drawing it leads to.
+				app.Do("tap point 18.5, 6.5");
+				app.WaitFor("Drawing links");
+				app.Do("tap A-201 Plan level 2");
+				Assert.Contains("room: 201 Meeting room", app.WaitFor("drawing: A-201 Plan level 2"));
 			}
 		}
 
@@ -107,6 +112,14 @@ namespace Field.Tests
 				Assert.Contains("You are not in the project that the QR code belongs to.", app.WaitFor("-- alert Wrong project"));
 				app.Do("tap OK");
 				Assert.Contains("This QR code is not recognized.", Scan(app, "LandingPage|?101|?Asset2D|?8"));
+
+				// An element's code opens its landing page, with the element's properties from the building's model.
+				app.Do("type QR code LandingPage|?101|?Element3D|?8101|?2Slab9pQR3YZsU6f7gK0cC|?Floor slab: Level 2");
+				app.Do("tap Scan");
+				app.WaitFor("row: Properties");
+				app.Do("tap Properties");
+				Assert.Contains("-- popup ElementInfoPage\nrow: IfcGUID | 2Slab9pQR3YZsU6f7gK0cC\nrow: Type | IfcSlab\nrow: Concrete | C30/37\nrow: Level | Level 2",
+					app.WaitFor("row: Level | Level 2"));
 			}
 		}
 
