@@ -153,7 +153,8 @@ namespace Field.Tests
 				app.Do("tap OK");
 
 				// No location: asked first; cancel keeps the page.
-				Assert.Contains("-- alert No location", app.Do("tap Save"));
+				app.Do("tap Save");
+				Assert.Contains("-- alert No location", app.WaitFor("-- alert No location"));
 				Assert.StartsWith("== Reinforcement", app.Do("tap Cancel"));
 				Assert.Empty(_server.Server.Store.RegistrationsOf(101).Where(x => x.Comment == "Spacing 150 mm checked on axis B"));
 
