@@ -125,6 +125,7 @@ namespace Field.Tests
 				app.Do("tap Subject *");
 				app.Do("type Subject " + title);
 				app.Do("tap Use \"" + title + "\"");
+				app.Do("type Deadline 2030-01-15");
 				var compose = app.Do("type Description The lamp on level 2 flickers.");
 				Assert.Contains("row: Subject * | " + title, compose);
 				Assert.Contains("row: Responsible * | Electrician | Holm El", compose);
@@ -139,6 +140,7 @@ namespace Field.Tests
 				Assert.Equal(12, task.ResponsibleRoleID);
 				Assert.Equal(1, task.CreatedByUserID);
 				Assert.Equal("The lamp on level 2 flickers.", task.Description);
+				Assert.Equal(new DateTime(2030, 1, 15), task.Deadline);
 				// The photo went into an upload slot before the commit named it.
 				var attachment = Assert.Single(task.Attachments);
 				Assert.Equal("Photo 1.png", attachment.FileName);
@@ -149,7 +151,7 @@ namespace Field.Tests
 				app.Do("tap Show all folders");
 				Assert.Contains("row: " + title + " | N-" + task.TaskID, app.Do("tap Ongoing"));
 				app.Do("tap " + title);
-				Assert.Contains("Photo 1.png", app.WaitFor("Photo 1.png"));
+				Assert.Contains("Deadline\n2030-01-15", app.WaitFor("Photo 1.png"));
 			}
 		}
 

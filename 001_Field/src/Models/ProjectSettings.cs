@@ -4,6 +4,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using Field.Service;
 using Field.Utilities;
+using Common.DependencyServices;
 using Common.Models;
 using Common.Utilities;
 
@@ -118,9 +119,8 @@ namespace Field.Models
         public ProjectSettings(int projectID) : base(typeof(ProjectSettings))
         {
             // The key joins the project ID with a hash of the user's email so each user keeps
-            // separate settings per project. GetHashCode on strings is not guaranteed stable
-            // across runtimes, which would change the key.
-            Prefix = $"{projectID}_{UserData.Email.GetHashCode()}";
+            // separate settings per project; an MD5 hash, as GetHashCode on strings changes at every start.
+            Prefix = $"{projectID}_{DependencyServiceFactory.AppUtils.HashMD5(UserData.Email)}";
         }
 
         public BimSelection GetSelection()

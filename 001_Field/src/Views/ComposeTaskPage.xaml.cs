@@ -740,13 +740,28 @@ namespace Field.Views
         }
 
         /// <summary>
-        /// The template's property fields, remembered as the custom properties' entries.
+        /// The deadline and inspection plan entries, then the template's property fields,
+        /// remembered as the custom properties' entries.
         /// </summary>
         private List<FormEntry> GetAdditionalFieldsFormEntries()
         {
             var formEntries = GetPropertyDefinitionFormEntries();
             CustomPropertiesFormEntryUIDs = new HashSet<string>(formEntries.Select(e => e.UID));
-            return formEntries;
+            var deadlineEntry = new RegistrationItemFormEntry
+            {
+                Label = L.T("Deadline"),
+                Value = new RegistrationItemData { Type = RegistrationItemData.ValueType.Date, DateValue = ViewModel.Deadline },
+                IsRequired = ViewModel.Template?.IsDeadlineRequired ?? false,
+                Visible = ViewModel.ShowDeadline,
+                GetMinimumDate = () => ViewModel.DeadlineMinimumDate,
+                DateChanged = (DateTime? date) => ViewModel.Deadline = date
+            };
+            var inspectionPlanEntry = new NavigateFormEntry(ViewModel, "InspectionPlanName", "ShowInspectionPlan", null)
+            {
+                Label = L.T("Inspection plan"),
+                Clicked = InspectionPlan_Clicked
+            };
+            return new List<FormEntry> { deadlineEntry, inspectionPlanEntry }.Concat(formEntries).ToList();
         }
 
         private List<FormEntry> GetPropertyDefinitionFormEntries()

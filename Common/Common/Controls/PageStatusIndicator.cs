@@ -1,4 +1,5 @@
 using System.Windows.Input;
+using Common.ViewModels;
 using Xamarin.Forms;
 
 namespace Common.Controls
@@ -100,6 +101,20 @@ namespace Common.Controls
             Triggers.Add(hide);
 
             Update();
+        }
+
+        /// <summary>
+        /// Follows the binding context's status, a ViewModelBase's: the spinner while it loads, its
+        /// no-data text and detail, and its refresh button.
+        /// </summary>
+        public void BindToViewModelStatus()
+        {
+            this.SetBinding(ShowActivityIndicatorProperty, nameof(ViewModelBase.ShowActivityIndicator));
+            this.SetBinding(ShowTextProperty, nameof(ViewModelBase.ShowNoData));
+            this.SetBinding(TitleProperty, nameof(ViewModelBase.NoDataText));
+            this.SetBinding(DetailProperty, nameof(ViewModelBase.NoDataDetail));
+            this.SetBinding(ButtonCommandProperty, nameof(ViewModelBase.RefreshCommand));
+            this.SetBinding(ButtonVisibleProperty, nameof(ViewModelBase.ShowRefreshButton));
         }
 
         static void OnChanged(BindableObject bindable, object oldValue, object newValue)

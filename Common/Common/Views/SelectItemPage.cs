@@ -60,12 +60,7 @@ namespace Common.Views
             listView.ItemSelected += ListView_ItemSelected;
 
             var status = new PageStatusIndicator { VerticalOptions = LayoutOptions.FillAndExpand };
-            status.SetBinding(PageStatusIndicator.ShowActivityIndicatorProperty, nameof(SelectItemViewModel.ShowActivityIndicator));
-            status.SetBinding(PageStatusIndicator.ShowTextProperty, nameof(SelectItemViewModel.ShowNoData));
-            status.SetBinding(PageStatusIndicator.TitleProperty, nameof(SelectItemViewModel.NoDataText));
-            status.SetBinding(PageStatusIndicator.DetailProperty, nameof(SelectItemViewModel.NoDataDetail));
-            status.SetBinding(PageStatusIndicator.ButtonCommandProperty, nameof(SelectItemViewModel.RefreshCommand));
-            status.SetBinding(PageStatusIndicator.ButtonVisibleProperty, nameof(SelectItemViewModel.ShowRefreshButton));
+            status.BindToViewModelStatus();
 
             var footer = new Label { FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), TextColor = Color.Gray, Margin = new Thickness(15, 5) };
             footer.SetBinding(Label.TextProperty, nameof(SelectItemViewModel.TableFooterText));

@@ -27,6 +27,7 @@ namespace Common.Views
 
             TopStatusBar = new PageStatusBar { IsVisible = false, IsEnabled = false };
             PageStatusIndicator = new PageStatusIndicator();
+            PageStatusIndicator.BindToViewModelStatus();
             footer = new Label { FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), TextColor = Color.Gray, Margin = new Thickness(15, 5), IsVisible = false };
 
             Content = new StackLayout

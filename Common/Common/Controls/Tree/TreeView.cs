@@ -92,9 +92,12 @@ namespace Common.Controls.Tree
 
             foreach (TreeNode child in node.Children)
             {
-                if (child == null || !child.IsVisible)
+                if (child == null)
                     continue;
+                // A hidden node is watched too, so a later search that shows it again rebuilds the rows.
                 Watch(child);
+                if (!child.IsVisible)
+                    continue;
                 rows.Add(child);
                 if (child.IsExpanded)
                     AddVisibleChildren(child, rows);
