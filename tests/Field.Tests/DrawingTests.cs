@@ -26,8 +26,10 @@ namespace Field.Tests
 		[Fact]
 		public void ADrawingShowsItsNameRoomsLinksAndMarkups()
 		{
+			string folder;
 			using (var app = new HostSession())
 			{
+				folder = app.DataFolder;
 				OpenLocations(app);
 				var screen = app.OpenDrawing("Level 1", "A-101 Plan level 1", "room: 102 Office");
 				Assert.Contains("drawing: A-101 Plan level 1", screen);
@@ -36,6 +38,13 @@ namespace Field.Tests
 				Assert.Contains("link: ", screen);
 				var site = _server.Server.Store.Bim.SiteOfRights(5101);
 				Assert.Equal(2, site.Buildings.Single().Levels.Single(l => l.ExternalID == "L1").Rooms.Count);
+			}
+
+			// The next start shows the last drawing again.
+			using (var app = new HostSession(folder))
+			{
+				app.Do("tap Locations");
+				Assert.Contains("drawing: A-101 Plan level 1", app.WaitFor("room: 102 Office"));
 			}
 		}
 
@@ -64,7 +73,15 @@ namespace Field.Tests
 			using (var app = new HostSession())
 			{
 				OpenLocations(app);
-				var screen = app.OpenDrawing("Level 2", "A-201 Plan level 2", "room: 201 Meeting room");
+				app.Do("tap Select location");
+				app.WaitFor("row: Main building");
+				app.Do("tap Main building");
+				// A search that finds nothing leaves the tree to the next search.
+				app.Do("type Search X-999");
+				app.Do("type Search A-201");
+				app.WaitFor("A-201 Plan level 2");
+				app.Do("tap A-201 Plan level 2");
+				var screen = app.WaitFor("room: 201 Meeting room");
 				Assert.Contains("drawing: A-201 Plan level 2", screen);
 				Assert.DoesNotContain("room: 101 Lobby", screen);
 				Assert.Contains("Level 2", screen);

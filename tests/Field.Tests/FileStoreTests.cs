@@ -127,6 +127,12 @@ namespace Field.Tests
 				app.Do("tap Close");
 				app.Do("back");
 				app.Do("back");
+				// A row's drop-down opens the file's information too.
+				app.WaitFor("row: Project handbook.pdf");
+				app.Do("tap Project handbook.pdf | ⋯");
+				app.Do("tap File information");
+				Assert.Contains("Version\n1", app.WaitFor("Uploaded by"));
+				app.Do("back");
 				app.WaitFor("row: Contracts");
 				app.Do("tap Contracts");
 				Assert.Contains("You do not have access to the files in this folder.", app.WaitFor("You do not have access to the files in this folder."));
@@ -149,6 +155,12 @@ namespace Field.Tests
 				app.Do("back");
 				app.WaitFor("== Drawings");
 
+				app.Do("offline");
+				app.Do("pick " + pdf);
+				app.Do("tap Plus");
+				Assert.Contains("No connection", app.WaitFor("No connection"));
+				app.Do("tap Cancel");
+				app.Do("online");
 				app.Do("pick " + pdf);
 				app.Do("tap Plus");
 				var upload = app.WaitFor("row: Folder | Drawings");

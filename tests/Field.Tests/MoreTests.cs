@@ -230,6 +230,7 @@ namespace Field.Tests
 				var about = app.Do("tap About");
 				Assert.Contains("-- alert About\nVersion: ", about);
 				app.Do("tap OK");
+				Assert.Contains("-- opened https://help.example.com/field/videos", app.Do("tap Help"));
 
 				Assert.Contains("button: Send diagnostic data", app.Do("hold Anna Berg"));
 				app.Do("tap Send diagnostic data");

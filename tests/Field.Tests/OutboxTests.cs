@@ -310,6 +310,7 @@ namespace Field.Tests
 				app.Do("tap More");
 				app.Do("tap Prepare for offline");
 				Assert.Contains("row: Tasks | Inbox | ›", app.WaitFor("row: Tasks | Inbox | ›"));
+				Assert.Contains("Registrations made offline are sent when you are online again.", app.Screen);
 				Assert.Contains("row: Concrete inspection (1) | switch: off", app.Do("tap Checklists"));
 				app.Do("tap switch 1");
 				Assert.Contains("row: Checklists | Concrete inspection | ›", app.Do("back"));
