@@ -42,9 +42,9 @@ namespace Field.Tests
 		{
 			using (var app = OpenBox())
 			{
-				var root = app.WaitFor("row: # Folders\nrow: Contracts\nrow: Drawings\nrow: Photos\nrow: # Files\nrow: Project handbook.pdf | 609 B");
+				var root = app.WaitFor("row: # Folders\nrow: Contracts | button: ⋯\nrow: Drawings | button: ⋯\nrow: Photos | button: ⋯\nrow: # Files\nrow: Project handbook.pdf | 609 B");
 				Assert.Contains("== Files (local)", root);
-				Assert.Contains("row: # Folders\nrow: Contracts\nrow: Drawings\nrow: Photos\nrow: # Files\nrow: Project handbook.pdf | 609 B", root);
+				Assert.Contains("row: # Folders\nrow: Contracts | button: ⋯\nrow: Drawings | button: ⋯\nrow: Photos | button: ⋯\nrow: # Files\nrow: Project handbook.pdf | 609 B", root);
 
 				app.Do("tap Drawings");
 				var drawings = app.WaitFor("row: Site plan level 1.pdf");
@@ -58,7 +58,7 @@ namespace Field.Tests
 				app.Do("tap Distribution lists");
 				Assert.Contains("row: Client\nrow: Subcontractors", app.WaitFor("row: Client\nrow: Subcontractors"));
 				app.Do("tap Subcontractors");
-				Assert.Contains("row: Facade east.png | 135 B · 11/25/2026 14:00\nrow: Site plan level 1.pdf | 609 B · 11/20/2026 10:30", app.WaitFor("row: Facade east.png | 135 B · 11/25/2026 14:00\nrow: Site plan level 1.pdf | 609 B · 11/20/2026 10:30"));
+				Assert.Contains("row: Facade east.png | 135 B · 11/25/2026 14:00 | button: ⋯\nrow: Site plan level 1.pdf | 609 B · 11/20/2026 10:30", app.WaitFor("row: Facade east.png | 135 B · 11/25/2026 14:00 | button: ⋯\nrow: Site plan level 1.pdf | 609 B · 11/20/2026 10:30"));
 
 				app.Do("back");
 				app.WaitFor("== Distribution lists");

@@ -5,12 +5,13 @@ namespace Common.Controls
 {
     /// <summary>
     /// A task or draft row: its text and detail, with a more button that hands the row's item to
-    /// MoreButtonClicked.
+    /// MoreButtonClicked (shown while ShowMoreButton).
     /// </summary>
     public class TaskViewCell : ViewCell
     {
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(TaskViewCell));
         public static readonly BindableProperty DetailProperty = BindableProperty.Create(nameof(Detail), typeof(string), typeof(TaskViewCell));
+        public static readonly BindableProperty ShowMoreButtonProperty = BindableProperty.Create(nameof(ShowMoreButton), typeof(bool), typeof(TaskViewCell), true);
 
         public event EventHandler<object> MoreButtonClicked;
 
@@ -26,6 +27,12 @@ namespace Common.Controls
             set => SetValue(DetailProperty, value);
         }
 
+        public bool ShowMoreButton
+        {
+            get => (bool)GetValue(ShowMoreButtonProperty);
+            set => SetValue(ShowMoreButtonProperty, value);
+        }
+
         public TaskViewCell()
         {
             var text = new Label();
@@ -33,6 +40,7 @@ namespace Common.Controls
             var detail = new Label { FontSize = 12, TextColor = Color.Gray };
             detail.SetBinding(Label.TextProperty, new Binding(nameof(Detail), source: this));
             var more = new Button { Text = "⋯", BackgroundColor = Color.Transparent, HorizontalOptions = LayoutOptions.End };
+            more.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(ShowMoreButton), source: this));
             more.Clicked += (s, e) => MoreButtonClicked?.Invoke(this, BindingContext);
             View = new StackLayout
             {
