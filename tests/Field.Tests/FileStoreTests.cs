@@ -42,9 +42,9 @@ namespace Field.Tests
 		{
 			using (var app = OpenBox())
 			{
-				var root = app.WaitFor("row: # Folders\nrow: Contracts\nrow: Drawings\nrow: Photos\nrow: # Files\nrow: Project handbook.pdf | 609 B");
+				var root = app.WaitFor("row: # Folders\nrow: Contracts | button: ⋯\nrow: Drawings | button: ⋯\nrow: Photos | button: ⋯\nrow: # Files\nrow: Project handbook.pdf | 609 B");
 				Assert.Contains("== Files (local)", root);
-				Assert.Contains("row: # Folders\nrow: Contracts\nrow: Drawings\nrow: Photos\nrow: # Files\nrow: Project handbook.pdf | 609 B", root);
+				Assert.Contains("row: # Folders\nrow: Contracts | button: ⋯\nrow: Drawings | button: ⋯\nrow: Photos | button: ⋯\nrow: # Files\nrow: Project handbook.pdf | 609 B", root);
 
 				app.Do("tap Drawings");
 				var drawings = app.WaitFor("row: Site plan level 1.pdf");
@@ -58,7 +58,7 @@ namespace Field.Tests
 				app.Do("tap Distribution lists");
 				Assert.Contains("row: Client\nrow: Subcontractors", app.WaitFor("row: Client\nrow: Subcontractors"));
 				app.Do("tap Subcontractors");
-				Assert.Contains("row: Facade east.png | 135 B · 11/25/2026 14:00\nrow: Site plan level 1.pdf | 609 B · 11/20/2026 10:30", app.WaitFor("row: Facade east.png | 135 B · 11/25/2026 14:00\nrow: Site plan level 1.pdf | 609 B · 11/20/2026 10:30"));
+				Assert.Contains("row: Facade east.png | 135 B · 11/25/2026 14:00 | button: ⋯\nrow: Site plan level 1.pdf | 609 B · 11/20/2026 10:30", app.WaitFor("row: Facade east.png | 135 B · 11/25/2026 14:00 | button: ⋯\nrow: Site plan level 1.pdf | 609 B · 11/20/2026 10:30"));
 
 				app.Do("back");
 				app.WaitFor("== Distribution lists");
@@ -127,6 +127,12 @@ namespace Field.Tests
 				app.Do("tap Close");
 				app.Do("back");
 				app.Do("back");
+				// A row's drop-down opens the file's information too.
+				app.WaitFor("row: Project handbook.pdf");
+				app.Do("tap Project handbook.pdf | ⋯");
+				app.Do("tap File information");
+				Assert.Contains("Version\n1", app.WaitFor("Uploaded by"));
+				app.Do("back");
 				app.WaitFor("row: Contracts");
 				app.Do("tap Contracts");
 				Assert.Contains("You do not have access to the files in this folder.", app.WaitFor("You do not have access to the files in this folder."));
@@ -149,6 +155,12 @@ namespace Field.Tests
 				app.Do("back");
 				app.WaitFor("== Drawings");
 
+				app.Do("offline");
+				app.Do("pick " + pdf);
+				app.Do("tap Plus");
+				Assert.Contains("No connection", app.WaitFor("No connection"));
+				app.Do("tap Cancel");
+				app.Do("online");
 				app.Do("pick " + pdf);
 				app.Do("tap Plus");
 				var upload = app.WaitFor("row: Folder | Drawings");
