@@ -8,12 +8,32 @@ namespace FieldServer
 	{
 		ResponseListProjectCompactItem3 GetProjectCompactItems3(Request r) => new ResponseListProjectCompactItem3
 		{
-			Value = _store.ProjectsOf(r.User).Select(p => new ProjectCompactItem3
+			Value = _store.ProjectsOf(r.User).Concat(_store.InvitationsOf(r.User)).Select(p => new ProjectCompactItem3
 			{
 				ID = p.ID, SiteUserID = r.User.UserID, SiteRightsID = p.SiteRightsID, Name = p.Name, LanguageID = p.LanguageID,
-				IsFavorited = p.IsFavorited, Blocked = p.Blocked, HasModuleFreeBim = p.HasModuleFreeBim, IsInfrastructure = p.IsInfrastructure
+				IsFavorited = p.IsFavorited, Blocked = p.Blocked, HasModuleFreeBim = p.HasModuleFreeBim, IsInfrastructure = p.IsInfrastructure,
+				IsInvitation = r.User.Invitations.Contains(p.ID), IsOwnerPortalUser = r.User.OwnerPortalProjects.Contains(p.ID)
 			}).ToList()
 		};
+
+		/// <summary>
+		/// The invitation to the command's project: accepting makes the user one of the project's, rejecting drops it.
+		/// </summary>
+		RemoteResponse AcceptInvitation(Request r) => AnswerInvitation(r, true);
+
+		RemoteResponse RejectInvitation(Request r) => AnswerInvitation(r, false);
+
+		RemoteResponse AnswerInvitation(Request r, bool accept)
+		{
+			lock (r.User)
+			{
+				if (!r.User.Invitations.Remove(r.Command.ProjectID))
+					return Refuse(new RemoteResponse());
+				if (accept)
+					r.User.Projects.Add(r.Command.ProjectID);
+				return new RemoteResponse();
+			}
+		}
 
 		ResponseString GetProjectServiceBaseUrl(Request r) =>
 			new ResponseString { Value = _store.ProjectsOf(r.User).FirstOrDefault(p => p.ID == r.Arg<int>("requestedProjectID"))?.ServiceBaseUrl };

@@ -38,7 +38,7 @@ namespace FieldServer
 		/// <summary>
 		/// Commands that need no project of the user's.
 		/// </summary>
-		static readonly HashSet<string> WithoutProject = new HashSet<string> { "GetProjectCompactItems3", "GetProjectServiceBaseUrl", "GetUserProfile" };
+		static readonly HashSet<string> WithoutProject = new HashSet<string> { "GetProjectCompactItems3", "GetProjectServiceBaseUrl", "GetUserProfile", "AcceptInvitation", "RejectInvitation" };
 
 		public object Handle(Command command)
 		{

@@ -22,6 +22,14 @@ namespace FieldServer
 		public string Auth { get; set; }
 		public List<int> Projects { get; set; } = new List<int>();
 		/// <summary>
+		/// Projects the user is invited to and hasn't accepted or rejected yet.
+		/// </summary>
+		public List<int> Invitations { get; set; } = new List<int>();
+		/// <summary>
+		/// Projects of the user's that the user belongs to through the Owners Portal.
+		/// </summary>
+		public List<int> OwnerPortalProjects { get; set; } = new List<int>();
+		/// <summary>
 		/// The user's licence doesn't cover being added to a group: adding needs an extra licence.
 		/// </summary>
 		public bool NeedsExtraLicense { get; set; }

@@ -40,5 +40,7 @@ namespace FieldServer
 		public SeedUser UserForAuth(string auth) => auth != null && _auths.TryGetValue(auth, out var user) ? user : null;
 
 		public List<ProjectItem> ProjectsOf(SeedUser user) => Projects.Where(p => user.Projects.Contains(p.ID)).ToList();
+
+		public List<ProjectItem> InvitationsOf(SeedUser user) => Projects.Where(p => user.Invitations.Contains(p.ID)).ToList();
 	}
 }

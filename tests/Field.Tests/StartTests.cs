@@ -32,12 +32,23 @@ namespace Field.Tests
 
 				Assert.Contains("-- alert Project has been closed", app.Do("tap Old Depot"));
 				Assert.Contains("-- popup", app.Do("tap OK"));
+				Assert.Contains("-- alert Owners Portal project", app.Do("tap Canal Park"));
+				app.Do("tap OK");
+				Assert.Contains("Do you accept the invitation to the project Mill Lofts?", app.Do("tap Mill Lofts"));
+				Assert.DoesNotContain("Mill Lofts", app.Do("tap Reject"));
 				Assert.Contains("tabs: [Home", app.Do("tap Harbour House"));
 			}
 			using (var app = new HostSession(folder))
 			{
 				Assert.Contains("tabs: [Home (local)] Locations (local) Box (local) More (local)", app.Screen);
 				Assert.Contains("Harbour House", app.Do("tap More"));
+				app.Do("tap Project");
+				app.Do("tap Quay Offices");
+				app.Do("tap Accept");
+				Assert.Contains("row: Project | Quay Offices", app.WaitFor("row: Project | Quay Offices"));
+				var projects = app.Do("tap Project");
+				Assert.DoesNotContain("# Invitations", projects);
+				Assert.Contains("row: Quay Offices", projects);
 			}
 		}
 
