@@ -121,6 +121,10 @@ namespace Field.Tests
 				app.Do("tap Add photo");
 				Assert.Contains("row: Photos | facade-photo.png", app.Do("tap Photo library"));
 				Assert.Contains("row: Electrician | Holm El", app.Do("tap Responsible *"));
+				app.Do("tap Electrician | ⋯");
+				app.Do("tap Show details");
+				Assert.Contains("row: Bo Holm | Responsible", app.WaitFor("Bo Holm"));
+				app.Do("back");
 				app.Do("tap Electrician");
 				app.Do("tap Subject *");
 				app.Do("type Subject " + title);
