@@ -132,6 +132,8 @@ namespace FieldHost
 				Print(popup, text);
 			}
 			Alerts.Print(text);
+			if (_heldActions != null)
+				text.AppendLine("-- actions: " + string.Join(" | ", _heldActions.Select(a => a.Text)));
 			// Local notifications due, as the phone's notification shade shows them.
 			lock (Common.Models.Notification.Scheduled)
 				foreach (var notification in Common.Models.Notification.Scheduled.Values.Where(n => n.DueTime <= DateTime.Now))
@@ -401,6 +403,8 @@ namespace FieldHost
 		/// </summary>
 		string Tap(string text)
 		{
+			if (TapContextAction(text))
+				return null;
 			if (TapDrawing(text) is string drawingError)
 				return drawingError.Length == 0 ? null : drawingError;
 			if (Tap3D(text) is string elementError)
@@ -600,10 +604,36 @@ namespace FieldHost
 				?? rows.FirstOrDefault(r => r.Text?.Trim().StartsWith(text, StringComparison.OrdinalIgnoreCase) == true);
 			if (row == null)
 				return "nothing to hold: " + text;
+			if (row.Cell.ContextActions.Count > 0 && !(row.Cell is MR.Gestures.ViewCell))
+				return HoldForContextActions(row.Cell);
 			if (!(row.Cell is MR.Gestures.ViewCell cell))
 				return "the row takes no long press: " + text;
 			cell.RaiseLongPress();
 			return null;
+		}
+
+		/// <summary>
+		/// The context actions of the row last held, shown until the next tap (as Android shows them on a long press).
+		/// </summary>
+		static List<MenuItem> _heldActions;
+
+		static string HoldForContextActions(Cell cell)
+		{
+			_heldActions = cell.ContextActions.ToList();
+			return null;
+		}
+
+		/// <summary>
+		/// A tap on one of the context actions shown ("tap Delete"); any tap puts them away.
+		/// </summary>
+		static bool TapContextAction(string text)
+		{
+			var action = _heldActions?.FirstOrDefault(a => string.Equals(a.Text, text, StringComparison.OrdinalIgnoreCase));
+			_heldActions = null;
+			if (action == null)
+				return false;
+			((IMenuItemController)action).Activate();
+			return true;
 		}
 
 		/// <summary>

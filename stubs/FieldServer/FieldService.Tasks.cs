@@ -42,7 +42,7 @@ namespace FieldServer
 					// Every role of the project may be chosen as responsible, as the roles allow.
 					Subordinates = roles.Select(role => new APP_Subordinate { Role = role }).ToList(),
 					WorkPackages = config.WorkPackages,
-					QuickFields = new List<ViewQuickField>(),
+					QuickFields = _store.QuickFieldsOf(r.User),
 					TaskTypePermissionsList = config.TaskTypePermissionsList,
 					PropertyDefinitions = config.PropertyDefinitions,
 					RolePropertyDefinitionsRfi = new List<APP_RolePropertyDefinitions>(),

@@ -34,6 +34,17 @@ namespace FieldServer
 
 		public readonly object TaskLock = new object();
 
+		/// <summary>
+		/// The users' own task subjects (quick fields), each with its user's SiteUserID.
+		/// </summary>
+		public List<ViewQuickField> QuickFields { get; set; } = new List<ViewQuickField>();
+
+		public List<ViewQuickField> QuickFieldsOf(SeedUser user)
+		{
+			lock (TaskLock)
+				return QuickFields.Where(q => q.SiteUserID == user.UserID).ToList();
+		}
+
 		public SeedTaskConfiguration TaskConfigurationOf(int projectID) =>
 			TaskConfiguration.FirstOrDefault(c => c.ProjectID == projectID) ?? new SeedTaskConfiguration { ProjectID = projectID };
 

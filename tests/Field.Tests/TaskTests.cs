@@ -202,6 +202,32 @@ namespace Field.Tests
 				Assert.Contains("-- alert No location", app.Do("tap Send"));
 				Assert.StartsWith("== Note", app.Do("tap Cancel"));
 				Assert.DoesNotContain(_server.Server.Store.TasksOf(101), t => t.Title == "Not sent yet");
+
+				// A subject saved as the user's quick field is sent; read back with the project, it is
+				// deleted by its row's context action, and that is sent too.
+				bool Saved() => _server.Server.Store.QuickFieldsOf(_server.Server.Store.Users[0]).Any(q => q.Subject == "Mind the gap");
+				app.Do("tap Subject *");
+				app.Do("type Subject Mind the gap");
+				app.Do("tap Save \"Mind the gap\"");
+				for (var i = 0; i < 20 && !Saved(); i++)
+					app.Do("show");
+				Assert.True(Saved());
+				app.Do("tap Cancel");
+				app.Do("back");
+				app.Do("tap Delete draft");
+				app.Do("tap More");
+				app.Do("tap Project");
+				app.Do("tap Harbour House");
+				app.Do("tap Home");
+				app.Do("tap New registration");
+				app.Do("tap (N) Note");
+				app.Do("tap Subject *");
+				Assert.Contains("-- actions: Delete", app.Do("hold Mind the gap"));
+				app.Do("tap Delete");
+				app.Do("tap Delete");
+				for (var i = 0; i < 20 && Saved(); i++)
+					app.Do("show");
+				Assert.False(Saved());
 			}
 		}
 	}
