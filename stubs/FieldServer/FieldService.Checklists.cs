@@ -271,7 +271,7 @@ namespace FieldServer
 			return new ChecklistCompactItem
 			{
 				ID = c.ID, TypeID = c.TypeID, Title = Identification(r, c), Detail = detail, Created = c.Created, Modified = c.Modified,
-				ModifiedString = c.Modified.ToString("MM/dd/yyyy"), Status = status,
+				ModifiedString = c.Modified.ToString("MM/dd/yyyy"), Status = status, Location = ToCompactLocation(c.Location),
 				StatusColor = status == ChecklistStatusEnum.Completed ? 0xFF4CAF50u : status == ChecklistStatusEnum.Started ? 0xFFFF9800u : 0xFF9E9E9Eu
 			};
 		}

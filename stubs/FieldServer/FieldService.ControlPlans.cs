@@ -320,6 +320,15 @@ namespace FieldServer
 			CaptureItemID = l.CaptureItemID,
 		};
 
+		/// <summary>
+		/// The plans with items in the zone, each with those items.
+		/// </summary>
+		List<ControlPlanItemIDsTuple> ControlPlanItemsInZone(Request r, string zoneName) =>
+			_store.ControlPlansOf(r.Project.ID).Select(plan => new ControlPlanItemIDsTuple
+			{
+				ControlPlanID = plan.ID, ControlPlanItemIDs = plan.Types.SelectMany(t => t.Groups).SelectMany(g => g.Items).Where(i => i.Zones?.Any(z => z.Name == zoneName) == true).Select(i => i.ID).ToList()
+			}).Where(t => t.ControlPlanItemIDs.Any()).ToList();
+
 		static LocationCompactItem ToCompactLocation(PostLocation l) => l == null ? null : new LocationCompactItem
 		{
 			LocationTypeID = l.LocationType, DrawingExternalID = l.DrawingExternalID, LevelExternalID = l.LevelExternalID,

@@ -45,7 +45,9 @@ namespace FieldServer
 		ResponseAPP_LandingData GetZoneLandingData(Request r)
 		{
 			var zoneName = r.Arg<string>("zoneName");
-			return new ResponseAPP_LandingData { Value = LandingData(r, TaskInZone(zoneName), InZone(zoneName), p => p.ZoneName == zoneName) };
+			var data = LandingData(r, TaskInZone(zoneName), InZone(zoneName), p => p.ZoneName == zoneName);
+			data.ControlPlanItemIDs = ControlPlanItemsInZone(r, zoneName);
+			return new ResponseAPP_LandingData { Value = data };
 		}
 
 		ResponseAPP_LandingData GetBuildingElementLandingDataQR(Request r)

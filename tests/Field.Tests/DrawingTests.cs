@@ -125,6 +125,21 @@ namespace Field.Tests
 				app.Do("tap Missing handrail on stair B");
 				var report = app.WaitFor("== D-1002");
 				Assert.Contains("Handrail missing between floors 2 and 3.", report);
+
+				// A room in a zone offers the zone's landing page; its plan's item with a checklist type
+				// lists the planned checklist there, which opens as a new checklist of the plan.
+				app.Do("back");
+				app.Do("tap room 102 Office");
+				app.WaitFor("Office wing\nAreas");
+				app.Do("tap Office wing");
+				Assert.StartsWith("== Office wing", app.WaitFor("row: # Inspection plans\nrow: Facade inspection plan"));
+				app.Do("tap Facade inspection plan");
+				app.Do("tap 1.2 Sill check");
+				app.WaitFor("button: Planned (1)");
+				app.Do("tap Planned");
+				app.WaitFor("row: CI-3");
+				app.Do("tap CI-3");
+				Assert.Contains("Inspection plan:\nFacade inspection plan", app.WaitFor("row: Formwork clean *"));
 			}
 		}
 

@@ -288,7 +288,8 @@ namespace Field.Tests
 
 				app.WaitFor("Show all folders");
 				var folders = app.Do("tap Show all folders");
-				var draftsRow = "row: Drafts | " + store.Drafts.Count(d => d.ProjectID == 101 && d.UserID == 1) + " | ›";
+				// Anna's drafts and those of Carl, a colleague on her role.
+				var draftsRow = "row: Drafts | " + store.Drafts.Count(d => d.ProjectID == 101 && (d.UserID == 1 || d.UserID == 4)) + " | ›";
 				for (var i = 0; i < 20 && !folders.Contains(draftsRow); i++)
 					folders = app.Do("show");
 				Assert.Contains(draftsRow, folders);
@@ -296,6 +297,7 @@ namespace Field.Tests
 				drafts = app.WaitFor(title);
 				Assert.Contains("row: # Personal drafts", drafts);
 				Assert.Contains("row: " + title + " | Note · Electrician", drafts);
+				Assert.Contains("row: # Colleagues' drafts\nrow: Check scaffold ties | Note · Electrician · Carl Dahl", drafts);
 
 				// Reopened, the draft is the task as it was left; sent, it takes the draft's place.
 				var compose = app.Do("tap " + title);

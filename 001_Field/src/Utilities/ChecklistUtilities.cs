@@ -673,6 +673,9 @@ namespace Field.Utilities
 
         public static BimSelection GetPlannedRegistrationBimSelection(LocationCompactItem location)
         {
+            // A planned checklist without a location is created without one.
+            if (location == null)
+                return null;
             var plannedSelection = BimSelection.From(location.ToPostLocation());
             if (location.Planned3DElementData != null)
             {
