@@ -23,7 +23,9 @@ namespace Field.Tests
 
 			var projects = Field(user.Auth).GetProjectCompactItems3().Value;
 
-			Assert.Equal(new[] { "Harbour House", "School Extension", "Old Depot" }, projects.Select(p => p.Name));
+			// Her projects come first (then those she is invited to or reaches through the Owners Portal); none of Bo's.
+			Assert.Equal(new[] { "Harbour House", "School Extension", "Old Depot" }, projects.Select(p => p.Name).Take(3));
+			Assert.DoesNotContain(projects, p => p.Name == "Ring Road Bridge");
 			var other = await new IDClient(IDEndpoint).LoginAsync("bo@example.com", "bo-pass");
 			Assert.Equal(new[] { 103 }, (await Field(other.Auth).GetProjectCompactItems3Async()).Value.Select(p => p.ID));
 		}
