@@ -174,9 +174,9 @@ namespace Field.Tests
 				var row = app.WaitFor("| " + area + " | button: ⋯").Split('\n').Single(l => l.StartsWith("row: CI-")).Substring(5).Split(' ')[0];
 
 				// Changed offline, the checklist waits in the outbox: no PDF.
-				app.Do("offline");
 				app.Do("tap " + row);
 				app.WaitFor("entry [Area]: " + area);
+				app.Do("offline");
 				app.Do("type Remarks Patched");
 				app.Do("tap Save");
 				app.WaitFor("row: " + row);
