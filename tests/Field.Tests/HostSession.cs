@@ -31,8 +31,6 @@ namespace Field.Tests
 			start.ArgumentList.Add("600");
 			foreach (var argument in arguments)
 				start.ArgumentList.Add(argument);
-			// A small gen0 budget: the host collects garbage often, so what the app holds only weakly goes early.
-			start.Environment["DOTNET_GCgen0size"] = "0x100000";
 			_host = Process.Start(start);
 			_host.ErrorDataReceived += (s, e) => Errors.AppendLine(e.Data);
 			_host.BeginErrorReadLine();

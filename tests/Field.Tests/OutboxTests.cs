@@ -321,6 +321,7 @@ namespace Field.Tests
 				app.Do("tap switch 1");
 				Assert.Contains("row: Checklists | Concrete inspection | ›", app.Do("back"));
 				app.Do("tap Drawings");
+				app.WaitFor("Main building");
 				app.Do("tap switch 1");
 				Assert.Contains("row: Drawings | Main building | ›", app.Do("back"));
 

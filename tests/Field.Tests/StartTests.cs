@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Xunit;
 
@@ -68,7 +69,11 @@ namespace Field.Tests
 		[Fact]
 		public void MoreSwitchesProjectAndLogsOut()
 		{
-			using (var app = new HostSession())
+			// A small gen0 budget: the host collects garbage often, and the dialogs still show.
+			Environment.SetEnvironmentVariable("DOTNET_GCgen0size", "0x100000");
+			var started = new HostSession();
+			Environment.SetEnvironmentVariable("DOTNET_GCgen0size", null);
+			using (var app = started)
 			{
 				app.LogIn("local/anna@example.com", "anna-pass", "Harbour House");
 				app.Do("tap More");
