@@ -45,11 +45,11 @@ namespace Field.Tests
 				Assert.Contains("room: 201 Meeting room", app.WaitFor("drawing: A-201 Plan level 2"));
 			}
 
-			// The next start shows the last drawing again.
+			// The next start shows the last drawing again, the one the link opened.
 			using (var app = new HostSession(folder))
 			{
 				app.Do("tap Locations");
-				Assert.Contains("drawing: A-101 Plan level 1", app.WaitFor("room: 102 Office"));
+				Assert.Contains("drawing: A-201 Plan level 2", app.WaitFor("room: 201 Meeting room"));
 			}
 		}
 
