@@ -66,35 +66,47 @@ namespace Common.Caching
 
 		/// <summary>
 		/// Reads the stored data once (again with forceCacheLoad), then updates from the server if
-		/// allowed and the data is missing or expired.
+		/// allowed and the data is missing or expired. Unless forced, the stored data is not read
+		/// while an update runs, and no update starts during the read, so older rows never replace
+		/// what the server just gave.
 		/// </summary>
 		public void Poke(bool canUpdate = true, bool forceCacheLoad = false)
 		{
 			if (!DataLoaded || forceCacheLoad)
 			{
-				LoadingLocalData = true;
-				DispatchStatusChanged();
-
+				var read = false;
 				var loaded = false;
-				try
+				lock (StateLock)
 				{
-					loaded = LoadFromCache();
-					if (loaded)
+					if (!Updating || forceCacheLoad)
 					{
-						RestoreLastUpdated();
+						read = true;
+						LoadingLocalData = true;
+						DispatchStatusChanged();
+						try
+						{
+							loaded = LoadFromCache();
+							if (loaded)
+							{
+								RestoreLastUpdated();
+							}
+						}
+						catch (ObjectDisposedException)
+						{
+							// The database was closed (another project or user was opened).
+						}
+						catch (Exception e)
+						{
+							Common.Utilities.CalbedexUtil.ReportError(e);
+						}
 					}
 				}
-				catch (ObjectDisposedException)
-				{
-					// The database was closed (another project or user was opened).
-				}
-				catch (Exception e)
-				{
-					Common.Utilities.CalbedexUtil.ReportError(e);
-				}
 
-				LoadingLocalData = false;
-				DispatchStatusChanged();
+				if (read)
+				{
+					LoadingLocalData = false;
+					DispatchStatusChanged();
+				}
 
 				if (loaded)
 				{
