@@ -1,6 +1,6 @@
-// Stand-in for the project server, the ID server, the BIM proxy and the binary upload, on one
-// address: each entry point reads an XML command in the app's RPC codec and answers it from the
-// store (the seed and everything posted since).
+// Stand-in for the project server, the ID server, the BIM proxy, the binary upload and FreeBIM's
+// sign-up, on one address: each entry point reads an XML command in the app's RPC codec (the
+// sign-up a form) and answers it from the store (the seed and everything posted since).
 using System;
 using System.IO;
 using System.Threading.Tasks;
@@ -45,6 +45,8 @@ namespace FieldServer
 			app.MapGet("/bim/drawings/{id:int}.zip", (int id) => bim.DrawingZip(id) is byte[] zip ? Results.Bytes(zip, "application/zip") : Results.NotFound());
 			app.MapGet("/bim/models/{buildingBaseID:int}/model.json", (int buildingBaseID) => FieldService.BimModelDownload(store, buildingBaseID));
 			app.MapPost("/binaryupload.aspx", context => Answer(context, new UploadService(store).Handle));
+			var signup = new SignupService(store);
+			app.MapPost("/service/FreeBim/Signup.aspx", async context => await signup.Handle(await context.Request.ReadFormAsync()).ExecuteAsync(context));
 			app.MapGet("/files/{uploadID}/{name}", (HttpContext context) => FieldService.FileStoreDownload(store, context));
 			app.MapGet("/reports/{key}/{name}", (HttpContext context) => FieldService.ReportDownload(store, context));
 			app.MapGet("/activityfiles/{guid}/{name}", (string guid) => FieldService.ActivityFileDownload(store, guid));

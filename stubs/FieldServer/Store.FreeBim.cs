@@ -1,5 +1,5 @@
 // Stand-in server: FreeBIM's data: who administers each FreeBIM project and the module promotion
-// from the seed, and the invitations and promotion (trial) requests the app sent.
+// from the seed, and the invitations, promotion (trial) requests and sign-ups the app sent.
 using System;
 using System.Collections.Generic;
 using Field.Service;
@@ -19,6 +19,11 @@ namespace FieldServer
 		/// The promotion requests sent with SendFreeBimPromotionRequest, in order.
 		/// </summary>
 		public readonly List<FreeBimPromotionRequest> FreeBimPromotionRequests = new List<FreeBimPromotionRequest>();
+
+		/// <summary>
+		/// The forms the sign-up service took, in order: each field by its name.
+		/// </summary>
+		public readonly List<Dictionary<string, string>> FreeBimSignups = new List<Dictionary<string, string>>();
 
 		public readonly object FreeBimLock = new object();
 	}

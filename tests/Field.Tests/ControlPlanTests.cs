@@ -118,6 +118,21 @@ namespace Field.Tests
 				plan = app.WaitFor("row: 1.3 Slab rebar | donut: 100%");
 				Assert.Contains("row: 1.3 Slab rebar | donut: 100%", plan);
 				Assert.Contains("row: 2.1 Concrete casting | donut: 0%", plan);
+
+				// So with the Facade plan, whose item 1.2 has a checklist type: the check made next
+				// is in the zone too.
+				app.Do("tap < Structure inspection plan");
+				app.Do("tap Facade inspection plan");
+				Assert.Contains("row: 1.1 Window fixing | donut: 0%", app.WaitFor("row: 1.1 Window fixing | donut:"));
+				app.Do("tap 1.1 Window fixing");
+				app.Do("tap New check");
+				app.Do("type Comment Window fixing checked in level 1");
+				app.Do("tap Save");
+				app.Do("tap point 12, 10");
+				app.WaitFor("Create");
+				app.Do("tap Create");
+				app.Do("tap Windows");
+				Assert.Contains("row: 1.1 Window fixing | donut: 100%", app.WaitFor("row: 1.1 Window fixing | donut: 100%"));
 			}
 		}
 

@@ -210,8 +210,10 @@ namespace Field.Tests
 		[Fact]
 		public void FolderKeptOfflineComesDownOnWiFiOnlyAndShowsOffline()
 		{
+			string data;
 			using (var app = OpenBox())
 			{
+				data = app.DataFolder;
 				// The files kept on the device, and those of Drawings and its subfolder on the server
 				// (with what other tests uploaded there).
 				var kept = Path.Combine(app.DataFolder, "PersistentCache", "DataCache");
@@ -265,6 +267,44 @@ namespace Field.Tests
 				app.Do("tap Cancel");
 				app.Do("link calbedex:openasset/3/101");
 				Assert.Contains("No connection", app.WaitFor("No connection"));
+
+				// A single file and a folder of Shared files kept too, both come down on WiFi.
+				app.Do("online");
+				app.Do("tap Close");
+				app.Do("back");
+				app.Do("tap Offline files");
+				app.Do("tap Files");
+				app.WaitFor("row: Project handbook.pdf");
+				app.Do("tap Project handbook.pdf | ⋯");
+				app.Do("tap Make available offline");
+				app.Do("tap Files (local)");
+				app.Do("tap Shared files");
+				app.WaitFor("row: From the client");
+				app.Do("tap From the client");
+				Assert.Contains("toolbar: Remove from device", app.Do("tap Make available offline"));
+				for (var i = 0; i < 40 && Kept().Length < drawings.Length + 2; i++)
+				{
+					Thread.Sleep(250);
+					app.Do("show");
+				}
+				Assert.Equal(drawings.Length + 2, Kept().Length);
+			}
+
+			// After a new start without the network, Offline files lists all that was kept, and the
+			// single file opens.
+			using (var app = new HostSession(data))
+			{
+				app.Do("offline");
+				app.Do("tap Box");
+				app.WaitFor("row: Project handbook.pdf");
+				app.Do("tap Files (local)");
+				app.Do("tap Offline files");
+				var offline = app.WaitFor("row: # Shared files\nrow: From the client | ");
+				Assert.Contains("row: # Files\nrow: Drawings | ", offline);
+				Assert.Contains("\nrow: Project handbook.pdf | ", offline);
+				Assert.Contains("row: # Shared files\nrow: From the client | ", offline);
+				app.Do("tap Project handbook.pdf");
+				Assert.Contains("1 pages", app.WaitFor("1 pages"));
 			}
 		}
 

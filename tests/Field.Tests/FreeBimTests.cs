@@ -97,10 +97,12 @@ namespace Field.Tests
 		}
 
 		[Fact]
-		public void SignUpIsOnOnceALanguageIsPickedAndChecksTheEmailPasswordAndNetwork()
+		public void SignUpIsOnOnceALanguageIsPickedChecksTheEmailPasswordAndNetworkAndTakesANewEmail()
 		{
 			using (var app = new HostSession(null, "--freebim"))
 			{
+				// The endpoint typed in front of the e-mail is the one signed up at.
+				app.Do("type E-mail local/");
 				app.Do("tap Sign up");
 				app.Do("type First name Frida");
 				app.Do("type Last name Holm");
@@ -117,6 +119,20 @@ namespace Field.Tests
 				app.Do("type Password Abcdefg1");
 				app.Do("offline");
 				Assert.Contains("-- alert No internet connection available.", app.Do("tap Sign up"));
+				app.Do("tap OK");
+
+				// The service refuses the e-mail of a user it has and says why; it takes a new one.
+				app.Do("online");
+				app.Do("type E-mail frida@example.com");
+				app.Do("tap Sign up");
+				Assert.Contains("-- alert Email\nAn account with this e-mail address already exists", app.WaitFor("-- alert Email"));
+				app.Do("tap OK");
+				app.Do("type E-mail frida.holm@example.com");
+				app.Do("tap Sign up");
+				app.WaitFor("Thank you for signing up");
+				lock (_server.Server.Store.FreeBimLock)
+					Assert.Single(_server.Server.Store.FreeBimSignups, f => f["email"] == "frida.holm@example.com" && f["company"] == "Holm Byg" && f["password"] == "Abcdefg1");
+				Assert.Contains("entry [E-mail]: frida.holm@example.com", app.Do("tap Back to login"));
 			}
 		}
 	}

@@ -47,6 +47,11 @@ namespace Field.ViewModels
 
         protected override Page GetSignUpPage()
         {
+            // The endpoint typed in front of the e-mail is the one signed up at, as for the demo.
+            ParseEmail();
+            if (WS.EndPoint == null)
+                return null;
+
             var page = new SignupPage();
             page.Cancelled += (s1, args) => Device.BeginInvokeOnMainThread(() =>
                 ((Page)s1).Navigation.PopModalAsyncFixed());

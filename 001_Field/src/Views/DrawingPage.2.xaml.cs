@@ -246,9 +246,10 @@ namespace Field.Views
 
         /// <summary>
         /// Room and zone selection is always cleared first, so a tap outside any room or zone
-        /// leaves nothing selected. A checklist filter linked to Room or Position skips room
-        /// lookup; one linked to ZoneLayer or Position skips zone lookup. With no checklist filter
-        /// both lookups run.
+        /// leaves nothing selected. In form mode, a checklist filter linked to Room or Position
+        /// skips room lookup; one linked to ZoneLayer or Position skips zone lookup. With no
+        /// checklist filter, or in the plan modes, whose registrations are counted per zone, both
+        /// lookups run.
         /// </summary>
         private void SetSelectedRoomAndZones()
         {
@@ -259,7 +260,7 @@ namespace Field.Views
             if (mapPosition != null)
             {
                 LocationLinkTypeEnum? locationLinkType = null;
-                if (ViewModel.RegistrationManager.ChecklistFilter != null)
+                if (ViewModel.RegistrationMode == RegistrationMode.Form && ViewModel.RegistrationManager.ChecklistFilter != null)
                 {
                     locationLinkType = ChecklistUtilities.GetLocationLinkType(ViewModel.RegistrationManager.ChecklistFilter).Item1;
                 }

@@ -237,7 +237,9 @@ namespace Field.ModuleFileStore.Caching
 		{
 			return Database.Execute(db =>
 			{
-				// Returns false when no rows exist for this type.
+				// Returns false when no rows exist for this type. As after a remote load, the
+				// selection is built again from the folders read.
+				SetSelectedFoldersChanged();
 				Folders = db.Table<FolderEntry>().Where(entry => entry.FolderType == (int)Type).Select(entry => entry.Data).ToList();
 				return Folders?.Any() ?? false;
 			}); 

@@ -37,7 +37,11 @@ namespace Field.ModuleFileStore.ViewModels
         public override void Update(bool loadFromCache, bool resetOffline = false)
         {
             // The list is built at once from settings and the cache; the offline manager is fired
-            // off the calling thread so the screen does not wait for it.
+            // off the calling thread so the screen does not wait for it. The kept folders are
+            // looked up in the folder caches, which a new start has not read from the store yet.
+            if (loadFromCache)
+                foreach (var type in new[] { APP_FileStoreFolderTypeEnum.Files, APP_FileStoreFolderTypeEnum.PublishedFiles, APP_FileStoreFolderTypeEnum.SharedFiles })
+                    ProjectCache.Instance.GetFileStoreFolderCache(type).Poke(false);
             SetListData();
 
             Task.Run(() =>

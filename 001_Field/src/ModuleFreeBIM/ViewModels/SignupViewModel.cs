@@ -6,6 +6,7 @@ using System.Windows.Input;
 using Common.DependencyServices;
 using Common.Utilities;
 using Common.ViewModels;
+using Field.Services;
 using Field.Utilities;
 using Newtonsoft.Json.Linq;
 using Xamarin.Essentials;
@@ -51,7 +52,10 @@ namespace Field.ModuleFreeBIM.ViewModels
         public string DoneDetailLabel { get => L.T("A confirmation e-mail has been sent to you. Please confirm in order to log in."); }
         public string LanguageTitle { get => L.T("Language"); }
 
-        private Uri SignUpServiceBaseUri => new Uri("https://signup.example/service/FreeBim/Signup.aspx");
+        /// <summary>
+        /// The "local" endpoint signs up at this machine's server, as WS points its other addresses.
+        /// </summary>
+        private Uri SignUpServiceBaseUri => new Uri(WS.EndPoint == "local" ? "http://localhost:54799/service/FreeBim/Signup.aspx" : "https://signup.example/service/FreeBim/Signup.aspx");
 
         /// <summary>
         /// Null values are sent as empty strings so every key is always present in the posted form.
