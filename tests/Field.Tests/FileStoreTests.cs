@@ -218,6 +218,15 @@ namespace Field.Tests
 				// (with what other tests uploaded there).
 				var kept = Path.Combine(app.DataFolder, "PersistentCache", "DataCache");
 				string[] Kept() => Directory.Exists(kept) ? Directory.GetFiles(kept).Where(f => !f.EndsWith(".tmp")).Select(f => Convert.ToBase64String(File.ReadAllBytes(f))).OrderBy(b => b).ToArray() : new string[0];
+				// Downloads run in the background: the screen is looked at again until they are in.
+				void WaitUntilKept(int count)
+				{
+					for (var i = 0; i < 40 && Kept().Length < count; i++)
+					{
+						Thread.Sleep(250);
+						app.Do("show");
+					}
+				}
 				var store = _server.Server.Store;
 				string[] drawings;
 				lock (store.FileStoreLock)
@@ -236,11 +245,7 @@ namespace Field.Tests
 
 				// On WiFi the folder's files, the subfolder's drawing too, come down.
 				app.Do("online");
-				for (var i = 0; i < 40 && Kept().Length < drawings.Length; i++)
-				{
-					Thread.Sleep(250);
-					app.Do("show");
-				}
+				WaitUntilKept(drawings.Length);
 				Assert.Equal(drawings, Kept());
 
 				app.Do("offline");
@@ -282,11 +287,7 @@ namespace Field.Tests
 				app.WaitFor("row: From the client");
 				app.Do("tap From the client");
 				Assert.Contains("toolbar: Remove from device", app.Do("tap Make available offline"));
-				for (var i = 0; i < 40 && Kept().Length < drawings.Length + 2; i++)
-				{
-					Thread.Sleep(250);
-					app.Do("show");
-				}
+				WaitUntilKept(drawings.Length + 2);
 				Assert.Equal(drawings.Length + 2, Kept().Length);
 			}
 
