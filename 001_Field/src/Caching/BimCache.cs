@@ -206,7 +206,7 @@ namespace Field.Caching
                                 }
                                 var buildingModel = new BuildingData {
                                     Building = building,
-                                    Rooms = oldBuilding?.Rooms,
+                                    Rooms = includeRoomsForBuildingBaseIDs?.Contains(building.BaseID) == true ? null : oldBuilding?.Rooms,
                                     Transform = _transforms.FirstOrDefault(t => building.BuildingTransformID == t.ID),
                                     LatestCacheTag = buildingCacheTag
                                 };
@@ -224,11 +224,13 @@ namespace Field.Caching
                                             // that rooms were requested for every room-capable
                                             // level.
                                             service.BeginRoomGetForLevel(level.ID, LoadRemoteFailed, rr => {
-                                                if (buildingModel.Rooms == null) {
-                                                    buildingModel.Rooms = new List<RoomData>();
-                                                }
-                                                lock (buildingModel.Rooms) {
-                                                    buildingModel.Rooms.Add(new RoomData { LevelID = level.ID, Rooms = rr.Rooms, Room2Site = rr.Room2Site });
+                                                lock (buildingModel) {
+                                                    if (buildingModel.Rooms == null) {
+                                                        buildingModel.Rooms = new List<RoomData>();
+                                                    }
+                                                    lock (buildingModel.Rooms) {
+                                                        buildingModel.Rooms.Add(new RoomData { LevelID = level.ID, Rooms = rr.Rooms, Room2Site = rr.Room2Site });
+                                                    }
                                                 }
                                             });
                                         }
