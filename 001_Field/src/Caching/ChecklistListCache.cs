@@ -9,6 +9,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Xamarin.Forms;
 
 namespace Field.Caching
@@ -20,6 +21,9 @@ namespace Field.Caching
 	public class ChecklistListCache : ProgramCacheBase
 	{
 		object checklistLock = new object();
+
+		// The status colour each item had before it was first shown as unsent.
+		static readonly ConditionalWeakTable<ChecklistCompactItem, StrongBox<uint>> originalColors = new ConditionalWeakTable<ChecklistCompactItem, StrongBox<uint>>();
 
 		private List<int> _TypeIDs;
 		public int? TypeID
@@ -249,13 +253,15 @@ namespace Field.Caching
 		/// </summary>
 		static uint GetColor(ChecklistCompactItem checklist)
 		{
+			var original = originalColors.GetValue(checklist, x => new StrongBox<uint>(x.StatusColor));
+
 			if (checklist.ID == 0)
 				return FieldUtilities.UnsentColor;
 
 			if (Outbox<ChecklistAction>.Instance.ContainsAction(checklist.ID))
 				return FieldUtilities.UnsentColor;
 
-			return checklist.StatusColor;
+			return original.Value;
 		}
 	}
 
