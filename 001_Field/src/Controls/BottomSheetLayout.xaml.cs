@@ -104,9 +104,12 @@ namespace Field.Controls
             mainRelativeLayout.Children.Add(bottomSheet);
 
             // Pan handlers are attached only for the first sheet and detached in Pop when the
-            // stack empties, so they are never subscribed twice.
+            // stack empties; any earlier subscription is removed first, so they are never
+            // subscribed twice.
             if (BottomSheetStack.Count == 1)
             {
+                mainRelativeLayout.Panning -= OnPanning;
+                mainRelativeLayout.Panned -= OnPanned;
                 mainRelativeLayout.Panning += OnPanning;
                 mainRelativeLayout.Panned += OnPanned;
             }
@@ -257,6 +260,7 @@ namespace Field.Controls
                 InitialTouchX = 0;
                 InitialTouchY = 0;
                 InitialTranslationY = 0;
+                Stopwatch.Reset();
                 return;
             }
 
