@@ -80,6 +80,10 @@ namespace Field.Controls
             {
                 radians += 0.001;
             }
+            else if (Fraction > 0.999)
+            {
+                radians -= 0.001;
+            }
 
             // Past half the ring the completed arc must take the long way round; the filler gets
             // the opposite flag so both arcs together close the circle.
