@@ -265,10 +265,9 @@ namespace Field.Controls
 						}
 					}
 				}
-
-				ItemsListView.ItemsSource = listGroups;
 			}
 
+			ItemsListView.ItemsSource = listGroups;
 			await UpdateExtents();
 		}
 
