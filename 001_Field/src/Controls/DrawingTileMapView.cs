@@ -389,7 +389,7 @@ namespace Field.Controls
             lock (rendererView)
             {
                 // Overlay removal and the Animated unsubscribe run later on the main thread, after
-                // the lock is released. The lock only guards the moment the work is queued.
+                // the lock is released. The overlay removal takes the lock again there.
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     HideSpot(ResourceManager.Type.IconTarget, ResourceManager.Type.IconMeasurePoint,
@@ -397,7 +397,8 @@ namespace Field.Controls
                     measureGizmo.IsVisible = false;
 
                     FullHardwarePixelResolution = false;
-                    RemoveMeasureOverlayElements();
+                    lock (rendererView)
+                        RemoveMeasureOverlayElements();
 
                     Animated -= DrawingTileMapView_Animated;
                 });
