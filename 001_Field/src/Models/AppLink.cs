@@ -73,7 +73,7 @@ namespace Field.Models
                     if (scheme_type.Equals(OPEN_TASK, StringComparison.OrdinalIgnoreCase))
                     {
                         string itemID = urlComponents[1];
-                        string projectID = urlComponents[2];
+                        string projectID = urlComponents.Length > 2 ? urlComponents[2] : null;
 
                         if (int.TryParse(itemID, out int taskItemID) && int.TryParse(projectID, out int taskProjectID))
                         {
@@ -84,7 +84,7 @@ namespace Field.Models
                     if (scheme_type.Equals(OPEN_CHECKLIST, StringComparison.OrdinalIgnoreCase))
                     {
                         string itemID = urlComponents[1];
-                        string projectID = urlComponents[2];
+                        string projectID = urlComponents.Length > 2 ? urlComponents[2] : null;
 
                         if (int.TryParse(itemID, out int checklistItemID) && int.TryParse(projectID, out int checklistProjectID))
                         {
@@ -94,7 +94,7 @@ namespace Field.Models
                     else if (scheme_type.Equals(OPEN_ASSET, StringComparison.OrdinalIgnoreCase))
                     {
                         string itemID = urlComponents[1];
-                        string projectID = urlComponents[2];
+                        string projectID = urlComponents.Length > 2 ? urlComponents[2] : null;
 
                         if (int.TryParse(itemID, out int assetItemID) && int.TryParse(projectID, out int assetProjectID))
                         {
