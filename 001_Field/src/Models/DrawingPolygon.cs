@@ -132,6 +132,7 @@ namespace Field.Models
 
 		protected override void UpdateColors()
 		{
+			if (Polygon == null) { return; }
 			switch (Visible) {
 			case Visibility.VisibleWhenSelected:
 				((OverlayElementBase)Polygon).Visible = Selected || SelectedInFilter;

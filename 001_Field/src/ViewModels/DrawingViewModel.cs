@@ -1288,7 +1288,7 @@ namespace Field.ViewModels
 			Zones = zones?.Select(zone => new ZoneDrawingPolygon(zone, provider, Selection.Mapping)
 			{
 				Selected = Selection.Zones?.Contains(zone.Name) ?? false
-			}).ToList(); ;
+			}).Where(zone => zone.Polygon != null).ToList(); ;
 			UpdateDrawingPolygonColors();
 		}
 
