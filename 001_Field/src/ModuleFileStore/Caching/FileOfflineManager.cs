@@ -51,9 +51,15 @@ namespace Field.ModuleFileStore.Caching
             // through Changed from Stop.
             Task.Run(async () =>
             {
-                await RecursiveUpdateAndDownload();
-                ProjectCache.Instance.GetFileStoreFileCache().Clean();
-                Stop();
+                try
+                {
+                    await RecursiveUpdateAndDownload();
+                    ProjectCache.Instance.GetFileStoreFileCache().Clean();
+                }
+                finally
+                {
+                    Stop();
+                }
             });
         }
         private async Task UpdateQueue()
@@ -101,7 +107,11 @@ namespace Field.ModuleFileStore.Caching
                 // cleaned up after the run in Fire.
                 updatedFiles.RemovedFiles?.ForEach(ProjectCache.Instance.Settings.RemoveOfflineFile);
             }
-            catch (Exception) { }
+            catch (Exception)
+            {
+                currentLogID = -1;
+                QueuedFiles = new List<Service.APP_FileStoreFile>();
+            }
             // Files that already failed are left out of every later pass until a reset, a Remove
             // of that upload, or a new instance. Without this the recursive loop would keep
             // retrying the same broken file.
