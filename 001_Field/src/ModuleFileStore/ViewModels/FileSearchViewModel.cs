@@ -25,6 +25,7 @@ namespace Field.ModuleFileStore.ViewModels
         string _FooterDetailText;
         List<APP_FileStoreFile> Files;
         List<APP_FileStoreFolder> Folders;
+        int _SearchVersion;
 
         public string Query { get; set; }
 
@@ -110,10 +111,11 @@ namespace Field.ModuleFileStore.ViewModels
 
         /// <summary>
         /// async void: exceptions outside the try are not observed by callers. Overlapping calls
-        /// can finish out of order, and the last one to finish sets Results.
+        /// can finish out of order, and only the most recently started one sets Results.
         /// </summary>
         public async void UpdateSearch()
         {
+            int version = ++_SearchVersion;
             if (!ValidSearchQuery)
             {
                 ShowSearchHistory();
@@ -139,10 +141,15 @@ namespace Field.ModuleFileStore.ViewModels
                 FooterDetailText = null;
                 try
                 {
-                    Files = (await global::Field.Services.WS.Field.FileStoreSearch2Async(Query, FolderType, ContainerID, Mode == FolderMode.ThisFolder)).Value.Files;
+                    var response = await global::Field.Services.WS.Field.FileStoreSearch2Async(Query, FolderType, ContainerID, Mode == FolderMode.ThisFolder);
+                    if (version != _SearchVersion)
+                        return;
+                    Files = response.Value.Files;
                 }
                 catch (Exception)
                 {
+                    if (version != _SearchVersion)
+                        return;
                     // On failure Files keeps its earlier value and Results is not cleared, so only
                     // the footer reports the error.
                     IsBusy = false;
