@@ -26,6 +26,10 @@ namespace Field.Utilities
         /// folder at the same time.
         /// </summary>
         private static readonly object Lock = new object();
+        /// <summary>
+        /// Raised by Clear; a queued save started before a clear does not write anything.
+        /// </summary>
+        private static int clearGeneration;
         private static readonly string PostControlPlanFilename = "PostControlPlan.xml";
         private static readonly string DataRecoveryFolder = Path.Combine(FS.RootFolderPath, "ControlPlanRecovery");
         private static readonly string DataRecoveryPhotoFolder = Path.Combine(DataRecoveryFolder, "Photos");
@@ -48,10 +52,16 @@ namespace Field.Utilities
 
             // Runs off the caller's thread; failures go only to the error report, so the caller
             // never learns whether the save succeeded.
+            int saveGeneration = clearGeneration;
             Task.Run(() =>
             {
                 lock (Lock)
                 {
+                    if (saveGeneration != clearGeneration)
+                    {
+                        return;
+                    }
+
                     if (!FS.DirectoryExists(DataRecoveryFolder))
                     {
                         FS.CreateDirectory(DataRecoveryFolder);
@@ -112,17 +122,21 @@ namespace Field.Utilities
 
         public static void Clear()
         {
-            try
+            lock (Lock)
             {
-                if (FS.DirectoryExists(DataRecoveryFolder))
+                clearGeneration++;
+                try
                 {
-                    // Deletes recursively, removing the XML and every copied photo together;
-                    // errors are ignored so clearing never throws.
-                    FS.DeleteDirectory(DataRecoveryFolder, true);
+                    if (FS.DirectoryExists(DataRecoveryFolder))
+                    {
+                        // Deletes recursively, removing the XML and every copied photo together;
+                        // errors are ignored so clearing never throws.
+                        FS.DeleteDirectory(DataRecoveryFolder, true);
+                    }
                 }
-            }
-            catch (Exception)
-            { 
+                catch (Exception)
+                { 
+                }
             }
         }
 
