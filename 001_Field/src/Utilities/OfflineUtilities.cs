@@ -23,8 +23,8 @@ namespace Field.Utilities
         /// <summary>
         /// Callback variant of DownloadDrawingAsync. It downloads the zipped drawing, unpacks it
         /// into the local drawing folder and then fetches grid lines and snapping. done runs only
-        /// when all of this succeeds. An exception thrown inside the stream callback does not reach
-        /// error here; only failures the client reports do.
+        /// when all of this succeeds. An exception thrown while unpacking is passed to error, as
+        /// are failures the client reports.
         /// </summary>
         public static void DownloadDrawing(SimpleHttpClient client, BimDrawing drawing, Action done, Action<Exception> error)
         {
@@ -80,6 +80,11 @@ namespace Field.Utilities
                         // cached, so done is raised only after they are available.
                         AsyncUtilities.RunSync(LocationUtilities.GetOrDownloadGridLinesAsync(drawing));
                         AsyncUtilities.RunSync(LocationUtilities.GetOrDownloadSnappingAsync(drawing));
+                    }
+                    catch (Exception ex)
+                    {
+                        error?.Invoke(ex);
+                        return;
                     }
                     finally
                     {
