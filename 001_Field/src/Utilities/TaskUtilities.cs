@@ -265,7 +265,7 @@ namespace Field.Utilities
 					else if (task.RecentUserRoleID > 0)
 					{
 						var anySubordinates = GetRfiSubordinates(isNew, task.TypeID, task.RecentUserRoleID).Any();
-						var anySuperiors = GetRfiSuperiors(task.RecentUserRoleID).Any();
+						var anySuperiors = GetRfiSuperiors(task.RecentUserRoleID)?.Any() ?? false;
 						
 						var userRole = taskConfiguration.GetRole(task.AssignedToRoleID ?? 0);
 						actions.Add(TaskActionEnum.UpdateRfi);
