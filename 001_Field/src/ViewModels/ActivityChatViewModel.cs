@@ -208,7 +208,7 @@ namespace Field.ViewModels
                     Content = TextToSend,
                     CreatedTime = DateTime.Now,
                     Username = UserData.DisplayedName,
-                    Files = Attachments,
+                    Files = Attachments.ToList(),
                     RoadblockIsActive = IsNewRoadblockComment ||
                         (ProjectRoadblockId > 0 && !IsClosingRoadblockComment),
                     ProjectRoadblockID = ProjectRoadblockId <= 0
