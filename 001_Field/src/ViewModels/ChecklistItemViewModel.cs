@@ -237,8 +237,8 @@ namespace Field.ViewModels
             get => _DocumentAttachments ?? new ObservableCollection<DocumentFile>();
             set
             {
-                // The flag is only raised when a previous list exists, so the first assignment
-                // from SetupItem never marks the item changed.
+                // The flag is only raised when a previous list exists; SetupItem clears it first,
+                // so its assignment never marks the item changed.
                 if (_DocumentAttachments != null && HavePhotosChanged(_DocumentAttachments, value))
                 {
                     ChecklistItem.IsChanged = true;
@@ -451,6 +451,7 @@ namespace Field.ViewModels
 
             // Rebuilt from ChecklistPhotos for the current item; the setter then replaces this
             // item's entries with the same files.
+            _DocumentAttachments = null;
             DocumentAttachments = new ObservableCollection<DocumentFile>(ChecklistPhotos.GetDocumentAttachments(TemplateItemKey, DynamicInstanceID).Select(x => x.DocumentFile));
 
             UpdatePreviousNextButtons();
