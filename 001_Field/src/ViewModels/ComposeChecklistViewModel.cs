@@ -1064,12 +1064,11 @@ namespace Field.ViewModels
                 return null;
             }
 
-            // An item is picked when its key appears anywhere in the expression text. A key that
-            // is a substring of another key is also picked. It only matters if its bracketed form
-            // is present, because the replacement below looks for "[key]".
+            // An item is picked when its bracketed form "[key]" appears in the expression text,
+            // the same form the replacement below looks for.
             var numberInputs = Template.Items
                                        .Where(item => item.ValueType == TemplateValueTypeEnum.Integer || item.ValueType == TemplateValueTypeEnum.Float)
-                                       .Where(item => entry.CalculationExpression.Contains(item.Key))
+                                       .Where(item => entry.CalculationExpression.Contains($"[{item.Key}]"))
                                        .Select(templateItem => GetValueItem(templateItem, null))
                                        .Select(valueItem => new KeyValue() { Key = valueItem.Key, Value = valueItem.Value });
 
