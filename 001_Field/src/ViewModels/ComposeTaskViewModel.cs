@@ -1720,6 +1720,7 @@ namespace Field.ViewModels
                 Placement = task.Placement; //the PostLocation in PostTask does not have the correct locationtext from TaskRegistrationTextFragment
                 NewTask.LocationChanged = false;
                 DataChanged?.Invoke(this, EventArgs.Empty);
+                IsBusy = false;
             }
             catch (Exception)
             {
