@@ -30,7 +30,7 @@ namespace Field.ViewModels.Popups
             FormSection section = new FormSection();
             section.Children.Add(new NavigateFormEntry
             {
-                CellAccessory = (CurrentFilterID <= 0).BoolToCheckmark(),
+                CellAccessory = ((CurrentFilterID ?? 0) <= 0).BoolToCheckmark(),
                 Label = L.T("Entire model"),
                 Image = "FullModel.png",
                 Clicked = FullModelClicked,
