@@ -10,7 +10,8 @@ namespace Field.ViewModels
 		public bool IsInvitation { get; set; }
 		public bool IsFreeBIM { get; set; }
 		public bool Blocked { get; set; }
-		public bool IsSelected { get; set; }
+		private bool isSelected;
+		public bool IsSelected { get { return isSelected; } set { isSelected = value; Checked = value; } }
 		public bool IsOwnerPortalUser { get; set; }
 
 		public ProjectListItem()
