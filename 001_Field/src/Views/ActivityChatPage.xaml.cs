@@ -98,6 +98,7 @@ namespace Field.Views
             ChatMessageInput.RoadblockButtonClicked += ChatMessageInput_RoadblockButtonClicked;
             ChatMessageInput.RoadblockUpdateButtonClicked += ChatMessageInput_RoadblockUpdateButtonClicked;
             ChatMessageInput.AttachmentButtonClicked += ChatMessageInput_AttachmentButtonClicked;
+            ChatMessageInput.CameraButtonClicked += ChatMessageInput_CameraButtonClicked;
 
             Title = L.UT("Logs and messages");
             // A roadblock page always opens in comment mode for that roadblock, which gives a
