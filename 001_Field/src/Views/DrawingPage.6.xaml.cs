@@ -36,6 +36,8 @@ namespace Field.Views
         static SemaphoreSlim sem = new SemaphoreSlim(1, 1);
         static SemaphoreSlim queueSem = new SemaphoreSlim(1, 1);
 
+        int landingDataRequestId;
+
         /// <summary>
         /// async void, so exceptions thrown here are not observed by the caller. Only drawing
         /// selections are checked; model or other selections are left alone.
@@ -128,6 +130,7 @@ namespace Field.Views
                         // Cleared first so landing data from the previous element cannot be shown
                         // for this one.
                         ViewModel.CurrentLandingData = null;
+                        var landingRequest = ++landingDataRequestId;
                         if (DependencyServiceFactory.AppUtils.IsInternetAvailable())
                         {
                             if (!string.IsNullOrWhiteSpace(ViewModel.FreeModelData?.ElementsDirName))
@@ -140,9 +143,13 @@ namespace Field.Views
                     (ex, x) => { },
                                         (landingData) =>
                                     {
-                                        ViewModel.CurrentLandingData = landingData?.Value;
                                         Device.BeginInvokeOnMainThread(() =>
                                         {
+                                            if (landingRequest != landingDataRequestId)
+                                            {
+                                                return;
+                                            }
+                                            ViewModel.CurrentLandingData = landingData?.Value;
                                             // The callout may have been closed before the response
                                             // arrived.
                                             if (Callout3D != null)
