@@ -156,9 +156,9 @@ namespace Field.Views.Popups
 
             _ = Navigation.PopAllPopupAsyncFixed();
 
-            // Only a cancelled download also closes this page's modal; on success the page stays
-            // open.
-            if (args == ActivityPopupViewModelBase.ClosedEvent.Cancelled)
+            // A download that is not cancelled also closes this page's modal; on cancel the page
+            // stays open.
+            if (args != ActivityPopupViewModelBase.ClosedEvent.Cancelled)
             {
                 _ = Navigation.PopModalAsyncFixed();
             }
