@@ -89,7 +89,7 @@ namespace Field.Views
                         bool result = await DisplayAlert(L.T("Invitation"), string.Format(L.T("Do you accept the invitation to the project {0}?"), project.Name), L.T("Accept"), L.T("Reject"));
                         if (result)
                         {
-                            ViewModel.AcceptInvitation(r => OpenProject(project));
+                            ViewModel.AcceptInvitation(r => { if (r) OpenProject(project); else ShowErrorMessage(false); });
                         }
                         else
                         {
