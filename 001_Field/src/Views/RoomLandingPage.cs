@@ -58,13 +58,17 @@ namespace Field.Views
                 }
                 var e = await WS.Field.GetRoomLandingDataQRAsync(buildingBaseID, roomExternalID);
                 var landingData = e.Value;
-                // With null landing data nothing is shown and no error is reported.
+                // With null landing data an error status is shown.
                 if (landingData != null)
                 {
                     Properties = landingData.Properties;
                     DRofusURL = landingData.DRofusURL;
                     ShowProperties = true;
                     ShowLandingData(landingData);
+                }
+                else
+                {
+                    this.ShowErrorStatus();
                 }
             }
             catch (Exception)
