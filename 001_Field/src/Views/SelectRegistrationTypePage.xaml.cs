@@ -466,8 +466,13 @@ namespace Field.Views
             }
         }
 
-        private void SelectCapture(CaptureTypeEnum captureType)
+        private async void SelectCapture(CaptureTypeEnum captureType)
         {
+            if (!await CanProceed())
+            {
+                return;
+            }
+
             var composeCapturePage = new CaptureGalleryPage(Selection, captureType);
             ShowComposePage(composeCapturePage);
         }
