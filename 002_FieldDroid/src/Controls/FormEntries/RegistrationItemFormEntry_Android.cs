@@ -419,7 +419,7 @@ namespace Field.Droid.Controls.FormEntries
                     TextEditor.VerticalScrollBarEnabled = false;
                     break;
                 case RegistrationItemData.ValueType.Email:
-                    TextEditor.InputType = Android.Text.InputTypes.ClassNumber | Android.Text.InputTypes.NumberFlagSigned;
+                    TextEditor.InputType = Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextVariationEmailAddress;
                     TextEditor.SetOnEditorActionListener(this);
                     break;
                 case RegistrationItemData.ValueType.Number:
