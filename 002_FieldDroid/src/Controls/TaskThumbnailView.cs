@@ -47,8 +47,8 @@ namespace Field.Droid.Controls
                 Gravity = Android.Views.GravityFlags.CenterVertical,
             };
 
-            var shapeDrawable = Resources.GetDrawable(Resource.Drawable.shape) as Android.Graphics.Drawables.GradientDrawable;
-            // The stroke colour comes from the task, drawn one dp wide around the shared shape.
+            var shapeDrawable = Resources.GetDrawable(Resource.Drawable.shape).Mutate() as Android.Graphics.Drawables.GradientDrawable;
+            // The stroke colour comes from the task, drawn one dp wide around this badge's own copy of the shape.
             shapeDrawable.SetStroke(Utils.PixelsFromDp(1), task.StrokeColor.ToAndroid());
             SetBackgroundDrawable(shapeDrawable);
 
