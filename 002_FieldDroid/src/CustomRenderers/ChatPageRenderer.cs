@@ -11,10 +11,12 @@ namespace Field.Droid.CustomRenderers
     public class ChatPageRenderer : PageRenderer
     {
         /// <summary>
-        /// Bottom of the visible frame on the first layout, taken as the bottom with no keyboard
-        /// shown.
+        /// Bottom of the visible frame on the first layout at the current width, taken as the
+        /// bottom with no keyboard shown.
         /// </summary>
         private int? InitialBottom;
+
+        private int InitialWidth;
 
         public ChatPageRenderer(Context context) : base(context)
         {
@@ -31,11 +33,12 @@ namespace Field.Droid.CustomRenderers
 
             if ((int)Build.VERSION.SdkInt >= 23)
             {
-                // Captured once, so later layouts compare against the first seen bottom, not the
-                // current one.
-                if (!InitialBottom.HasValue)
+                // Captured on the first layout and again when the width changes (e.g. rotation), so
+                // later layouts compare against the first seen bottom, not the current one.
+                if (!InitialBottom.HasValue || InitialWidth != rootView.Width)
                 {
                     InitialBottom = r2.Bottom;
+                    InitialWidth = rootView.Width;
                 }
 
                 // A visible bottom above the first one means the keyboard is up; the offset
