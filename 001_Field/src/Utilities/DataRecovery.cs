@@ -250,6 +250,10 @@ namespace Field.Utilities
     {
         private static readonly IFileSystem FS = DependencyServiceFactory.FileSystem;
         private static readonly object Lock = new object();
+        /// <summary>
+        /// Raised by Clear; a queued save started before a clear does not write anything.
+        /// </summary>
+        private static int clearGeneration;
         private static readonly string PostTaskFileName = "PostTask.xml";
 
         private static readonly string DataRecoveryFolder = Path.Combine(FS.RootFolderPath, "TaskRecovery");
@@ -269,6 +273,7 @@ namespace Field.Utilities
                 return;
             }
             // Nothing waits on this save. Errors surface only through the faulted continuation.
+            int saveGeneration = clearGeneration;
             Task.Run(
                 () =>
                 {
@@ -276,6 +281,11 @@ namespace Field.Utilities
                     // same time.
                     lock (Lock)
                     {
+                        if (saveGeneration != clearGeneration)
+                        {
+                            return;
+                        }
+
                         if (!FS.DirectoryExists(DataRecoveryFolder))
                         {
                             FS.CreateDirectory(DataRecoveryFolder);
@@ -335,18 +345,22 @@ namespace Field.Utilities
 
         public static void Clear()
         {
-            try
+            lock (Lock)
             {
-                // Deleting the folder also removes the copied photos. Errors are swallowed, so a
-                // failed delete can leave HasData true.
-                if (FS.DirectoryExists(DataRecoveryFolder))
+                clearGeneration++;
+                try
                 {
-                    FS.DeleteDirectory(DataRecoveryFolder, true);
+                    // Deleting the folder also removes the copied photos. Errors are swallowed, so a
+                    // failed delete can leave HasData true.
+                    if (FS.DirectoryExists(DataRecoveryFolder))
+                    {
+                        FS.DeleteDirectory(DataRecoveryFolder, true);
+                    }
                 }
-            }
-            catch (Exception)
-            {
-                // Ignored
+                catch (Exception)
+                {
+                    // Ignored
+                }
             }
         }
 
@@ -485,6 +499,10 @@ namespace Field.Utilities
     {
         private static readonly IFileSystem FS = DependencyServiceFactory.FileSystem;
         private static readonly object Lock = new object();
+        /// <summary>
+        /// Raised by Clear; a queued save started before a clear does not write anything.
+        /// </summary>
+        private static int clearGeneration;
         private static readonly string PostChecklistFileName = "PostChecklist.xml";
 
         private static readonly string DataRecoveryFolder = Path.Combine(FS.RootFolderPath,
@@ -511,11 +529,17 @@ namespace Field.Utilities
             // background work starts. A null sequence is allowed.
             var photos = checklistPhotos?.ToList();
 
+            int saveGeneration = clearGeneration;
             Task.Run(
                 () =>
                 {
                     lock (Lock)
                     {
+                        if (saveGeneration != clearGeneration)
+                        {
+                            return;
+                        }
+
                         if (!FS.DirectoryExists(DataRecoveryFolder))
                         {
                             FS.CreateDirectory(DataRecoveryFolder);
@@ -586,16 +610,20 @@ namespace Field.Utilities
         /// </summary>
         public static void Clear()
         {
-            try
+            lock (Lock)
             {
-                if (FS.DirectoryExists(DataRecoveryFolder))
+                clearGeneration++;
+                try
                 {
-                    FS.DeleteDirectory(DataRecoveryFolder, true);
+                    if (FS.DirectoryExists(DataRecoveryFolder))
+                    {
+                        FS.DeleteDirectory(DataRecoveryFolder, true);
+                    }
                 }
-            }
-            catch (Exception)
-            {
-                // Ignored
+                catch (Exception)
+                {
+                    // Ignored
+                }
             }
         }
 

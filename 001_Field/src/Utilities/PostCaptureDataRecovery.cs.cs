@@ -20,6 +20,10 @@ namespace Field.Utilities
     {
         private static readonly IFileSystem FS = DependencyServiceFactory.FileSystem;
         private static readonly object Lock = new object();
+        /// <summary>
+        /// Raised by Clear; a queued save started before a clear does not write anything.
+        /// </summary>
+        private static int clearGeneration;
         private static readonly string PostCaptureFileName = "PostCapture.xml";
         private static readonly string DataRecoveryFolder = Path.Combine(FS.RootFolderPath, "CaptureRecovery");
         private static readonly string DataRecoveryPhotoFolder = Path.Combine(DataRecoveryFolder, "Photos");
@@ -38,10 +42,16 @@ namespace Field.Utilities
                 return;
             }
 
+            int saveGeneration = clearGeneration;
             Task.Run(() =>
             {
                 lock (Lock)
                 {
+                    if (saveGeneration != clearGeneration)
+                    {
+                        return;
+                    }
+
                     if (!FS.DirectoryExists(DataRecoveryFolder))
                     {
                         FS.CreateDirectory(DataRecoveryFolder);
@@ -92,15 +102,19 @@ namespace Field.Utilities
 
         public static void Clear()
         {
-            try
-            { 
-                if (FS.DirectoryExists(DataRecoveryFolder))
-                {
-                    FS.DeleteDirectory(DataRecoveryFolder, true);
-                }
-            }
-            catch (Exception)
+            lock (Lock)
             {
+                clearGeneration++;
+                try
+                { 
+                    if (FS.DirectoryExists(DataRecoveryFolder))
+                    {
+                        FS.DeleteDirectory(DataRecoveryFolder, true);
+                    }
+                }
+                catch (Exception)
+                {
+                }
             }
         }
 
