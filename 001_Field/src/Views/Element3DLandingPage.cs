@@ -62,14 +62,17 @@ namespace Field.Views
 
                 var landingData = (await WS.Field.GetBuildingElementLandingDataQRAsync(buildingBaseId, elementUniqueId)).Value;
 
-                // A null result leaves the page showing its loading status, since neither an error
-                // nor the data is shown.
+                // A null result shows an error status.
                 if (landingData != null)
                 {
                     Properties = landingData.Properties;
                     DRofusURL = landingData.DRofusURL;
                     ShowProperties = true;
                     ShowLandingData(landingData);
+                }
+                else
+                {
+                    ShowErrorStatus();
                 }
             }
             catch (Exception)

@@ -49,10 +49,14 @@ namespace Field.Views
                 }
 
                 var landingData = (await global::Field.Services.WS.Field.GetZoneLandingDataAsync(zoneName)).Value;
-                // A null result shows nothing and reports no error.
+                // A null result shows an error status.
                 if (landingData != null)
                 {
                     ShowLandingData(landingData);
+                }
+                else
+                {
+                    ShowErrorStatus();
                 }
             }
             catch (Exception)
