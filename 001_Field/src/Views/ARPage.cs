@@ -42,6 +42,7 @@ namespace Field.Views
         public event EventHandler<BimSelection> LocationSelected;
 
         private APP_LandingData currentLandingData;
+        int landingDataRequestId;
 
         private Mode Mode { get; }
 
@@ -221,6 +222,7 @@ namespace Field.Views
                             // request, so a slow reply never leaves them showing data for the
                             // previous element.
                             currentLandingData = null;
+                            var landingRequest = ++landingDataRequestId;
                             if (Callout3D.IsVisible)
                             {
                                 // Landing data is fetched only while the callout is visible and
@@ -232,9 +234,13 @@ namespace Field.Views
                                     {
                                     }), (landingData) =>
                                     {
-                                        currentLandingData = landingData?.Value;
                                         Device.BeginInvokeOnMainThread(() =>
                                         {
+                                            if (landingRequest != landingDataRequestId)
+                                            {
+                                                return;
+                                            }
+                                            currentLandingData = landingData?.Value;
                                             // The icon is shown only when the element has linked
                                             // files or building part links.
                                             Callout3D.FolderImageIsVisible = currentLandingData?.Files?.Any() == true || currentLandingData?.BuildingPartLinks?.Any() == true;
