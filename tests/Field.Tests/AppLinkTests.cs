@@ -54,8 +54,9 @@ namespace Field.Tests
 				Assert.Contains("-- the app is in the background", app.Do("link calbedex:openoutbox/101"));
 				Assert.Contains("Outbox is empty", app.Do("resume"));
 
-				// An unparsable link does nothing.
+				// An unparsable link, or one without its project, does nothing.
 				Assert.StartsWith("== Outbox", app.Do("link calbedex:opentask/x/101"));
+				Assert.StartsWith("== Outbox", app.Do("link calbedex:opentask/1006"));
 			}
 		}
 
