@@ -5,7 +5,7 @@ using Xamarin.Forms;
 namespace Field.Views
 {
 	/// <summary>
-	/// The named elements of the page, which InitializeComponent (DrawingPage.5.xaml.cs) builds in code.
+	/// The named elements of the page, which InitializeComponent (DrawingPage.Layout.cs) builds in code.
 	/// </summary>
 	public partial class DrawingPage : ExtendedContentPage
 	{
