@@ -46,7 +46,7 @@ namespace Field
             SyncfusionLicenseProvider.RegisterLicense("YOUR_SYNCFUSION_LICENSE_KEY");
 
             // Initialize crash reporting! We do it like this due to analytics not working if it is initialized before crash reporting.
-            var crashReportingStarted = CrashReporting.Start(CrashReportingUtilities.GetAppSecret(product));
+            var crashedLastSession = CrashReporting.Start(CrashReportingUtilities.GetAppSecret(product));
 
             CalbedexUtil.AppRater = new FieldAppRater(new AppRaterData());
             Settings.MsUntilTapped = 220;
@@ -61,13 +61,13 @@ namespace Field
             CalbedexUtil.ReportExceptionFunction = FieldUtilities.ReportException;
             
             // Run migration
-            var (migrationRed, migrationData) = VersionMigration.Run(crashReportingStarted);
+            var (cachesCleared, migrationData) = VersionMigration.Run(crashedLastSession);
 
             // The pending link is captured before the first page is chosen, so InitializeMainPage
             // can open the linked project.
             SetCurrentAppLink();
 
-            var willNavigateAfterMigration = !crashReportingStarted && migrationRed && migrationData.CanMigrate;
+            var willNavigateAfterMigration = !crashedLastSession && cachesCleared && migrationData.CanMigrate;
 
             // The migration page is shown only when the device is online; offline, the start is
             // logged and the normal first page is used.

@@ -954,7 +954,7 @@ namespace Field.Utilities
             }
         }
 
-        public static (LocationLinkTypeEnum? llt, APP_ChecklistTemplate template, APP_ZoneLayer zLayer) GetLocationLinkType(ChecklistFilter filter)
+        public static (LocationLinkTypeEnum? linkType, APP_ChecklistTemplate template, APP_ZoneLayer zoneLayer) GetLocationLinkType(ChecklistFilter filter)
         {
             if (filter != null)
             {

@@ -1028,7 +1028,7 @@ public class DrawingUtilities
 			var navigation = opener.Navigation;
 			// Returns true when the tap was handled, including when an alert was shown instead of
 			// a page; false only when no page could be built.
-			bool flag = true;
+			bool handled = true;
 			Page page = null;
 			if (taskItem != null)
 			{
@@ -1038,7 +1038,7 @@ public class DrawingUtilities
 					TaskUtilities.ShowTask(opener, taskItem.Task);
 				});
 
-				return flag;
+				return handled;
 			}
 			if (taskOutboxItem != null)
 			{
@@ -1054,7 +1054,7 @@ public class DrawingUtilities
 				if (!isEditMode)
 				{
 					opener.DisplayAlert(title, message, L.T("OK"));
-					return flag;
+					return handled;
 				}
 				else
 				{
@@ -1063,12 +1063,11 @@ public class DrawingUtilities
 			}
 			else if (checklistItem != null)
 			{
-				var (availableTemplate, needUpdate, title, message) = ChecklistUtilities.IsChecklistTemplateAvailable(checklistItem.TypeID);
-				// Only the needUpdate flag is checked here; availableTemplate is not.
-				if (!needUpdate)
+				var (_, isAvailable, title, message) = ChecklistUtilities.IsChecklistTemplateAvailable(checklistItem.TypeID);
+				if (!isAvailable)
 				{
 					opener.DisplayAlert(title, message, L.T("OK"));
-					return flag;
+					return handled;
 				}
 
 				if (checklistItem.IsOutboxItem)
@@ -1082,14 +1081,14 @@ public class DrawingUtilities
 				else if (checklistItem.IsPlanned)
 				{
 					var location = checklistItem.Checklist.Locations?.FirstOrDefault();
-					var (checklist, canCreateOut, titleOut, messageOut, firstInvalidPoint) = ChecklistUtilities.CanCreateNewPlannedChecklist(item.TypeID, location);
+					var (checklist, canCreateOut, titleOut, messageOut, selection) = ChecklistUtilities.CanCreateNewPlannedChecklist(item.TypeID, location);
 					if (!canCreateOut)
 					{
 						opener.DisplayAlert(titleOut, messageOut, L.T("OK"));
-						return flag;
+						return handled;
 					}
 
-					page = ChecklistUtilities.GetComposeChecklistPage(checklist, item.TypeID, firstInvalidPoint, recovered: false, plannedID: checklistItem.ID);
+					page = ChecklistUtilities.GetComposeChecklistPage(checklist, item.TypeID, selection, recovered: false, plannedID: checklistItem.ID);
 				}
 				else
 				{
@@ -1102,7 +1101,7 @@ public class DrawingUtilities
 				if (!canEdit)
 				{
 					opener.DisplayAlert(title, message, L.T("OK"));
-					return flag;
+					return handled;
 				}
 
 				if (controlPlanItem.IsOutboxItem)
@@ -1115,13 +1114,13 @@ public class DrawingUtilities
 				}
 				else if (controlPlanItem.IsPlanned)
 				{
-					var (checklist, firstInvalidPoint) = ControlPlanUtilities.CreateNewPlannedControlPlanRegistration(controlPlanItem.ControlPlanItemIDs.FirstOrDefault(), controlPlanItem.Location);
-					if (checklist == null)
+					var (registration, selection) = ControlPlanUtilities.CreateNewPlannedControlPlanRegistration(controlPlanItem.ControlPlanItemIDs.FirstOrDefault(), controlPlanItem.Location);
+					if (registration == null)
 					{
-						return flag;
+						return handled;
 					}
 
-					page = new ComposeControlPlanRegistrationPage(checklist, plannedID: controlPlanItem.ID, selection: firstInvalidPoint)
+					page = new ComposeControlPlanRegistrationPage(registration, plannedID: controlPlanItem.ID, selection: selection)
 					{
 						ReadOnlyLocation = true
 					};
@@ -1162,10 +1161,10 @@ public class DrawingUtilities
 			}
 			else
 			{
-				flag = false;
+				handled = false;
 			}
 
-			return flag;
+			return handled;
 		}
 
 		public static List<ViewDrawing> GetDrawings(List<DrawingHierarchyItem> drawingHierarchy)

@@ -710,10 +710,10 @@ namespace Field.Views
             // Handle linked checklist cases which cannot be handled in RegistrationUtilities
             if (page is ComposeChecklistPage && ViewModel.RegistrationMode == RegistrationMode.Form)
             {
-	            var (linkTypeID, linkCount, checklist, title, cancel) = ViewModel.GetLinkedChecklistsDetails();
+	            var (linkType, linkCount, checklist, title, cancel) = ViewModel.GetLinkedChecklistsDetails();
 	            // The prompt only applies to room and zone layer links that already have at least
 	            // one checklist.
-	            if (linkTypeID == LocationLinkTypeEnum.Room || linkTypeID == LocationLinkTypeEnum.ZoneLayer)
+	            if (linkType == LocationLinkTypeEnum.Room || linkType == LocationLinkTypeEnum.ZoneLayer)
 	            {
 		            if (linkCount >= 1)
 		            {
