@@ -23,7 +23,7 @@ namespace Field.Caching
                 // reads that row back.
                 db.DeleteAll<E>();
 
-                db.Insert((object)new E() {Data = CardData});
+                db.Insert(new E() {Data = CardData});
             });
         }
 

@@ -90,7 +90,7 @@ namespace Field.Services
             {
                 switch (_endPoint)
                 {
-                    case "trunknightly":
+                    case TrunkNightlyEndPoint:
                         return DevServer + "/builds/trunknightly/public/service/";
 
                     case "jrldev":

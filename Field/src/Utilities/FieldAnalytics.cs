@@ -39,17 +39,17 @@ namespace Field.Utilities
         public static void TrackAppLink(AppLink appLink)
         {
             // Any origin not listed below is reported with the generic "App link" action.
-            string action = "App link";
+            string action = Action.AppLink;
             switch (appLink.Origin)
             {
                 case AppLinkOrigin.PushNotification:
-                    action = "Push notification";
+                    action = Action.PushNotification;
                     break;
                 case AppLinkOrigin.Share:
-                    action = "Share";
+                    action = Action.Share;
                     break;
                 case AppLinkOrigin.InternalAppLink:
-                    action = "Internal app link";
+                    action = Action.InternalAppLink;
                     break;
             }
             // All app-link events are logged under the Registration category, with the link type's

@@ -307,7 +307,7 @@ namespace Field.Views
 			{
 				ThumbColor = Color.White,
 				MaximumTrackColor = Color.White,
-				Value = 0.5
+				Value = DefaultSliderValue
 			};
 			Grid.SetRow(MeasureAxisCuttingSlider, 1);
 			Grid.SetColumn(MeasureAxisCuttingSlider, 1);

@@ -31,7 +31,7 @@ namespace Field.Views
 		{
 			// Re-centres the slider and the stored value together; the next drag then starts from
 			// 0.5 with no jump in the plane.
-			MeasureAxisCuttingSlider.Value = PreviousSliderValue = 0.5;
+			MeasureAxisCuttingSlider.Value = PreviousSliderValue = DefaultSliderValue;
 		}
 
 		void ViewModel_LocationChanged(object sender, Double2 position)

@@ -610,7 +610,7 @@ namespace Field.Views
 
 		private void SetupMeasureUI()
 		{
-			MeasureAxisCuttingSlider.Value = 0.5f;
+			MeasureAxisCuttingSlider.Value = DefaultSliderValue;
 			MeasureButtonGroup.SelectedButtonID = ViewModel.DefaultMeasuringMode.ToString();
 			MeasureButtonGroup.Buttons = new List<GroupButtonItem>()
 			{
