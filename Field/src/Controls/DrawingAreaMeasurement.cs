@@ -171,8 +171,7 @@ namespace Field.Controls
         {
             // This is the plain mean of the vertices, not the area centroid. It places the label
             // and can fall outside a concave shape.
-            var midpoint = Vertices.Aggregate(Double2.Zero, (current, vertex) => current + vertex) / Vertices.Count;
-            return midpoint;
+            return Vertices.Aggregate(Double2.Zero, (current, vertex) => current + vertex) / Vertices.Count;
         }
 
         public void RemoveOverlays()

@@ -344,8 +344,7 @@ namespace Field.Controls
             // 3D through the mapping. Otherwise the raw map-space length is returned.
             if (Selection?.BimDrawing?.Scale is double scale)
             {
-                double scaled = (point2 - point1).Length() * scale;
-                return scaled;
+                return (point2 - point1).Length() * scale;
             }
             if (Selection?.BimDrawing != null && (Selection.BimDrawing.Geometry != null || Selection.Level?.IsPlaced() == true))
             {

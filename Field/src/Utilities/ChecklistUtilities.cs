@@ -262,8 +262,7 @@ namespace Field.Utilities
                 }
             }
 
-            var joined = CalbedexUtil.Join(" ∙ ", headerItems);
-            return joined;
+            return CalbedexUtil.Join(" ∙ ", headerItems);
         }
 
         private static string GetDetailItem(string name, string value)
@@ -285,8 +284,7 @@ namespace Field.Utilities
             var items = GetListItems(item);
             if (items == null) return null;
 
-            var result = items.Select(x => x.Name).ToList();
-            return result;
+            return items.Select(x => x.Name).ToList();
         }
 
         public static List<ListItem> GetListItems(APP_ChecklistTemplateItem item, PostChecklistItem checklistItem = null)
@@ -412,8 +410,7 @@ namespace Field.Utilities
         {
             var checklist = ProjectCache.Instance.GetChecklistCache().GetChecklist(checklistID);
             var attachments = OfflineUtilities.GetPhotos(checklist);
-            var result = attachments.Any(attachment => !DataCache.Instance.Contains(attachment));
-            return result;
+            return attachments.Any(attachment => !DataCache.Instance.Contains(attachment));
         }
 
         /// <summary>
@@ -464,8 +461,7 @@ namespace Field.Utilities
             // Text after the last link, or the whole string when no link was found.
             helpLabel.Spans.Add(CreateSpan(rawText.Substring(index), null));
 
-            var result = new Label { Margin = new Thickness(10), FormattedText = helpLabel };
-            return result;
+            return new Label { Margin = new Thickness(10), FormattedText = helpLabel };
         }
 
         public static List<ChecklistHelpTextLink> GetChecklistHelpTextLinks(string helpText)
@@ -723,14 +719,12 @@ namespace Field.Utilities
         {
             var itemGuid = Guid.NewGuid().ToString().Split('-').First();
             var utcNow = DateTime.UtcNow.ToString("yyyyMMddHHmmss");
-            var str = $"{utcNow}-{itemGuid}";
-            return str;
+            return $"{utcNow}-{itemGuid}";
         }
 
         public static string GetDynamicInstanceName(string templateItemName, int instanceNumber)
         {
-            var name = string.Format("{0} {1}", instanceNumber, templateItemName);
-            return name;
+            return string.Format("{0} {1}", instanceNumber, templateItemName);
         }
 
         /// <summary>

@@ -169,8 +169,7 @@ namespace Field.ViewModels
         /// <returns></returns>
         public async Task<APP_ActivityOverview> GetActivityOverviewData()
         {
-            APP_ActivityOverview activityOverview = (await Services.WS.Field.GetActivityOverviewAsync(ActivityID)).Value;
-            return activityOverview;
+            return (await Services.WS.Field.GetActivityOverviewAsync(ActivityID)).Value;
         }
 
         /// <summary>
@@ -226,8 +225,7 @@ namespace Field.ViewModels
             }
 
             currentStatusIndex++;
-            var nextStatus = (ActivityStatusEnum)statusList.GetValue(currentStatusIndex);
-            return nextStatus;
+            return (ActivityStatusEnum)statusList.GetValue(currentStatusIndex);
         }
 
         /// <summary>

@@ -41,8 +41,7 @@ namespace Field.ViewModels
             var userEmail = Email?.ToLower().Trim();
             if (userEmail == null)
                 return null;
-            userEmail = ParseEmail(userEmail);
-            return userEmail;
+            return ParseEmail(userEmail);
         }
 
         protected override Page GetSignUpPage()

@@ -126,8 +126,7 @@ namespace Field.Views
 		/// </summary>
 		DashboardTaskItem GetTaskItem(object sender)
 		{
-			var item = (sender as BindableObject)?.BindingContext as DashboardTaskItem;
-			return item;
+			return (sender as BindableObject)?.BindingContext as DashboardTaskItem;
 		}
 
 		private void DashboardEntryView_OnDashboardTaskEntryTapped(object sender, EventArgs e)
@@ -170,8 +169,7 @@ namespace Field.Views
 
 		DashboardAnnouncementItem GetAnnouncementItem(object sender)
 		{
-			var item = (sender as BindableObject)?.BindingContext as DashboardAnnouncementItem;
-			return item;
+			return (sender as BindableObject)?.BindingContext as DashboardAnnouncementItem;
 		}
 		private void DashboardEntryView_OnDashboardAnnouncementEntryTapped(object sender, EventArgs e)
 		{
@@ -188,8 +186,7 @@ namespace Field.Views
 
 		DashboardActivityItem GetActivityItem(object sender)
 		{
-			var item = (sender as BindableObject)?.BindingContext as DashboardActivityItem;
-			return item;
+			return (sender as BindableObject)?.BindingContext as DashboardActivityItem;
 		}
 		private void DashboardEntryView_OnDashboardActivityEntryTapped(object sender, EventArgs e)
 		{

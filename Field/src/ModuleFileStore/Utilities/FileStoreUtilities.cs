@@ -54,8 +54,7 @@ namespace Field.ModuleFileStore.Utilities
         /// </summary>
         public static string GetURL(string downloadURL)
         {
-            var url = Common.Utilities.Utilities.HTTPSify(FieldUtilities.ReplaceLocalhostInUrlWithIPOnlyOnDebug(downloadURL + "?auth=" + WebUtility.UrlEncode(UserData.Auth)));
-            return url;
+            return Common.Utilities.Utilities.HTTPSify(FieldUtilities.ReplaceLocalhostInUrlWithIPOnlyOnDebug(downloadURL + "?auth=" + WebUtility.UrlEncode(UserData.Auth)));
         }
 
         public static URLRequest GetURLRequest(APP_FileStoreFile file)
