@@ -156,9 +156,9 @@ namespace Field.ViewModels.Popups
 			// The tree is built recursively, one level per child folder.
 			folder.Children?.ForEach(f =>
 			{
-				var node2 = GetChecklistNode(f);
-				if (node2 != null)
-					node.AddChild(node2);
+				var childNode = GetChecklistNode(f);
+				if (childNode != null)
+					node.AddChild(childNode);
 			});
 			return node;
 		}

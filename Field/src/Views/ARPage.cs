@@ -159,13 +159,13 @@ namespace Field.Views
                     }
                     else
                     {
-                        var f3Page = await RegistrationUtilities.GetNewRegistrationPage(ProjectCache.Instance.Settings.RegistrationMode, result);
-                        if (f3Page != null)
+                        var registrationPage = await RegistrationUtilities.GetNewRegistrationPage(ProjectCache.Instance.Settings.RegistrationMode, result);
+                        if (registrationPage != null)
                         {
                             // Paused, not stopped, so the session can resume when the registration
                             // page closes.
                             AR?.OnPause();
-                            Navigation.PushModalAsyncFixed(new ExtendedNavigationPage(f3Page));
+                            Navigation.PushModalAsyncFixed(new ExtendedNavigationPage(registrationPage));
                         }
                     }
                 });

@@ -284,8 +284,8 @@ namespace Field.Views
 					// On a tablet the 3D pane takes two thirds of the width. On a phone it takes
 					// at least half the width and at least the height; for example, 800x400 gives
 					// max(400, 400) = 400.
-					var tmpHalfWidth = Device.Idiom == TargetIdiom.Tablet ? MainGrid.Width * 2.0 / 3.0 : Math.Max(MainGrid.Height, MainGrid.Width / 2.0);
-					MainGrid.ColumnDefinitions[1].Width = cubeVisible ? (ViewModel.ShowingFullScreen ? MainGrid.Width : tmpHalfWidth) : 0;
+					var paneWidth3D = Device.Idiom == TargetIdiom.Tablet ? MainGrid.Width * 2.0 / 3.0 : Math.Max(MainGrid.Height, MainGrid.Width / 2.0);
+					MainGrid.ColumnDefinitions[1].Width = cubeVisible ? (ViewModel.ShowingFullScreen ? MainGrid.Width : paneWidth3D) : 0;
 				}
 				else
 				{
@@ -293,8 +293,8 @@ namespace Field.Views
 					Grid.SetRow(Grid3D, 1);
 					Grid.SetColumn(Grid3D, 0);
 					MainGrid.ColumnDefinitions[1].Width = 0;
-					var tmpHalfHeigth = Device.Idiom == TargetIdiom.Tablet ? MainGrid.Height * 2.0 / 3.0 : Math.Max(MainGrid.Width, MainGrid.Height / 2.0);
-					MainGrid.RowDefinitions[1].Height = cubeVisible ? (ViewModel.ShowingFullScreen ? MainGrid.Height : tmpHalfHeigth) : 0;
+					var paneHeight3D = Device.Idiom == TargetIdiom.Tablet ? MainGrid.Height * 2.0 / 3.0 : Math.Max(MainGrid.Width, MainGrid.Height / 2.0);
+					MainGrid.RowDefinitions[1].Height = cubeVisible ? (ViewModel.ShowingFullScreen ? MainGrid.Height : paneHeight3D) : 0;
 				}
 
 				// In full screen the 2D grid moves to row 1 and column 1, the cells the 3D grid

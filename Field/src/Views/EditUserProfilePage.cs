@@ -76,7 +76,7 @@ namespace Field.Views
         protected void SetupListItems()
         {
             // Personal data
-            FormSection section1 = new FormSection {Children = new List<FormEntry>
+            FormSection personalDataSection = new FormSection {Children = new List<FormEntry>
             {
                 new TextFormEntry(ViewModel, nameof(ViewModel.FirstName))
                     { Label = L.T("First name")},
@@ -89,7 +89,7 @@ namespace Field.Views
             }};
 
             // Settings
-            FormSection section2 = new FormSection
+            FormSection settingsSection = new FormSection
             {
                 Children = new List<FormEntry>
                 {
@@ -159,7 +159,7 @@ namespace Field.Views
 
             // Building the entries may set view model properties. IsChanged is reset after
             // assignment so that CancelHandler does not ask to save on an untouched form.
-            Table.Items = new List<FormSection> {section1, section2, emailSection, deviceSection};
+            Table.Items = new List<FormSection> {personalDataSection, settingsSection, emailSection, deviceSection};
             ViewModel.IsChanged = false;
         }
 

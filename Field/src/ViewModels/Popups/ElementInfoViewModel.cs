@@ -89,16 +89,16 @@ namespace Field.ViewModels.Popups
 
             // The three groups have empty names, so native properties, properties and references
             // are shown as unlabelled sections in that order.
-            PropertyGroup group1 = new PropertyGroup("",
+            PropertyGroup nativePropertiesGroup = new PropertyGroup("",
                 element?.NativesProperties?.Select(ToKeyValue).Where(InWhitelist));
 
-            PropertyGroup group2 = new PropertyGroup("",
+            PropertyGroup propertiesGroup = new PropertyGroup("",
                 element?.Properties?.Select(ToKeyValue).Where(InWhitelist));
 
-            PropertyGroup group3 = new PropertyGroup("",
+            PropertyGroup referencesGroup = new PropertyGroup("",
                 element?.References?.Select(ToKeyValue).Where(InWhitelist));
 
-            SetPropertyGroups(new List<PropertyGroup>() { group1, group2, group3 });
+            SetPropertyGroups(new List<PropertyGroup>() { nativePropertiesGroup, propertiesGroup, referencesGroup });
         }
 
         private bool InWhitelist(KeyValuePair<string, string> kv)

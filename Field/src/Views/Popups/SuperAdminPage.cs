@@ -27,18 +27,18 @@ namespace Field.Views.Popups
 						new BoolFormEntry { Label =  "Show translation keys", Value = Language.ShowTranslationKeys },
 						new BoolFormEntry { Label = "Show double text", Value = Language.ShowDoubleText },
 						new NavigateFormEntry { Label = "Copy untranslated keys", Clicked =  CopyUntranslatedText, CellAccessory = Common.Extensions.AccessoryType.None },
-						new NavigateFormEntry { Label = "AppCenter crash test", Clicked =  GetTemporaryWriteAccess, CellAccessory = Common.Extensions.AccessoryType.None },
+						new NavigateFormEntry { Label = "AppCenter crash test", Clicked =  RunCrashTest, CellAccessory = Common.Extensions.AccessoryType.None },
 					}
 				},
 			};
 
 			// Handlers are found by position, so reordering the first two entries would attach
 			// each handler to the wrong setting.
-			if (retVal [0].Children [0] is BoolFormEntry boolEntry)
-				boolEntry.ValueChanged += OverrideTranlationChanged;
+			if (retVal [0].Children [0] is BoolFormEntry showTranslationKeysEntry)
+				showTranslationKeysEntry.ValueChanged += OverrideTranlationChanged;
 
-			if (retVal [0].Children [1] is BoolFormEntry boolEntry2)
-				boolEntry2.ValueChanged += ShowExtraTextChanged;
+			if (retVal [0].Children [1] is BoolFormEntry showDoubleTextEntry)
+				showDoubleTextEntry.ValueChanged += ShowExtraTextChanged;
 
 			return retVal;
 		}
@@ -47,7 +47,7 @@ namespace Field.Views.Popups
 		/// Reports a handled test error first, then throws so an unhandled crash follows. In an
 		/// async void method the exception cannot be caught by the caller.
 		/// </summary>
-		async void GetTemporaryWriteAccess ()
+		async void RunCrashTest ()
 		{
 			CalbedexUtil.ReportError (new System.Exception ("This is a test. Does AppCenter error reporting work???"), new string[] { "HasFailed: true", "HasNotFailed: false" });
 
