@@ -28,8 +28,8 @@ namespace Field.Droid.CustomRenderers
             double newKeyboardOffset = 0;
             var rootView = activity.Window.DecorView;
             var screenHeight = rootView.Height;
-            var r2 = new Rect();
-            rootView.GetWindowVisibleDisplayFrame(r2);
+            var visibleFrame = new Rect();
+            rootView.GetWindowVisibleDisplayFrame(visibleFrame);
 
             if ((int)Build.VERSION.SdkInt >= 23)
             {
@@ -37,20 +37,20 @@ namespace Field.Droid.CustomRenderers
                 // later layouts compare against the first seen bottom, not the current one.
                 if (!InitialBottom.HasValue || InitialWidth != rootView.Width)
                 {
-                    InitialBottom = r2.Bottom;
+                    InitialBottom = visibleFrame.Bottom;
                     InitialWidth = rootView.Width;
                 }
 
                 // A visible bottom above the first one means the keyboard is up; the offset
                 // becomes the visible height below the status bar and action bar.
-                if (r2.Bottom < InitialBottom.Value)
+                if (visibleFrame.Bottom < InitialBottom.Value)
                 {
                     var value = activity.Theme.ObtainStyledAttributes(new[] { Android.Resource.Attribute.ActionBarSize });
                     var actionBarHeight = (int)value.GetDimension(0, 0);
                     // Typed arrays must be recycled after reading.
                     value.Recycle();
 
-                    newKeyboardOffset = Context.FromPixels(r2.Bottom - (RootWindowInsets.SystemWindowInsetTop + actionBarHeight));
+                    newKeyboardOffset = Context.FromPixels(visibleFrame.Bottom - (RootWindowInsets.SystemWindowInsetTop + actionBarHeight));
                 }
                 else
                 {
@@ -63,9 +63,9 @@ namespace Field.Droid.CustomRenderers
                 activity.WindowManager.DefaultDisplay.GetSize(size);
                 // Below API 23 the keyboard height is the decor view height minus the visible
                 // bottom, e.g. 1920 - 1100 = 820 pixels, converted to units.
-                if (r2.Bottom < size.Y)
+                if (visibleFrame.Bottom < size.Y)
                 {
-                    newKeyboardOffset = Context.FromPixels(screenHeight - r2.Bottom);
+                    newKeyboardOffset = Context.FromPixels(screenHeight - visibleFrame.Bottom);
                 }
             }
 
