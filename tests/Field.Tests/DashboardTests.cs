@@ -111,9 +111,10 @@ namespace Field.Tests
 				app.Do("tap OK");
 				app.Do("type Describe the roadblock Crane out of order");
 				app.Do("tap Login");
-				app.WaitFor("| Crane out of order\nCreating new comment");
+				// The message shown keeps its photo after the input is cleared for the next one.
+				app.WaitFor("| Crane out of order | facade-photo.png\nCreating new comment");
 				app.Do("type Write a comment    ");
-				Assert.Contains("| Crane out of order\nCreating new comment", app.Do("tap Login"));
+				Assert.Contains("| Crane out of order | facade-photo.png\nCreating new comment", app.Do("tap Login"));
 
 				app.Do("back");
 				var page = app.WaitFor("Crane out of order");
@@ -128,6 +129,11 @@ namespace Field.Tests
 					Assert.Equal("facade-photo.png", comment.Files.Single().FileName);
 					Assert.Equal(System.IO.File.ReadAllBytes(photo), _server.Server.Store.ActivityFileData[comment.Files.Single().Guid]);
 				}
+
+				// An open roadblock's chat takes photos too.
+				app.Do("tap Props for the east half not delivered");
+				app.WaitFor("Updating roadblock #1");
+				Assert.StartsWith("== Take photo", app.Do("tap Photos"));
 			}
 		}
 

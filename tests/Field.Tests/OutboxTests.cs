@@ -334,8 +334,8 @@ namespace Field.Tests
 
 				app.Do("tap Download");
 				Assert.Contains("You can now use the app offline.", app.WaitFor("You can now use the app offline."));
-				app.Do("tap OK");
-				app.Do("back");
+				// The finished download closes the setup page too.
+				Assert.StartsWith("== MorePage", app.Do("tap OK"));
 
 				app.Do("offline");
 				app.Do("tap Home");

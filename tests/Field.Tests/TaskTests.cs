@@ -218,6 +218,13 @@ namespace Field.Tests
 				Assert.StartsWith("== Note", app.Do("tap Cancel"));
 				Assert.DoesNotContain(_server.Server.Store.TasksOf(101), t => t.Title == "Not sent yet");
 
+				// Another type, a photo album too, is begun only once the user agrees to lose the changes.
+				app.Do("tap Note");
+				app.Do("tap Photo album");
+				Assert.Contains("-- alert Are you sure you want to change type?", app.Do("tap New photo album"));
+				app.Do("tap Cancel");
+				Assert.StartsWith("== Note", app.Do("back"));
+
 				// A subject saved as the user's quick field is sent; read back with the project, it is
 				// deleted by its row's context action, and that is sent too.
 				bool Saved() => _server.Server.Store.QuickFieldsOf(_server.Server.Store.Users[0]).Any(q => q.Subject == "Mind the gap");
