@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using System.Xml.Linq;
@@ -1803,8 +1802,6 @@ namespace Field.ViewModels
 			return null;
 		}
 
-		static readonly ConditionalWeakTable<object, object> scaleCorrectedDrawings = new ConditionalWeakTable<object, object>();
-
 		public async Task UpdateDrawingScaleForOldPDFs()
 		{
 			if (provider == null || Selection?.BimDrawing == null || Selection?.Drawing == null)
@@ -1838,11 +1835,10 @@ namespace Field.ViewModels
 			}
 			
 			//image check is more than 5.8 meters wide. That will indicate the mm being off by a factor of 25.4.			
-			if (fileType == FileType.PDF && provider.Max.Y > 5.8 && Selection.BimDrawing.Scale != default && !scaleCorrectedDrawings.TryGetValue(Selection.BimDrawing, out _))
+			if (fileType == FileType.PDF && provider.Max.Y > 5.8 && Selection.BimDrawing.Scale != default && Selection.BimDrawing.Scale == Selection.Drawing.Scale)
 			{
 				// Multiplying by 0.0254 converts inch-based units to meters, e.g. a scale of 100
-				// becomes 2.54. Each drawing object is corrected only once.
-				scaleCorrectedDrawings.Add(Selection.BimDrawing, new object());
+				// becomes 2.54. A scale that differs from the drawing's own is corrected already.
 				Selection.BimDrawing.Scale *= 0.0254; //Set it to meters.
 				OnPropertyChanged(nameof(DrawingMarkups));
 			}
