@@ -72,6 +72,13 @@ namespace Field.Tests
 
 				app.Do("tap Pour level 2 slab");
 				Assert.Contains("Pour and finish the level 2 slab.", app.WaitFor("Pour and finish the level 2 slab."));
+				// A change that fails offline, then a cancel back to the status kept, leave the next tap asking again.
+				app.Do("offline");
+				app.Do("tap Started");
+				app.Do("tap Change");
+				Assert.Contains("-- alert Are you sure you want to change the status?", app.Do("tap Planned"));
+				app.Do("tap Cancel");
+				app.Do("online");
 				Assert.Contains("-- alert Are you sure you want to change the status?", app.Do("tap Started"));
 				Assert.DoesNotContain("-- alert", app.Do("tap Change"));
 
@@ -129,6 +136,9 @@ namespace Field.Tests
 					Assert.Equal("facade-photo.png", comment.Files.Single().FileName);
 					Assert.Equal(System.IO.File.ReadAllBytes(photo), _server.Server.Store.ActivityFileData[comment.Files.Single().Guid]);
 				}
+				// The reload kept the status, and a status tap after it still asks.
+				Assert.Contains("-- alert Are you sure you want to change the status?", app.Do("tap Finished"));
+				app.Do("tap Cancel");
 
 				// An open roadblock's chat takes photos too.
 				app.Do("tap Props for the east half not delivered");

@@ -81,8 +81,8 @@ namespace Field.Views {
 			}
 
 			// Programmatic selection changes also raise ValueChanged, so this one-shot flag
-			// swallows the event they cause. It is cleared only here; if a code-driven set
-			// produces no event, the next real user tap is ignored.
+			// swallows the event they cause. It is cleared only here, so code arms it only for a
+			// set that changes the selection and so raises the event.
 			if (this.IgnoreNextSegmentedValueChange) {
 				this.IgnoreNextSegmentedValueChange = false;
 				return;
@@ -92,8 +92,8 @@ namespace Field.Views {
 			}
 			else {
 				// On cancel the control is put back to the current status; the flag stops that
-				// reset from opening a second confirmation.
-				this.IgnoreNextSegmentedValueChange = true;
+				// reset from opening a second confirmation, and is set only when the reset changes it.
+				this.IgnoreNextSegmentedValueChange = this.ViewSelectSegmentedControl.SelectedOptionID != this.ViewModel.CurrentStatus.ToString();
 				this.ViewSelectSegmentedControl.SelectedOptionID = this.ViewModel.CurrentStatus.ToString();
 			}
 		}
@@ -101,8 +101,8 @@ namespace Field.Views {
 		public void Update() {
 			if (this.ViewModel.ActivityOverviewData == null) { return; }
 			// Syncing the control to the loaded status must not ask for confirmation, so the
-			// resulting change event is skipped.
-			this.IgnoreNextSegmentedValueChange = true;
+			// resulting change event, if the selection changes, is skipped.
+			this.IgnoreNextSegmentedValueChange = this.ViewSelectSegmentedControl.SelectedOptionID != this.ViewModel.CurrentStatus.ToString();
 			this.ViewSelectSegmentedControl.SelectedOptionID = this.ViewModel.CurrentStatus.ToString();
 			this.SetAttachments(this.ViewModel.ActivityOverviewData.Files);
 		}
@@ -203,9 +203,9 @@ namespace Field.Views {
 
 		private async void StatusButton_Clicked(object sender, EventArgs e) {
 			if (await this.DisplayAlert(L.T("Are you sure you want to change status?"), null, L.T("Change"), L.T("Cancel"))) {
-				this.IgnoreNextSegmentedValueChange = true;
+				this.IgnoreNextSegmentedValueChange = this.ViewSelectSegmentedControl.SelectedOptionID != this.ViewModel.NextStatus.ToString();
 				// The segmented control is moved to the next status before the view model is asked
-				// to change it, with the flag set so the move does not prompt again.
+				// to change it, with the flag set, if it moves, so the move does not prompt again.
 				this.ViewSelectSegmentedControl.SelectedOptionID = this.ViewModel.NextStatus.ToString();
 				await this.ViewModel.SetStatus();
 			}
